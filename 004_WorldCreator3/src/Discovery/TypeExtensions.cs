@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace Discovery
+{
+	internal static class TypeExtensions
+	{
+		/// <summary>
+		/// Public properties only; attributes inherited from base members count.
+		/// </summary>
+		public static IEnumerable<(T, PropertyInfo)> GetAttributedProperties<T>(this Type type) where T : Attribute
+		{
+			foreach (var prop in type.GetProperties())
+			{
+				var att = prop.GetCustomAttribute<T>(true);
+				if (att != default)
+					yield return (att, prop);
+			}
+		}
+
+		public static T GetAttribute<T>(this Type type) where T : Attribute
+		{
+			var attType = typeof(T);
+
+			foreach (var att in type.GetCustomAttributes())
+			{
+				if (attType.IsInstanceOfType(att))
+					return (T)att;
+			}
+			return default;
+		}
+
+		public static IEnumerable<Type> FindAllDerivedTypes(this Type type)
+		{
+			// Sees only assemblies already loaded; type itself is included when it is concrete.
+			return AppDomain.CurrentDomain.GetAssemblies().SelectMany(assembly => assembly.GetTypes())
+		   .Where(t => t.IsClass && !t.IsAbstract && type.IsAssignableFrom(t));
+		}
+	}
+
+}

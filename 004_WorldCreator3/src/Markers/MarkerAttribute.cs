@@ -1,0 +1,11 @@
+using System;
+
+namespace Markers
+{
+    /// <summary>
+    /// Empty marker attribute that carries no data and adds no behaviour.
+    /// </summary>
+    internal class MarkerAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Markers2
+{
+    /// <summary>
+    /// This has no members or constructor arguments, so it carries no data when applied.
+    /// </summary>
+    internal class MarkerAttribute : Attribute
+    {
+    }
+}

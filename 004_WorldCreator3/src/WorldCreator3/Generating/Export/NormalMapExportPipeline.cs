@@ -1,0 +1,57 @@
+using WorldCreator;
+using WorldCreator.Properties;
+using WorldCreator3.Settings;
+using WorldCreator3.Settings.Attributes;
+using Settings.Indexing;
+using SettingsControls;
+
+namespace WorldCreator3.Generating.Export;
+
+[Name("Normal Map")]
+internal class NormalMapExportPipeline : ExportConvertPipeline<NormalMapExportPipeline.NormalMapConstants>
+{
+    [IndexAttribute(1)]
+    [MemberNameControl("FlipNormalX", PropertyChangedType.ExportPreviewChanged)]
+    public bool FlipNormalX { get; set; }
+
+    [IndexAttribute(1)]
+    [MemberNameControl("FlipNormalZ", PropertyChangedType.ExportPreviewChanged)]
+    public bool FlipNormalZ { get; set; }
+
+    public override int ExportItemCount => 1;
+
+    public override bool UsesMapData()
+        => BiomeSettings.IsElevationMapUsed();
+
+    protected override void UpdateConstants(bool exportSingle)
+    {
+        // HeightStep is recomputed on every constant update, so it follows the current terrain
+        // step and height scale.
+        constantBuffer.Data.Pipeline.HeightStep = TerrainBase.GetScaledStep() * TerrainBase.GetHeightScale();
+        // Flips go in as -1 or 1 signs and the seamless flags as 1 or 0 factors, not as booleans.
+        constantBuffer.Data.Pipeline.FlipNormalXSign = FlipNormalX ? -1 : 1;
+        constantBuffer.Data.Pipeline.FlipNormalZSign = FlipNormalZ ? -1 : 1;
+        constantBuffer.Data.Pipeline.SeamlessZFactor = TerrainBase.SeamlessZ ? 1f : 0f;
+        constantBuffer.Data.Pipeline.SeamlessXFactor = TerrainBase.SeamlessX ? 1f : 0f;
+    }
+
+    public override bool RequestExport() => BiomeSettings.RequestElevationExport();
+
+    public override bool WritesMesh => false;
+
+    public override string ToString()
+        => StringID.X061RLQD45W1D6RW6DV_UNIT;
+
+    /// <summary>
+    /// Per-pipeline constants filled in UpdateConstants; every field is a float, the flags
+    /// included.
+    /// </summary>
+    internal struct NormalMapConstants
+    {
+        public float HeightStep;
+        public float FlipNormalXSign;
+        public float FlipNormalZSign;
+        public float SeamlessZFactor;
+        public float SeamlessXFactor;
+    }
+}

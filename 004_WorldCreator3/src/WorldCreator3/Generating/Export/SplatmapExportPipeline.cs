@@ -1,0 +1,61 @@
+using System;
+using WorldCreator3.Settings;
+using WorldCreator3.Settings.Attributes;
+using Newtonsoft.Json;
+using Dispatch;
+using Settings.Indexing;
+using DJOFTOANCALYE63IDZw;
+
+namespace WorldCreator3.Generating.Export
+{
+    [Name("Splat Map")]
+    class SplatmapExportPipeline : ExportConvertPipeline<SplatmapExportPipeline.SplatmapConstants>
+    {
+        [SortableList("Type", PropertyChangedType.ExportPreviewChanged, true)]
+        [Index(1)]
+        public SplatmapType Type { get; set; }
+
+        [JsonIgnore]
+        public uint Layers => WorldCreator.Generator.Weightmap.Target.ArrayLayers;
+
+        public override int ExportItemCount
+        {
+            get
+            {
+                // WritesMesh is always false in this class, so the channel limit always comes from
+                // the export format.
+                int maxChannels = WritesMesh ? 1 : ((ITextureExportInfo)(object)Format).MaxChannels;
+                uint layers = WorldCreator.Generator.Weightmap.Target.ArrayLayers;
+                // Each image holds up to maxChannels layers, so the count rounds up: 6 layers with
+                // 4 channels give 2 images.
+                return FloatExtensions.CeilInt((float)layers / maxChannels);
+            }
+        }
+
+        public override bool UsesMapData()
+        {
+            return false;
+        }
+
+        protected override void UpdateConstants(bool exportSingle)
+        {
+            constantBuffer.Data.Pipeline.LayerCount = WorldCreator.Generator.Weightmap.Target.ArrayLayers;
+            // Sends 1 only when Type is the enum's default value; every other type sends 0.
+            constantBuffer.Data.Pipeline.ChannelMode = (uint)(Type == default(SplatmapType) ? 1 : 0);
+        }
+
+        public override bool RequestExport()
+        {
+            return true;
+        }
+        public override bool WritesMesh => false;
+
+        internal struct SplatmapConstants
+        {
+            public uint LayerCount;
+            public uint ChannelMode;
+        }
+
+        public override string ToString() => "Splat Map";
+    }
+}

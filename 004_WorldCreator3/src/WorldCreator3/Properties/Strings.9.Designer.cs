@@ -1,0 +1,180 @@
+#pragma warning disable 1591
+
+namespace WorldCreator3.Properties {
+    internal partial class Strings {
+        
+        internal static string Property_Width {
+            get {
+                return ResourceManager.GetString($"Property_Width_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Property_WidthLengthRatio {
+            get {
+                return ResourceManager.GetString($"Property_WidthLengthRatio_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Property_Wind {
+            get {
+                return ResourceManager.GetString($"Property_Wind_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Property_WindAngle {
+            get {
+                return ResourceManager.GetString($"Property_WindAngle_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Property_WindDir {
+            get {
+                return ResourceManager.GetString($"Property_WindDir_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Property_WindDirection {
+            get {
+                return ResourceManager.GetString($"Property_WindDirection_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Property_WindRandom {
+            get {
+                return ResourceManager.GetString($"Property_WindRandom_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Property_WindRandomness {
+            get {
+                return ResourceManager.GetString($"Property_WindRandomness_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Property_WindRandomSpeed {
+            get {
+                return ResourceManager.GetString($"Property_WindRandomSpeed_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Property_WindScale {
+            get {
+                return ResourceManager.GetString($"Property_WindScale_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Property_WindStrength {
+            get {
+                return ResourceManager.GetString($"Property_WindStrength_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Property_WindTurbulence {
+            get {
+                return ResourceManager.GetString($"Property_WindTurbulence_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Property_Zoom {
+            get {
+                return ResourceManager.GetString($"Property_Zoom_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Request_SelectFolder {
+            get {
+                return ResourceManager.GetString($"Request_SelectFolder_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Request_ShowFolder {
+            get {
+                return ResourceManager.GetString($"Request_ShowFolder_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Abort_Verb {
+            get {
+                return ResourceManager.GetString($"Word_Abort_Verb_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_ApplySettings_Verb {
+            get {
+                return ResourceManager.GetString($"Word_ApplySettings_Verb_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Cancel_Verb {
+            get {
+                return ResourceManager.GetString($"Word_Cancel_Verb_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Color_Noun {
+            get {
+                return ResourceManager.GetString($"Word_Color_Noun_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Create_Verb {
+            get {
+                return ResourceManager.GetString($"Word_Create_Verb_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Delete_Verb {
+            get {
+                return ResourceManager.GetString($"Word_Delete_Verb_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Generate_Verb {
+            get {
+                return ResourceManager.GetString($"Word_Generate_Verb_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_ImageFile_Noun {
+            get {
+                return ResourceManager.GetString($"Word_ImageFile_Noun_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Import_Verb {
+            get {
+                return ResourceManager.GetString($"Word_Import_Verb_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Mirror_Verb {
+            get {
+                return ResourceManager.GetString($"Word_Mirror_Verb_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Reset_Verb {
+            get {
+                return ResourceManager.GetString($"Word_Reset_Verb_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Subdivision_Noun {
+            get {
+                return ResourceManager.GetString($"Word_Subdivision_Noun_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Surface_Noun {
+            get {
+                return ResourceManager.GetString($"Word_Surface_Noun_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Terrain_Noun {
+            get {
+                return ResourceManager.GetString($"Word_Terrain_Noun_", b3msg0Ac37);
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using Newtonsoft.Json;
+using SkiaSharp;
+using System.Numerics;
+using RjIEhMA5Nrg8Ul3YAqW;
+using Veldrid;
+using WorldCreator3.Core.Types;
+using WorldCreator3.Generating.Texturing;
+using WorldCreator3.WorldManagement.Userdata;
+using WorldCreator3.Map;
+using WorldCreator3.Props.Prefabs;
+using WorldCreator3.Settings.Attributes;
+using WorldCreator3.Commands;
+using WorldCreator3.Util.Extensions;
+using WorldCreator3.WorldManagement;
+
+#region
+
+#endregion
+
+namespace WorldCreator3.Settings
+{
+    /// <summary>
+    /// Declares the dockable Minimap panel. Its only member is the Map property, which carries the
+    /// Map attribute.
+    /// </summary>
+    [Category("Minimap", null, true, 0)]
+    public class MiniMap
+    {
+        [Map]
+        public object Map { get; }
+    }
+}
