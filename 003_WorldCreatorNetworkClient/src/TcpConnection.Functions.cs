@@ -14,6 +14,8 @@ namespace WorldCreator.Network.Client
         #region Private Methods
         private void ProcessConnection()
         {
+            ProcessPolling();
+            _disconnectedAtTicks = DateTime.Now.Ticks;
         }
 
         private void ProcessPolling()
@@ -21,17 +23,13 @@ namespace WorldCreator.Network.Client
             try
             {
                 //First we setup the variables needed for polling for data Async and to close the connection at a timeout.
-                IsProcessing = true;
-                var sw = new Stopwatch();
+                var sw = Stopwatch.StartNew();
 
                 //When TcpConnection has been instructed to Disconnect, skip this loop. But only when there are no messages left to send and is still processing.
                 while (IsProcessing || _messagesToBeSend.Count != 0)
                 {
                     //Set dataRead to false by default.
                     var dataRead = false;
-
-                    //If not dataRead, restart stopwatch so it can check if the client waited for too long - if client waited for too long, close the connection.
-                    sw.Restart();
 
                     //Trigger an Process event. This can be used if you YOURSELF, want the connection to disconnect.
                     OnProcess?.Invoke(new ConnectionProcessEventArgs(this));
@@ -50,7 +48,7 @@ namespace WorldCreator.Network.Client
                         var intBuffer = new byte[sizeof(int)];
 
                         //Read first 4 bytes as message size.
-                        _networkStream.Read(intBuffer, 0, intBuffer.Length);
+                        _networkStream.ReadExactly(intBuffer, 0, intBuffer.Length);
 
                         //Convert first 4 bytes to an int, message size.
                         var dataBufferSize = BitConverter.ToInt32(intBuffer, 0);
@@ -72,7 +70,7 @@ namespace WorldCreator.Network.Client
                         intBuffer = new byte[sizeof(int)];
 
                         //Read size of the message type. (4bytes)
-                        _networkStream.Read(intBuffer, 0, sizeof(int));
+                        _networkStream.ReadExactly(intBuffer, 0, sizeof(int));
                         
                         //Convert first 4 bytes to an int, message type.
                         var dataType = BitConverter.ToInt32(intBuffer, 0);
@@ -84,7 +82,7 @@ namespace WorldCreator.Network.Client
                         var byteBuffer = new byte[1];
 
                         //Read the encryption flag. (1byte)
-                        _networkStream.Read(byteBuffer, 0, 1);
+                        _networkStream.ReadExactly(byteBuffer, 0, 1);
 
                         //Convert byte buffer to bool.
                         var encrypted = BitConverter.ToBoolean(byteBuffer, 0);
@@ -96,7 +94,7 @@ namespace WorldCreator.Network.Client
                         var buffer = new byte[dataBufferSize];
 
                         //Read first data buffer size in bytes.
-                        _networkStream.Read(buffer, 0, dataBufferSize);
+                        _networkStream.ReadExactly(buffer, 0, dataBufferSize);
 
                         //Buffer
                         var tmpResult = buffer;
@@ -115,9 +113,9 @@ namespace WorldCreator.Network.Client
                         dataRead = true;
                     }
 
-                    //When a message has been received, update the stopwatch so that it doesn't timeout. 
+                    //When a message has been received, restart the stopwatch so that it doesn't timeout. 
                     if (dataRead)
-                        sw.Reset();
+                        sw.Restart();
 
                     //If the stopwatch gets above the Timeout variable, close the stream, fire the disconnected event and notify the developer that a timeout has occored.
                     if (sw.ElapsedMilliseconds > Timeout)

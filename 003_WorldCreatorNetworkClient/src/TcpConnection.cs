@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -236,14 +237,37 @@ namespace WorldCreator.Network.Client
         #endregion
         #region Controls
         /// <summary>
-        /// Signals a successful connection to the specified ip.
-
+        /// Connects to the host at the specified ip and port, raises OnConnect and OnConnectSuccess
+        /// (or OnConnectFailed when nothing answers) and starts processing the connection in the background.
         /// </summary>
         /// <param name="ip">The ip.</param>
         /// <param name="port">The port.</param>
         public void Connect(string ip, int port)
         {
+            Ip = ip;
+            _port = port;
+            _tcpClient = new TcpClient();
+            try
+            {
+                _ipAddress = IPAddress.Parse(ip);
+                _tcpClient.Connect(_ipAddress, _port);
+                _networkStream = _tcpClient.GetStream();
+            }
+            catch (Exception)
+            {
+                _tcpClient.Dispose();
+                OnConnectFailed?.Invoke();
+                return;
+            }
+
+            _connectionEstablished = true;
+            _timesConnected++;
+            _connectedAtTicks = DateTime.Now.Ticks;
+            IsDisconnected = false;
+            IsProcessing = true;
+            OnConnect?.Invoke();
             OnConnectSuccess?.Invoke(new ConnectionConnectSuccessEventArgs(this));
+            new Thread(ProcessConnection) { IsBackground = true }.Start();
         }
         #endregion
     }

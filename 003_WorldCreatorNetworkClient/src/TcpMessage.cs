@@ -49,7 +49,7 @@ namespace WorldCreator.Network.Client
         /// <param name="encrypt">if set to <c>true</c> [encrypt].</param>
         public TcpMessage(TcpMessageType type, string text, bool encrypt = false)
         {
-            TextLength = BitConverter.GetBytes(text.Length);
+            TextLength = BitConverter.GetBytes(Encoding.UTF8.GetByteCount(text));
             Type = BitConverter.GetBytes((int)type);
             Encrypted = BitConverter.GetBytes(encrypt);
             Text = Encoding.UTF8.GetBytes(text);
