@@ -1,0 +1,203 @@
+// Stand-in for Veldrid.Sdl2 (not served by any registry): SDL2 window, events and native calls
+// without SDL. The window opens nothing on screen: it keeps the bounds it was created with, is
+// focused, and exists until Close(); pumping its events yields no input. Event and key values are
+// SDL2's.
+using System.Numerics;
+using System.Runtime.InteropServices;
+
+namespace Veldrid.Sdl2
+{
+	[Flags]
+	public enum SDL_WindowFlags : uint { Resizable = 0x20 }
+
+	public enum SDL_EventType : uint
+	{
+		WindowEvent = 0x200,
+		KeyDown = 0x300,
+		KeyUp = 0x301,
+		TextInput = 0x303,
+		MouseMotion = 0x400,
+		MouseButtonDown = 0x401,
+		MouseButtonUp = 0x402,
+		MouseWheel = 0x403,
+	}
+
+	public enum SDL_WindowEventID : byte { SizeChanged = 6 }
+
+	public enum SDL_MouseButton : byte { Left = 1, Middle = 2, Right = 3 }
+
+	[Flags]
+	public enum SDL_Keymod : ushort
+	{
+		None = 0,
+		LeftShift = 0x1,
+		LeftControl = 0x40,
+		KMOD_CTRL = 0xC0,
+	}
+
+	public enum SDL_Keycode : int
+	{
+		Backspace = 8, SDLK_BACKSPACE = 8,
+		Tab = 9, SDLK_TAB = 9,
+		Return = 13,
+		SDLK_ESCAPE = 27,
+		Delete = 127, SDLK_DELETE = 127,
+		C = 'c', c = 'c', SDLK_c = 'c',
+		d = 'd',
+		SDLK_s = 's',
+		V = 'v', v = 'v', SDLK_v = 'v',
+		SDLK_y = 'y',
+		SDLK_z = 'z',
+		SDLK_F5 = 0x4000003E,
+		SDLK_F6 = 0x4000003F,
+		SDLK_F11 = 0x40000044,
+		SDLK_HOME = 0x4000004A,
+		SDLK_END = 0x4000004D,
+		Right = 0x4000004F, SDLK_RIGHT = 0x4000004F,
+		Left = 0x40000050, SDLK_LEFT = 0x40000050,
+		Down = 0x40000051,
+		Up = 0x40000052,
+		KP_Enter = 0x40000058, SDLK_KP_ENTER = 0x40000058,
+	}
+
+	public enum SDL_SystemCursor
+	{
+		Arrow = 0,
+		IBeam = 1,
+		SizeNWSE = 5,
+		SizeNESW = 6,
+		SizeWE = 7,
+		SizeNS = 8,
+		SizeAll = 9,
+		Hand = 11,
+	}
+
+	public struct SDL_Cursor { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 56)]
+	public struct SDL_Event
+	{
+		public SDL_EventType type;
+		public uint timestamp;
+	}
+
+	public struct SDL_Keysym
+	{
+		public uint scancode;
+		public SDL_Keycode sym;
+		public SDL_Keymod mod;
+		public uint unused;
+	}
+
+	public struct SDL_KeyboardEvent
+	{
+		public SDL_EventType type;
+		public uint timestamp, windowID;
+		public byte state, repeat, padding2, padding3;
+		public SDL_Keysym keysym;
+	}
+
+	public unsafe struct SDL_TextInputEvent
+	{
+		public SDL_EventType type;
+		public uint timestamp, windowID;
+		public fixed byte text[32];
+	}
+
+	public struct SDL_MouseMotionEvent
+	{
+		public SDL_EventType type;
+		public uint timestamp, windowID, which, state;
+		public int x, y, xrel, yrel;
+	}
+
+	public struct SDL_MouseButtonEvent
+	{
+		public SDL_EventType type;
+		public uint timestamp, windowID, which;
+		public SDL_MouseButton button;
+		public byte state, clicks, padding1;
+		public int x, y;
+	}
+
+	public struct SDL_MouseWheelEvent
+	{
+		public SDL_EventType type;
+		public uint timestamp, windowID, which;
+		public int x, y;
+		public uint direction;
+	}
+
+	public struct SDL_WindowEvent
+	{
+		public SDL_EventType type;
+		public uint timestamp, windowID;
+		public SDL_WindowEventID @event;
+		public byte padding1, padding2, padding3;
+		public int data1, data2;
+	}
+
+	public struct DragDropEvent
+	{
+		public string File;
+	}
+
+	public delegate void SDLEventHandler(ref SDL_Event ev);
+
+	// Without SDL no event ever arrives, so a subscriber is never called.
+	public static class Sdl2Events
+	{
+		public static void Subscribe(SDLEventHandler handler) { }
+	}
+
+	public static unsafe class Sdl2Native
+	{
+		// The clipboard lives in this process only.
+		private static string clipboard = string.Empty;
+
+		public static string SDL_GetClipboardText() => clipboard;
+		public static int SDL_SetClipboardText(string text) { clipboard = text ?? string.Empty; return 0; }
+		public static byte* SDL_GetError() => null;
+		public static int SDL_ShowCursor(int toggle) => toggle;
+		public static SDL_Cursor SDL_CreateSystemCursor(SDL_SystemCursor id) => new SDL_Cursor();
+		public static void SDL_SetCursor(SDL_Cursor cursor) { }
+		public static int SDL_SetRelativeMouseMode(bool enabled) => 0;
+		public static int SDL_CaptureMouse(bool enabled) => 0;
+	}
+
+	internal sealed class EmptySnapshot : InputSnapshot
+	{
+		public IReadOnlyList<KeyEvent> KeyEvents => Array.Empty<KeyEvent>();
+		public IReadOnlyList<MouseEvent> MouseEvents => Array.Empty<MouseEvent>();
+		public Vector2 MousePosition { get; set; }
+		public float WheelDelta => 0;
+	}
+
+	public class Sdl2Window
+	{
+		private readonly EmptySnapshot snapshot = new EmptySnapshot();
+
+		public Rectangle Bounds { get; }
+		public string Title { get; set; }
+		public bool Focused => Exists;
+		public bool Exists { get; private set; } = true;
+		public bool CursorVisible { get; set; } = true;
+		public IntPtr Handle => IntPtr.Zero;
+
+		// No file is ever dropped on a window that is not on screen, nor is closing ever requested.
+		public event Action<DragDropEvent> DragDrop { add { } remove { } }
+		public void SetCloseRequestedHandler(Func<bool> handler) { }
+
+		public Sdl2Window(string title, int x, int y, int width, int height, SDL_WindowFlags flags, bool threadedProcessing)
+		{
+			Title = title;
+			Bounds = new Rectangle(x, y, width, height);
+		}
+
+		public InputSnapshot PumpEvents() => snapshot;
+
+		public void SetMousePosition(Vector2 position) => snapshot.MousePosition = position;
+
+		public void Close() => Exists = false;
+	}
+}
