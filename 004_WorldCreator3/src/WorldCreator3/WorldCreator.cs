@@ -56,7 +56,7 @@ public static class WorldCreator
 	public static                  SceneView             SceneView => sceneView;
 	public static                  SkiaRenderer          SkiaRenderer => skiaRenderer;
 	public static                  AreaEditor            AreaEditor { get; }
-	public static                  UserLogin             Login { get; private set; }
+	public static                  UserLogin             Login { get; private set; } = new();
 	public static                  bool                  MouseInScene { get; private set; }
 	public static ContentManager ContentManager { get; private set; }
 	public static                  IEnumerator<float>    CurrentProgress => generatorProgress;
@@ -72,7 +72,7 @@ public static class WorldCreator
 	private static Sdl2Window                                  window;
 	private static ConcurrentQueue<Action>                     deferredActions = new ConcurrentQueue<Action>();
 	private static ConcurrentQueue<Action<CommandList>>        deferredGraphicsAction = new ConcurrentQueue<Action<CommandList>>();
-	public static readonly         string                      DataPath;
+	public static readonly         string                      DataPath = Path.Combine(AppContext.BaseDirectory, "Data") + Path.DirectorySeparatorChar;
 	private static                 bool                        running;
 	private static readonly        ConcurrentQueue<SDL_Event>  queuedEvents = new ConcurrentQueue<SDL_Event>();
 	public static event Action<SKCanvas> OnBeforeUIRender;

@@ -121,7 +121,7 @@ namespace App.Controls.TexturePicker
                         {
                             // Uses the user's RawImportSettings rather than the second item of the
                             // tuple, which is discarded.
-                            this.assetPath = new WorldCreator3.Settings.AssetPath(filePath, false, WorldCreator3.WorldCreator.User.RawImportSettings);
+                            this.assetPath = new WorldCreator3.Settings.AssetPath(filePath, false, WorldCreator3.User.RawImportSettings);
                             WorldCreator3.WorldCreator.User.LastTextureFolder = System.IO.Path.GetDirectoryName(this.assetPath.Path);
                             this.UpdateData(true);
                         }

@@ -1,0 +1,6 @@
+namespace WorldCreator3;
+
+public static class FastDateTime
+{
+	public static DateTime Now => DateTime.Now;
+}

@@ -1,0 +1,107 @@
+using LicenseServer;
+using SkiaSharp;
+using WorldCreator3;
+using WorldCreator3.Settings;
+using Xunit;
+
+namespace Tests.Login;
+
+/// <summary>
+/// The user's data folder is pointed at a temporary folder through XDG_DATA_HOME, where .NET
+/// finds LocalApplicationData on Linux.
+/// </summary>
+public class UserLoginTests
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
+
+    private static void InTemporaryUserFolder(Action test)
+    {
+        var old = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+        try
+        {
+            test();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", old);
+            Directory.Delete(dir, true);
+        }
+    }
+
+    private static (string message, bool success) LogIn(UserLogin login, string email, string password)
+    {
+        (string, bool) answer = default;
+        using var answered = new ManualResetEventSlim();
+        login.Login(email, password, (message, success) =>
+        {
+            answer = (message, success);
+            answered.Set();
+        });
+        Assert.True(answered.Wait(Wait));
+        return answer;
+    }
+
+    [Fact]
+    public void AnEmptyEmailIsRefusedWithoutConnecting()
+    {
+        var login = new UserLogin();
+        bool? success = null;
+
+        login.Login("", "secret", (_, s) => success = s);
+
+        // Answered before Login returned, and no licence was asked for.
+        Assert.False(success);
+        Assert.Null(login.License);
+        Assert.False(login.LoggedIn);
+    }
+
+    [Fact]
+    public void TheLicenceServerRefusesALoginAndAMissingServerFailsTheConnection()
+    {
+        var server = new Server();
+        server.Start(0);
+        var login = new UserLogin { ServerPort = server.Port };
+        try
+        {
+            var (message, success) = LogIn(login, "user@example.com", "secret");
+
+            Assert.False(success);
+            Assert.Contains("refuses", message);
+            Assert.False(login.LoggedIn);
+        }
+        finally
+        {
+            server.Stop();
+        }
+
+        var (error, connected) = LogIn(login, "user@example.com", "secret");
+
+        Assert.False(connected);
+        Assert.DoesNotContain("refuses", error);
+        Assert.False(login.LoggedIn);
+    }
+
+    [Fact]
+    public void UserSavesAndLoadsItsSettingsAndRecentProjects() => InTemporaryUserFolder(() =>
+    {
+        var user = new User();
+        user.Initialize();
+        user.TargetFps = 30;
+        user.Highlight = new SKColor(10, 20, 30, 40);
+        user.TextureFolder = "textures";
+        user.AddRecentProject("a.wc");
+        user.AddRecentProject("b.wc");
+        user.AddRecentProject("a.wc");
+        user.Save();
+
+        var loaded = new User();
+        loaded.Load();
+
+        Assert.Equal(30, loaded.TargetFps);
+        Assert.Equal(new SKColor(10, 20, 30, 40), loaded.Highlight);
+        Assert.Equal("textures", loaded.TextureFolder);
+        Assert.Equal(["b.wc", "a.wc"], loaded.RecentProjects);
+    });
+}
