@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Numerics;
 using Veldrid;
 using WorldCreator3.Core.Types;
+using WorldCreator3.Properties;
 using WorldCreator3.Render;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Distributions;

@@ -118,6 +118,16 @@ namespace WorldCreator3.Properties {
 				return ResourceManager.GetString(Strings2.StringLookup.Decode2(unchecked(-1629838263 - -937959197) ^ -691903956), b3msg0Ac37);
 			}
 		}
+		internal static string Exception_LoadFailed {
+			get {
+				return ResourceManager.GetString("Exception_LoadFailed", b3msg0Ac37);
+			}
+		}
+		internal static string Exception_SaveFailed {
+			get {
+				return ResourceManager.GetString("Exception_SaveFailed", b3msg0Ac37);
+			}
+		}
 		internal static string Export_Presets_EnterName {
 			get {
 				return ResourceManager.GetString(Strings2.StringLookup.Decode2(836930872 ^ 836906048), b3msg0Ac37);
@@ -141,6 +151,11 @@ namespace WorldCreator3.Properties {
 		internal static string File_WorldCreatorBiome {
 			get {
 				return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-626251238 ^ 626227107), b3msg0Ac37);
+			}
+		}
+		internal static string File_WorldCreatorProject {
+			get {
+				return ResourceManager.GetString("File_WorldCreatorProject", b3msg0Ac37);
 			}
 		}
 		internal static string Filter_AddSet {
@@ -436,6 +451,11 @@ namespace WorldCreator3.Properties {
 		internal static string FilterCategory_Terrace {
 			get {
 				return ResourceManager.GetString(Strings2.StringLookup.Decode2(unchecked(-(-892611700)) ^ 892634962), b3msg0Ac37);
+			}
+		}
+		internal static string Label_Name {
+			get {
+				return ResourceManager.GetString("Label_Name", b3msg0Ac37);
 			}
 		}
 		internal static string Login_CheckingLicense {

@@ -154,6 +154,30 @@ namespace WorldCreator3.Properties
             }
         }
 
+        internal static string Phrase_CleanMe
+        {
+            get
+            {
+                return ResourceManager.GetString("Phrase_CleanMe", b3msg0Ac37);
+            }
+        }
+
+        internal static string Phrase_CloseThisDialog
+        {
+            get
+            {
+                return ResourceManager.GetString("Phrase_CloseThisDialog", b3msg0Ac37);
+            }
+        }
+
+        internal static string Phrase_LeftClick_ToChoose
+        {
+            get
+            {
+                return ResourceManager.GetString("Phrase_LeftClick_ToChoose", b3msg0Ac37);
+            }
+        }
+
         internal static string Project_SaveBeforeClosing
         {
             get

@@ -875,6 +875,12 @@ namespace WorldCreator3.Properties {
             }
         }
         
+        internal static string Property_Visuals {
+            get {
+                return ResourceManager.GetString("Property_Visuals", b3msg0Ac37);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Voronoi Smoothness.
         /// </summary>

@@ -81,6 +81,30 @@ namespace WorldCreator3.Properties {
             }
         }
         
+        internal static string Question_DeleteFile {
+            get {
+                return ResourceManager.GetString("Question_DeleteFile", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Question_DeleteFolder {
+            get {
+                return ResourceManager.GetString("Question_DeleteFolder", b3msg0Ac37);
+            }
+        }
+        
+        internal static string RawImport_Convert {
+            get {
+                return ResourceManager.GetString("RawImport_Convert", b3msg0Ac37);
+            }
+        }
+        
+        internal static string RawImport_Warning_FileToSmall {
+            get {
+                return ResourceManager.GetString("RawImport_Warning_FileToSmall", b3msg0Ac37);
+            }
+        }
+        
         internal static string Request_SelectFolder {
             get {
                 return ResourceManager.GetString($"Request_SelectFolder_", b3msg0Ac37);
@@ -111,6 +135,18 @@ namespace WorldCreator3.Properties {
             }
         }
         
+        internal static string Word_Clear {
+            get {
+                return ResourceManager.GetString("Word_Clear", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Close_Verb {
+            get {
+                return ResourceManager.GetString("Word_Close_Verb", b3msg0Ac37);
+            }
+        }
+        
         internal static string Word_Color_Noun {
             get {
                 return ResourceManager.GetString($"Word_Color_Noun_", b3msg0Ac37);
@@ -126,6 +162,18 @@ namespace WorldCreator3.Properties {
         internal static string Word_Delete_Verb {
             get {
                 return ResourceManager.GetString($"Word_Delete_Verb_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Edit_Verb {
+            get {
+                return ResourceManager.GetString("Word_Edit_Verb", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Fill_BinaryTags {
+            get {
+                return ResourceManager.GetString("Word_Fill_BinaryTags", b3msg0Ac37);
             }
         }
         
@@ -153,9 +201,21 @@ namespace WorldCreator3.Properties {
             }
         }
         
+        internal static string Word_Position {
+            get {
+                return ResourceManager.GetString("Word_Position", b3msg0Ac37);
+            }
+        }
+        
         internal static string Word_Reset_Verb {
             get {
                 return ResourceManager.GetString($"Word_Reset_Verb_", b3msg0Ac37);
+            }
+        }
+        
+        internal static string Word_Segment {
+            get {
+                return ResourceManager.GetString("Word_Segment", b3msg0Ac37);
             }
         }
         

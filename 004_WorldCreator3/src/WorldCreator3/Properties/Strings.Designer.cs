@@ -1,11 +1,13 @@
 namespace WorldCreator3.Properties {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
-    internal class Strings {
+    internal partial class Strings {
 
         private static global::System.Resources.ResourceManager resourceManager;
 
         private static global::System.Globalization.CultureInfo resourceCulture;
+
+        private static global::System.Globalization.CultureInfo b3msg0Ac37 => resourceCulture;
 
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
         internal Strings() {
@@ -68,9 +70,27 @@ namespace WorldCreator3.Properties {
             }
         }
 
+        internal static string Action_Cancel {
+            get {
+                return ResourceManager.GetString("Action_Cancel", resourceCulture);
+            }
+        }
+
         internal static string Action_Rename {
             get {
                 return ResourceManager.GetString(Strings2.StringLookup.Decode2(2117726124 ^ 2117697648), resourceCulture);
+            }
+        }
+
+        internal static string Action_Save {
+            get {
+                return ResourceManager.GetString("Action_Save", resourceCulture);
+            }
+        }
+
+        internal static string BaseShapeEditor {
+            get {
+                return ResourceManager.GetString("BaseShapeEditor", resourceCulture);
             }
         }
 

@@ -50,9 +50,9 @@ namespace WorldCreator3.Render
             // Rescans from the start after every replacement, so includes brought in by expansion
             // are also resolved. Include files must not form a cycle, because the recursion has no
             // depth limit.
-            while ((includeIndex = source.IndexOf(Lang.Resolve("shader.include"))) >= 0)
+            while ((includeIndex = source.IndexOf(Localization.Get("shader.include"))) >= 0)
             {
-                int firstQuote = includeIndex + Lang.Resolve("shader.include").Length;
+                int firstQuote = includeIndex + Localization.Get("shader.include").Length;
                 // The path is the text from the end of the include token up to the next quote. An
                 // include with no closing quote makes Substring throw ArgumentOutOfRangeException.
                 int lastQuote = source.IndexOf('"', firstQuote + 1);
@@ -75,7 +75,7 @@ namespace WorldCreator3.Render
             {
                 // The match ignores case. If the version token is missing, the index is -1 and the
                 // following IndexOf throws ArgumentOutOfRangeException.
-                int versionIndex = source.IndexOf(Lang.Resolve("shader.version"), StringComparison.InvariantCultureIgnoreCase);
+                int versionIndex = source.IndexOf(Localization.Get("shader.version"), StringComparison.InvariantCultureIgnoreCase);
                 // Defines go on the line after the version directive, because GLSL requires that
                 // directive to come first. If the version line has no newline, the result is 0 and
                 // the defines go at the very start.
@@ -86,7 +86,7 @@ namespace WorldCreator3.Render
                 {
                     // For Macros ["A", "B"] this builds two lines, each the define token, a space,
                     // then "A" or "B", followed by "\n".
-                    define += $"{Lang.Resolve("shader.define")} {macro}\n";
+                    define += $"{Localization.Get("shader.define")} {macro}\n";
                 }
 
                 source = source.Insert(insertPosition, define);
@@ -116,7 +116,7 @@ namespace WorldCreator3.Render
         /// <param name="rebuildPipelines">Pipelines to rebuild when the shader is reloaded.</param>
         public static ManagedShader FromByteCodeFile(byte[] computeShaderByteCode, params ManagedComputePipeline[] rebuildPipelines)
         {
-            ManagedShader managedShader = new ComputeShaderSource(computeShaderByteCode, rebuildPipelines, entryPoint: Lang.Resolve("shader.main_function"));
+            ManagedShader managedShader = new ComputeShaderSource(computeShaderByteCode, rebuildPipelines, entryPoint: Localization.Get("shader.main_function"));
             managedShader.Rebuild();
             return managedShader;
         }
@@ -141,7 +141,7 @@ namespace WorldCreator3.Render
         /// <param name="rebuildPipelines">Pipelines to rebuild when the shader is reloaded.</param>
         public static ManagedShader FromFile(string computeShaderPath, params ManagedComputePipeline[] rebuildPipelines)
         {
-            return new ComputeShaderSource(new TextWatcherFile(computeShaderPath), compile: true, rebuildPipelines, entryPoint: Lang.Resolve("shader.main_function"));
+            return new ComputeShaderSource(new TextWatcherFile(computeShaderPath), compile: true, rebuildPipelines, entryPoint: Localization.Get("shader.main_function"));
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace WorldCreator3.Render
         public static ManagedShader FromFile(string computeShaderPath, bool compile, params ManagedComputePipeline[] rebuildPipelines)
         {
             // With compile false nothing is built until Reload is called.
-            return new ComputeShaderSource(new TextWatcherFile(computeShaderPath), compile, rebuildPipelines, entryPoint: Lang.Resolve("shader.main_function"));
+            return new ComputeShaderSource(new TextWatcherFile(computeShaderPath), compile, rebuildPipelines, entryPoint: Localization.Get("shader.main_function"));
         }
 
         /// <summary>
@@ -175,8 +175,8 @@ namespace WorldCreator3.Render
         /// <param name="rebuildPipelines">Pipelines to rebuild when the shader is reloaded.</param>
         public static ManagedShader FromText(string vertexShader, string pixelShader, params ManagedGraphicsPipeline[] rebuildPipelines)
         {
-            TextWatcherString vertexWatcher = new TextWatcherString(Lang.Resolve("shader.vertex_watcher"));
-            TextWatcherString pixelWatcher = new TextWatcherString(Lang.Resolve("shader.pixel_watcher"));
+            TextWatcherString vertexWatcher = new TextWatcherString(Localization.Get("shader.vertex_watcher"));
+            TextWatcherString pixelWatcher = new TextWatcherString(Localization.Get("shader.pixel_watcher"));
             ManagedShader managedShader = new GraphicsShaderSource(vertexWatcher, pixelWatcher, rebuildPipelines);
             // Text is assigned after the constructor has subscribed to both watchers, so a change
             // notification reaches RebuildVertex and RebuildPixel.
@@ -193,7 +193,7 @@ namespace WorldCreator3.Render
         /// <param name="rebuildPipelines">Pipelines to rebuild when the shader is reloaded.</param>
         public static ManagedShader FromText(ITextWatcher textWatcher, params ManagedComputePipeline[] rebuildPipelines)
         {
-            ManagedShader managedShader = new ComputeShaderSource(textWatcher, compile: true, rebuildPipelines, entryPoint: Lang.Resolve("shader.main_function"));
+            ManagedShader managedShader = new ComputeShaderSource(textWatcher, compile: true, rebuildPipelines, entryPoint: Localization.Get("shader.main_function"));
             managedShader.Rebuild();
             return managedShader;
         }
@@ -252,21 +252,21 @@ namespace WorldCreator3.Render
             internal GraphicsShaderSource(byte[] vertex, byte[] pixel, ManagedGraphicsPipeline[] rebuildPipelines)
             {
                 this.rebuildPipelines = rebuildPipelines;
-                vertexDescription = new ShaderDescription(ShaderStages.Vertex, vertex, Lang.Resolve("shader.main_function"));
-                pixelDescription = new ShaderDescription(ShaderStages.Fragment, pixel, Lang.Resolve("shader.main_function"));
+                vertexDescription = new ShaderDescription(ShaderStages.Vertex, vertex, Localization.Get("shader.main_function"));
+                pixelDescription = new ShaderDescription(ShaderStages.Fragment, pixel, Localization.Get("shader.main_function"));
             }
 
             private void RebuildVertex(string text)
             {
                 vertexShaderSrc = PreprocessMacros(PreprocessIncludes(vertexTextWatcher, text));
-                vertexDescription = new ShaderDescription(ShaderStages.Vertex, Encoding.UTF8.GetBytes(vertexShaderSrc), Lang.Resolve("shader.main_function"));
+                vertexDescription = new ShaderDescription(ShaderStages.Vertex, Encoding.UTF8.GetBytes(vertexShaderSrc), Localization.Get("shader.main_function"));
                 Rebuild();
             }
 
             private void RebuildPixel(string text)
             {
                 pixelShaderSrc = PreprocessMacros(PreprocessIncludes(pixelTextWatcher, text));
-                pixelDescription = new ShaderDescription(ShaderStages.Fragment, Encoding.UTF8.GetBytes(pixelShaderSrc), Lang.Resolve("shader.main_function"));
+                pixelDescription = new ShaderDescription(ShaderStages.Fragment, Encoding.UTF8.GetBytes(pixelShaderSrc), Localization.Get("shader.main_function"));
                 Rebuild();
             }
 
@@ -452,7 +452,7 @@ namespace WorldCreator3.Render
                 }
                 catch (Exception e)
                 {
-                    Logger.Log($"[{nameof(ManagedShader)}] {Lang.Resolve("shader.failed_rebuilding")}", e, LogType.Error);
+                    Logger.Log($"[{nameof(ManagedShader)}] {Localization.Get("shader.failed_rebuilding")}", e, LogType.Error);
                     return;
                 }
 

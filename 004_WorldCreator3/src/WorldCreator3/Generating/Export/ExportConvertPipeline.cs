@@ -281,7 +281,7 @@ namespace WorldCreator3.Generating.Export
         {
             if (!RequestExport())
             {
-                error = LanguageSystem.Get("EXPORT_REQUEST_NO");
+                error = Localization.Get("EXPORT_REQUEST_NO");
                 progressHandler.Abort();
                 return;
             }
@@ -351,7 +351,7 @@ namespace WorldCreator3.Generating.Export
         {
             if (!RequestExport())
             {
-                error = LanguageSystem.Get("EXPORT_REQUEST_NO");
+                error = Localization.Get("EXPORT_REQUEST_NO");
                 progressHandler.Abort();
                 return;
             }
