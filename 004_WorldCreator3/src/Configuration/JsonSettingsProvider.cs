@@ -12,7 +12,7 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 using SkiaSharp;
 using WorldCreator3.Core.Types.Collections;
-using WorldCreator3.Core.Types.Curve;
+using static WorldCreator3.Core.Types.Curve;
 using WorldCreator3.Settings;
 using WorldCreator3.ThirdParty;
 using WorldCreator3.UI;

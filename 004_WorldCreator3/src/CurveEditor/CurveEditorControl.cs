@@ -18,6 +18,8 @@ using Key = Veldrid.Key;
 
 namespace CurveEditor
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     using WorldCreator3;
 
     internal sealed class CurveEditorControl : Control

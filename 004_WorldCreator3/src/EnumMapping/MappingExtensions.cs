@@ -2,8 +2,6 @@ using System;
 using System.Numerics;
 using Discovery;
 using Settings.Markers;
-using WorldCreator3.Rendering;
-using WorldCreator3.Rendering.Materials;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
 using WorldCreator3.Util;

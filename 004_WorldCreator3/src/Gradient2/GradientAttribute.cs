@@ -4,7 +4,6 @@ using GradientEditor2;
 using Strings2;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
-using WorldCreator3.WorldCreator.Properties;
 using WorldCreator3.Properties;
 using UI = WorldCreator3.UI;
 
@@ -124,7 +123,7 @@ namespace Gradient2
                     {
                         // When the data object is not TextureSettings, the cast passes null into
                         // the lookup.
-                        var biomeFromTexture = BiomeSettings.RootBiome.GetBiomeFromTextureSettings(container.GetFirstDataFunction(true).GetObject() as TextureSettings);
+                        var biomeFromTexture = WorldCreator3.WorldCreator.Properties.BiomeSettings.RootBiome.GetBiomeFromTextureSettings(container.GetFirstDataFunction(true).GetObject() as TextureSettings);
                         // A missing biome yields null instead of throwing.
                         return biomeFromTexture?.Gradient;
                     }

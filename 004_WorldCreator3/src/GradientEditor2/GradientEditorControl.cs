@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Numerics;
 using WorldCreator3;
-using WorldCreator3.Actions;
 using WorldCreator3.Properties;
 using WorldCreator3.Render.Gradient;
 using WorldCreator3.Settings;
@@ -21,6 +20,8 @@ using WorldCreator3.Util.Platform;
 using static WorldCreator3.Settings.GradientAsset;
 
 namespace GradientEditor2;
+
+using WorldCreator = WorldCreator3.WorldCreator;
 
 internal class GradientEditorControl : Control
 {

@@ -14,7 +14,6 @@ using WorldCreator3.Util.Extensions;
 using Veldrid;
 using SkiaSharp;
 using System.Text.Json;
-using xNxVOTAVGYMlP6hxdTB;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Distributions;
 using WorldCreator3.Util.Helpers;
@@ -23,10 +22,11 @@ using SeedContracts;
 using Controls.Base;
 using Markers;
 using Dispatch;
-using bEbx6Vi7Wl8lxe8Hymn;
 
 namespace HeightMapGeneration
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     internal class HeightMapGenerator
         : IDisposable
     {

@@ -6,11 +6,12 @@ using WorldCreator3.Core.Types;
 using WorldCreator3.Generating;
 using WorldCreator3.Render;
 using WorldCreator3.Util;
-using WorldCreator3.WorldCreator;
 using Dispatch;
 
 namespace Pipelines
 {
+    using static WorldCreator3.WorldCreator;
+
     /// <summary>
     /// Owns a constant buffer, a compute pipeline and the resource set bound at slot 2;
     /// ReleaseResources disposes all three.

@@ -1,5 +1,6 @@
 using System.IO;
 using WorldCreator3;
+using WorldCreator3.Properties;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Controls;
@@ -11,6 +12,8 @@ using IO = System.IO.Path;
 using TextBox = TextInput.TextBox;
 
 namespace ProjectDialogs {
+	using WorldCreator = WorldCreator3.WorldCreator;
+
 	class NewProjectDialog : Control {
 		public NewProjectDialog() {
 			// Declared before assignment so the OnDrawAfter lambda below can capture the panel it
@@ -29,7 +32,7 @@ namespace ProjectDialogs {
 					BlurBackground(i, new SkiaSharp.SKRectI((int)sr.Left, (int)sr.Top, (int)sr.Right, (int)sr.Bottom), 5, 100);
 				}
 			});
-			StringView labelName = DialogPanel.AddGet<ComplexStringView>(new ComplexStringView(WorldCreator3.Settings.Strings.Label_Name, "TextBoxTitle"));
+			StringView labelName = DialogPanel.AddGet<ComplexStringView>(new ComplexStringView(WorldCreator3.Properties.Strings.Label_Name, "TextBoxTitle"));
 			TextBox NameBox = DialogPanel.AddGet<TextBox>();
 			ValueWidget<ProjectType> vw = DialogPanel.AddGet<TypeChoice>();
 			Control cancel = DialogPanel.AddGet<TextButton>(new TextButton {

@@ -8,7 +8,6 @@ using WorldCreator3.Core.Types;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Controls;
-using WorldCreator3.UI.MainPanel;
 using WorldCreator3.Util.Extensions;
 using WorldCreator3.Util.Helpers;
 using TextBox = TextInput.TextBox;
@@ -16,6 +15,8 @@ using SliderControl = Settings.Sliders.SliderControl;
 
 namespace RangeSliders
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     internal sealed class RangeSliderControl : Control
     {
         /// <summary>

@@ -9,6 +9,8 @@ using Veldrid;
 
 namespace SeamlessTerrain
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     /// <summary>
     /// Compute pass that rebuilds the base map from material layers and weights, then blends its
     /// edges for tiling and regenerates its mipmaps.

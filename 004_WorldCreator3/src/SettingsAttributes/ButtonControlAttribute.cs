@@ -7,6 +7,8 @@ using WorldCreator3;
 
 namespace SettingsAttributes
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     internal class ButtonControlAttribute : ControlAttribute
     {
         private string iconName;

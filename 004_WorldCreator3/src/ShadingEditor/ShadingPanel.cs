@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using WorldCreator3.Misc;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Actions;
-using WorldCreator3.UI.Adapters;
 using WorldCreator3.UI.Controls;
 
 namespace ShadingEditor

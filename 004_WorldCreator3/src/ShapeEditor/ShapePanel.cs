@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using WorldCreator3.Misc;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Actions;
-using WorldCreator3.UI.Adapters;
 using WorldCreator3.UI.Controls;
 
 namespace ShapeEditor

@@ -24,7 +24,7 @@ namespace SliderFloatEditors
             var slider = new TextBoxSliderFloat(min, max, 0f);
             slider.OnValueChanged += (f) => { property.SetValue(resolveInstance(), f); onValueChange(); };
             // Refresh action: reads the property, converts it to float and moves the slider to it.
-            return (slider, () => slider.Value = TypeExtensions.ConvertTo<float>(property.GetValue(resolveInstance())));
+            return (slider, () => slider.Value = Discovery.TypeExtensions.ConvertTo<float>(property.GetValue(resolveInstance())));
         }
     }
 }

@@ -4,14 +4,7 @@ using App.Ui.Projects;
 using PresetBrowsing;
 using SkiaSharp;
 using WorldCreator3;
-using WorldCreator3.Core.Skins;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Core.UI.Control;
-using WorldCreator3.Core.UI.Control.List;
-using WorldCreator3.Core.UI.Control.Tree;
-using WorldCreator3.Core.Util;
-using WorldCreator3.Core.Util.Platform;
-using WorldCreator3.Core.Windows;
 using WorldCreator3.Properties;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
@@ -21,6 +14,8 @@ using WorldCreator3.Util.Extensions;
 
 namespace StartScreen
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     /// <summary>
     /// Start screen in two forms: with fadeIn it is an overlay with a logo bar and a blurred
     /// background, and it closes on Escape or an outside click.

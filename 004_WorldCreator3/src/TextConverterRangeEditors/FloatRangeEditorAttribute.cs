@@ -27,7 +27,7 @@ namespace TextConverterRangeEditors
             // object is current.
             box.OnTextChanged += (f) => { property.SetValue(resolveInstance(), f); onValueChange(); };
 
-            return (new TextBox { HorizontalLayoutMode = LayoutMode.Fill, Converter = box }, () => box.Value = TypeExtensions.ConvertTo<float>(property.GetValue(resolveInstance())));
+            return (new TextBox { HorizontalLayoutMode = LayoutMode.Fill, Converter = box }, () => box.Value = Discovery.TypeExtensions.ConvertTo<float>(property.GetValue(resolveInstance())));
         }
     }
 }

@@ -12,6 +12,8 @@ using WorldCreator3.Util.Extensions;
 
 namespace TextInput
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     internal class TextBox : Control
     {
         private Control textLabel;

@@ -7,6 +7,8 @@ using WorldCreator3.Util;
 
 namespace TextureCompute
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     /// <summary>
     /// Compute pass that reads src and writes into target at the slice index given to WriteSlice.
     /// Thread groups are 32x32x1.

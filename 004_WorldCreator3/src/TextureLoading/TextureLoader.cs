@@ -11,13 +11,15 @@ using System.ComponentModel;
 
 namespace TextureLoading
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     internal class TextureLoader
     {
         static TextureLoader()
         {
             // Asks ImageSharp to keep each image's pixels in one contiguous buffer; the static
             // constructor applies this before any load in this class.
-            Configuration.Default.PreferContiguousImageBuffers = true;
+            SixLabors.ImageSharp.Configuration.Default.PreferContiguousImageBuffers = true;
         }
 
         public static Texture LoadTexture([Localizable(false)] String path)

@@ -25,6 +25,7 @@ using App.Controls.Toggle;
 using App.Controls.TexturePicker;
 using SettingsControls;
 using Tuning;
+using SortableList;
 
 namespace TextureSettingsUI
 {

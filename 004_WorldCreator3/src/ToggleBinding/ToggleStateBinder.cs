@@ -1,7 +1,6 @@
 using WorldCreator3.UI;
 using WorldCreator3.UI.Controls.State;
 using WorldCreator3.Util;
-using WorldCreator3.Util.Extensions.NumericsExtensions;
 
 namespace ToggleBinding
 {

@@ -21,6 +21,8 @@ using WorldCreator3.Util.Helpers;
 
 namespace WeightMapRendering
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     /// <summary>
     /// Generates the biome weight texture from a noise texture. The shader is regenerated from the
     /// active biome's distribution settings.

@@ -21,6 +21,8 @@ using WorldCreator3.Properties;
 
 namespace App.Login
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     /// <summary>
     /// This full-window sign-in screen shows a cover image, a top bar with logo and social icons,
     /// and a centred form.
@@ -318,7 +320,7 @@ namespace App.Login
                     {
                         LoginForm.Remove();
 
-                        var commandLineArgs = Environment.GetCommandLineArgs();
+                        var commandLineArgs = System.Environment.GetCommandLineArgs();
                         // Element 0 is the program path, so a length above 1 means a file was
                         // passed. Only the first argument is opened.
                         if( commandLineArgs.Length > 1 )

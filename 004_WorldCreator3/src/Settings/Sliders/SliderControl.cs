@@ -13,6 +13,8 @@ using FloatExtensions = Dispatch.FloatExtensions;
 using TextBox = TextInput.TextBox;
 
 namespace Settings.Sliders {
+	using WorldCreator = WorldCreator3.WorldCreator;
+
 	/// <summary>
 	/// Stores the position as a normalized 0..1 value and maps it onto Min..Max only when reading
 	/// or writing the bound data.

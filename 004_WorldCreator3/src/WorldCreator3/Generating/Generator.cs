@@ -9,17 +9,14 @@ using System.Threading;
 using Veldrid;
 using Veldrid.ImageSharp;
 using Vulkan;
-using WorldCreator.Properties;
 using WorldCreator3.Generating.Biomes;
 using WorldCreator3.Generating.Texturing;
 using WorldCreator3.Render;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Distributions;
-using WorldCreator3.Settings.Gradient;
 using WorldCreator3.Util.Extensions;
 using Size = WorldCreator3.Settings.Size;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Editor;
 using DistributionEditor;
 using HeightMapGeneration;
 using TextureCompute;
@@ -28,6 +25,10 @@ namespace WorldCreator3.Generating
 {
     public class Generator
     {
+        private static TerrainBase TerrainBase => WorldCreator.Properties.TerrainBase;
+        private static BiomeSettings BiomeSettings => WorldCreator.Properties.BiomeSettings;
+        private static Renderer Renderer => WorldCreator.Renderer;
+
         public Texture FinalHeightMap
         {
             get { return finalHeightMap; }

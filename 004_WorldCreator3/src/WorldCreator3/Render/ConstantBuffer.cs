@@ -114,7 +114,7 @@ namespace WorldCreator3.Render
 
         public void Update(CommandList cl = null)
         {
-            GraphicsDevice gd = Renderer.Graphics;
+            GraphicsDevice gd = WorldCreator.Renderer.Graphics;
             // The device buffer is created on the first Update, not in the constructor.
             if (DeviceBuffer == null)
             {
@@ -157,7 +157,7 @@ namespace WorldCreator3.Render
             bool recreated = false;
             // An empty array gives a size of zero.
             var newSize = ((uint)Math.Ceiling(src.Length / 16f)) * 16;
-            GraphicsDevice gd = Renderer.Graphics;
+            GraphicsDevice gd = WorldCreator.Renderer.Graphics;
             // This overload recreates on any size change, shrinking included, so the buffer always
             // matches the rounded array length.
             if (DeviceBuffer == null || newSize != Size)
@@ -180,7 +180,7 @@ namespace WorldCreator3.Render
         {
             bool recreated = false;
             var newSize = ((uint)Math.Ceiling(len / 16f)) * 16;
-            GraphicsDevice gd = Renderer.Graphics;
+            GraphicsDevice gd = WorldCreator.Renderer.Graphics;
             // Unlike the byte-array overload, this one recreates only when the data grows; smaller
             // writes reuse the larger buffer.
             if (DeviceBuffer == null || newSize > Size)
@@ -204,7 +204,7 @@ namespace WorldCreator3.Render
             bool recreated = false;
             uint srcSize = (uint)Marshal.SizeOf<T>();
             var newSize = ((uint)Math.Ceiling(srcSize / 16f)) * 16;
-            GraphicsDevice gd = Renderer.Graphics;
+            GraphicsDevice gd = WorldCreator.Renderer.Graphics;
             // Also recreates only on growth, sized from the marshalled size of T.
             if (DeviceBuffer == null || newSize > Size)
             {
@@ -254,14 +254,14 @@ namespace WorldCreator3.Render
 
         public void Update(CommandList cl = null)
         {
-            GraphicsDevice gd = Renderer.Graphics;
+            GraphicsDevice gd = WorldCreator.Renderer.Graphics;
             // A length change in either direction replaces the buffer; a null Data throws here.
             if (DeviceBuffer == null || Data.Length != last)
             {
                 DeviceBuffer?.Dispose();
                 // The old buffer is disposed first, then pending commands are flushed and waited
                 // on before the replacement is created.
-                Renderer.FlushCommandsAndWait(null, true, false);
+                WorldCreator.Renderer.FlushCommandsAndWait(null, true, false);
                 // The uint cast wraps when element count times stride exceeds uint range.
                 DeviceBuffer = gd.ResourceFactory.CreateBuffer(new BufferDescription((uint)(Size * Data.Length), (writeOption ? BufferUsage.StructuredBufferReadWrite : BufferUsage.StructuredBufferReadOnly), Size));
                 last = Data.Length;
@@ -306,7 +306,7 @@ namespace WorldCreator3.Render
             // The previous pipeline is disposed before the replacement is created from the current
             // Description.
             Pipeline?.Dispose();
-            Pipeline = Renderer.Graphics.ResourceFactory.CreateGraphicsPipeline(Description);
+            Pipeline = WorldCreator.Renderer.Graphics.ResourceFactory.CreateGraphicsPipeline(Description);
         }
         /// <summary>
         /// Yields null until Rebuild has run once.

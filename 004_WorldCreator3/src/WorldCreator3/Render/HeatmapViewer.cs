@@ -3,7 +3,6 @@ using System.Numerics;
 using Veldrid;
 using Veldrid.Utilities;
 using WorldCreator3.Settings;
-using WorldCreator3.SceneView;
 using WorldCreator3.Util;
 using WorldCreator3.Util.Extensions;
 

@@ -11,7 +11,6 @@ using WorldCreator3.Settings;
 using WorldCreator3.Settings.Distributions;
 using WorldCreator3.Core.Types;
 using System.Collections.Concurrent;
-using WorldCreator3.Simulation;
 using SkiaSharp;
 using WorldCreator3.Util.Extensions;
 using WorldCreator3.UI;

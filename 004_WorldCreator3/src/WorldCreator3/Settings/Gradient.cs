@@ -11,6 +11,7 @@ using WorldCreator3.Settings.Attributes;
 using WorldCreator3.Settings.Distributions;
 using WorldCreator3.UI.Actions;
 using WorldCreator3.Util.Extensions;
+using SortableList;
 
 namespace WorldCreator3.Settings;
 

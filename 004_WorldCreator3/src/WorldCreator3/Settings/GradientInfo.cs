@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Generating;
-using WorldCreator3.Generating.Data;
-using WorldCreator3.Generating.Distribution;
 using WorldCreator3.Generating.Texturing;
 
 namespace WorldCreator3.Settings

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Numerics;
-using DJOFTOANCALYE63IDZw;
+using SortableList;
 using Newtonsoft.Json;
 using SeamlessProcessing;
 using SkiaSharp;

@@ -5,13 +5,9 @@ using RjIEhMA5Nrg8Ul3YAqW;
 using Veldrid;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Generating.Texturing;
-using WorldCreator3.WorldManagement.Userdata;
 using WorldCreator3.Map;
-using WorldCreator3.Props.Prefabs;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator3.Commands;
 using WorldCreator3.Util.Extensions;
-using WorldCreator3.WorldManagement;
 
 #region
 

@@ -1,4 +1,5 @@
 using SettingsControls;
+using SortableList;
 using WorldCreator3.Generating.Export;
 
 namespace WorldCreator3.Settings

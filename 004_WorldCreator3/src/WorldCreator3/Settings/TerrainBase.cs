@@ -1,5 +1,5 @@
 using Controls.Sections;
-using DJOFTOANCALYE63IDZw;
+using SortableList;
 using Dispatch;
 using SettingsControls;
 using Tuning;

@@ -1,10 +1,7 @@
 using System;
 using SkiaSharp;
-using WorldCreator3.Common;
 using Veldrid;
-using WorldCreator3.Editor;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator.Properties;
 using SubstanceWrapper;
 using Tuning;
 using SettingsControls;

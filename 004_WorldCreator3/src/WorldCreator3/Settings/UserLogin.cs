@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 using WorldCreator.Network.Client.Events;
-using WorldCreator3.Common;
 
 namespace WorldCreator3.Settings;
 

@@ -480,14 +480,14 @@ public class UIShading : IDisposable
 		paint.StrokeWidth        = StrokeWidth ?? 2;
 		paint.FakeBoldText       = FakeBold ?? defaultFakeBold;
 		// Scaled first, then rounded: a size of 12 at a global scale of 1.25 gives 15.
-		paint.TextSize           = FloatExtensions.RoundFloat((FontSize ?? 12) * UIManager.GlobalFontScale);
+		paint.TextSize           = FloatExtensions.RoundFloat((FontSize ?? 12) * WorldCreator.UIManager.GlobalFontScale);
 		paint.HintingLevel       = SKPaintHinting.Full;
 		paint.SubpixelText       = true;
 		// For special font languages the global typeface replaces the family and style settings.
 		if (!User.IsSpecialFontLanguage)
-			paint.Typeface       = UIManager.LoadFont(FontFamily, FontStyle);
+			paint.Typeface       = WorldCreator.UIManager.LoadFont(FontFamily, FontStyle);
 		else
-			paint.Typeface       = UIManager.GlobalTypeFace;
+			paint.Typeface       = WorldCreator.UIManager.GlobalTypeFace;
 
 		// Spacing that RoundInt maps to 0 counts as none, and the shaper is released instead of
 		// rebuilt.

@@ -6,7 +6,6 @@ using Comparers;
 using Configuration;
 using UIAssets;
 using WorldCreator3.Core.Types.Collections;
-using WorldCreator3.UI.Content;
 
 namespace WorldCreator3.UI
 {

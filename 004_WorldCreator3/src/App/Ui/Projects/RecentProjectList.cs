@@ -7,6 +7,8 @@ using WorldCreator3.Util.Extensions;
 
 namespace App.Ui.Projects
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     internal class RecentProjectList : Control
     {
         public RecentProjectList()

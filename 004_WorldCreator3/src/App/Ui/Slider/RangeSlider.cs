@@ -11,6 +11,8 @@ using WorldCreator3.Util.Helpers;
 
 namespace App.Ui.Slider
 {
+    using WorldCreator = WorldCreator3.WorldCreator;
+
     internal sealed class RangeSlider : Control
     {
         /// <summary>

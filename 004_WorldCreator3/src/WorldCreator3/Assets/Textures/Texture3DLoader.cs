@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Veldrid;
 using WorldCreator3.Util;
-using Renderer = WorldCreator.Renderer;
+using static WorldCreator3.WorldCreator;
 
 namespace WorldCreator3.Assets.Textures;
 

@@ -3,7 +3,6 @@ using System.Numerics;
 using Veldrid;
 using Vulkan;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Generating.Heightmap;
 using WorldCreator3.Render;
 using WorldCreator3.Settings;
 using WorldCreator3.Util;

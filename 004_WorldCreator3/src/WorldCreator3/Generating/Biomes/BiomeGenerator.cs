@@ -6,7 +6,6 @@ using Dispatch;
 using Veldrid;
 using Vulkan;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Generating.Heightmap;
 using WorldCreator3.Render;
 using WorldCreator3.Settings;
 using WorldCreator3.Util;

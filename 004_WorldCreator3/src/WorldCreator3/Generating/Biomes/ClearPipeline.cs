@@ -1,7 +1,6 @@
 using System;
 using Veldrid;
 using Vulkan;
-using WorldCreator3.Generating.Heightmap;
 using WorldCreator3.Render;
 using ManagedShader = WorldCreator3.Render.ManagedShader;
 

@@ -5,9 +5,7 @@ using SkiaSharp;
 using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator;
-using WorldCreator.SkiaDrawer;
-using WorldCreator3.AppConstants;
-using WorldCreator3.Core.Generation;
+using WorldCreator3.Properties;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
@@ -16,12 +14,14 @@ using WorldCreator3.UI.Actions;
 using WorldCreator3.UI.Controls;
 using WorldCreator3.UI.Controls.State;
 using WorldCreator3.Util.Extensions;
-using WorldCreator3.Util.ExtensionUtils;
 
 namespace WorldCreator3.Generating.Export;
 
 public static class CustomControls
 {
+    private static WCProperties Properties => WorldCreator.Properties;
+    private static UIManager UIManager => WorldCreator.UIManager;
+
     public static void CreatePreviewRenderer(Control container)
     {
         Control wrapper = container.AddGet(new Control

@@ -2,7 +2,6 @@ using Veldrid;
 using SettingsControls;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator3.Utilities;
 
 namespace WorldCreator3.Generating.Export;
 

@@ -4,6 +4,7 @@ using Veldrid;
 using SettingsControls;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
+using SortableList;
 
 namespace WorldCreator3.Generating.Export;
 

@@ -8,6 +8,7 @@ using WorldCreator3.Properties;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.UI;
+using SortableList;
 
 namespace WorldCreator3.Generating.Export;
 

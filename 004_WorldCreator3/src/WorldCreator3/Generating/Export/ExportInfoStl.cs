@@ -1,6 +1,5 @@
 using Veldrid;
 using WorldCreator3.Settings;
-using WorldCreator3.Utilities;
 
 namespace WorldCreator3.Generating.Export;
 

@@ -4,6 +4,7 @@ using SettingsControls;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.Settings.EqualityChecks;
+using SortableList;
 
 namespace WorldCreator3.Generating.Export;
 

@@ -1,9 +1,8 @@
 using System.Globalization;
 using System.Text;
-using DJOFTOANCALYE63IDZw;
+using SortableList;
 using ToggleBinding;
 using Tuning;
-using WorldCreator.Properties;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.UI;
@@ -13,6 +12,9 @@ namespace WorldCreator3.Generating.Export
     [Name("Height Map")]
     class HeightmapExportPipeline : ExportConvertPipeline<HeightmapExportPipeline.PipelineConstants>
     {
+        private static TerrainBase TerrainBase => WorldCreator.Properties.TerrainBase;
+        private static BiomeSettings BiomeSettings => WorldCreator.Properties.BiomeSettings;
+
         [CustomControl("AutoNormalization", typeof(ToggleStateBinder), "Normalize", false, PropertyChangedType = PropertyChangedType.ExportPreviewChanged)]
         public bool AutoNormalization { get; set; }
 

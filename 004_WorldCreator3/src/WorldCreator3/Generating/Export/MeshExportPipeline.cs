@@ -8,7 +8,6 @@ using Assimp.Unmanaged;
 using WorldCreator;
 using System.IO;
 using System.Threading.Tasks;
-using WorldCreator.Properties;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using Newtonsoft.Json;
@@ -24,6 +23,10 @@ namespace WorldCreator3.Generating.Export;
 [Name("Mesh")]
 internal class MeshExportPipeline : ExportConvertPipeline<MeshExportPipeline.MeshConstants>
 {
+    private static TerrainBase TerrainBase => WorldCreator.Properties.TerrainBase;
+    private static BiomeSettings BiomeSettings => WorldCreator.Properties.BiomeSettings;
+    private static Generator Generator => WorldCreator.Generator;
+
     [JsonIgnore]
     public bool FlipX { get; set; }
 

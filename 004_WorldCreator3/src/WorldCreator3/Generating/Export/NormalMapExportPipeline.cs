@@ -1,5 +1,4 @@
 using WorldCreator;
-using WorldCreator.Properties;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using Settings.Indexing;
@@ -10,6 +9,9 @@ namespace WorldCreator3.Generating.Export;
 [Name("Normal Map")]
 internal class NormalMapExportPipeline : ExportConvertPipeline<NormalMapExportPipeline.NormalMapConstants>
 {
+    private static TerrainBase TerrainBase => WorldCreator.Properties.TerrainBase;
+    private static BiomeSettings BiomeSettings => WorldCreator.Properties.BiomeSettings;
+
     [IndexAttribute(1)]
     [MemberNameControl("FlipNormalX", PropertyChangedType.ExportPreviewChanged)]
     public bool FlipNormalX { get; set; }

@@ -4,7 +4,7 @@ using WorldCreator3.Settings.Attributes;
 using Newtonsoft.Json;
 using Dispatch;
 using Settings.Indexing;
-using DJOFTOANCALYE63IDZw;
+using SortableList;
 
 namespace WorldCreator3.Generating.Export
 {

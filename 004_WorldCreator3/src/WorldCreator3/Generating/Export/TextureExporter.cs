@@ -832,7 +832,7 @@ namespace WorldCreator3.Generating.Export
                                     (pitch * row), (int)texture.Width);
                                 // Single-layer rows are converted by ImageSharp from TSrc straight
                                 // into the destination row.
-                                operations.From(Configuration.Default, srcData, data);
+                                operations.From(SixLabors.ImageSharp.Configuration.Default, srcData, data);
                             }
                         }
                     }

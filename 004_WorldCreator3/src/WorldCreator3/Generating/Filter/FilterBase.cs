@@ -10,6 +10,7 @@ using WorldCreator3.Generating.Texturing;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.Util.Extensions;
+using SortableList;
 
 namespace WorldCreator3.Generating.Filter;
 

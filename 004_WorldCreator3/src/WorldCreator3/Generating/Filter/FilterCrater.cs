@@ -8,7 +8,6 @@ using Pipelines;
 using SettingsControls;
 using Tuning;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Renderer;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 

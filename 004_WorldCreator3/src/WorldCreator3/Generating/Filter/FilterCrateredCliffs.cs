@@ -4,7 +4,6 @@ using System.Numerics;
 using Veldrid;
 using Pipelines;
 using Tuning;
-using WorldCreator3.Renderer;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 

@@ -7,7 +7,6 @@ using Controls.Ranges;
 using Pipelines;
 using WorldCreator;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Renderer;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 

@@ -5,7 +5,6 @@ using Veldrid;
 using Controls.Ranges;
 using Pipelines;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Renderer;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 

@@ -8,7 +8,6 @@ using WorldCreator3.Generating;
 using WorldCreator3.Render;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator3.Settings.Models;
 using WorldCreator3.Util;
 using Dispatch;
 using Pipelines;

@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using Dispatch;
-using DJOFTOANCALYE63IDZw;
+using SortableList;
 using Pipelines;
 using SettingsControls;
 using Tuning;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Generating.Pass;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.AddedControls;
 using WorldCreator3.Settings.Attributes;

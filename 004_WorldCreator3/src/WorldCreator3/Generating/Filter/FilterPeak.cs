@@ -7,7 +7,7 @@ using WorldCreator3.Core.Types;
 using WorldCreator3.Generating.Biomes;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
-using static WorldCreator.Generator;
+using static WorldCreator3.WorldCreator;
 
 namespace WorldCreator3.Generating.Filter;
 
@@ -18,6 +18,9 @@ namespace WorldCreator3.Generating.Filter;
 [WorldCreator3.Settings.Attributes.Filter(FilterCategory.Ridged, false, false)]
 internal class FilterPeak : FilterBase
 {
+    private static MinMaxPipeline MinMaxPipeline => WorldCreator.Generator.MinMaxPipeline;
+    private static Texture FinalHeightMap => WorldCreator.Generator.FinalHeightMap;
+
     private BufferedPipeline<PeakParameters> pipeline;
 
     private BufferedPipeline<PeakParameters> pipelineFinal;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using WorldCreator3.Generating.Filter.Base;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator3.WorldCreator;
 using WorldCreator3.Render;
 using Veldrid;
 using WorldCreator3.Core.Types;

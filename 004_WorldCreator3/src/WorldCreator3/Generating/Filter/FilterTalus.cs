@@ -1,13 +1,7 @@
 using System;
 using System.Collections.Generic;
 using WorldCreator;
-using WorldCreator3.Core.Files;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Generating.Utils;
-using WorldCreator3.Generating.Data;
-using WorldCreator3.Rendering;
-using WorldCreator3.Rendering.Raw;
-using WorldCreator3.Rendering.Utils;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.Settings;
 using Dispatch;
@@ -56,7 +50,7 @@ namespace WorldCreator3.Generating.Filter
             b.Data.Length5 = Length;
             // 0–90 degrees becomes 0 to π/2 radians.
             b.Data.AngleRadians = FloatExtensions.DegreesToRadians(Angle);
-            b.Data.MaxHeight2 = Generator.ToGeneratorHeight(MaxHeight);
+            b.Data.MaxHeight2 = WorldCreator.Generator.ToGeneratorHeight(MaxHeight);
             // General strength 100 and level step 25 give 1 × 0.25 = 0.25.
             b.Data.Strength = (GeneralStrength * 0.01f) * (LevelStep[data.StepIndex] * 0.01f);
         }

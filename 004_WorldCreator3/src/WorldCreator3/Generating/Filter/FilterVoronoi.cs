@@ -1,19 +1,14 @@
 using System;
 using System.Collections.Generic;
 using WorldCreator;
-using WorldCreator3.Core.Files;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Generating.Utils;
-using WorldCreator3.Generating.Data;
-using WorldCreator3.Rendering;
-using WorldCreator3.Rendering.Raw;
-using WorldCreator3.Rendering.Utils;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.Settings;
 using Controls.Sections;
 using Pipelines;
 using SettingsControls;
 using Tuning;
+using SortableList;
 
 namespace WorldCreator3.Generating.Filter
 {

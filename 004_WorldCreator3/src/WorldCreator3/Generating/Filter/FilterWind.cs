@@ -1,13 +1,7 @@
 using System;
 using System.Collections.Generic;
 using WorldCreator;
-using WorldCreator3.Core.Files;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Generating.Utils;
-using WorldCreator3.Generating.Data;
-using WorldCreator3.Rendering;
-using WorldCreator3.Rendering.Raw;
-using WorldCreator3.Rendering.Utils;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.Settings;
 using Pipelines;

@@ -19,7 +19,6 @@ using WorldCreator3.Settings;
 using WorldCreator3.Settings.Distributions;
 using WorldCreator3.Util;
 using WorldCreator3.Util.Extensions;
-using xNxVOTAVGYMlP6hxdTB;
 
 namespace WorldCreator3.Generating.Texturing;
 
@@ -210,7 +209,7 @@ public class FilterDistributionPipeline : IDisposable
             mglindex += size;
         }
 
-        bufferToken += $" }} {name.ToLower()}Settings;" + Environment.NewLine;
+        bufferToken += $" }} {name.ToLower()}Settings;" + System.Environment.NewLine;
 
         // When there are no members, no uniform block text is emitted at all.
         if (mglindex == 0)

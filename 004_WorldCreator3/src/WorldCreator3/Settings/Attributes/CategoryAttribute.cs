@@ -1,6 +1,5 @@
 using System;
 using StringExtensions;
-using WorldCreator3.Plugins;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Actions;

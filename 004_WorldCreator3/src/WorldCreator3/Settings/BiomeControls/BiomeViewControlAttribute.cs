@@ -1,8 +1,6 @@
-using WorldCreator3.Plugins;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.UI;
-using WorldCreator3.Termite;
 using WorldCreator3.Util;
 using SixLabors.ImageSharp.ColorSpaces;
 using WorldCreator3.Settings.Distributions;

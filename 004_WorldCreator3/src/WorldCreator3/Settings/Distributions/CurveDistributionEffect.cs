@@ -1,5 +1,4 @@
 using Annotations;
-using WorldCreator.Properties;
 using WorldCreator3.Core.Types;
 
 namespace WorldCreator3.Settings.Distributions;

@@ -1,7 +1,6 @@
 using Annotations;
 using Controls.Sections;
 using Tuning;
-using WorldCreator.Properties;
 
 namespace WorldCreator3.Settings.Distributions;
 

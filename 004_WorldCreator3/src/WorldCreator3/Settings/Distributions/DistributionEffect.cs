@@ -1,5 +1,4 @@
 using Tuning;
-using WorldCreator.Properties;
 
 namespace WorldCreator3.Settings.Distributions;
 

@@ -1,6 +1,5 @@
 using Veldrid;
 using WorldCreator;
-using WorldCreator.Properties;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Generating.Texturing;
 using WorldCreator3.Util.Extensions;
@@ -13,6 +12,9 @@ namespace WorldCreator3.Settings.Distributions;
 /// </summary>
 public class DistributionResources
 {
+ private static TerrainBase TerrainBase => WorldCreator.Properties.TerrainBase;
+ private static BiomeSettings BiomeSettings => WorldCreator.Properties.BiomeSettings;
+
  public Texture WorkingTexture { get; private set; }
  public Texture FinalTexture { get; private set; }
  public TextureView WorkingTextureView { get; private set; }

@@ -1,11 +1,8 @@
-using WorldCreator3.Core.Settings;
-using WorldCreator3.Core.Settings.NodeGraph;
-using WorldCreator3.Core.Settings.Properties;
 using WorldCreator3.Core.Types;
 using Annotations;
 using Tuning;
 using Controls.Ranges;
-using Controls.Lists;
+using SortableList;
 
 namespace WorldCreator3.Settings.Distributions
 {

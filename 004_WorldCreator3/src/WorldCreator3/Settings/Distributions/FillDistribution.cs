@@ -1,6 +1,5 @@
 using Annotations;
 using Tuning;
-using WorldCreator.Properties;
 
 namespace WorldCreator3.Settings.Distributions;
 

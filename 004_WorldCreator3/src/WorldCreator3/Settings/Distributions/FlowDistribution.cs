@@ -8,7 +8,6 @@ using SeedContracts;
 using Tuning;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Settings.Attributes;
-using static WorldCreator.Properties.TerrainBase;
 using WorldCreator3.Generating;
 
 namespace WorldCreator3.Settings.Distributions

@@ -8,7 +8,6 @@ using Annotations;
 using Controls.SmoothRanges;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Settings.Attributes;
-using static WorldCreator.Properties.TerrainBase;
 
 namespace WorldCreator3.Settings.Distributions
 {
@@ -26,7 +25,7 @@ namespace WorldCreator3.Settings.Distributions
         public override string GetLogic() {
             string h = $"heightScale{GroupIndex}_{Index}";
             return $$"""
-                    float {{h}} = {{GetFieldName("HeightRange")}}.x + (f * f * {{GetFieldName("HeightRange")}}.y) * {{GetHeightScale().ToString(CultureInfo.InvariantCulture)}};
+                    float {{h}} = {{GetFieldName("HeightRange")}}.x + (f * f * {{GetFieldName("HeightRange")}}.y) * {{WorldCreator.Properties.TerrainBase.GetHeightScale().ToString(CultureInfo.InvariantCulture)}};
                     //d = max(min(d, 1), 0);
                     s = s + ({{h}} * d - s) * d * tex_sampler_surfaceSampler(tex_texture{GroupIndex}, _UV).r;
                     //s = s + ({{h}} - s) * d;

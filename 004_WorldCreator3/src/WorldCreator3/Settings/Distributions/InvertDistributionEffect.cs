@@ -6,7 +6,6 @@ using Annotations;
 using Tuning;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Settings.Attributes;
-using static WorldCreator.Properties.TerrainBase;
 
 namespace WorldCreator3.Settings.Distributions
 {

@@ -4,14 +4,12 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Annotations;
-using DJOFTOANCALYE63IDZw;
+using SortableList;
 using Markers;
 using Newtonsoft.Json;
 using SeedContracts;
 using Veldrid;
 using Vulkan;
-using WorldCreator3.NodeImpl;
-using WorldCreator3.NodeImpl.ValueTypes;
 using WorldCreator3.Render;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.UI;
@@ -21,6 +19,8 @@ using WorldCreator3.Util.Extensions;
 using WorldCreator3.Util.Platform;
 
 namespace WorldCreator3.Settings.Distributions;
+
+using Properties = WorldCreator3.Properties;
 
 /// <summary>
 /// It keeps the painted mask as an R32_Float GPU texture and a separate reference copy to reset

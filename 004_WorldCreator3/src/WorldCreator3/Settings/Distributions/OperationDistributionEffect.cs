@@ -1,5 +1,5 @@
 using Annotations;
-using DJOFTOANCALYE63IDZw;
+using SortableList;
 using Tuning;
 using WorldCreator3.Util;
 

@@ -3,7 +3,6 @@ using Annotations;
 using Controls.Ranges;
 using Newtonsoft.Json;
 using SkiaSharp;
-using WorldCreator.Properties;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.Settings.ChildControls;

@@ -1,6 +1,5 @@
 using System.Numerics;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator3.Termite;
 using WorldCreator3.Util;
 using SixLabors.ImageSharp.ColorSpaces;
 using SixLabors.ImageSharp.PixelFormats;

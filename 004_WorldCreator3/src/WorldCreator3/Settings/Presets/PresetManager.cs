@@ -2,13 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using WorldCreator;
-using WorldCreator.Types;
 using WorldCreator3.Generating;
-using WorldCreator3.Settings.Properties;
-using WorldCreator3.Scenes;
-using WorldCreator3.Settings.NodeGraph;
-using WorldCreator3.Core.Settings;
-using WorldCreator3.Core.Plugins;
 using Discovery;
 
 namespace WorldCreator3.Settings.Presets

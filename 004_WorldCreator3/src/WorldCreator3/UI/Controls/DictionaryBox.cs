@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Editor;
 using WorldCreator3.UI.Actions;
-using WorldCreator3.UI.Renderer;
 using WorldCreator3.Core.Types.Collections;
 using WorldCreator3.Properties;
 using Configuration;

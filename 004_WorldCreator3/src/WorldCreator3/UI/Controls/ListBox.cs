@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WorldCreator3.UI.Styling;
 using WorldCreator3.UI;
 using WorldCreator3.Core.Types.Collections;
 using WorldCreator3.UI.Actions;

@@ -10,7 +10,6 @@ using ShapeEditor;
 using SkinStyleEditor;
 using UIAssets;
 using WorldCreator3.Core.Types.Collections;
-using WorldCreator3.Rendering;
 using WorldCreator3.UI.Base;
 using WorldCreator3.UI.Controls;
 

@@ -47,7 +47,7 @@ namespace WorldCreator3.UI.Editor
 
                 // This snapshots the whole surface as drawn so far. It is drawn back at 0,0, so
                 // the backdrop lines up pixel for pixel with what it covers.
-                using (SKImage backgroundImage = SkiaRenderer.Surface.Snapshot())
+                using (SKImage backgroundImage = WorldCreator.SkiaRenderer.Surface.Snapshot())
                 {
                     info.Canvas.DrawImage(backgroundImage, 0, 0, paint);
                 }
@@ -66,7 +66,7 @@ namespace WorldCreator3.UI.Editor
 
                 // Only region r is snapshotted and drawn back into r, so the blur never reaches
                 // outside the given rectangle.
-                using (SKImage backgroundImage = SkiaRenderer.Surface.Snapshot(r))
+                using (SKImage backgroundImage = WorldCreator.SkiaRenderer.Surface.Snapshot(r))
                 {
                     // Save/Restore keeps the rounded clip from leaking into later drawing on the
                     // same canvas.

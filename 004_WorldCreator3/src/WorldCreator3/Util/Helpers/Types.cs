@@ -3,11 +3,8 @@ using System.Collections.Concurrent;
 using System.Numerics;
 using System.Runtime.InteropServices;
 using SkiaSharp;
-using WorldCreator3.Rendering;
 using WorldCreator3.UI;
-using WorldCreator3.Util.Json;
 using Veldrid;
-using WorldCreator3.Popups.Settings;
 using WorldCreator3.Settings;
 
 namespace WorldCreator3.Util.Helpers

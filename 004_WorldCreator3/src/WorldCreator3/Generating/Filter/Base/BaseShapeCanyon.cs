@@ -3,7 +3,6 @@ using Veldrid;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator3.WorldCreator;
 using Dispatch;
 using Tuning;
 

@@ -2,7 +2,6 @@ using Veldrid;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator3.WorldCreator;
 using Tuning;
 
 namespace WorldCreator3.Generating.Filter.Base

@@ -1,6 +1,6 @@
 using System.Numerics;
 using System.Runtime.InteropServices;
-using Controls.Lists;
+using SortableList;
 using SettingsControls;
 using Tuning;
 using Veldrid;

@@ -1,7 +1,5 @@
 using Veldrid;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Generating.Base;
-using WorldCreator3.Overlays.Generating;
 using WorldCreator3.Render;
 using Equ;
 using WorldCreator3.Settings.Attributes;
@@ -9,6 +7,7 @@ using WorldCreator3.Settings;
 using WorldCreator3.Generating;
 using WorldCreator3.Settings.EqualityChecks;
 using Tuning;
+using SortableList;
 
 namespace WorldCreator3.Generating.Filter.Base;
 

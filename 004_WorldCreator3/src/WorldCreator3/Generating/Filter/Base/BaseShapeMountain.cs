@@ -1,4 +1,3 @@
-using WorldCreator3.Overlays.Generating;
 using WorldCreator3.Render;
 using Veldrid;
 using WorldCreator3.Settings.Attributes;

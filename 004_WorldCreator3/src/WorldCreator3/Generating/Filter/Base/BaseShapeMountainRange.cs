@@ -1,5 +1,4 @@
 using WorldCreator3.Core.Types;
-using WorldCreator3.Overlays.Generating;
 using WorldCreator3.Render;
 using Veldrid;
 using WorldCreator3.Settings.Attributes;

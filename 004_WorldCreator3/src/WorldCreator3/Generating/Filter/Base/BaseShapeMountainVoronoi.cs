@@ -1,9 +1,5 @@
 using Veldrid;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Core.Utils;
-using WorldCreator3.Generating.Base;
-using WorldCreator3.Input.Mouse;
-using WorldCreator3.Overlays.Generating;
 using WorldCreator3.Render;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.Settings;

@@ -1,5 +1,4 @@
 using WorldCreator3.Core.Types;
-using WorldCreator3.Overlays.Generating;
 using WorldCreator3.Render;
 using Veldrid;
 using System;
@@ -9,6 +8,7 @@ using WorldCreator3.Settings;
 using WorldCreator3.Settings.EqualityChecks;
 using WorldCreator3.Settings.InequalityChecks;
 using Tuning;
+using SortableList;
 
 namespace WorldCreator3.Generating.Filter.Base;
 

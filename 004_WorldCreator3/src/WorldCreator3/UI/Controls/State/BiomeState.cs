@@ -1,11 +1,6 @@
 using Annotations;
-using WorldCreator.Calc.Materials;
-using WorldCreator.Properties;
-using WorldCreator.ProtoType;
 using WorldCreator3.Settings;
 using WorldCreator3.UI.Actions;
-using WorldCreator3.UI.Events;
-using WorldCreator3.UI.Layout;
 using WorldCreator3.UI.Skin;
 using WorldCreator3.UI.Skin.Shading;
 
@@ -18,6 +13,8 @@ namespace WorldCreator3.UI.Controls.State;
 [LabelAttribute("biome")]
 public class BiomeState : ControlState
 {
+    private static BiomeSettings BiomeSettings => WorldCreator.Properties.BiomeSettings;
+
     public BiomeState()
     {
     }

@@ -1,6 +1,5 @@
 using Annotations;
 using WorldCreator3.Settings;
-using WorldCreator3.UI.Layout;
 
 namespace WorldCreator3.UI.Controls.State;
 

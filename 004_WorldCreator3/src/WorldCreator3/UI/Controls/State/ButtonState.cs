@@ -1,7 +1,5 @@
 using System.Reflection;
 using Annotations;
-using WorldCreator3.UI.Events;
-using WorldCreator3.UI.Layout;
 
 namespace WorldCreator3.UI.Controls.State;
 

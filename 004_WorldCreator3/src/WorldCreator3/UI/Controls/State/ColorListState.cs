@@ -5,16 +5,12 @@ using CollectionExtensions;
 using SkiaSharp;
 using Startup;
 using Veldrid;
-using WorldCreator3.Core.Util;
 using WorldCreator3.Properties;
-using WorldCreator3.Rendering.Managers;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator3.Settings.Cycles;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Actions;
 using WorldCreator3.UI.Controls;
-using WorldCreator3.UI.Overlays;
 using WorldCreator3.Util;
 using WorldCreator3.Util.Extensions;
 

@@ -1,8 +1,6 @@
 using Annotations;
-using WorldCreator3.Rendering.Textures;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator3.UI.DataFunction;
 
 namespace WorldCreator3.UI.Controls.State
 {

@@ -6,8 +6,6 @@ using WorldCreator3.Properties;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.UI.Actions;
-using WorldCreator3.UI.DataFunction;
-using WorldCreator3.UI.Util;
 using WorldCreator3.Util.Extensions;
 
 namespace WorldCreator3.UI.Controls.State

@@ -2,10 +2,6 @@ using System.Collections.Generic;
 using Annotations;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator3.UI.Actions.SubActions;
-using WorldCreator3.UI.DataFunction;
-using WorldCreator3.UI.DataFunction.Distributions;
-using WorldCreator3.UI.Popups;
 using WorldCreator3.Util.Extensions;
 
 namespace WorldCreator3.UI.Controls.State

@@ -4,10 +4,7 @@ using ImGuiNET;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.Settings.Distributions;
-using WorldCreator3.Settings.Image;
 using WorldCreator3.UI.Actions;
-using WorldCreator3.UI.Actions.SubActions;
-using WorldCreator3.UI.DataFunction;
 
 namespace WorldCreator3.UI.Controls.State
 {

@@ -2,16 +2,12 @@ using WorldCreator3.UI.Rendering;
 using WorldCreator3.UI.Actions;
 using WorldCreator3.Util;
 using WorldCreator3.Settings;
-using WorldCreator3.FormatParsers;
 using WorldCreator3.Settings.Attributes;
 using System;
 using System.Numerics;
-using WorldCreator3.Generation;
-using WorldCreator3.UI.Actions.ActionObjects;
 using Newtonsoft.Json;
 using System.Reflection;
 using Annotations;
-using WorldCreator3.UI.Windows;
 using static WorldCreator3.Util.Globals;
 
 namespace WorldCreator3.UI.Controls.State

@@ -5,7 +5,6 @@ using System.Linq;
 using EnumMapping;
 using TextConverterRangeEditors;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator3.UI.Style;
 using WorldCreator3.Util.Extensions;
 
 namespace WorldCreator3.UI.Controls.State

@@ -5,7 +5,6 @@ using WorldCreator3.Generating;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.UI.Actions;
-using WorldCreator3.UI.Dialogs;
 using WorldCreator3.Util;
 
 namespace WorldCreator3.UI.Controls.State;
@@ -81,7 +80,7 @@ public class FilterListState : ModifyListState
         // Each hovered type gets a fresh filter instance, so the previous one is disposed first.
         tempProps.Settings.Filter?.Dispose();
         var type = (Type)obj;
-        var t = TypeExtensions.GetAttribute<FilterAttribute>(type);
+        var t = Discovery.TypeExtensions.GetAttribute<FilterAttribute>(type);
         // Guards against adding the placeholder twice when hovering several entries in turn.
         if (!tempBiome.Filters.Contains(tempProps))
             tempBiome.Filters.Add(tempProps);
@@ -97,7 +96,7 @@ public class FilterListState : ModifyListState
 
         // Determine all possible IFilter implementations
         var all = new List<Type>();
-        IEnumerable<Type> types = TypeExtensions.GetAllImplementations(typeof(IFilter));
+        IEnumerable<Type> types = Discovery.TypeExtensions.GetAllImplementations(typeof(IFilter));
         foreach (Type type in types)
         {
             var attr = type.GetCustomAttribute<FilterAttribute>();
@@ -214,7 +213,7 @@ public class FilterListState : ModifyListState
 
                     var text = Localization.Get(props.Settings.Filter.GetType().Name.Replace("Filter", ""));
 
-                    var attr = TypeExtensions.GetAttribute<FilterAttribute>(props.Settings.Filter.GetType());
+                    var attr = Discovery.TypeExtensions.GetAttribute<FilterAttribute>(props.Settings.Filter.GetType());
                     // Filters with a category are shown as "group - name".
                     var cat = attr == null ? "" : Localization.Get("filter.group." + attr.Category) + " - ";
 

@@ -1,7 +1,6 @@
 namespace WorldCreator3.UI.Controls.State;
 
 using System.Globalization;
-using Types;
 using SkiaSharp;
 using Util;
 using Util.Extensions;

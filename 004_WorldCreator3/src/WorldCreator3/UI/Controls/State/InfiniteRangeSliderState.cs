@@ -1,7 +1,6 @@
 namespace WorldCreator3.UI.Controls.State;
 
 using Core.Types;
-using Types;
 using Annotations;
 
 /// <summary>

@@ -2,14 +2,13 @@ namespace WorldCreator3.UI.Controls.State;
 
 using System.Numerics;
 using System.Runtime.CompilerServices;
-using Types;
 using SkiaSharp;
 using Util;
 using Util.Extensions;
 using Annotations;
 using ColorEditors;
 using Dispatch;
-using WorldCreator;
+using static WorldCreator;
 
 /// <summary>
 /// Scrolls a value without bounds. Horizontal pointer motion over the line changes it, and the

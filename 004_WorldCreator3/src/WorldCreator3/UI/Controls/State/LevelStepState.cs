@@ -1,11 +1,8 @@
 using System.Numerics;
 using Annotations;
-using Data.Modifiers;
-using Data.Modifiers.Models;
 using Dispatch;
 using SkiaSharp;
 using WorldCreator;
-using WorldCreator.Properties;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Settings;
 using WorldCreator3.UI.Actions;
@@ -58,7 +55,7 @@ public class LevelStepState : ControlState
     {
         if (steps == null) return;
         
-        var nr = Math.Min(TerrainBase.StepCount+1, steps.Length);
+        var nr = Math.Min(WorldCreator.Properties.TerrainBase.StepCount+1, steps.Length);
         var c = arg1.Canvas;
         c.Save();
         var bounds = arg2.GlobalBounds;
@@ -112,7 +109,7 @@ public class LevelStepState : ControlState
         textPainter.Color = SKColors.White;
         textPainter.TextAlign = SKTextAlign.Right;
         textPainter.TextSize = 10;
-        textPainter.Typeface = UIManager.GlobalTypeFace;
+        textPainter.Typeface = WorldCreator.UIManager.GlobalTypeFace;
         var ym = textPainter.FontMetrics;
         // This baseline offset centres a label vertically on its grid line.
         float lineOff = -ym.Top * 0.5f - ym.Descent;
@@ -384,7 +381,7 @@ public class LevelStepState : ControlState
     /// </summary>
     int FindIndex(Vector2 mouse, bool setWhenOutside) // only record if this true
     {
-        int nr = Math.Min(TerrainBase.StepCount + 1, steps.Length);
+        int nr = Math.Min(WorldCreator.Properties.TerrainBase.StepCount + 1, steps.Length);
         var lb = control.GlobalBounds.ToSkiaRect();
         lb.Top += TopPadding;
         lb.Bottom -= BottomPadding;

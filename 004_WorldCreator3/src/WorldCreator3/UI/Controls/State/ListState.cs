@@ -1,6 +1,5 @@
 using System.Collections;
 using Annotations;
-using Data.Modifiers.Models;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 

@@ -110,7 +110,7 @@ public abstract class ModifyListState : ControlState
 		Release();
 		// A control stored in the custom property takes priority over the named lookup, and the
 		// control's Tag is the last fallback.
-		var custom = control?.GetCustomProperty(Settings.DefaultAddButtonName, true) as Control;
+		var custom = control?.GetCustomProperty(Settings.Properties.DefaultAddButtonName, true) as Control;
 		if (custom != null)
 			addButton = custom;
 		else

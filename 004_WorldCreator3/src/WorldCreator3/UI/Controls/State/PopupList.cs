@@ -5,7 +5,6 @@ using System.Numerics;
 using WorldCreator3.Core.Types;
 using WorldCreator3.UI.Editor;
 using WorldCreator3.Util;
-using WorldCreator3.UI.Editor.Properties;
 using WorldCreator3.Properties;
 using System.Linq;
 

@@ -3,7 +3,6 @@ using System.Reflection;
 using TextInput;
 using WorldCreator3.Generating.Filter;
 using WorldCreator3.Settings.Attributes;
-using WorldCreator3.UI.Controls.Rendering;
 using WorldCreator3.Util;
 
 namespace WorldCreator3.UI.Controls.State;

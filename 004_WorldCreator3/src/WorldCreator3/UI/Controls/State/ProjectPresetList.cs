@@ -7,10 +7,7 @@ using WorldCreator3.Util;
 using WorldCreator3.Properties;
 using System.IO;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Core.Util.Bounds;
-using WorldCreator3.UI.Text;
 using WorldCreator3.Util.Extensions;
-using InputWidgets;
 using TextInput;
 using LabelControls;
 

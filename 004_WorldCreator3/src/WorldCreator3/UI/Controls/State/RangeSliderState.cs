@@ -5,7 +5,6 @@ using Annotations;
 using SkiaSharp;
 using TextConverterRangeEditors;
 using WorldCreator3.Core.Types;
-using WorldCreator3.UI.UIEditor;
 using WorldCreator3.Util.Extensions;
 
 namespace WorldCreator3.UI.Controls.State;

@@ -3,10 +3,6 @@ using System.Numerics;
 using Veldrid.Sdl2;
 using WorldCreator;
 using WorldCreator3.Core.Types;
-using WorldCreator3.UI.Controls.EditorUI;
-using WorldCreator.Gizmo;
-using WorldCreator3.UI.Controls.Serialization;
-using WorldCreator3.UI.Controls.State.ControlDataHandle;
 using WorldCreator3.Util.Extensions;
 using WorldCreator3.Util.Helpers;
 using Annotations;
@@ -14,7 +10,7 @@ using BoolEditors;
 using Dispatch;
 using TextConverterRangeEditors;
 using SkiaSharp;
-using WC = WorldCreator.WorldCreator;
+using WC = WorldCreator3.WorldCreator;
 
 namespace WorldCreator3.UI.Controls.State;
 
@@ -153,7 +149,7 @@ public class SliderState : ControlState
         if (knob == null || !knob.IsDragged) return;
         using var labelPaint = new SKPaint()
         {
-            Typeface = UIManager.GlobalTypeFace,
+            Typeface = WC.UIManager.GlobalTypeFace,
             TextSize = 13,
             TextAlign = SKTextAlign.Center,
             Color = SKColors.White,
@@ -273,7 +269,7 @@ public class SliderState : ControlState
     private void DragEnd(Control arg1, InputEvent arg2)
     {
         UpdateData();
-        UIManager.EndInvisibleMouseDrag();
+        WC.UIManager.EndInvisibleMouseDrag();
         // After the hidden-cursor drag, the cursor reappears on the knob.
         UIManager.SetSystemMousePosition(knob.GlobalBounds.Center);
     }
@@ -282,14 +278,14 @@ public class SliderState : ControlState
     {
         // Label dragging applies to float sliders only.
         if (isIntSlider) return;
-        UIManager.StartInvisibleMouseDrag(LabelOnDragging);
+        WC.UIManager.StartInvisibleMouseDrag(LabelOnDragging);
     }
     
     private void LabelDragEnd(Control arg1, InputEvent arg2)
     {
         if (isIntSlider) return;
         UpdateData();
-        UIManager.EndInvisibleMouseDrag();
+        WC.UIManager.EndInvisibleMouseDrag();
         UIManager.SetSystemMousePosition(arg1.GlobalBounds.Center);
     }
 
@@ -364,12 +360,12 @@ public class SliderState : ControlState
         normalizedValue = x / (bounds.Width - knob.GlobalBounds.Width);
         UpdateData();
         UpdatePosition();
-        UIManager.StartInvisibleMouseDrag(Dragging);
+        WC.UIManager.StartInvisibleMouseDrag(Dragging);
     }
 
     private void DragStart(Control c, InputEvent e)
     {
-        UIManager.StartInvisibleMouseDrag(Dragging);
+        WC.UIManager.StartInvisibleMouseDrag(Dragging);
     }
 
     private void Dragging(Vector2 delta)

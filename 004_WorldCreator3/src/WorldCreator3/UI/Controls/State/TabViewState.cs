@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Annotations;
-using WorldCreator3.UI.Editors;
 
 namespace WorldCreator3.UI.Controls.State;
 

@@ -7,11 +7,9 @@ using Dispatch;
 using SkiaSharp;
 using Veldrid.Sdl2;
 using WorldCreator;
-using WorldCreator3.Core.Json;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Settings;
 using WorldCreator3.UI.Actions;
-using WorldCreator3.UI.Controls.Attributes;
 using WorldCreator3.Util.Extensions;
 
 namespace WorldCreator3.UI.Controls.State

@@ -1,7 +1,6 @@
 using System;
 using System.Numerics;
 using Annotations;
-using WorldCreator3.Data;
 using WorldCreator3.UI.Actions;
 
 namespace WorldCreator3.UI.Controls.State
