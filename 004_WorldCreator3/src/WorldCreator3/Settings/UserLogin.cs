@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using WorldCreator.Network.Client;
 using WorldCreator.Network.Client.Events;
 using WorldCreator.Network.Client.Types;
-using WorldCreator3.Common;
 using WorldCreator3.Properties;
 
 namespace WorldCreator3.Settings;
