@@ -1,0 +1,14 @@
+namespace WorldCreator3.UI;
+
+/// <summary>
+/// How a control gets its size on one axis: Absolute uses AbsoluteWidth/Height, Content the size
+/// its style asks for, Fill a share of the space its siblings leave, Shrink the extent of its
+/// children.
+/// </summary>
+public enum LayoutMode
+{
+    Absolute,
+    Content,
+    Fill,
+    Shrink
+}
