@@ -38,6 +38,21 @@ namespace Discovery
 			return AppDomain.CurrentDomain.GetAssemblies().SelectMany(assembly => assembly.GetTypes())
 		   .Where(t => t.IsClass && !t.IsAbstract && type.IsAssignableFrom(t));
 		}
+
+		// The callers' base types are abstract, so the concrete derived types are their subclasses.
+		public static IEnumerable<Type> GetSubclasses(this Type type) => type.FindAllDerivedTypes();
+		public static IEnumerable<Type> GetDerivedTypes(this Type type) => type.FindAllDerivedTypes();
+		public static IEnumerable<Type> GetParameterDerivedTypes(this Type type) => type.FindAllDerivedTypes();
+		public static IEnumerable<Type> GetSubTypes(this Type type) => type.FindAllDerivedTypes();
+		public static IEnumerable<Type> GetAllInheritedTypes(this Type type) => type.FindAllDerivedTypes();
+
+		/// <summary>
+		/// Every loaded type assignable to type, interfaces and abstract classes included.
+		/// </summary>
+		public static IEnumerable<Type> GetTypesOf(this Type type)
+		{
+			return AppDomain.CurrentDomain.GetAssemblies().SelectMany(assembly => assembly.GetTypes()).Where(type.IsAssignableFrom);
+		}
 	}
 
 }

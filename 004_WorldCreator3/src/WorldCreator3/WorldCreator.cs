@@ -106,6 +106,7 @@ public static class WorldCreator
 	private static int                                         fps;
 	public static Sdl2Window Window => window;
 	public static Version AssemblyVersion => Assembly.GetExecutingAssembly().GetName().Version;
+	public const string HeightMapResourceName = "HeightMap";
 	
 	/// <summary>
 	/// Worked example: build year Y, Major 3, Minor 7 gives Y * 10000 + 307; Minor must stay below
@@ -456,7 +457,7 @@ public static class WorldCreator
 				{
 					if(b.IsSatelliteColorMapUsed()) b.Map.RefreshColorMap();
 				}
-				propertyChangedTypes = propertyChangedTypes.Remove(PropertyChangedType.SatelliteColorChanged);
+				propertyChangedTypes = propertyChangedTypes.RemoveFlag(PropertyChangedType.SatelliteColorChanged);
 			}
 			// check this first
 			if(propertyChangedTypes.HasFlag(PropertyChangedType.AllChanged))
@@ -547,7 +548,7 @@ public static class WorldCreator
 				{
 					if(b.IsSatelliteColorMapUsed()) b.Map.RefreshColorMap();
 				}
-				propertyChangedTypes = propertyChangedTypes.Remove(PropertyChangedType.SatelliteColorChanged);
+				propertyChangedTypes = propertyChangedTypes.RemoveFlag(PropertyChangedType.SatelliteColorChanged);
 			}
 			// Without regeneration only the view is reset. Flags not removed here stay pending for
 			// the next regenerating pass.
@@ -556,14 +557,14 @@ public static class WorldCreator
 			   propertyChangedTypes.HasFlag(PropertyChangedType.TextureSettingsChanged))
 			{
 				sceneView.Reset(false);
-				propertyChangedTypes = propertyChangedTypes.Remove(
+				propertyChangedTypes = propertyChangedTypes.RemoveFlag(
 					PropertyChangedType.RenderSettingsChanged | PropertyChangedType.TextureSettingsChanged | PropertyChangedType.CameraMoved);
 			}
 
 			if(propertyChangedTypes.HasFlag(PropertyChangedType.ExportPreviewChanged))
 			{
 				Properties.Export.UpdatePreview();
-				propertyChangedTypes = propertyChangedTypes.Remove(PropertyChangedType.ExportPreviewChanged);
+				propertyChangedTypes = propertyChangedTypes.RemoveFlag(PropertyChangedType.ExportPreviewChanged);
 			}
 
 			if(propertyChangedTypes.HasFlag(PropertyChangedType.SubstanceChanged))

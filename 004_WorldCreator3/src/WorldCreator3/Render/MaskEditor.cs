@@ -270,7 +270,7 @@ namespace WorldCreator3.Render
             resourcesChanged = true;
         }
 
-        public void Clear(bool recordAction)
+        public void Clear(bool recordAction = true)
         {
             pendingOperations.Enqueue(new OperationInfo(MaskDistribution, new Operation()
             {
@@ -280,7 +280,7 @@ namespace WorldCreator3.Render
                 CreateAction();
         }
 
-        public void Fill(bool recordAction)
+        public void Fill(bool recordAction = true)
         {
             pendingOperations.Enqueue(new OperationInfo(MaskDistribution, new Operation()
             {

@@ -292,7 +292,7 @@ public class SceneView {
 		raycast.GetHeight(pos, callback, clamp);
 	}
 
-	public void Reset(bool geometryChanged) {
+	public void Reset(bool geometryChanged = true) {
 		_geometryChanged = geometryChanged;
 		_shouldRecalculateView = true;
 	}
@@ -616,7 +616,7 @@ public class SceneView {
 		return bitmap;
 	}
 
-	public void MakeScreenshot(bool includeUi)
+	public void MakeScreenshot(bool includeUi = false)
 	{
 		_takeScreenshot = true;
 		_takeFullScreenshot = includeUi;

@@ -28,6 +28,7 @@ namespace WorldCreator3.Settings
 {
     public class Biome : EventList<Biome>, IBiomeNode
     {
+        public const string PackedBiomeExtension = "wcbiome";
         public string Name { get; set; } = "";
         public bool Enabled { get; set; } = true;
 

@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 
 namespace WorldCreator3.Settings {
 	public class BiomeSettings {
+		public const string BiomesExtension = "wcbiomes", GzBiomesExtension = ".wcbiomes.gz", UnpackedBiomesExtension = "wcp";
 		public Biome RootBiome { get; set; } = null!;
 
 		private Action<Biome>? onBiomeSelected;

@@ -16,6 +16,8 @@ public class TerrainBase
     [SeparatorControl("Seed", PropertyChangedType.FilterChanged | PropertyChangedType.BiomeDistributionChanged)]
     public uint Seed { get; set; }
 
+    public string RainFalloffNoiseFile => "Textures/RainFalloffNoise.png";
+
     [UIIgnore]
     [RangeSliderControl(64f, 4096f, false, "TerrainWidth", PropertyChangedType.BaseShapeChanged)]
     public float TerrainWidth { get; set; }

@@ -8,6 +8,8 @@ namespace WorldCreator3.UI;
 /// </summary>
 public class InputEvent
 {
+    public const MouseButton MouseButtonLeft = MouseButton.Left;
+    public static class MouseButtons { public const MouseButton Left = MouseButtonLeft; }
     public InputEventType Type { get; private set; } = InputEventType.None;
     /// <summary>
     /// The only publicly settable property, so the position can be adjusted after the event is

@@ -8,6 +8,7 @@ namespace WorldCreator3.Util;
 public static class ResourceHelper
 {
     private static readonly Assembly Assembly;
+    public const string ShaderPath = "Shaders/", ResourcePath = "Resources/", BaseShaderPath = ShaderPath, BaseShaderSourcePath = ShaderPath;
 
     static ResourceHelper() => Assembly = typeof(ResourceHelper).Assembly;
 

@@ -172,7 +172,7 @@ namespace WorldCreator3.Generating.Export
             initialized = true;
         }
 
-        protected void Convert(ResourceSet basicResourceSet, ResourceSet additionalResourceSet, PixelFormat format, uint index, uint width, uint height, bool exportSingle)
+        protected void Convert(ResourceSet basicResourceSet, ResourceSet additionalResourceSet, PixelFormat format, uint index, uint width, uint height, bool exportSingle = false)
         {
             if (!initialized)
                 Initialize();

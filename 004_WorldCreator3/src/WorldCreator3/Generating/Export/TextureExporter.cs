@@ -23,6 +23,8 @@ namespace WorldCreator3.Generating.Export
 {
     public static class TextureExporter
     {
+        // The using static above does not bring the extension into plain calls.
+        private static int Min(int value, int other) => IntExtensions.Min(value, other);
         /// <summary>
         /// Each buffer is indexed in units of its own element type. "height" counts items and
         /// "width" is the number of values copied per item. Item k reads from k × srcRowPitch ×

@@ -18,7 +18,7 @@ namespace WorldCreator3.Settings.Attributes
         /// A null templateName falls back to settingscontrolproperty. Order defaults to 0 here, not
         /// the base default of -1.
         /// </summary>
-        public CategoryAttribute([System.Runtime.CompilerServices.CallerMemberName] string name = null, string templateName = null, bool createControl = true, int order = 0) : base(name, PropertyChangedType.Nothing, order)
+        public CategoryAttribute([System.Runtime.CompilerServices.CallerMemberName] string name = null, string templateName = null, bool createControl = true, int order = 0, bool removable = false) : base(name, PropertyChangedType.Nothing, order)
         {
             this.templateName = templateName ?? "settingscontrolproperty";
             this.createControl = createControl;

@@ -14,7 +14,7 @@ namespace WorldCreator3.Settings.Attributes
         /// containingType and functionName name the static method that fills the control. Leaving
         /// either out makes the binding fail and go to the log.
         /// </summary>
-        public CustomControlAttribute([CallerMemberName] string name = null!, Type containingType = null, string functionName = null, bool vertical = false) : base(name, PropertyChangedType.Nothing, vertical)
+        public CustomControlAttribute([CallerMemberName] string name = null!, Type containingType = null, string functionName = null, bool vertical = false, bool dynamic = false) : base(name, dynamic ? PropertyChangedType.Dynamic : PropertyChangedType.Nothing, vertical)
         {
             this.type = containingType;
             this.functionName = functionName;

@@ -12,7 +12,7 @@ namespace WorldCreator3.Settings.Attributes
         public readonly bool PreviewDisabled;
         public readonly Generating.Filter.FilterCategory Category;
 
-        public FilterAttribute(Generating.Filter.FilterCategory filterCategory, bool disable = false, bool previewDisabled = false)
+        public FilterAttribute(Generating.Filter.FilterCategory filterCategory, bool disable = false, bool previewDisabled = false, bool noDistribution = false, bool noCleaning = false, bool ignoreLevel = false, bool applyBiome = false)
         {
             Disable = disable;
             Category = filterCategory;

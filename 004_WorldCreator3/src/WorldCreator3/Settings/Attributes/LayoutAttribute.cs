@@ -55,6 +55,18 @@ namespace WorldCreator3.Settings.Attributes
             this.originalName = name;
         }
 
+        /// <summary>
+        /// fillmode and minmode are the horizontal and vertical layout modes.
+        /// </summary>
+        public LayoutAttribute(string name, LayoutMode fillmode, LayoutMode minmode) : this(name, horizontalLayout: fillmode, verticalLayout: minmode) { }
+
+        /// <summary>
+        /// parent is the style of the group ("container", as the other groups pass it); marginX
+        /// goes to the left and right margin and paddingX is the padding.
+        /// </summary>
+        public LayoutAttribute(string name, LayoutMode horizontalLayout, LayoutMode verticalLayout, LayoutDirection layoutDirection, string parent, float marginX, float paddingX)
+            : this(name, horizontalLayout, verticalLayout, layoutDirection, 0, 0, parent, marginX, 0, marginX, 0, paddingX) { }
+
         public override bool AttachToContainer => attachToContainer;
         public override ControlAttributeType AttributeType => ControlAttributeType.Group;
 

@@ -408,13 +408,13 @@ namespace Tuning
     /// <summary>
     /// ActionOnChange is passed through to the slider unchanged; by default it is off.
     /// </summary>
-    internal class RangeSliderControl(float minValue, float maxValue, bool actionOnChange = false, [System.Runtime.CompilerServices.CallerMemberName] string? name = null,
+    internal class RangeSliderControl(float minValue, float maxValue, bool isCombo = false, [System.Runtime.CompilerServices.CallerMemberName] string? name = null,
         PropertyChangedType propertyChangedType = PropertyChangedType.Nothing)
     : Controls.Base.BaseControl(name, propertyChangedType, false)
     {
         public readonly float MinValue = minValue;
         public readonly float MaxValue = maxValue;
-        public readonly bool ActionOnChange = actionOnChange;
+        public readonly bool ActionOnChange = isCombo;
 
         public override WorldCreator3.UI.Control Create(WorldCreator3.Settings.IUIDataInfo propertyInfo)
         {

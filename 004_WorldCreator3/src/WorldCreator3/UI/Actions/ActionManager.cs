@@ -119,9 +119,9 @@ namespace WorldCreator3.UI.Actions
 		{
 			Add(name, new DelegateAction(doAction, undoAction, destroyAction));
 		}
-		public void Do(string name, Action doAction, Action undoAction, bool discard = false, Action<bool> destroyAction = null)
+		public void Do(string name, Action doAction, Action undoAction, bool unregister = false, Action<bool> destroyAction = null)
 		{
-			Do(name, new DelegateAction(doAction, undoAction, destroyAction), discard);
+			Do(name, new DelegateAction(doAction, undoAction, destroyAction), unregister);
 		}
 		public void Do(IAction action, bool discard = false)
 		{

@@ -96,5 +96,25 @@ namespace WorldCreator3.Util.Extensions
 				(byte)(255 - c.Blue),
 				c.Alpha);
 		}
+
+		/// <summary>
+		/// Channels as 0..1 floats (R, G, B, A), the form the shaders read.
+		/// </summary>
+		public static Vector4 ToVector4(this SKColor c) => new Vector4(c.Red, c.Green, c.Blue, c.Alpha) / 255f;
+
+		/// <summary>
+		/// The inverse of ToVector4; channels are clamped to 0..1 and rounded.
+		/// </summary>
+		public static SKColor ToSkColor(this Vector4 v)
+		{
+			v = Vector4.Clamp(v, Vector4.Zero, Vector4.One) * 255f;
+			return new SKColor((byte)MathF.Round(v.X), (byte)MathF.Round(v.Y), (byte)MathF.Round(v.Z), (byte)MathF.Round(v.W));
+		}
+
+		public static Assimp.Color4D ToColor4D(this SKColor c)
+		{
+			var v = c.ToVector4();
+			return new Assimp.Color4D(v.X, v.Y, v.Z, v.W);
+		}
 	}
 }
