@@ -269,7 +269,7 @@ namespace WorldCreator3.Render
             resourcesChanged = true;
         }
 
-        public void Clear(bool recordAction)
+        public void Clear(bool recordAction = true)
         {
             pendingOperations.Enqueue(new OperationInfo(MaskDistribution, new Operation()
             {
@@ -279,7 +279,7 @@ namespace WorldCreator3.Render
                 CreateAction();
         }
 
-        public void Fill(bool recordAction)
+        public void Fill(bool recordAction = true)
         {
             pendingOperations.Enqueue(new OperationInfo(MaskDistribution, new Operation()
             {
