@@ -49,441 +49,441 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	public static extern unsafe void* EncodePointer(void* _Ptr);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void DestroyInputStream(std.em* stream);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void DestroyStreamState(std.es* state);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void DestroyStreamBuffer(std.fa* buffer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe std.em* ConstructInputStream(std.em* stream, std.fa* buffer, int mode);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe std.es* ConstructStreamState(std.es* state);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe sbyte* GetPutBase(std.fa* buffer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void SetPutArea(std.fa* buffer, sbyte* first, sbyte* next, sbyte* last);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe sbyte* GetGetBase(std.fa* buffer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void SetGetArea(std.fa* buffer, sbyte* first, sbyte* next, sbyte* last);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void BumpPointer(std.fa* buffer, int offset);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe sbyte* GetGetCurrent(std.fa* buffer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe sbyte* GetGetEnd(std.fa* buffer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe sbyte* GetPutCurrent(std.fa* buffer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe sbyte* GetPutEnd(std.fa* buffer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void SetPutArea(std.fa* buffer, sbyte* first, sbyte* last);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe std.fa* ConstructStreamBuffer(std.fa* buffer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe sbyte* GetBufferLimit(std.fa* buffer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void _invalid_parameter_noinfo_noreturn();
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void _CxxThrowException(void* exceptionObject, _s__ThrowInfo* throwInfo);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void __ExceptionPtrDestroy(void* exceptionPtr);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void delete(void* pointer, ulong size);
+	internal static unsafe partial void delete(void* pointer, ulong size);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void __std_exception_copy(__std_exception_data* source, __std_exception_data* destination);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void ThrowLengthError(sbyte* message);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void __ExceptionPtrCopy(void* destination, void* source);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void* @new(ulong size);
+	internal static unsafe partial void* @new(ulong size);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void FillPresetFromGraph(SubstanceAir.Preset* preset, SubstanceAir.GraphInstance* graph);
+	internal static unsafe partial void FillPresetFromGraph(SubstanceAir.Preset* preset, SubstanceAir.GraphInstance* graph);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.eq* WritePreset(std.eq* stream, SubstanceAir.Preset* preset);
+	internal static unsafe partial std.eq* WritePreset(std.eq* stream, SubstanceAir.Preset* preset);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void DestroyInputDesc(SubstanceAir.InputDescBase* desc);
+	internal static unsafe partial void DestroyInputDesc(SubstanceAir.InputDescBase* desc);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void* AlignedAllocate(ulong size, ulong alignment);
+	internal static unsafe partial void* AlignedAllocate(ulong size, ulong alignment);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void AlignedFree(void* pointer);
+	internal static unsafe partial void AlignedFree(void* pointer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void* memmove(void* destination, void* source, ulong count);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void DeallocateSized(void* pointer, ulong size);
+	internal static unsafe partial void DeallocateSized(void* pointer, ulong size);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void __std_exception_destroy(__std_exception_data* data);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static extern unsafe bool IsStreamGood(std.ios_base* stream);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static extern unsafe bool IsStreamFailed(std.ios_base* stream);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int GetStreamFlags(std.ios_base* stream);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe long StreamWidth(std.ios_base* stream);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe long StreamWidth(std.ios_base* stream, long width);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int PutChar(std.fa* buffer, sbyte character);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int PeekChar(std.fa* buffer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int NextChar(std.fa* buffer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe std.eo* ReadValue(std.eo* stream, float* value);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe std.eo* ReadValue(std.eo* stream, int* value);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe std.eq* WriteValue(std.eq* stream, float value);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe std.eq* WriteValue(std.eq* stream, int value);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe sbyte GetFillChar(std.es* state);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe std.fa* GetStreamBuffer(std.es* state);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void SetStreamState(std.es* state, int flags, [MarshalAs(UnmanagedType.U1)] bool reraise);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe std.eq* FlushOutputStream(std.eq* stream);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void FinishOutput(std.eq* stream);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe std.eq* GetTiedStream(std.es* state);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe long ReadChars(std.fa* buffer, sbyte* destination, long count);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static extern unsafe bool PrepareInput(std.eo* stream, [MarshalAs(UnmanagedType.U1)] bool noSkip);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int TakeChar(std.fa* buffer);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int __CxxQueryExceptionSize();
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int __CxxDetectRethrow(void* exceptionPointers);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void __CxxUnregisterExceptionObject(void* storage, int rethrow);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int __CxxExceptionFilter(void* exceptionPointers, void* type, int adjectives, void* buildObject);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void* __RTDynamicCast(void* source, int offset, void* sourceType, void* targetType, int isReference);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void ThrowOutOfRange(sbyte* message);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void ThrowBadAlloc();
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static extern bool IsExceptionUncaught();
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int __CxxRegisterExceptionObject(void* exceptionPointers, void* storage);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe SubstanceAir.InputInstanceNumericalBase* ConstructNumericalInput(SubstanceAir.InputInstanceNumericalBase* input, SubstanceAir.InputDescBase* desc, SubstanceAir.GraphInstance* graph);
+	internal static unsafe partial SubstanceAir.InputInstanceNumericalBase* ConstructNumericalInput(SubstanceAir.InputInstanceNumericalBase* input, SubstanceAir.InputDescBase* desc, SubstanceAir.GraphInstance* graph);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static extern unsafe bool IsInputInstanceModified(SubstanceAir.InputInstanceBase* input);
+	internal static unsafe partial bool IsInputInstanceModified(SubstanceAir.InputInstanceBase* input);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void DestroyInputInstance(SubstanceAir.InputInstanceBase* input);
+	internal static unsafe partial void DestroyInputInstance(SubstanceAir.InputInstanceBase* input);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void ResetInputInstance(SubstanceAir.InputInstanceBase* input);
+	internal static unsafe partial void ResetInputInstance(SubstanceAir.InputInstanceBase* input);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void DestroyRenderCallbacks(SubstanceAir.RenderCallbacks* callbacks);
+	internal static unsafe partial void DestroyRenderCallbacks(SubstanceAir.RenderCallbacks* callbacks);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe SubstanceAir.Renderer* ConstructRenderer(SubstanceAir.Renderer* renderer, SubstanceAir.RenderOptions* options, void* module);
+	internal static unsafe partial SubstanceAir.Renderer* ConstructRenderer(SubstanceAir.Renderer* renderer, SubstanceAir.RenderOptions* options, void* module);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void DestroyRenderer(SubstanceAir.Renderer* renderer);
+	internal static unsafe partial void DestroyRenderer(SubstanceAir.Renderer* renderer);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void PushGraph(SubstanceAir.Renderer* renderer, SubstanceAir.GraphInstance* graph);
+	internal static unsafe partial void PushGraph(SubstanceAir.Renderer* renderer, SubstanceAir.GraphInstance* graph);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe uint RunRenderer(SubstanceAir.Renderer* renderer, uint flags, ulong userData);
+	internal static unsafe partial uint RunRenderer(SubstanceAir.Renderer* renderer, uint flags, ulong userData);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void StopRenderer(SubstanceAir.Renderer* renderer);
+	internal static unsafe partial void StopRenderer(SubstanceAir.Renderer* renderer);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void SetRenderCallbacks(SubstanceAir.Renderer* renderer, SubstanceAir.RenderCallbacks* callbacks);
+	internal static unsafe partial void SetRenderCallbacks(SubstanceAir.Renderer* renderer, SubstanceAir.RenderCallbacks* callbacks);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void _sleep(uint milliseconds);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe SubstanceAir.PackageDesc* ConstructPackageDesc(SubstanceAir.PackageDesc* package, void* data, ulong size, SubstanceAir.OutputOptions* options);
+	internal static unsafe partial SubstanceAir.PackageDesc* ConstructPackageDesc(SubstanceAir.PackageDesc* package, void* data, ulong size, SubstanceAir.OutputOptions* options);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void InstantiateGraphs(std.qn* graphs, SubstanceAir.PackageDesc* package);
+	internal static unsafe partial void InstantiateGraphs(std.qn* graphs, SubstanceAir.PackageDesc* package);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void OverrideOutputFormat(SubstanceAir.OutputInstance* output, SubstanceAir.OutputFormat* format);
+	internal static unsafe partial void OverrideOutputFormat(SubstanceAir.OutputInstance* output, SubstanceAir.OutputFormat* format);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.qu* GrabOutputResult(SubstanceAir.OutputInstance* output, std.qu* result);
+	internal static unsafe partial std.qu* GrabOutputResult(SubstanceAir.OutputInstance* output, std.qu* result);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void InvalidateOutput(SubstanceAir.OutputInstance* output);
+	internal static unsafe partial void InvalidateOutput(SubstanceAir.OutputInstance* output);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe SubstanceAir.ChannelUse GetDefaultChannelUse(SubstanceAir.OutputDesc* desc);
+	internal static unsafe partial SubstanceAir.ChannelUse GetDefaultChannelUse(SubstanceAir.OutputDesc* desc);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	[SuppressUnmanagedCodeSecurity]
-	[return: MarshalAs(UnmanagedType.U1)]
-	internal static extern unsafe bool ApplyPreset(SubstanceAir.Preset* preset, SubstanceAir.GraphInstance* graph, SubstanceAir.Preset.ApplyMode mode);
-
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static extern unsafe bool ParsePreset(SubstanceAir.Preset* preset, sbyte* text);
+	internal static unsafe partial bool ApplyPreset(SubstanceAir.Preset* preset, SubstanceAir.GraphInstance* graph, SubstanceAir.Preset.ApplyMode mode);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void* _getFiberPtrId();
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe partial bool ParsePreset(SubstanceAir.Preset* preset, sbyte* text);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal static unsafe partial void* _getFiberPtrId();
+
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void _cexit();
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void Sleep(uint milliseconds);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void abort();
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern void __security_init_cookie();
+	internal static partial void __security_init_cookie();
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* exceptionPointers);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void** __current_exception_context();
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void terminate();
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[DllImport("msvcp140", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void** __current_exception();
 

@@ -93,7 +93,7 @@ namespace SubstanceWrapper
     }
 
     // InputInstanceNumericalInt
-    public class InputInstanceNumericalInt : InputInstanceNumerical
+    public partial class InputInstanceNumericalInt : InputInstanceNumerical
     {
         // Methods
         public IEnumerable<EnumValueInt> GetEnumValues()
@@ -132,7 +132,7 @@ namespace SubstanceWrapper
     }
 
     // InputInstanceNumericalInt2
-    public class InputInstanceNumericalInt2 : InputInstanceNumerical
+    public partial class InputInstanceNumericalInt2 : InputInstanceNumerical
     {
         // Methods
         public IEnumerable<EnumValueInt2> GetEnumValues()
@@ -146,7 +146,7 @@ namespace SubstanceWrapper
     }
 
     // OutputInstance
-    public class OutputInstance
+    public partial class OutputInstance
     {
         // Methods
         public string GetLabel()
