@@ -4,7 +4,7 @@ namespace App.Controls.Toggle
     /// An on/off button that flips on mouse down. Its style and its upper-case ON/OFF text follow
     /// the state.
     /// </summary>
-    internal sealed class ToggleButton : WorldCreator3.UI.Control, QsobCvbaGTy9CCutMG9.IBooleanValue
+    internal sealed class ToggleButton : WorldCreator3.UI.Control, WorldCreator3.UI.Controls.State.IBooleanValue
     {
         private bool isOn;
 

@@ -10,7 +10,7 @@ namespace WorldCreator3.Util.Extensions
 		/// For rects in 0..1 space: flipping X maps X 0.2, width 0.3 to X 0.5. Transpose swaps
 		/// axes, so flipY acts on the new X.
 		/// </summary>
-		public static RectF FlipNormalizedRect(this RectF r, bool flipX, bool flipY, bool Transpose)
+		public static RectF FlipNormalizedRect(this RectF r, bool flipX, bool flipY, bool Transpose = false)
 		{
 			if (Transpose)
 				return new RectF(flipY ? 1f - r.Y - r.Height : r.Y,

@@ -85,9 +85,9 @@ namespace WorldCreator3.UI.Controls.State
 
             if (toggleControl != null && pipeline != null)
             {
-                // The toggle edits the pipeline's IsIncluded, reported with
+                // The toggle edits the pipeline's Enabled, reported with
                 // PropertyChangedType.Nothing.
-                toggleControl.DataObjectFunc = new UIPropertyInfo(() => pipeline, pipeline.GetType().GetProperty(nameof(pipeline.IsIncluded)), new Settings.Attributes.ControlAttributeEmpty(PropertyChangedType.Nothing));
+                toggleControl.DataObjectFunc = new UIPropertyInfo(() => pipeline, pipeline.GetType().GetProperty(nameof(pipeline.Enabled)), new Settings.Attributes.ControlAttributeEmpty(PropertyChangedType.Nothing));
             }
 
             if (saveControl != null)
@@ -107,7 +107,7 @@ namespace WorldCreator3.UI.Controls.State
         {
             // Only the left mouse button saves.
             if (arg2.MouseButton != InputEvent.MouseButtonLeft) return;
-            string file = pipeline.GetFileName(pipeline.PreviewLayer);
+            string file = pipeline.GetFileName((uint)pipeline.PreviewLayer);
             // The dialog starts in the export folder and lists only files with the pipeline
             // format's extension.
             string exportPath = WorldCreator.Properties.Export.ExportFolder + @"\";
