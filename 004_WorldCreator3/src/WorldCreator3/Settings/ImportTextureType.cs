@@ -1,15 +1,16 @@
 namespace WorldCreator3.Settings;
 
 /// <summary>
-/// The map slots of an imported material. Each value equals the SubstanceMaterialType of the same
-/// name, because both index the same five-slot arrays; unlike that enum it has no None, so every
-/// value it lists is a slot.
+/// The map slots of an imported material. The members stand in the order of
+/// SubstanceMaterialPattern.SubstanceMaterialType, so each has that enum's value of the same name:
+/// both index the same five-slot arrays. Unlike that enum it has no None, so every value it lists
+/// is a slot.
 /// </summary>
 public enum ImportTextureType
 {
-    Albedo = (int)SubstanceMaterialPattern.SubstanceMaterialType.Albedo,
-    Roughness = (int)SubstanceMaterialPattern.SubstanceMaterialType.Roughness,
-    Normal = (int)SubstanceMaterialPattern.SubstanceMaterialType.Normal,
-    AmbientOcclusion = (int)SubstanceMaterialPattern.SubstanceMaterialType.AmbientOcclusion,
-    Displacement = (int)SubstanceMaterialPattern.SubstanceMaterialType.Displacement,
+    Albedo,
+    Roughness,
+    Normal,
+    AmbientOcclusion,
+    Displacement,
 }
