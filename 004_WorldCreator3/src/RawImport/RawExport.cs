@@ -5,7 +5,7 @@ using WorldCreator3.Util;
 
 namespace RawImport
 {
-    internal static class RawExport
+    internal static class RawImporter
     {
         public static byte[] Raw(Stream reader, RawImportSettings rawImportSettings)
         {

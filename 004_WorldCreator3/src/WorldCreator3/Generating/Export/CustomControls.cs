@@ -28,8 +28,8 @@ public static class CustomControls
         {
             LayoutMode = LayoutMode.Shrink,
             HorizontalAlignment = 0,
-            Margin = (Margin)5,
-            Padding = (Margin)5,
+            Margin = new Margin(5),
+            Padding = new Margin(5),
             StyleName = Strings.Styles.Panel
         });
 
@@ -71,10 +71,10 @@ public static class CustomControls
             if (inMove = GetEdgeCursor(control, ev.MousePosition, out cursor, out edgeDir) &&
                          ev.MouseButton == MouseButton.Left)
             {
-                Vector2 resolution = new Vector2(Generator.FinalHeightMap!.Width, Generator.FinalHeightMap.Height);
+                Vector2 resolution = new Vector2(WorldCreator.Generator.FinalHeightMap!.Width, WorldCreator.Generator.FinalHeightMap.Height);
                 // Shift is read only at drag start. Example: a 360 px preview of a 1024 heightmap
                 // gives 0.35, raised to 1, times 0.25, so the area moves at quarter speed.
-                targetRect = Input.IsKeyDown(Key.ShiftLeft)
+                targetRect = WorldCreator.Input.IsKeyDown(Key.ShiftLeft)
                     ? (control.GlobalBounds.Size / resolution).Max(Vector2.One) * 0.25f
                     : Vector2.One;
                 UIManager.SetOverrideCursor(cursor);
@@ -194,8 +194,8 @@ public static class CustomControls
             HorizontalLayoutMode = LayoutMode.Fill,
             VerticalLayoutMode = LayoutMode.Shrink,
             LayoutDirection = LayoutDirection.Vertical,
-            Padding = (10.0f, 10.0f),
-            Margin = (0.0f, 10.0f, 0, 0),
+            Padding = new(10.0f, 10.0f),
+            Margin = new(0.0f, 10.0f, 0, 0),
             StyleName = Strings.Styles.PanelDimmed
         };
         void Add(object v)

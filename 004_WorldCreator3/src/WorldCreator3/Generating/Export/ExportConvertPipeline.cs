@@ -21,7 +21,6 @@ using SixLabors.ImageSharp.PixelFormats;
 using System.IO;
 using System;
 using WorldCreator3.Settings.Attributes;
-using Buffer = Veldrid.Buffer;
 using System.Threading;
 
 namespace WorldCreator3.Generating.Export
@@ -43,6 +42,30 @@ namespace WorldCreator3.Generating.Export
         protected readonly ManagedConstantBuffer<ConstantBufferData> constantBuffer;
         protected ResourceLayout additionalLayout;
 
+        /// <summary>
+        /// shaderName picks the convert shader "Common" + shaderName + ".hlsl". additionalElements
+        /// make up resource set 1, which GetExportInfo hands out. Mesh exporters offer the mesh
+        /// formats, the others the texture formats; the first one is the default.
+        /// </summary>
+        protected ExportConvertPipeline(string shaderName, bool isOutputArray, params ResourceLayoutElementDescription[] additionalElements)
+        {
+            this.shaderName = shaderName;
+            this.isOutputArray = isOutputArray;
+            this.additionalElements = additionalElements;
+            constantBuffer = new ManagedConstantBuffer<ConstantBufferData>();
+            ExportInfos = WritesMesh
+                ? new IExportInfo[] { new ExportInfoObj(), new ExportInfoFbx(), new ExportInfoCollada(), new ExportInfoGltf2(), new ExportInfoStl() }
+                : new IExportInfo[] { new ExportInfoPng(), new ExportInfoJpeg { Quality = 75 }, new ExportInfoTarga(), new ExportInfoBmp(), new ExportInfoTiff(), new ExportInfoRaw(), new ExportInfoExr() };
+            Format = ExportInfos[0];
+        }
+
+        /// <summary>
+        /// A resource set on the layout of the additional elements, or null before Initialize
+        /// has built that layout.
+        /// </summary>
+        protected ResourceSet CreateAdditionalSet(params BindableResource[] resources)
+            => additionalLayout == null ? null : WorldCreator.Renderer.Graphics.ResourceFactory.CreateResourceSet(new ResourceSetDescription(additionalLayout, resources));
+
         public abstract int ExportItemCount { get; }
         public abstract bool UsesMapData();
 
@@ -54,7 +77,22 @@ namespace WorldCreator3.Generating.Export
 
         public abstract bool WritesMesh { get; }
 
+        [JsonIgnore]
         public IExportInfo[] ExportInfos { get; }
+
+        /// <summary>
+        /// The format picker shows PixelType, the name of the current format, and writes the chosen
+        /// name to ParsedPixelType, which makes the entry of ExportInfos with that name the Format.
+        /// </summary>
+        [JsonIgnore]
+        public string PixelType => Format?.ToString();
+
+        [JsonIgnore]
+        public string ParsedPixelType
+        {
+            get => PixelType;
+            set => Format = Array.Find(ExportInfos, i => i.ToString() == value) ?? Format;
+        }
 
         public virtual bool IsPreviewLinear() => true;
 
@@ -75,7 +113,7 @@ namespace WorldCreator3.Generating.Export
         public bool Transpose { get; set; }
 
         [TextBoxControl("NamingConvention", false)]
-        public string NamingConvention { get; set; }
+        public string NamingConvention { get; set; } = "%ToString%_%idx%%Format%";
 
         [CustomControl("Preview", typeof(CustomControls), nameof(CustomControls.CreatePreviewRenderer), true)]
         [IndexAttribute(100)]

@@ -6,6 +6,7 @@ using Tuning;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.UI;
+using Veldrid;
 
 namespace WorldCreator3.Generating.Export
 {
@@ -36,7 +37,24 @@ namespace WorldCreator3.Generating.Export
             Unreal
         }
 
+        public HeightmapExportPipeline() : base("Heightmap", false, new ResourceLayoutElementDescription("Heightmap", ResourceKind.TextureReadOnly, ShaderStages.Compute))
+        {
+        }
+
         public override int ExportItemCount => 1;
+
+        /// <summary>
+        /// Heights stay floats; the encoders bring them to the file's bit depth.
+        /// </summary>
+        public override void GetExportInfo(out uint width, out uint height, out PixelFormat outputFormat, out uint layers, out ResourceSet additionalResourceSet)
+        {
+            Texture heightMap = WorldCreator.Generator.FinalHeightMap;
+            width = heightMap.Width;
+            height = heightMap.Height;
+            outputFormat = PixelFormat.R32_Float;
+            layers = 1;
+            additionalResourceSet = CreateAdditionalSet(heightMap);
+        }
 
 
         public override bool UsesMapData()

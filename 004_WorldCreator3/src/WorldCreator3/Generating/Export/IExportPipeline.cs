@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using Veldrid;
 
 namespace WorldCreator3.Generating.Export;
 
@@ -12,8 +14,16 @@ public interface IExportPipeline : IDisposable
     bool FlipX { get; set; }
     bool FlipY { get; set; }
     int PreviewLayer { get; set; }
+    /// <summary>
+    /// The number of files Export writes, one progress item each.
+    /// </summary>
+    int ExportItemCount { get; }
     bool UsesMapData();
     string GetFileName(uint idx);
+    void Export(string folder, CancellationToken cancelToken, ProgressHandler progressHandler, out string error);
+    void ExportSingle(string path, CancellationToken cancelToken, ProgressHandler progressHandler, out string error);
+    void UpdatePreview(Texture tex);
+    bool IsPreviewLinear();
 }
 
 /// <summary>

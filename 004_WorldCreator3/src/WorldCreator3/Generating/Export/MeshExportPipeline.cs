@@ -26,6 +26,11 @@ internal class MeshExportPipeline : ExportConvertPipeline<MeshExportPipeline.Mes
     private static TerrainBase TerrainBase => WorldCreator.Properties.TerrainBase;
     private static BiomeSettings BiomeSettings => WorldCreator.Properties.BiomeSettings;
     private static Generator Generator => WorldCreator.Generator;
+    private static Render.Renderer Renderer => WorldCreator.Renderer;
+
+    public MeshExportPipeline() : base("Mesh", false, ColormapExportPipeline.ColorElements)
+    {
+    }
 
     [JsonIgnore]
     public bool FlipX { get; set; }
@@ -81,6 +86,18 @@ internal class MeshExportPipeline : ExportConvertPipeline<MeshExportPipeline.Mes
     {
         if (!BiomeSettings.RequestElevationExport()) return false;
         return IncludeColors || BiomeSettings.RequestSatelliteExport();
+    }
+
+    /// <summary>
+    /// The vertex colours: the colour map at the height map's size.
+    /// </summary>
+    public override void GetExportInfo(out uint width, out uint height, out PixelFormat outputFormat, out uint layers, out ResourceSet additionalResourceSet)
+    {
+        width = Generator.FinalHeightMap.Width;
+        height = Generator.FinalHeightMap.Height;
+        outputFormat = PixelFormat.R8_G8_B8_A8_UNorm;
+        layers = 1;
+        additionalResourceSet = CreateAdditionalSet(ColormapExportPipeline.ColorResources());
     }
 
     public override bool IsPreviewLinear() => false;
@@ -158,9 +175,9 @@ internal class MeshExportPipeline : ExportConvertPipeline<MeshExportPipeline.Mes
             using AssimpContext context = new AssimpContext();
             context.SetConfig(new MultithreadingConfig(-1));
             context.SetConfig(new FavorSpeedConfig(true));
-            Scene scene;
+            Assimp.Scene scene;
             {
-                scene = new Scene();
+                scene = new Assimp.Scene();
                 scene.RootNode = new Node(StringID.X061EDHB4FN0LZAAUC3G_UNIT);
                 scene.Materials.Add(new Material() { Name = StringID.X061QZMP8JQAGM8D17T4_UNIT, ColorAmbient = new Color4D(0, 0, 0, 0) });
 

@@ -3,6 +3,7 @@ using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using Settings.Indexing;
 using SettingsControls;
+using Veldrid;
 
 namespace WorldCreator3.Generating.Export;
 
@@ -20,7 +21,21 @@ internal class NormalMapExportPipeline : ExportConvertPipeline<NormalMapExportPi
     [MemberNameControl("FlipNormalZ", PropertyChangedType.ExportPreviewChanged)]
     public bool FlipNormalZ { get; set; }
 
+    public NormalMapExportPipeline() : base("NormalMap", false, new ResourceLayoutElementDescription("Heightmap", ResourceKind.TextureReadOnly, ShaderStages.Compute))
+    {
+    }
+
     public override int ExportItemCount => 1;
+
+    public override void GetExportInfo(out uint width, out uint height, out PixelFormat outputFormat, out uint layers, out ResourceSet additionalResourceSet)
+    {
+        Texture heightMap = WorldCreator.Generator.FinalHeightMap;
+        width = heightMap.Width;
+        height = heightMap.Height;
+        outputFormat = PixelFormat.R8_G8_B8_A8_UNorm;
+        layers = 1;
+        additionalResourceSet = CreateAdditionalSet(heightMap);
+    }
 
     public override bool UsesMapData()
         => BiomeSettings.IsElevationMapUsed();

@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Dispatch;
 using Settings.Indexing;
 using SortableList;
+using Veldrid;
 
 namespace WorldCreator3.Generating.Export
 {
@@ -14,6 +15,10 @@ namespace WorldCreator3.Generating.Export
         [SortableList("Type", PropertyChangedType.ExportPreviewChanged, true)]
         [Index(1)]
         public SplatmapType Type { get; set; }
+
+        public SplatmapExportPipeline() : base("Splatmap", true, new ResourceLayoutElementDescription("Weightmap", ResourceKind.TextureReadOnly, ShaderStages.Compute))
+        {
+        }
 
         [JsonIgnore]
         public uint Layers => WorldCreator.Generator.Weightmap.Target.ArrayLayers;
@@ -30,6 +35,19 @@ namespace WorldCreator3.Generating.Export
                 // 4 channels give 2 images.
                 return FloatExtensions.CeilInt((float)layers / maxChannels);
             }
+        }
+
+        /// <summary>
+        /// One 8-bit layer per weight map layer; the encoders put MaxChannels of them into each file.
+        /// </summary>
+        public override void GetExportInfo(out uint width, out uint height, out PixelFormat outputFormat, out uint layers, out ResourceSet additionalResourceSet)
+        {
+            TextureView weightmap = WorldCreator.Generator.Weightmap;
+            width = weightmap.Target.Width;
+            height = weightmap.Target.Height;
+            outputFormat = PixelFormat.R8_UNorm;
+            layers = weightmap.Target.ArrayLayers;
+            additionalResourceSet = CreateAdditionalSet(weightmap);
         }
 
         public override bool UsesMapData()
