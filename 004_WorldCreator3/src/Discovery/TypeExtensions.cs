@@ -45,6 +45,12 @@ namespace Discovery
 		public static IEnumerable<Type> GetParameterDerivedTypes(this Type type) => type.FindAllDerivedTypes();
 		public static IEnumerable<Type> GetSubTypes(this Type type) => type.FindAllDerivedTypes();
 		public static IEnumerable<Type> GetAllInheritedTypes(this Type type) => type.FindAllDerivedTypes();
+		public static IEnumerable<Type> GetAllImplementations(this Type type) => type.FindAllDerivedTypes();
+
+		/// <summary>
+		/// Converts a boxed value of another type (e.g. a double or int property) to T.
+		/// </summary>
+		public static T ConvertTo<T>(object value) => (T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
 
 		/// <summary>
 		/// Every loaded type assignable to type, interfaces and abstract classes included.

@@ -120,7 +120,7 @@ public static class WorldCreator
 			var prefix = BuildInfo.BuildData.BuildDate.Year.ToString(CultureInfo.InvariantCulture);
 			// Renderer is null until Initialize creates it, so the window title created there
 			// always uses the unreplaced prefix.
-			if(Renderer?.Srgb == true)
+			if((Renderer?.Srgb ?? 0) != 0)
 				prefix = prefix.Replace('0', 'O'); // we only use ascii these names to differentiate between srgb and non-srgb
 			return $"Version {prefix}.{v?.Major}";
 		}
@@ -281,7 +281,7 @@ public static class WorldCreator
 		User.Load();
 
 
-		License.GetHardwareInformation();
+		Settings.License.GetHardwareInformation();
 		Login.CheckLicense();
 		uiCanvas.ShowDialog(new LoginScreen());
 		// The 3D scene stays off while the login screen is shown.
@@ -732,7 +732,7 @@ public static class WorldCreator
 		if(isGeneratingTerrain) return;
 		// Sets no terrain flag, so a later base-shape change can still abort this pass through
 		// Change.
-		generatorProgress = Generator.GenerateGradientHeatmaps(Generator.FinalHeightMapNoTiling, isFine: true).GetEnumerator();
+		generatorProgress = Generator.GenerateGradientHeatmaps(Generator.FinalHeightMapNoTiling, true).GetEnumerator();
 		currentProgress = 0;
 		if(!generatorProgress.MoveNext())
 		{

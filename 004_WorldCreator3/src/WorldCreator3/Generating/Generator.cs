@@ -15,7 +15,6 @@ using WorldCreator3.Render;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Distributions;
 using WorldCreator3.Util.Extensions;
-using Size = WorldCreator3.Settings.Size;
 using WorldCreator3.Core.Types;
 using DistributionEditor;
 using HeightMapGeneration;

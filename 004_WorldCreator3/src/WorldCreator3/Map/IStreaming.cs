@@ -14,6 +14,8 @@ namespace WorldCreator3.Map
         bool IsValid { get; }
         bool IsRequestLimitReached { get; }
         int PendingTiles { get; }
+        int RequestedTiles { get; }
+        int AbortedTileRequests { get; }
         IStreamArea CreateStreamArea();
         /// <summary>
         /// Adds to tiles the loaded tiles that cover area (normalized map space) at zoom.

@@ -101,9 +101,9 @@ namespace WorldCreator3.Settings {
 			}
 		}
 
-		private BiomeProperty? selectedProperty;
+		private BiomeProperty selectedProperty;
 		[JsonIgnore]
-		public BiomeProperty? SelectedProperty {
+		public BiomeProperty SelectedProperty {
 			get => selectedProperty;
 			set {
 				if (selectedProperty == value) {

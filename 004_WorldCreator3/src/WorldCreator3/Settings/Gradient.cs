@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using SkiaSharp;
 using Veldrid;
 using Controls.Ranges;
+using Dispatch;
 using Tuning;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Render.Gradient;
@@ -195,7 +196,7 @@ public class GradientAsset
 			get => range;
 			set
 			{
-				if(range == value)return;
+				if(range.Equals(value))return;
 
 				range = value;
 				dirty = true;

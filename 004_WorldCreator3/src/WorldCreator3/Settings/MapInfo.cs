@@ -44,7 +44,7 @@ namespace WorldCreator3.Settings
         private SKImage lastImage;
         private bool initialized;
         private Biome biome;
-        private readonly TemplatedSeamlessBlendPipeline tileableTemplate = new TemplatedSeamlessBlendPipeline();
+        private readonly TemplatedSeamlessBlendPipeline tileableTemplate = new TemplatedSeamlessBlendPipeline(null);
         private Texture satelliteTexture; //This one is the view of the full terrain map
         private SKPaint bitmapPaint, borderPaint;
         private SKPictureRecorder recorder;

@@ -19,11 +19,14 @@ public enum BiomeProperty
 /// </summary>
 public enum ProjectType
 {
-    World,
     Folder,
     Package,
     WorkingFileAbsolutePaths,
     WorkingFileRelativePaths,
+    // The single-file kind the save dialog starts with, and the failsafe save's kind: both are
+    // written as the working file that Save and Load handle.
+    World = WorkingFileAbsolutePaths,
+    Default = WorkingFileAbsolutePaths,
 }
 
 /// <summary>

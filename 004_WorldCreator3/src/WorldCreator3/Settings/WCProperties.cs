@@ -45,16 +45,16 @@ public class WCProperties
     public Scene Scene { get; private set; }
 
     // 4. layers
-    public BiomeSettings BiomeSettings { get; }
+    public BiomeSettings BiomeSettings { get; } = new();
 
     // 5. build order
     // Done by the list of biomes
 
     // 6. seeds
-    public List<uint> Seeds { get; private set; }
+    public List<uint> Seeds { get; private set; } = new();
 
     // 7. export
-    public Export Export { get; private set; }
+    public Export Export { get; private set; } = new();
 
     // other vars
     public ProjectType ProjectType { get; set; }
@@ -104,7 +104,7 @@ public class WCProperties
 
         ProjectType = ProjectType.WorkingFileAbsolutePaths;
 
-        Thumbnail = new ProjectThumbnail();
+        Thumbnail = new ProjectThumbnail(null);
         WorldCreator.SceneView.Reset();
         TerrainBase = new TerrainBase();
     }

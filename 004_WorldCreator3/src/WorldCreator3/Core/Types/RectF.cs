@@ -34,7 +34,13 @@ public struct RectF : IEquatable<RectF> {
          this.Y = value.Y;
       }
    }
-   public Vector2 Size => new(this.Width, this.Height);
+   public Vector2 Size {
+      get => new(this.Width, this.Height);
+      set {
+         this.Width = value.X;
+         this.Height = value.Y;
+      }
+   }
    public Vector2 RightBottom => new(this.Right, this.Bottom);
    public Vector2 Center => new(this.X + this.Width / 2, this.Y + this.Height / 2);
 

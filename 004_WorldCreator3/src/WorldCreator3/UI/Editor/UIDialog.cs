@@ -11,7 +11,6 @@ using WorldCreator3.Properties;
 using WorldCreator3.Settings;
 using WorldCreator3.UI.Controls;
 
-using UIState = WorldCreator3.Settings.UIState;
 
 namespace WorldCreator3.UI.Editor
 {
