@@ -68,6 +68,8 @@ namespace Veldrid
 			return true;
 		}
 
+		public BackendInfoVulkan GetVulkanInfo() => vulkanInfo;
+
 		// Recorded transfers run here, in order; the fence is signalled when they are done.
 		public void SubmitCommands(CommandList commandList, Fence fence = null)
 		{

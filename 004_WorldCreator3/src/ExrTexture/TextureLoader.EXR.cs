@@ -10,7 +10,7 @@ using WorldCreator3.Generating.Export;
 using WorldCreator3.Util;
 using WorldCreator3.Util.Extensions;
 using WorldCreator3.Util.Helpers;
-using WorldCreator3.WorldCreator.Renderer;
+using static WorldCreator3.WorldCreator;
 
 namespace ExrTexture
 {

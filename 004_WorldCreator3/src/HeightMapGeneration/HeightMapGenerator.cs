@@ -22,6 +22,7 @@ using SeedContracts;
 using Controls.Base;
 using Markers;
 using Dispatch;
+using SeamlessArrayBlending;
 
 namespace HeightMapGeneration
 {

@@ -156,7 +156,7 @@ namespace Pipelines
             }
             // The generated block is placed in set 2, matching the layout that holds the constant
             // buffer.
-            code = code.Replace("@CONSTANT_BUFFER", ConstantBufferHelper.GetShaderCode(typeof(ConstantType), 2));
+            code = code.Replace("@CONSTANT_BUFFER", ConstantBufferHelper.GetShaderCode(typeof(ConstantType), 2, 0));
 
             string earlyOut = "";
             if (DistributionEarlyOut)

@@ -604,7 +604,7 @@ namespace SeamlessProcessing
 		/// The template is only stored here. It is first used when Render triggers
 		/// CreateTemplatedResources.
 		/// </summary>
-		public TemplatedSeamlessBlendPipeline(string template)
+		public TemplatedSeamlessBlendPipeline(string template = null)
         {
             this.template = template;
 			this.initialized = false;

@@ -46,6 +46,7 @@ public static class WorldCreator
 	public static                  float                 Time       { get; private set; }
 	public static                  float                 DeltaTime  { get; private set; }
 	public static                  Renderer              Renderer   { get; private set; }
+	public static                  GraphicsDevice        Graphics   => Renderer.Graphics;
 	public static                  Generator             Generator  { get; private set; }
 	private static                 RenderDoc             RenderDoc  { get; set; }
 	public static                  DeviceStats           DeviceStats { get; private set; }
@@ -732,7 +733,7 @@ public static class WorldCreator
 		if(isGeneratingTerrain) return;
 		// Sets no terrain flag, so a later base-shape change can still abort this pass through
 		// Change.
-		generatorProgress = Generator.GenerateGradientHeatmaps(Generator.FinalHeightMapNoTiling, isFine: true).GetEnumerator();
+		generatorProgress = Generator.GenerateGradientHeatmaps(Generator.FinalHeightMapNoTiling, true).GetEnumerator();
 		currentProgress = 0;
 		if(!generatorProgress.MoveNext())
 		{

@@ -15,7 +15,6 @@ using WorldCreator3.Render;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Distributions;
 using WorldCreator3.Util.Extensions;
-using Size = WorldCreator3.Settings.Size;
 using WorldCreator3.Core.Types;
 using DistributionEditor;
 using HeightMapGeneration;
@@ -138,7 +137,7 @@ namespace WorldCreator3.Generating
         private FlowPipeline flowPipeline;
         private ComputeTextureWriter upscaleDownscalePipeline;
         private SeamlessTerrain.SeamlessBlendPipeline seamlessBasemapPipeline;
-        private SeamlessTiling.SeamlessBlendPipeline seamlessPipeline;
+        private SeamlessBlending.SeamlessBlendPipeline seamlessPipeline;
         private MinMaxPipeline minMaxGenerator;
         private BiomeBakePipeline biomeBakePipeline;
         private Stopwatch stopwatch = new Stopwatch();
@@ -189,7 +188,7 @@ namespace WorldCreator3.Generating
             upscaleDownscalePipeline = new ComputeTextureWriter();
             seamlessBasemapPipeline = new SeamlessTerrain.SeamlessBlendPipeline();
             biomeTexturingPipeline = new HeightMapGenerator();
-            seamlessPipeline = new SeamlessTiling.SeamlessBlendPipeline();
+            seamlessPipeline = new SeamlessBlending.SeamlessBlendPipeline();
             minMaxGenerator = new MinMaxPipeline();
             minMaxGenerator.Initialize();
             clearPipeline.Initialize();

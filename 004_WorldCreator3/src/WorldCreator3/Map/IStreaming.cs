@@ -13,7 +13,18 @@ namespace WorldCreator3.Map
         bool Initialized { get; }
         bool IsValid { get; }
         bool IsRequestLimitReached { get; }
+        /// <summary>
+        /// Tiles asked for and not loaded yet: the requests waiting to be sent and those loading.
+        /// </summary>
         int PendingTiles { get; }
+        /// <summary>
+        /// Requests waiting to be sent.
+        /// </summary>
+        int RequestedTiles { get; }
+        /// <summary>
+        /// Requests dropped before they finished because no area needed their tile any more.
+        /// </summary>
+        int AbortedTileRequests { get; }
         IStreamArea CreateStreamArea();
         /// <summary>
         /// Adds to tiles the loaded tiles that cover area (normalized map space) at zoom.

@@ -329,7 +329,7 @@ namespace WorldCreator3.Render {
                             if(input.MouseDelta.Length() > 0.5f) {
                                 //Make raycast with known y-axis (drag point y-axis)
                                 Plane plane = new Plane(-Vector3.UnitY, -p.Y);
-                                if(Extensions.RayExtensions.Intersects(ray, plane, out float dist)) {
+                                if(Util.Extensions.RayExtensions.Intersects(ray, plane, out float dist)) {
                                     // Moving against the horizontal offset keeps the grabbed point
                                     // under the cursor, and height stays unchanged.
                                     Vector3 diff = ray.GetPosition(dist) - p;

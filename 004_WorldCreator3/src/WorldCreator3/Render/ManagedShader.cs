@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Text;
 using Veldrid;
 using Veldrid.SPIRV;
-using WorldCreator.Renderer;
+using static WorldCreator3.WorldCreator;
 using WorldCreator3.Util;
 
 namespace WorldCreator3.Render

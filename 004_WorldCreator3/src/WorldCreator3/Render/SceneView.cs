@@ -505,7 +505,7 @@ public class SceneView {
 			WorldCreator.Generator.BiomeTexture,
 			WorldCreator.Generator.BiomeDataBuffer.DeviceBuffer,
 			biomeTextureCombiner.BaseNoise.TextureView,
-			biomeTextureCombiner.alvoSnfqnd.TextureView,
+			biomeTextureCombiner.MidNoise.TextureView,
 			biomeTextureCombiner.CoarseNoise.TextureView,
 			WorldCreator.Generator.MinMaxTextureWhole,
 			_mixedMaterialArray,

@@ -1,6 +1,6 @@
 using SkiaSharp;
 using Veldrid;
-using WorldCreator.Renderer;
+using static WorldCreator3.WorldCreator;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Skin.Shading;
 

@@ -54,6 +54,10 @@ public struct SmoothRangeF {
       this.Max = max;
    }
    /// <summary>
+   /// A range with no smooth edges: MinSmooth and MaxSmooth lie on Min and Max.
+   /// </summary>
+   public SmoothRangeF(float min, float max) : this(min, max, min, max) { }
+   /// <summary>
    /// Returns an instance with all values clamped inside the given range
    /// </summary>
    public SmoothRangeF Clamp(float min, float max) {

@@ -82,7 +82,7 @@ public class JumpFloodBiomePipeline
 			Initialize();
 		}
 		Biome rootBiome = WorldCreator.Properties.BiomeSettings.RootBiome;
-		Biome[] array = rootBiome.GetActiveBiomes(ShowOceanChildren: false, ShowLakeChildren: true).ToArray();
+		Biome[] array = rootBiome.GetActiveBiomes(false, true).ToArray();
 		Veldrid.GraphicsDevice graphics = WorldCreator.Renderer.Graphics;
 		StoreVector2<uint> finalTerrainResolution = WorldCreator.Properties.TerrainBase.GetFinalTerrainResolution();
 		// Resource sets keep references to specific textures, so a different output texture forces

@@ -173,7 +173,7 @@ public class RaycastPipeline
                 raycastSet?.Dispose();
                 raycastSet = graphics.ResourceFactory.CreateResourceSet(new ResourceSetDescription
                 {
-                    BoundResources = new []
+                    BoundResources = new BindableResource[]
                     {
                         raycastParameters.DeviceBuffer,
                         resultBuffer,

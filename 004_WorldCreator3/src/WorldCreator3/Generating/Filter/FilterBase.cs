@@ -58,7 +58,7 @@ public abstract class FilterBase : IFilter
 	}
 
 	public virtual  TimeSpan GetGeneratorTime(int index) => genTime[index];
-	public abstract void     Rebuild();
+	public virtual  void     Rebuild() { }
 
 	public TimeSpan GetIterationTime(int index)
 	{

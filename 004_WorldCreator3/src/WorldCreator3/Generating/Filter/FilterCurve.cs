@@ -57,8 +57,8 @@ namespace WorldCreator3.Generating.Filter
         {
             base.Begin(data);
             // Both ends of each range are converted to generator height units before upload.
-            pipeline.DataBuffer.Data.SourceRange2 = new Vector2(Generator.ToGeneratorHeight(SourceRange.Min), Generator.ToGeneratorHeight(SourceRange.Max));
-            pipeline.DataBuffer.Data.DestinationRange2 = new Vector2(Generator.ToGeneratorHeight(DestinationRange.Min), Generator.ToGeneratorHeight(DestinationRange.Max));
+            pipeline.DataBuffer.Data.SourceRange2 = new Vector2(WorldCreator.Generator.ToGeneratorHeight(SourceRange.Min), WorldCreator.Generator.ToGeneratorHeight(SourceRange.Max));
+            pipeline.DataBuffer.Data.DestinationRange2 = new Vector2(WorldCreator.Generator.ToGeneratorHeight(DestinationRange.Min), WorldCreator.Generator.ToGeneratorHeight(DestinationRange.Max));
             // GeneralStrength 50 and a level step of 80 give 0.5 × 0.8 = 0.4.
             pipeline.DataBuffer.Data.Strength = GeneralStrength * 0.01f * (LevelStep[data.StepIndex] * 0.01f);
 

@@ -73,7 +73,7 @@ namespace WorldCreator3.Generating.Filter
 
             var b = pipeline.DataBuffer;
             // Converted from UI height units to generator units before upload.
-            b.Data.HeightLimits = new StoreVector2<float>(Generator.ToGeneratorHeight(HeightRange.Min), Generator.ToGeneratorHeight(HeightRange.Max));
+            b.Data.HeightLimits = new StoreVector2<float>(WorldCreator.Generator.ToGeneratorHeight(HeightRange.Min), WorldCreator.Generator.ToGeneratorHeight(HeightRange.Max));
             // Both factors are percentages: level step 50 and general strength 80 give 0.5 × 0.8 =
             // 0.4.
             b.Data.Strength = (LevelStep[data.StepIndex] / 100f) * (GeneralStrength / 100f);

@@ -1,5 +1,5 @@
 using Veldrid;
-using WorldCreator;
+using static WorldCreator3.WorldCreator;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Generating.Texturing;
 using WorldCreator3.Util.Extensions;

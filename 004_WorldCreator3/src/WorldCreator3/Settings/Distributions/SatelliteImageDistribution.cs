@@ -51,7 +51,7 @@ public class SatelliteImageDistribution : DistributionProperty
 
             imageGrid.OnMouseDown += (control, @event) =>
             {
-                var biome = BiomeSettings.SelectedBiome;
+                var biome = WorldCreator.Properties.BiomeSettings.SelectedBiome;
                 var bitmap = biome?.Map.SkiaSatelliteImage;
                 if (biome == null || bitmap == null)
                     return;
@@ -72,7 +72,7 @@ public class SatelliteImageDistribution : DistributionProperty
 
             imageGrid.OnAfterRenderControl += (info, control) =>
             {
-                var biome = BiomeSettings.SelectedBiome;
+                var biome = WorldCreator.Properties.BiomeSettings.SelectedBiome;
                 if (biome == null)
                     return;
 

@@ -1,6 +1,6 @@
 using System;
 using Veldrid;
-using WorldCreator;
+using static WorldCreator3.WorldCreator;
 
 namespace WorldCreator3.Util.Extensions
 {

@@ -12,6 +12,11 @@ namespace WorldCreator3.Util.Extensions
 		public static float Get(this Vector2 v, int index) => v[index];
 
 		/// <summary>
+		/// Componentwise maximum.
+		/// </summary>
+		public static Vector2 Max(this Vector2 a, Vector2 b) => Vector2.Max(a, b);
+
+		/// <summary>
 		/// A copy of v with component index set to value.
 		/// </summary>
 		public static Vector2 Set(this Vector2 v, float value, int index)

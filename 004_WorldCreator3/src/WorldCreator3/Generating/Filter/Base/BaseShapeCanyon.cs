@@ -1,6 +1,7 @@
 using System;
 using Veldrid;
 using WorldCreator3.Core.Types;
+using WorldCreator3.Render;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using Dispatch;

@@ -1,5 +1,6 @@
 using Veldrid;
 using WorldCreator3.Core.Types;
+using WorldCreator3.Render;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Attributes;
 using Tuning;
