@@ -11,7 +11,7 @@ public class ExrReaderTests
     /// R, G, B, attribute type names that are not the standard ones, an offset table, and each
     /// line's data in channel name order (B, G, R). Pixel (x, y) of channel c holds c * 100 + y * 10 + x.
     /// </summary>
-    private static byte[] WriteExr(int width, int height, byte compression)
+    internal static byte[] WriteExr(int width, int height, byte compression)
     {
         MemoryStream stream = new();
         BinaryWriter w = new(stream, Encoding.ASCII);
