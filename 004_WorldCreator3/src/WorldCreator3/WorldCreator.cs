@@ -121,7 +121,7 @@ public static class WorldCreator
 			var prefix = BuildInfo.BuildData.BuildDate.Year.ToString(CultureInfo.InvariantCulture);
 			// Renderer is null until Initialize creates it, so the window title created there
 			// always uses the unreplaced prefix.
-			if(Renderer?.Srgb == true)
+			if((Renderer?.Srgb ?? 0) != 0)
 				prefix = prefix.Replace('0', 'O'); // we only use ascii these names to differentiate between srgb and non-srgb
 			return $"Version {prefix}.{v?.Major}";
 		}
@@ -282,7 +282,7 @@ public static class WorldCreator
 		User.Load();
 
 
-		License.GetHardwareInformation();
+		Settings.License.GetHardwareInformation();
 		Login.CheckLicense();
 		uiCanvas.ShowDialog(new LoginScreen());
 		// The 3D scene stays off while the login screen is shown.

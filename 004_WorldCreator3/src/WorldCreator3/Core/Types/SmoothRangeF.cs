@@ -54,7 +54,7 @@ public struct SmoothRangeF {
       this.Max = max;
    }
    /// <summary>
-   /// A range with no smooth edges: MinSmooth and MaxSmooth lie on Min and Max.
+   /// A range without smooth edges: MinSmooth and MaxSmooth sit on Min and Max.
    /// </summary>
    public SmoothRangeF(float min, float max) : this(min, max, min, max) { }
    /// <summary>
