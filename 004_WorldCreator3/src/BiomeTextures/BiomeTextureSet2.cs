@@ -14,6 +14,8 @@ namespace BiomeTextures
         public readonly TextureGenerator<Settings> BaseNoise;
         public readonly TextureGenerator<Settings> MidNoise;
         public readonly TextureGenerator<Settings> CoarseNoise;
+        // SceneView binds the three textures in order under this name; it is the middle one.
+        public TextureGenerator<Settings> alvoSnfqnd => MidNoise;
 
         public BiomeTextureSet2()
         {

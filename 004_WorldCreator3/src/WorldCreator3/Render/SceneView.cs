@@ -505,7 +505,7 @@ public class SceneView {
 			WorldCreator.Generator.BiomeTexture,
 			WorldCreator.Generator.BiomeDataBuffer.DeviceBuffer,
 			biomeTextureCombiner.BaseNoise.TextureView,
-			biomeTextureCombiner.MidNoise.TextureView,
+			biomeTextureCombiner.alvoSnfqnd.TextureView,
 			biomeTextureCombiner.CoarseNoise.TextureView,
 			WorldCreator.Generator.MinMaxTextureWhole,
 			_mixedMaterialArray,
