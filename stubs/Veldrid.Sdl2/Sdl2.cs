@@ -40,7 +40,7 @@ namespace Veldrid.Sdl2
 		Backspace = 8, SDLK_BACKSPACE = 8,
 		Tab = 9, SDLK_TAB = 9,
 		Return = 13,
-		SDLK_ESCAPE = 27,
+		Escape = 27, SDLK_ESCAPE = 27,
 		Delete = 127, SDLK_DELETE = 127,
 		C = 'c', c = 'c', SDLK_c = 'c',
 		d = 'd',
@@ -48,6 +48,7 @@ namespace Veldrid.Sdl2
 		V = 'v', v = 'v', SDLK_v = 'v',
 		SDLK_y = 'y',
 		SDLK_z = 'z',
+		K_F1 = 0x4000003A,
 		SDLK_F5 = 0x4000003E,
 		SDLK_F6 = 0x4000003F,
 		SDLK_F11 = 0x40000044,
@@ -57,7 +58,7 @@ namespace Veldrid.Sdl2
 		Left = 0x40000050, SDLK_LEFT = 0x40000050,
 		Down = 0x40000051,
 		Up = 0x40000052,
-		KP_Enter = 0x40000058, SDLK_KP_ENTER = 0x40000058,
+		KP_Enter = 0x40000058, SDLK_KP_ENTER = 0x40000058, KeypadEnter = 0x40000058,
 	}
 
 	public enum SDL_SystemCursor

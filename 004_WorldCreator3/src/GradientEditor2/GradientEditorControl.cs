@@ -153,7 +153,7 @@ internal class GradientEditorControl : Control
 				Logger.Log("Failed to export gradient", e, LogType.Error);
 			}
 		}));
-		uiControl.DataObjectFunc = new(null, () => WorldCreator.User.PresetManager.GradientPresets, null, PropertyChangedType.Nothing);
+		uiControl.DataObjectFunc = new UIDataInfoDelegates(null, () => WorldCreator.User.PresetManager.GradientPresets, null, PropertyChangedType.Nothing);
 		// Opening the preset list snapshots the gradient, the segment and its colours. Choosing a
 		// preset only previews it on that snapshot, so the popup can restore it if closed without
 		// a choice.

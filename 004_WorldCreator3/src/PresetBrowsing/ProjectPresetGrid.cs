@@ -13,7 +13,7 @@ namespace PresetBrowsing {
 		private UI.Control columnsHost;
 		public event Action<string> PresetOpened;
 		public ProjectPresetGrid(){
-			StyleName = UI.Style.Names.PresetList;
+			StyleName = UI.StyleNames.PresetList;
 			Padding = new UI.Margin(10, 15, 10, 15);
 			columnsHost = AddGet(new UI.Control {
 				ClipContent = true,
@@ -64,7 +64,7 @@ namespace PresetBrowsing {
 				VerticalLayoutMode = UI.LayoutMode.Shrink,
 				LayoutDirection = UI.LayoutDirection.Vertical,
 				Margin = new UI.Margin(0f, 0f, 0f, 15f),
-				StyleName = UI.Style.Names.PresetItem,
+				StyleName = UI.StyleNames.PresetItem,
 				Cursor = Veldrid.Sdl2.SDL_SystemCursor.Hand
 			};
 			UI.Control thumbnailControl = tile.AddGet(new UI.Control {
@@ -95,7 +95,7 @@ namespace PresetBrowsing {
 			};
 			_ = tile.AddGet(new UI.Control {
 				Text = Path.GetFileNameWithoutExtension(presetFile.Name),
-				StyleName = UI.Style.Names.PresetItemTitle,
+				StyleName = UI.StyleNames.PresetItemTitle,
 				LayoutMode = UI.LayoutMode.Content,
 				Margin = new UI.Margin(0f, 4f),
 				HorizontalAlignment = 0f,

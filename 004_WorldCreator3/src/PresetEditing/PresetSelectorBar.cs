@@ -16,7 +16,7 @@ namespace PresetEditing {
 			Margin = new UI.Margin(2);
 
 			UI.Control editButton = AddGet(new UI.Control {
-				StyleName = UI.Style.Names.Button,
+				StyleName = UI.StyleNames.Button,
 				LayoutMode = UI.LayoutMode.Content,
 				Text = Strings.Button_EditPresets,
 				Margin = new UI.Margin(0, 0, 4, 0)
@@ -33,7 +33,7 @@ namespace PresetEditing {
 			};
 
 			UI.Control selectButton = AddGet(new UI.Control {
-				StyleName = UI.Style.Names.Button,
+				StyleName = UI.StyleNames.Button,
 				Text = Strings.Button_SelectPreset,
 				LayoutMode = UI.LayoutMode.Content,
 			});

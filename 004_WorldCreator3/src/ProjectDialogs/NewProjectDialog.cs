@@ -9,6 +9,7 @@ using WorldCreator3.Util.Extensions;
 using WorldCreator3.Util.Platform;
 using static WorldCreator3.UI.Editor.UIDialog;
 using IO = System.IO.Path;
+using InputKey = Veldrid.Sdl2.SDL_Keycode;
 using TextBox = TextInput.TextBox;
 
 namespace ProjectDialogs {

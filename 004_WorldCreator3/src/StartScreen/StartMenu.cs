@@ -11,6 +11,7 @@ using WorldCreator3.UI;
 using WorldCreator3.UI.Editor;
 using WorldCreator3.Util;
 using WorldCreator3.Util.Extensions;
+using Key = Veldrid.Sdl2.SDL_Keycode;
 
 namespace StartScreen
 {

@@ -8,6 +8,7 @@ using WorldCreator3.Settings;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Actions;
 using WorldCreator3.UI.Controls;
+using static WorldCreator3.UI.Controls.State.TextState;
 using WorldCreator3.Util.Extensions;
 
 namespace TextInput
@@ -395,7 +396,7 @@ namespace TextInput
             int lineStart = 0;
             for (; currentLine < line;)
             {
-                if (textLabel.Text.IndexOf('\n', lineStart) is var newline and < 0) break;
+                if (textLabel.Text.IndexOf('\n', lineStart) is var newline && newline < 0) break;
                 lineStart = newline + 1;
                 currentLine++;
             }

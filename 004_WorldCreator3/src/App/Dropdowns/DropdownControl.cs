@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using EnumMapping;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Controls.State;
 using WorldCreator3.Util.Extensions;

@@ -26,7 +26,7 @@ using WorldCreator3.Util;
 
 namespace WorldCreator3.Settings
 {
-    public class Biome : EventList<Biome>, IBiomeNode
+    public class Biome : EventList<Biome>, IBiomeNode, UI.Controls.ITreeViewItem<Biome>
     {
         public const string PackedBiomeExtension = "wcbiome";
         public string Name { get; set; } = "";

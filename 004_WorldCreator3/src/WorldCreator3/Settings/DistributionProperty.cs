@@ -15,7 +15,7 @@ using WorldCreator3.Settings.Distributions;
 namespace WorldCreator3.Settings;
 
 [Localizable( false )]
-public abstract partial class DistributionProperty : EventList<DistributionProperty>, IBiomeNode
+public abstract partial class DistributionProperty : EventList<DistributionProperty>, IBiomeNode, UI.Controls.ITreeViewItem<DistributionProperty>
 {
     /// <summary>
     /// Rebuilt by UpdateOrder; not persisted.

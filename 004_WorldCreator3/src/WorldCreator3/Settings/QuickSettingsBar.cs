@@ -1,3 +1,4 @@
+using SettingsAttributes;
 using WorldCreator3.Settings.Attributes;
 using WorldCreator3.Settings.HoverControls;
 

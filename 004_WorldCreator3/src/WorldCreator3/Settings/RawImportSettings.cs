@@ -1,3 +1,4 @@
+using IntegerRange;
 using SettingsControls;
 using SortableList;
 using WorldCreator3.Generating.Export;

@@ -98,6 +98,13 @@ namespace WorldCreator3.Settings
 
         public System.Type Type => getPropertyInfo?.PropertyType;
 
+        /// <summary>
+        /// Binds to the object itself: GetData returns it and nothing is written.
+        /// </summary>
+        public UIPropertyInfo(Func<object> objectGetter) : this(objectGetter, null, PropertyChangedType.Nothing)
+        {
+        }
+
         public UIPropertyInfo(Func<object> objectGetter, PropertyInfo propertyInfo, PropertyChangedType propertyChangedType)
         {
             this.getObjectGetter = this.setObjectGetter = objectGetter;

@@ -129,7 +129,7 @@ public static class WorldCreatorUI {
             using SKImage backdrop = info.Surface.Snapshot(rect)!;
             using SKPaint filter = new SKPaint {
                 ImageFilter = SKImageFilter.CreateBlur(blurKernelSize, blurKernelSize, SKShaderTileMode.Clamp, null,
-                    new(control.GlobalBounds.ToSkiaRect()))
+                    new SKImageFilter.CropRect(control.GlobalBounds.ToSkiaRect()))
             };
 
             // Save and Restore confine the rounded clip to the backdrop, so later drawing is not

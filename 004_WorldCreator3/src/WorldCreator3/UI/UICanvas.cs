@@ -196,7 +196,7 @@ namespace WorldCreator3.UI
             _dialogRoot.AddGet<Control>(dialog);
         }
 
-        public void ShowPopup(Control popup, Control clickedControl)
+        public void ShowPopup(Control popup = null, Control clickedControl = null)
         {
             // Only one popup exists at a time, and any earlier one is removed first.
             HidePopup();

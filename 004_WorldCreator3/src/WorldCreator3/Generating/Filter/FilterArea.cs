@@ -1,6 +1,7 @@
 using System;
 using System.Numerics;
 using App.Controls.Toggle;
+using Controls.Scaling;
 using Controls.SingleAxis;
 using Dispatch;
 using Newtonsoft.Json;

@@ -1,4 +1,5 @@
 using Annotations;
+using ChangeablePropertyAttribute;
 using WorldCreator3.Core.Types;
 
 namespace WorldCreator3.Settings.Distributions;

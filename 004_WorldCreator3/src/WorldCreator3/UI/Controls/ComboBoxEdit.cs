@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Numerics;
 
 using TextInput;
+using Key = Veldrid.Sdl2.SDL_Keycode;
 
 namespace WorldCreator3.UI.Controls;
 

@@ -15,10 +15,10 @@ using WorldCreator3.Util.Extensions;
 namespace WorldCreator3.UI.Controls
 {
     /// <summary>
-    /// Tree control over items that are event lists of their own type. The list edits it makes go
+    /// Tree control over items that hold children of their own type. The list edits it makes go
     /// through ActionManager so they can be undone.
     /// </summary>
-    class TreeView<T> : Control where T : EventList<T>, IBiomeNode {
+    class TreeView<T> : Control where T : class, ITreeViewItem<T> {
         private Func<string, T> dropCallback;
         private PropertyChangedType osCallbackPropertyChangedType;
         public TreeViewElement<T> SelectedNode {
@@ -55,6 +55,8 @@ namespace WorldCreator3.UI.Controls
         }
 
         public event Action<(TreeViewElement<T> last, TreeViewElement<T> now, bool dirty)> OnSelected;
+        public event Action OnHierarchyChanged;
+        internal void HierarchyChanged() => OnHierarchyChanged?.Invoke();
 
         public TreeView() {
             LayoutMode = LayoutMode.Shrink;
@@ -235,7 +237,7 @@ namespace WorldCreator3.UI.Controls
             Root.ForAll(predicate, action);
         }
 
-        public void Set(TreeViewElement<T> root, bool invokeAction, bool recordAction) {
+        public void Set(TreeViewElement<T> root, bool invokeAction, bool recordAction = false) {
             // Clears the selection without recording it, so no history entry points at an element
             // of the outgoing root.
             SetSelection((TreeViewElement<T>)null, false, false);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using WorldCreator3.Util;
 
 namespace WorldCreator3.UI.Skin

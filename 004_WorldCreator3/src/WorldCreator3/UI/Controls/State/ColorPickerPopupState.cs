@@ -2,6 +2,7 @@ namespace WorldCreator3.UI.Controls.State;
 
 using Annotations;
 using SkiaSharp;
+using Veldrid;
 using WorldCreator3.Util.Extensions;
 
 [Label("colorpickerpopup")]

@@ -64,7 +64,7 @@ namespace WorldCreator3.UI.Controls.State
         private void ControlOnDoubleClick(Control arg1, InputEvent arg2)
         {
             // Only a left double-click toggles the effect.
-            if (arg2.MouseButton != ImGuiMouseButton.Left) return;
+            if (arg2.MouseButton != InputEvent.MouseButtonLeft) return;
             var distributionEffect = control?.GetFirstDataFunction()?.GetObject() as DistributionEffect;
             distributionEffect.Enabled = !distributionEffect.Enabled;
             UpdateUI();

@@ -15,6 +15,12 @@ namespace WorldCreator3.UI.Controls.State
     [LabelAttribute("DistributionEffectList")]
     public class DistributionEffectListState : ModifyListState
     {
+        /// <summary>
+        /// Stored on the tree under their names, they replace the global effect selection.
+        /// </summary>
+        public delegate object GetDistributionSelectionCallback();
+        public delegate void SetDistributionSelectionCallback(object effect);
+
         public DistributionEffectListState()
         {
 
@@ -112,7 +118,7 @@ namespace WorldCreator3.UI.Controls.State
             }
             container.ClearAndDelete();
             container.Padding = new Margin(2, 0, 0, 0);
-            container.OverrideProperties.Add(nameof(ControlTemplate));
+            container.OverrideProperties.Add(nameof(Control.TemplateControl));
             DistributionProperty a = control?.GetFirstDataFunction()?.GetData() as DistributionProperty;
             if (a != null && container != null)
             {
@@ -126,7 +132,7 @@ namespace WorldCreator3.UI.Controls.State
                     // The key drops "DistributionEffect" from the type name and then prefixes it,
                     // so FooDistributionEffect becomes "DistributionEffectFoo".
                     c.SetCustomProperty("headerText", Localization.Get("DistributionEffect" + param.GetType().Name.Replace("DistributionEffect", "")));
-                    c.OverrideProperties.Add(nameof(ControlTemplate));
+                    c.OverrideProperties.Add(nameof(Control.TemplateControl));
                     c.IgnoreInTemplate = true;
                     c.DelayDragging = true;
                     AddElement(c);

@@ -8,7 +8,6 @@ using System.Numerics;
 using Newtonsoft.Json;
 using System.Reflection;
 using Annotations;
-using static WorldCreator3.Util.Globals;
 
 namespace WorldCreator3.UI.Controls.State
 {

@@ -113,7 +113,7 @@ namespace WorldCreator3.UI.Controls.State
             string exportPath = WorldCreator.Properties.Export.ExportFolder + @"\";
             if(FileDialog.SaveFile(ref exportPath, file, out var newPath, new FileDialog.Filter($"{pipeline.Format}", $"*.{pipeline.Format.Extension}")))
             {
-                WorldCreator.Properties.Export.ExportSingle(pipeline, newPath.path);
+                WorldCreator.Properties.Export.ExportSingle(pipeline, newPath.Path);
             }
         }
 

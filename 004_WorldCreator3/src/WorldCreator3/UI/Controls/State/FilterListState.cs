@@ -90,6 +90,15 @@ public class FilterListState : ModifyListState
         WorldCreator.Change(PropertyChangedType.FilterChanged);
     }
 
+    /// <summary>
+    /// Orders the filter types by category, then by their shown name.
+    /// </summary>
+    private static int Sort(Type a, Type b)
+    {
+        int category = (a.GetCustomAttribute<FilterAttribute>()?.Category ?? 0).CompareTo(b.GetCustomAttribute<FilterAttribute>()?.Category ?? 0);
+        return category != 0 ? category : string.Compare(Localization.Get(a.Name.Replace("Filter", "")), Localization.Get(b.Name.Replace("Filter", "")), StringComparison.CurrentCulture);
+    }
+
     public override void Refresh()
     {
         base.Refresh();

@@ -146,7 +146,7 @@ public abstract class ModifyListState : ControlState
 			{
 				container.Remove(a);
 				// Removal and deselection are grouped, so one undo restores both.
-				ActionManager.Get.OpenGroup(Language.FormatPlaceholder("Delete_Placeholder", IOBridge.Get.Settings.GetLanguageString("Action_ModifyList")));
+				ActionManager.Get.OpenGroup(string.Format(Util.Localization.Get("Delete_Placeholder"), Util.Localization.Get("Action_ModifyList")));
 				this.Remove(a, true);
 				this.Select(null, new InputEvent(), true);
 				ActionManager.Get.CloseGroup();
@@ -236,7 +236,7 @@ public abstract class ModifyListState : ControlState
 			control.Canvas.DeferEvent(() =>
 			{
 				container.Remove(a);
-				ActionManager.Get.OpenGroup(Language.FormatPlaceholder("Delete_Placeholder", IOBridge.Get.Settings.GetLanguageString("Action_ModifyList")));
+				ActionManager.Get.OpenGroup(string.Format(Util.Localization.Get("Delete_Placeholder"), Util.Localization.Get("Action_ModifyList")));
 				this.Remove(a, true);
 				this.Select(null, new InputEvent(), true);
 				ActionManager.Get.CloseGroup();

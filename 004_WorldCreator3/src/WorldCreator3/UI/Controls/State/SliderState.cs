@@ -271,7 +271,7 @@ public class SliderState : ControlState
         UpdateData();
         WC.UIManager.EndInvisibleMouseDrag();
         // After the hidden-cursor drag, the cursor reappears on the knob.
-        UIManager.SetSystemMousePosition(knob.GlobalBounds.Center);
+        WC.UIManager.SetSystemMousePosition(knob.GlobalBounds.Center);
     }
 
     private void LabelDragStart(Control arg1, InputEvent arg2)
@@ -286,7 +286,7 @@ public class SliderState : ControlState
         if (isIntSlider) return;
         UpdateData();
         WC.UIManager.EndInvisibleMouseDrag();
-        UIManager.SetSystemMousePosition(arg1.GlobalBounds.Center);
+        WC.UIManager.SetSystemMousePosition(arg1.GlobalBounds.Center);
     }
 
     private void LabelOnDragging(Vector2 delta)

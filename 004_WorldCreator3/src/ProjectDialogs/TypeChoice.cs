@@ -1,0 +1,27 @@
+using EnumMapping;
+using WorldCreator3.Settings;
+using WorldCreator3.UI;
+using WorldCreator3.UI.Controls;
+
+namespace ProjectDialogs {
+	/// <summary>
+	/// The kinds a project can be saved as, one button each; the chosen one shows selected.
+	/// </summary>
+	class TypeChoice : ValueWidget<ProjectType> {
+		private static readonly ProjectType[] Kinds = { ProjectType.World, ProjectType.Package, ProjectType.Folder };
+
+		public TypeChoice() {
+			HorizontalLayoutMode = LayoutMode.Fill;
+			VerticalLayoutMode = LayoutMode.Shrink;
+			LayoutDirection = LayoutDirection.Horizontal;
+			foreach (ProjectType kind in Kinds)
+				AddGet(new TextButton { HorizontalLayoutMode = LayoutMode.Fill, Text = kind.ToDisplayString(), Tag = kind }).OnClick += (c, e) => Choose(kind);
+			ShowValue(Value);
+		}
+
+		protected override void ShowValue(ProjectType value) {
+			foreach (Control button in this)
+				button.StyleName = (ProjectType)button.Tag == value ? "selected-item" : UILoader.GetStyle<Button>();
+		}
+	}
+}
