@@ -1,4 +1,6 @@
 using System.Numerics;
+using Veldrid;
+using Veldrid.Sdl2;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Controls;
 using Xunit;
@@ -110,6 +112,31 @@ public class ControlTests
         Assert.Null(root.Pick(new Vector2(50, 50)));
         above.Enabled = false;
         Assert.Null(root.Pick(new Vector2(5, 5)));
+    }
+
+    [Fact]
+    public void ClickRaisesOnClickOnThePressedAndReleasedChildAndItsParentsOnly()
+    {
+        var root = Root(100, 50, LayoutDirection.Horizontal);
+        var left = root.AddGet(new Control());
+        var right = root.AddGet(new Control());
+        root.UpdateLayout(false);
+        var clicks = new List<Control>();
+        foreach (Control c in new[] { root, left, right })
+            c.OnClick += (sender, e) => clicks.Add(sender);
+
+        void Click(Vector2 down, Vector2 up)
+        {
+            root.InputEvent(InputEvent.MousePress(down, MouseButton.Left, SDL_Keymod.None), true);
+            root.InputEvent(InputEvent.MouseUp(up, MouseButton.Left, SDL_Keymod.None), true);
+        }
+
+        Click(new Vector2(10, 10), new Vector2(20, 10));
+        Assert.Equal(new[] { left, root }, clicks);
+        // Pressed on one child and released on its sibling: only their common parent is clicked.
+        clicks.Clear();
+        Click(new Vector2(10, 10), new Vector2(60, 10));
+        Assert.Equal(new[] { root }, clicks);
     }
 
     [Fact]

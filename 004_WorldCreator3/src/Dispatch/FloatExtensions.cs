@@ -41,6 +41,11 @@ internal static class FloatExtensions
 	}
 
 	/// <summary>
+	/// a kept within b..c, as Clamp (the float slider's bounds).
+	/// </summary>
+	public static float fiewTr1YWh(float a, float b, float c) => a.Clamp(b, c);
+
+	/// <summary>
 	/// MathF.Sign throws ArithmeticException for NaN.
 	/// </summary>
 	public static float SignOf(this float a)
