@@ -6,6 +6,7 @@ using SixLabors.ImageSharp.Formats.Png;
 using SixLabors.ImageSharp.PixelFormats;
 using Veldrid;
 using Veldrid.Sdl2;
+using WorldCreator3;
 using WorldCreator3.Generating.Export;
 using WorldCreator3.Render;
 using WorldCreator3.Settings;
@@ -14,16 +15,20 @@ using Xunit;
 namespace Tests.Export;
 
 /// <summary>
-/// The renderer over the Veldrid stand-in, made as WorldCreator.Initialize makes it.
+/// The user and the renderer over the Veldrid stand-in, made as WorldCreator.Initialize makes them.
 /// </summary>
 internal static class ExportSetup
 {
     private static readonly Lazy<Renderer> renderer = new(() =>
     {
+        Set(nameof(WorldCreator3.WorldCreator.User), new User());
         Renderer r = new(new Sdl2Window("Tests", 0, 0, 64, 64, SDL_WindowFlags.Resizable, false));
-        typeof(WorldCreator3.WorldCreator).GetProperty(nameof(WorldCreator3.WorldCreator.Renderer))!.SetValue(null, r);
+        Set(nameof(WorldCreator3.WorldCreator.Renderer), r);
         return r;
     });
+
+    private static void Set(string property, object value)
+        => typeof(WorldCreator3.WorldCreator).GetProperty(property)!.SetValue(null, value);
 
     public static Renderer Renderer => renderer.Value;
 }
