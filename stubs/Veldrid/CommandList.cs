@@ -1,6 +1,7 @@
 // Stand-in for the Veldrid library (not served by any registry): a command list. Transfers
 // (buffer updates, copies, clears) are recorded and carried out on the CPU when the list is
 // submitted. Pipelines, resource sets, dispatches, draws and barriers record nothing: no shader runs.
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Vulkan;
 
@@ -44,7 +45,7 @@ namespace Veldrid
 
 		// The data is taken when recorded, as it was at that moment.
 		public void UpdateBuffer<T>(DeviceBuffer buffer, uint bufferOffset, ref T source) where T : struct
-			=> UpdateBuffer(buffer, bufferOffset, ref source, (uint)Marshal.SizeOf<T>());
+			=> UpdateBuffer(buffer, bufferOffset, ref source, (uint)Unsafe.SizeOf<T>());
 
 		public void UpdateBuffer<T>(DeviceBuffer buffer, uint bufferOffset, ref T source, uint sizeInBytes) where T : struct
 			=> RecordWrite(buffer, bufferOffset, GraphicsDevice.Bytes(ref source, sizeInBytes).ToArray());

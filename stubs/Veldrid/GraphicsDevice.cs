@@ -1,6 +1,7 @@
 // Stand-in for the Veldrid library (not served by any registry): a graphics device for a GPU that
 // this machine lacks. Resources live in memory; updates, copies, Map/Unmap and readback move real
 // bytes. Shaders are not compiled and dispatches and draws compute nothing.
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace Veldrid
@@ -119,7 +120,7 @@ namespace Veldrid
 			=> WriteTexture(texture, MemoryMarshal.AsBytes(source.AsSpan()), x, y, z, width, height, depth, mipLevel, arrayLayer);
 
 		public void UpdateBuffer<T>(DeviceBuffer buffer, uint bufferOffset, ref T source) where T : struct
-			=> UpdateBuffer(buffer, bufferOffset, ref source, (uint)Marshal.SizeOf<T>());
+			=> UpdateBuffer(buffer, bufferOffset, ref source, (uint)Unsafe.SizeOf<T>());
 
 		public void UpdateBuffer<T>(DeviceBuffer buffer, uint bufferOffset, ref T source, uint sizeInBytes) where T : struct
 			=> WriteBuffer(buffer, bufferOffset, Bytes(ref source, sizeInBytes));
