@@ -16,16 +16,16 @@ public class UserLoginTests
 
     private static void InTemporaryUserFolder(Action test)
     {
-        var old = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        var old = System.Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         var dir = Directory.CreateTempSubdirectory().FullName;
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+        System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
         try
         {
             test();
         }
         finally
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", old);
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", old);
             Directory.Delete(dir, true);
         }
     }

@@ -67,14 +67,12 @@ public class UserLogin
     /// </summary>
     public void Login(string email, string password, Action<string, bool> callback)
     {
-        string refusal = string.IsNullOrEmpty(email) ? Strings.Login_EnterMailAddress
-            : !IsValidEmail(email) ? Strings.Login_EnterValidMailAddress
-            : string.IsNullOrEmpty(password) ? Strings.Login_EnterPassword
-            : null;
-        if (refusal != null)
+        if (string.IsNullOrEmpty(email) || !IsValidEmail(email) || string.IsNullOrEmpty(password))
         {
             IsValid = false;
-            callback(refusal, false);
+            callback(string.IsNullOrEmpty(email) ? Strings.Login_EnterMailAddress
+                : !IsValidEmail(email) ? Strings.Login_EnterValidMailAddress
+                : Strings.Login_EnterPassword, false);
             return;
         }
 
