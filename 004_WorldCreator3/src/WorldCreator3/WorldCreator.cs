@@ -54,10 +54,10 @@ public static class WorldCreator
 	public static                  bool                  ChangesEnabled { get; set; }
 	public static                  SceneView             SceneView => sceneView;
 	public static                  SkiaRenderer          SkiaRenderer => skiaRenderer;
-	public static                  AreaEditor            AreaEditor { get; }
+	public static                  AreaEditor            AreaEditor { get; } = new();
 	public static                  UserLogin             Login { get; private set; } = new();
 	public static                  bool                  MouseInScene { get; private set; }
-	public static ContentManager ContentManager { get; private set; }
+	public static ContentManager ContentManager { get; private set; } = new();
 	public static                  IEnumerator<float>    CurrentProgress => generatorProgress;
 	public static                  bool                  SceneEnabled { get; set; }
 	public static                  bool                  IsGeneratingTerrain => isGeneratingTerrain;

@@ -184,8 +184,10 @@ namespace WorldCreator3.Render
             resampleShader.Rebuild();
             resamplePipeline.Rebuild();
 
+            operationBuffer = new ManagedConstantBuffer<Operation>();
             operationBuffer.Update(null);
 
+            constantBuffer = new ManagedConstantBuffer<BrushConstants>();
             constantBuffer.Update(null);
 
             baseShapePipeline = new ManagedComputePipeline();

@@ -89,7 +89,7 @@ namespace WorldCreator3.Settings
         public List<TextureProperties> TextureProperties { get; } = [];
 
         public CustomBaseShape CustomBaseShape { get; set; } = new();
-        public MapInfo? Map { get; set; } = null;
+        public MapInfo? Map { get; set; } = new();
         public GradientAsset? Gradient { get; set; }
 
         private bool dirty = false;

@@ -129,7 +129,7 @@ namespace WorldCreator3.Settings
         public float HeightScale { get; set; } = 0.1f;
         [Gradient2.Gradient("GradientInfo", PropertyChangedType.GradientChanged, true)]
         [Layout("GradientInfo", UI.LayoutMode.Fill, UI.LayoutMode.Shrink, UI.LayoutDirection.Vertical, 0f, 0f, "container", 0f, 10f, 0f, 0f, 0f, -1, false, Order = 2)]
-        public GradientInfo GradientInfo { get; set; } = null;
+        public GradientInfo GradientInfo { get; set; } = new();
         public bool Enabled { get; set; } = false;
 
         /// <summary>
