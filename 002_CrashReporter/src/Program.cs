@@ -42,7 +42,7 @@ namespace CrashReporter
 						.Replace("\\", "_");
 					// Dropping "Versions\\" puts the emergency save in the parent of the versions
 					// folder.
-					string filePath = WorldCreator3.WorldCreator.User.GetVersionFilePath("WorldCreatorSave_" + text2 + ".take").Replace("Versions\\", "");
+					string filePath = WorldCreator3.WorldCreator.User.GetVersionFilePath("WorldCreatorSave_" + text2 + ".take").Replace("Versions" + Path.DirectorySeparatorChar, "");
 					WorldCreator3.WorldCreator.Properties.Save(filePath, ProjectType.Default, true);
 					Logger.Log("Failsaved project at " + filePath + ".", LogType.Info);
 				}

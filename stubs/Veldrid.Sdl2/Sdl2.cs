@@ -1,7 +1,7 @@
 // Stand-in for Veldrid.Sdl2 (not served by any registry): SDL2 window, events and native calls
 // without SDL. The window opens nothing on screen: it keeps the bounds it was created with, is
-// focused, and exists until Close(); pumping its events yields no input. Event and key values are
-// SDL2's.
+// focused, and exists until closed; Close() and SIGINT/SIGTERM are close requests, which the close
+// handler may refuse; pumping its events yields no input. Event and key values are SDL2's.
 using System.Numerics;
 using System.Runtime.InteropServices;
 
@@ -185,20 +185,49 @@ namespace Veldrid.Sdl2
 		public bool CursorVisible { get; set; } = true;
 		public IntPtr Handle => IntPtr.Zero;
 
-		// No file is ever dropped on a window that is not on screen, nor is closing ever requested.
+		private Func<bool> closeRequested;
+		private volatile bool quitSignalled;
+		private readonly PosixSignalRegistration sigint, sigterm;
+
+		// No file is ever dropped on a window that is not on screen.
 		public event Action<DragDropEvent> DragDrop { add { } remove { } }
-		public void SetCloseRequestedHandler(Func<bool> handler) { }
+		// Asked on every close request; returning true keeps the window open.
+		public void SetCloseRequestedHandler(Func<bool> handler) => closeRequested = handler;
 
 		public Sdl2Window(string title, int x, int y, int width, int height, SDL_WindowFlags flags, bool threadedProcessing)
 		{
 			Title = title;
 			Bounds = new Rectangle(x, y, width, height);
+			// As with SDL, SIGINT and SIGTERM (Ctrl+C, kill) arrive as a request to close the window.
+			sigint = PosixSignalRegistration.Create(PosixSignal.SIGINT, OnQuitSignal);
+			sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, OnQuitSignal);
 		}
 
-		public InputSnapshot PumpEvents() => snapshot;
+		private void OnQuitSignal(PosixSignalContext context)
+		{
+			context.Cancel = true;
+			quitSignalled = true;
+		}
+
+		public InputSnapshot PumpEvents()
+		{
+			if(quitSignalled)
+			{
+				quitSignalled = false;
+				Close();
+			}
+			return snapshot;
+		}
 
 		public void SetMousePosition(Vector2 position) => snapshot.MousePosition = position;
 
-		public void Close() => Exists = false;
+		// A close request: the window goes away unless the handler keeps it.
+		public void Close()
+		{
+			if(closeRequested?.Invoke() == true) return;
+			Exists = false;
+			sigint.Dispose();
+			sigterm.Dispose();
+		}
 	}
 }

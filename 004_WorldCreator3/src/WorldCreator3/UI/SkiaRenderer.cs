@@ -89,10 +89,20 @@ public class SkiaRenderer
         mTarget?.Dispose();
         Width = (int)renderTarget.Width;
         Height = (int)renderTarget.Height;
+        // Without a GPU (no Vulkan device, so no GRContext could be made) Skia draws on the CPU,
+        // straight into the render target's mapped bytes; the mapping lives as long as the texture.
+        if (mContext == null)
+        {
+            var mapped = Graphics.Map(renderTarget, MapMode.Write);
+            mSurface = SKSurface.Create(new SKImageInfo(Width, Height, SKColorType.Rgba8888), mapped.Data, (int)mapped.RowPitch);
+        }
+        else
+        {
         GetTextureInfo(renderTarget, out var imageInfo);
 
         mTarget = new GRBackendRenderTarget(Width, Height, 0, imageInfo);
         mSurface = SKSurface.Create(mContext, mTarget, GRSurfaceOrigin.TopLeft, SKColorType.Rgba8888);
+        }
 
         mCanvas = mSurface.Canvas;
 

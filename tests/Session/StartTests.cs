@@ -1,0 +1,35 @@
+using App.Login;
+using WorldCreator3.UI;
+using Xunit;
+using WC = WorldCreator3.WorldCreator;
+
+namespace Tests.Session;
+
+[Collection("Session")]
+public class StartTests(SessionFixture session)
+{
+    [Fact]
+    public void TheProgramStartsOnTheLoginScreenAndDrawsItsFrames()
+    {
+        // Initialize ran in the fixture: it asked for the licence and showed the login screen,
+        // with the scene off behind it.
+        Assert.IsType<LoginScreen>(Assert.Single(WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog)));
+        Assert.False(WC.SceneEnabled);
+        Assert.False(WC.Login.LoggedIn);
+        Assert.True(File.Exists(Path.Combine(session.VersionsFolder, "log.txt")));
+
+        long frame = WC.FrameIndex;
+        for (int i = 0; i < 3; i++)
+            WC.Update();
+
+        Assert.Equal(frame + 3, WC.FrameIndex);
+        // Skia drew the UI into the bytes of the main render target.
+        var target = WC.Renderer.MainRenderTexture;
+        var mapped = WC.Graphics.Map(target, Veldrid.MapMode.Read);
+        unsafe
+        {
+            var bytes = new ReadOnlySpan<byte>((void*)mapped.Data, (int)mapped.SizeInBytes);
+            Assert.Contains(bytes.ToArray(), b => b != 0);
+        }
+    }
+}
