@@ -7,16 +7,18 @@ namespace Tests.Session;
 public class QuitTests(SessionFixture session)
 {
     [Fact]
-    public void ClosingTheWindowBeforeLoginEndsRunAndSavesTheUser()
+    public async Task ClosingTheWindowBeforeLoginEndsRunSavesTheUserAndClearsTheTempFiles()
     {
         string settings = Path.Combine(session.VersionsFolder, "User.json");
+        string temp = Path.Combine(Path.GetTempPath(), "worldcreator");
         File.Delete(settings);
+        Directory.CreateDirectory(temp);
 
         // The close request arrives during a frame, as the window's events do.
         WC.DeferAction(WC.Window.Close);
-        var run = Task.Run(WC.Run);
+        await Task.Run(WC.Run).WaitAsync(TimeSpan.FromSeconds(30));
 
-        Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
         Assert.True(File.Exists(settings));
+        Assert.False(Directory.Exists(temp));
     }
 }

@@ -23,13 +23,11 @@ public class StartTests(SessionFixture session)
             WC.Update();
 
         Assert.Equal(frame + 3, WC.FrameIndex);
-        // Skia drew the UI into the bytes of the main render target.
-        var target = WC.Renderer.MainRenderTexture;
-        var mapped = WC.Graphics.Map(target, Veldrid.MapMode.Read);
-        unsafe
-        {
-            var bytes = new ReadOnlySpan<byte>((void*)mapped.Data, (int)mapped.SizeInBytes);
-            Assert.Contains(bytes.ToArray(), b => b != 0);
-        }
+        // Skia drew the login screen into the bytes of the main render target: more than the
+        // opaque black that each frame starts from.
+        var mapped = WC.Graphics.Map(WC.Renderer.MainRenderTexture, Veldrid.MapMode.Read);
+        uint[] pixels;
+        unsafe { pixels = new ReadOnlySpan<uint>((void*)mapped.Data, (int)mapped.SizeInBytes / 4).ToArray(); }
+        Assert.Contains(pixels, p => (p & 0xFFFFFF) != 0);
     }
 }

@@ -11,8 +11,8 @@ public class StringsTests
     }
 
     [Fact]
-    public void KeyFromHiddenStringTableReturnsNoTextWithoutThrowing()
+    public void KeyFromHiddenStringTableReturnsItsPlaceholderKey()
     {
-        Assert.Null(WorldCreator3.Properties.Strings.Abbreviation_East);
+        Assert.StartsWith("str", WorldCreator3.Properties.Strings.Abbreviation_East);
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the obfuscator's string table, which the first commit does not hold. It decodes
 // nothing: each id gives a neutral placeholder made from the number, so a name or path built from
-// it is a placeholder too, and a resource key built from it finds no entry.
+// it is a placeholder too, and a resource key built from it finds the placeholder as its text.
 using System.Globalization;
 
 namespace Strings2
