@@ -10,6 +10,7 @@ namespace Tests.Login;
 /// The user's data folder is pointed at a temporary folder through XDG_DATA_HOME, where .NET
 /// finds LocalApplicationData on Linux.
 /// </summary>
+[Collection("User folder")]
 public class UserLoginTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);

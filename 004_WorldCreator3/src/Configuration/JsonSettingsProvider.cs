@@ -363,13 +363,13 @@ internal static class JsonSettingsProvider
     public class EventDictionaryConverter : JsonConverter
     {
         /// <summary>
-        /// Only the private "dictionary" field of an EventDictionary is written. The wrapper type
+        /// Only the private "internalDict" field of an EventDictionary is written. The wrapper type
         /// must keep a field by that name, or GetField returns null and this throws.
         /// </summary>
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             var t = value.GetType();
-            var f = t.GetField("dictionary", System.Reflection.BindingFlags.Instance |
+            var f = t.GetField("internalDict", System.Reflection.BindingFlags.Instance |
                                              System.Reflection.BindingFlags.NonPublic);
             var dict = f.GetValue(value);
             serializer.Serialize(writer, dict);
@@ -377,7 +377,7 @@ internal static class JsonSettingsProvider
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            var f = objectType.GetField("dictionary", System.Reflection.BindingFlags.Instance |
+            var f = objectType.GetField("internalDict", System.Reflection.BindingFlags.Instance |
                                                       System.Reflection.BindingFlags.NonPublic);
 
             var obj = existingValue ?? Activator.CreateInstance(objectType);

@@ -74,7 +74,7 @@ namespace UIAssets
 
         public UISkin GetSkin([Localizable(false)] string name)
         {
-            if (m_skins.TryGetValue(name, out UISkin item))
+            if (m_skins.TryGetValue(GetName(name), out UISkin item))
                 return item;
             else
                 return null;

@@ -9,8 +9,9 @@ namespace WorldCreator3.UI;
 /// <summary>
 /// Input routing. Pointer events go to the control that Pick finds under the mouse (children of a
 /// control with PassInputDown false are not entered) and then bubble up to the control the
-/// canvas sent them to, until a handler calls Use. Key and character input go to every enabled
-/// control, children first; key handlers check the focus themselves.
+/// canvas sent them to, until a handler calls Use. Key input goes to every enabled control,
+/// children first; key handlers check the focus themselves. Character input goes to the focused
+/// control.
 /// </summary>
 public partial class Control
 {
@@ -83,8 +84,10 @@ public partial class Control
         switch (e.Type)
         {
             case InputEventType.KeyInput:
-            case InputEventType.CharacterInput:
                 Broadcast(e);
+                return;
+            case InputEventType.CharacterInput:
+                FindControl(c => c.hasFocus, true, true)?.Raise(e);
                 return;
             case InputEventType.MouseMove:
                 Hover(e);

@@ -285,7 +285,7 @@ public class UIShading : IDisposable
 
 	private StyleValue<float>? blurStrength;
 
-	List<UIShading> parents;
+	List<UIShading> parents = new();
 
 	[JsonIgnore]
 	public SKPaint Paint
@@ -300,7 +300,7 @@ public class UIShading : IDisposable
 	}
 
 	SKPaint paint;
-	UIPaint uiPaint;
+	UIPaint uiPaint = new();
 
 	[JsonIgnore]
 	public UIPaint UIPaint

@@ -10,7 +10,7 @@ namespace WorldCreator3.UI
 {
 	public class UIShadingFile : WCFile
 	{
-		public EventDictionary<string, UIShading> Shading { get; private set; }
+		public EventDictionary<string, UIShading> Shading { get; private set; } = new(new Ordering.CaseInsensitiveComparer());
 
 		public void RefreshLinks()
 		{

@@ -11,7 +11,7 @@ namespace WorldCreator3.UI
 	public class UIShapeFile : WCFile
 	{
 		#region Variables
-		public EventDictionary<string, UIShape> Shapes { get; private set; }
+		public EventDictionary<string, UIShape> Shapes { get; private set; } = new(new Ordering.CaseInsensitiveComparer());
 		#endregion
 
 		protected override void SaveFile(string path)

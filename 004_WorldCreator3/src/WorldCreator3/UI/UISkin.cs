@@ -93,10 +93,10 @@ namespace WorldCreator3.UI
         /// dictionaries are filled during Load.
         /// </summary>
         [JsonProperty(Order = 2)]
-        public EventDictionary<string, UIDrawElement> DrawElements { get; }
+        public EventDictionary<string, UIDrawElement> DrawElements { get; } = new(new Ordering.CaseInsensitiveComparer());
 
         [JsonProperty(Order = 3)]
-        public EventDictionary<string, UIStyle> Styles { get; }
+        public EventDictionary<string, UIStyle> Styles { get; } = new(new Ordering.CaseInsensitiveComparer());
 
         [JsonIgnore]
         public UIShapeFile ShapeFile { get => shapeFile; }
