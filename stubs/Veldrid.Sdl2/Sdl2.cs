@@ -203,9 +203,10 @@ namespace Veldrid.Sdl2
 			sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, OnQuitSignal);
 		}
 
+		// A window that nobody asks about closing leaves the signal its usual effect.
 		private void OnQuitSignal(PosixSignalContext context)
 		{
-			context.Cancel = true;
+			context.Cancel = closeRequested != null;
 			quitSignalled = true;
 		}
 
