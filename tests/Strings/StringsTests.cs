@@ -11,8 +11,8 @@ public class StringsTests
     }
 
     [Fact]
-    public void KeyFromHiddenStringTableReturnsItsPlaceholderKey()
+    public void KeyFromHiddenStringTableReturnsNoTextWithoutThrowing()
     {
-        Assert.StartsWith("str", WorldCreator3.Properties.Strings.Abbreviation_East);
+        Assert.Null(WorldCreator3.Properties.Strings.Abbreviation_East);
     }
 }
