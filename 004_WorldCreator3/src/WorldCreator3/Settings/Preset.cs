@@ -392,7 +392,7 @@ public class PresetFileMaterial : PresetFile
         using FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
         using ZipArchive zipArchive = new ZipArchive(fs, ZipArchiveMode.Create);
 
-        var writer = zipArchive.CreateEntry("content.json", CompressionLevel.Optimal).Open();
+        var writer = zipArchive.CreateEntry("material.json", CompressionLevel.Optimal).Open();
         var bytes = System.Text.Encoding.UTF8.GetBytes(serialized);
         writer.Write(bytes, 0, bytes.Length);
         // In Create mode only one entry stream may be open at a time, so this one must be closed

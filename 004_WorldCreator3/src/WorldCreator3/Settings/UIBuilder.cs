@@ -103,6 +103,8 @@ namespace WorldCreator3.Settings
 
             Control control = attribute.Create(info);
             if (control == null) return;
+            // A control that builds its own parts (the gradient editor) reads its data through this.
+            control.DataObjectFunc ??= info;
             switch (attribute.AttributeType)
             {
                 case ControlAttributeType.Container:
