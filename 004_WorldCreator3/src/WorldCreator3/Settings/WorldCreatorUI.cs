@@ -87,7 +87,7 @@ public static class WorldCreatorUI {
         Control right = control.AddGet(new() {
             LayoutMode = LayoutMode.Fill,
             LayoutDirection = LayoutDirection.None,
-            Name = ("Right"),
+            Name = ("PrecisionGroupBox"),
             IgnorePicking = true,
         });
         Control quickbar = right.AddGet(new() {
