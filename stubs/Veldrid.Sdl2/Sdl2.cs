@@ -1,8 +1,10 @@
 // Stand-in for Veldrid.Sdl2 (not served by any registry): SDL2 window, events and native calls
 // without SDL. The window opens nothing on screen: it keeps the bounds it was created with, is
 // focused, and exists until closed; Close() and SIGINT/SIGTERM are close requests, which the close
-// handler may refuse; pumping its events yields no input. Event and key values are SDL2's.
+// handler may refuse. No window system sends events: pumping yields only those queued with
+// SDL_PushEvent, as SDL hands them on. Event and key values are SDL2's.
 using System.Numerics;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace Veldrid.Sdl2
@@ -52,6 +54,7 @@ namespace Veldrid.Sdl2
 		SDLK_F5 = 0x4000003E,
 		SDLK_F6 = 0x4000003F,
 		SDLK_F11 = 0x40000044,
+		SDLK_F12 = 0x40000045,
 		SDLK_HOME = 0x4000004A,
 		SDLK_END = 0x4000004D,
 		Right = 0x4000004F, SDLK_RIGHT = 0x4000004F,
@@ -145,16 +148,20 @@ namespace Veldrid.Sdl2
 
 	public delegate void SDLEventHandler(ref SDL_Event ev);
 
-	// Without SDL no event ever arrives, so a subscriber is never called.
+	// Subscribers get each event that a window's PumpEvents takes from the queue.
 	public static class Sdl2Events
 	{
-		public static void Subscribe(SDLEventHandler handler) { }
+		internal static SDLEventHandler Handlers;
+		public static void Subscribe(SDLEventHandler handler) => Handlers += handler;
 	}
 
 	public static unsafe class Sdl2Native
 	{
 		// The clipboard lives in this process only.
 		private static string clipboard = string.Empty;
+		internal static readonly System.Collections.Concurrent.ConcurrentQueue<SDL_Event> Events = new();
+
+		public static int SDL_PushEvent(ref SDL_Event ev) { Events.Enqueue(ev); return 1; }
 
 		public static string SDL_GetClipboardText() => clipboard;
 		public static int SDL_SetClipboardText(string text) { clipboard = text ?? string.Empty; return 0; }
@@ -166,9 +173,10 @@ namespace Veldrid.Sdl2
 		public static int SDL_CaptureMouse(bool enabled) => 0;
 	}
 
-	internal sealed class EmptySnapshot : InputSnapshot
+	internal sealed class Snapshot : InputSnapshot
 	{
-		public IReadOnlyList<KeyEvent> KeyEvents => Array.Empty<KeyEvent>();
+		public readonly List<KeyEvent> Keys = new();
+		public IReadOnlyList<KeyEvent> KeyEvents => Keys;
 		public IReadOnlyList<MouseEvent> MouseEvents => Array.Empty<MouseEvent>();
 		public Vector2 MousePosition { get; set; }
 		public float WheelDelta => 0;
@@ -176,7 +184,7 @@ namespace Veldrid.Sdl2
 
 	public class Sdl2Window
 	{
-		private readonly EmptySnapshot snapshot = new EmptySnapshot();
+		private readonly Snapshot snapshot = new Snapshot();
 
 		public Rectangle Bounds { get; }
 		public string Title { get; set; }
@@ -217,8 +225,28 @@ namespace Veldrid.Sdl2
 				quitSignalled = false;
 				Close();
 			}
+			snapshot.Keys.Clear();
+			while(Sdl2Native.Events.TryDequeue(out SDL_Event ev))
+			{
+				Sdl2Events.Handlers?.Invoke(ref ev);
+				if((ev.type == SDL_EventType.KeyDown || ev.type == SDL_EventType.KeyUp) && KeyOf(Unsafe.As<SDL_Event, SDL_KeyboardEvent>(ref ev).keysym.sym) is Key key)
+					snapshot.Keys.Add(new KeyEvent { Key = key, Down = ev.type == SDL_EventType.KeyDown });
+			}
 			return snapshot;
 		}
+
+		// The Veldrid key of an SDL key code: letters, F1 to F12, Escape, keypad Enter, left modifiers.
+		private static Key? KeyOf(SDL_Keycode code) => (int)code switch
+		{
+			>= 'a' and <= 'z' => Enum.TryParse(((char)code).ToString().ToUpperInvariant(), out Key letter) ? letter : null,
+			>= 0x4000003A and <= 0x40000045 => Enum.TryParse("F" + ((int)code - 0x40000039), out Key function) ? function : null,
+			27 => Key.Escape,
+			0x40000058 => Key.KeypadEnter,
+			0x400000E0 => Key.ControlLeft,
+			0x400000E1 => Key.ShiftLeft,
+			0x400000E2 => Key.AltLeft,
+			_ => null
+		};
 
 		public void SetMousePosition(Vector2 position) => snapshot.MousePosition = position;
 

@@ -1,5 +1,5 @@
 // Stand-in for the Veldrid library (not served by any registry): the input snapshot that a window
-// yields each frame. With no real window there is never any input in it.
+// yields each frame, with the key events of the SDL events it took from the queue.
 using System.Numerics;
 
 namespace Veldrid
