@@ -109,8 +109,8 @@ internal static class JsonSettingsProvider
         public ProjectContext Tag { get; set; }
 
         /// <summary>
-        /// A resource path is written with a leading "\0" and bypasses the import step. Import
-        /// settings are appended after a "?" as base64 of their JSON form, so the whole asset stays
+        /// A resource path is written with a leading ":" and bypasses the import step. Import
+        /// settings are appended after a "<" as base64 of their JSON form, so the whole asset stays
         /// a single JSON string.
         /// </summary>
         public override void WriteJson(JsonWriter writer, AssetPath value, JsonSerializer serializer)
@@ -120,11 +120,11 @@ internal static class JsonSettingsProvider
             if (Tag != null && value?.Path != null && !value.IsResource)
                 path = Tag.ImportAssetPath(value?.Path);
             else
-                path = (value.IsResource ? "\0" : "") + value.Path;
+                path = (value.IsResource ? ":" : "") + value.Path;
 
             if (value?.RawImportSettings != null)
             {
-                path += "?";
+                path += "<";
                 path += Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Helper.SerializeWc(value.RawImportSettings)));
             }
             writer.WriteValue(path);
@@ -820,7 +820,7 @@ internal static class JsonSettingsProvider
             resourcePackSettings.Converters.Add((JsonConverter)Activator.CreateInstance(nested));
             JsonConverter jsonConverter = ((JsonConverter)Activator.CreateInstance(nested));
             projectSettings.Converters.Add(jsonConverter);
-            jsonConverter?.GetType().GetProperty(nameof(ProjectContext))?.SetValue(jsonConverter, _sh);
+            jsonConverter?.GetType().GetProperty(nameof(AssetPathConverter.Tag))?.SetValue(jsonConverter, _sh);
             // Converters for value types get a nullable wrapper as well, so T? members use the
             // same format as T.
             if (t2 is not { IsValueType: true }) continue;
@@ -829,7 +829,7 @@ internal static class JsonSettingsProvider
 
             resourcePackSettings.Converters.Add((JsonConverter)Activator.CreateInstance(t));
             projectSettings.Converters.Add(jsonConverter = (JsonConverter)Activator.CreateInstance(t));
-            jsonConverter?.GetType().GetProperty(nameof(ProjectContext))?.SetValue(jsonConverter, _sh);
+            jsonConverter?.GetType().GetProperty(nameof(AssetPathConverter.Tag))?.SetValue(jsonConverter, _sh);
         }
     }
 

@@ -138,6 +138,7 @@ public class WCProperties
         {
             CloseProject();
 
+            string projectPath = filePath;
             // If the archive holds no project.json this returns null. File.ReadAllText then
             // throws, and the catch below logs it and returns false.
             filePath = UnpackIfPackage(filePath);
@@ -162,7 +163,7 @@ public class WCProperties
             WorldCreator.SceneView.Camera.Position = CameraPosition;
             WorldCreator.SceneView.Camera.SetTarget(CameraPosition + CameraDirection, Vector3.UnitY);
 
-            WorldCreator.User.AddRecentProject(filePath);
+            WorldCreator.User.AddRecentProject(projectPath);
             // Cleared last so the steps of loading cannot be undone.
             ActionManager.Get.Clear();
 
@@ -456,7 +457,7 @@ public class WCProperties
         XmlUtility.WriteSingle(xmlDocument, terrainNode, "VerticalScale", heightScale);
         XmlUtility.WriteSingle(xmlDocument, terrainNode, "VerticalOffset", min);
         XmlUtility.WriteSingle(xmlDocument, terrainNode, "MaximumHeight", max);
-        XmlUtility.WriteSingle(xmlDocument, terrainNode, "MinimumHeight", heightScale);
+        XmlUtility.WriteSingle(xmlDocument, terrainNode, "MinimumHeight", min);
         XmlUtility.WriteInteger(xmlDocument, terrainNode, "ColumnCount", (int) WorldCreator.Properties.TerrainBase.TerrainWidth);
         XmlUtility.WriteInteger(xmlDocument, terrainNode, "RowCount",
             (int) WorldCreator.Properties.TerrainBase.TerrainHeight);
