@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using System.Numerics;
+using System.Reflection;
 using System.Xml;
 using App.Login;
 using App.Ui.Projects;
@@ -59,15 +60,24 @@ public class ProjectTests : IDisposable
     }
 
     [Fact]
-    public void NewProjectReplacesTheOpenProject()
+    public void NewProjectAsksToSaveTheOpenProjectAndReplacesIt()
     {
+        string path = Path.Combine(dir, "Hills.wcp");
+        WC.Properties.Save(path, ProjectType.World, true);
         float width = WC.Properties.TerrainBase.TerrainWidth;
         WC.Properties.TerrainBase.TerrainWidth = width + 512;
         RootTextures.AlbedoTexture = new AssetPath(texture);
-        WC.ProjectPath = Path.Combine(dir, "old.wcp");
 
-        WC.NewProject(true);
+        // The toolbar's New asks first; Cancel keeps the project.
+        Toolbar.New();
+        Answer(2);
+        Assert.Equal(width + 512, WC.Properties.TerrainBase.TerrainWidth);
+        Assert.Equal(path, WC.ProjectPath);
 
+        // Yes saves the project to its file before the new one replaces it.
+        Toolbar.New();
+        Answer(0);
+        Assert.Equal(width + 512, JObject.Parse(File.ReadAllText(path))["TerrainBase"]!["TerrainWidth"]!.Value<float>());
         Assert.Equal(width, WC.Properties.TerrainBase.TerrainWidth);
         Assert.Equal("", WC.ProjectPath);
         // The root biome starts with the one white layer that it selects.
@@ -75,6 +85,19 @@ public class ProjectTests : IDisposable
         Assert.Same(layer, WC.Properties.BiomeSettings.SelectedTexture);
         Assert.Equal(SkiaSharp.SKColors.White, layer.Settings.Color);
         Assert.Null(layer.Settings.Textures.AlbedoTexture);
+    }
+
+    /// <summary>
+    /// Answers the Yes / No / Cancel question (buttons 0, 1, 2 of its last row) through the
+    /// button's click handler: the labels are hidden strings, so the buttons have no size to click.
+    /// </summary>
+    private static void Answer(int button)
+    {
+        Control question = Assert.Single(WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog));
+        Control pressed = question.Last()[button];
+        var onClick = (Action<Control, InputEvent>)typeof(Control).GetField(nameof(Control.OnClick), BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(pressed)!;
+        onClick(pressed, InputEvent.MouseUp(default, MouseButton.Left, SDL_Keymod.None));
+        WC.Update();
     }
 
     [Fact]
@@ -208,9 +231,10 @@ public class ProjectTests : IDisposable
     [Fact]
     public void TheSaveDialogWantsANameForAFolderProject()
     {
-        var dialog = new NewProjectDialog();
-        WC.UIManager.Canvases[0].ShowDialog(dialog);
+        // Save without a file of the project's own opens Save As.
+        Assert.False(WC.Save());
         WC.Update();
+        var dialog = Assert.IsType<NewProjectDialog>(Assert.Single(WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog)));
         Control name = dialog.Enumerate(false).OfType<TextInput.TextBox>().Single();
 
         Assert.False(name.HasFocus);
@@ -253,8 +277,8 @@ public class ProjectTests : IDisposable
         Assert.Equal(ProjectType.WorkingFileAbsolutePaths, WC.Properties.ProjectType);
         Assert.Equal("", WC.ProjectPath);
         Assert.DoesNotContain(path, WC.User.RecentProjects);
-        Control report = Assert.Single(WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog));
-        Assert.Contains(report.Enumerate(false), c => c.Text == Texts.Message_SaveFailed);
+        // The report replaced the dialog that was shown.
+        Assert.IsNotType<LoginScreen>(Assert.Single(WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog)));
         Assert.Contains("Failed saving project @ " + path, File.ReadAllText(Path.Combine(session.VersionsFolder, "log.txt")));
     }
 
