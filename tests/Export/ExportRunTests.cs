@@ -1,70 +1,55 @@
 using System.Globalization;
-using System.Reflection;
-using SubstanceWrapper;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
 using Veldrid;
-using WorldCreator3;
 using WorldCreator3.Core.Types;
-using WorldCreator3.Generating;
 using WorldCreator3.Generating.Export;
-using WorldCreator3.Render;
 using WorldCreator3.Settings;
 using Xunit;
+using WC = WorldCreator3.WorldCreator;
 
 namespace Tests.Export;
 
 /// <summary>
-/// Export runs of the project that the program opens, over the renderer stand-in: the convert
-/// passes compute nothing, so the files hold what the textures hold.
+/// Export runs of the started program's project, through the export tab's calls (Export All,
+/// Export Selected, a single item). The project gets a 64 m terrain, as a loaded project carries
+/// its size (a new one has none), and is generated. Over the renderer stand-in the convert passes
+/// compute nothing: the texture files hold blank pixels, the mesh holds the uploaded heights.
 /// </summary>
+[Collection("Session")]
 public class ExportRunTests : IDisposable
 {
-    private const string Waiting = "Properties.New and Generator.Initialize don't run headless yet: MaskEditor's constant buffers, "
-        + "WorldCreator.ContentManager, Biome.Map, TextureSettings.GradientInfo and TerrainBase's size are never set";
-
-    /// <summary>
-    /// A new project and its generator, opened in WorldCreator.Initialize's order.
-    /// </summary>
-    private static readonly Lazy<WCProperties> project = new(() =>
-    {
-        _ = ExportSetup.Renderer;
-        WCProperties properties = new();
-        Set(nameof(WorldCreator3.WorldCreator.Properties), properties);
-        WorldCreator3.Generating.Export.Export.Initialize();
-        typeof(WorldCreator3.WorldCreator).GetField("sceneView", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, new SceneView());
-        Substance.Initialize();
-        properties.New();
-        Generator generator = new();
-        Set(nameof(WorldCreator3.WorldCreator.Generator), generator);
-        generator.Initialize();
-        return properties;
-    });
-
-    private static void Set(string property, object value)
-        => typeof(WorldCreator3.WorldCreator).GetProperty(property)!.SetValue(null, value);
-
     private readonly string dir = Directory.CreateTempSubdirectory().FullName;
-    private readonly WorldCreator3.Generating.Export.Export export;
+    private readonly WorldCreator3.Generating.Export.Export export = WC.Properties.Export;
+    private readonly ExportPreset preset;
     private readonly Texture heightMap;
 
     public ExportRunTests()
     {
-        export = project.Value.Export;
+        preset = export.SelectedPreset;
         export.ExportFolder = dir;
-        heightMap = WorldCreator3.WorldCreator.Generator.FinalHeightMap;
+        TerrainBase terrain = WC.Properties.TerrainBase;
+        terrain.TerrainWidth = terrain.TerrainHeight = 64;
+        WC.Generator.Generate();
+        heightMap = WC.Generator.FinalHeightMap;
     }
 
     public void Dispose()
     {
+        export.SelectedPreset = preset;
         export.Area = new RectF(0, 0, 1, 1);
         Directory.Delete(dir, true);
     }
 
     private void Finish() => Assert.True(SpinWait.SpinUntil(() => export.ProgressHandler.Finished, 10000));
 
-    [Fact(Skip = Waiting)]
+    [Fact]
     public void ExportAllWritesTheIncludedPipelinesUnderTheirNames()
     {
-        SplatmapExportPipeline splat = new() { Enabled = true, NamingConvention = "splat_%idx%%Format%" };
+        // The splat map's format is picked by name, as the format picker does: RAW, one layer a file.
+        SplatmapExportPipeline splat = new() { Enabled = true, NamingConvention = "splat_%idx%%Format%", ParsedPixelType = "Raw" };
+        uint layers = WC.Generator.Weightmap.Target.ArrayLayers;
+        Assert.Equal((int)layers, splat.ExportItemCount);
         ExportPreset preset = new() { Name = "Test" };
         preset.ExportPipelines.Add(new HeightmapExportPipeline { Enabled = true, NamingConvention = "height_%Width%x%Height%%Format%", Format = new ExportInfoRaw { BitDepth = RawBitDepth.Int16 } });
         preset.ExportPipelines.Add(new NormalMapExportPipeline { NamingConvention = "normal%Format%" });
@@ -77,18 +62,19 @@ public class ExportRunTests : IDisposable
 
         // The normal map is not included; the height map's name carries the size of the area.
         int w = (int)heightMap.Width / 2, h = (int)heightMap.Height / 4;
-        string[] expected = Enumerable.Range(0, splat.ExportItemCount).Select(i => $"splat_{i}.png").Prepend($"height_{w}x{h}.raw").ToArray();
+        string[] expected = Enumerable.Range(0, (int)layers).Select(i => $"splat_{i}.raw").Prepend($"height_{w}x{h}.raw").ToArray();
         Assert.Equal(expected, Directory.GetFiles(dir).Select(Path.GetFileName).Order().ToArray());
         Assert.Equal(w * h * 2, new FileInfo(Path.Combine(dir, expected[0])).Length);
+        Assert.All(expected.Skip(1), f => Assert.Equal(w * h, new FileInfo(Path.Combine(dir, f)).Length));
     }
 
-    [Fact(Skip = Waiting)]
-    public void MeshExportWritesTheHeightsAsAnObjGrid()
+    [Fact]
+    public void ExportSelectedWritesTheHeightsAsAnObjGrid()
     {
         // Each height is its column over the width; the GPU computes nothing for the mesh.
         uint width = heightMap.Width;
         float[] heights = Enumerable.Range(0, (int)(width * heightMap.Height)).Select(i => i % width / (float)width).ToArray();
-        WorldCreator3.WorldCreator.Renderer.Graphics.UpdateTexture(heightMap, heights, 0, 0, 0, width, heightMap.Height, 1, 0, 0);
+        WC.Renderer.Graphics.UpdateTexture(heightMap, heights, 0, 0, 0, width, heightMap.Height, 1, 0, 0);
         // A 3x3 corner, normalized: vertices are half a unit apart.
         export.Area = new RectF(0, 0, 3f / width, 3f / heightMap.Height);
 
@@ -101,9 +87,56 @@ public class ExportRunTests : IDisposable
         Assert.Equal(4, obj.Count(l => l.StartsWith("f ")));
         // The area is read transposed, from the far columns: vertex x 0, 0.5, 1 takes column
         // width - 3, - 2, - 1.
-        TerrainBase terrain = WorldCreator3.WorldCreator.Properties.TerrainBase;
+        TerrainBase terrain = WC.Properties.TerrainBase;
         float heightScale = terrain.GetHeightScale() * terrain.PrecisionToFactor(terrain.Precision);
         foreach (float[] v in vertices)
             Assert.Equal((width - 3 + v[0] * 2) / width * heightScale * 0.5f, v[1], 3);
+    }
+
+    [Fact]
+    public void ExportSingleWritesThePreviewedItemToTheChosenPath()
+    {
+        SplatmapExportPipeline splat = new() { Format = new ExportInfoPng { Transparency = true } };
+        splat.PreviewLayer = splat.ExportItemCount - 1;
+        export.Area = new RectF(0, 0, 0.25f, 0.5f);
+        string path = Path.Combine(dir, "chosen", "splat.png");
+
+        export.ExportSingle(splat, path);
+        Finish();
+
+        // One file, at the chosen path in a folder made for it.
+        Assert.Equal(path, Assert.Single(Directory.GetFiles(dir, "*", SearchOption.AllDirectories)));
+        using Image<Rgba32> image = Image.Load<Rgba32>(path);
+        Assert.Equal((heightMap.Width / 4, heightMap.Height / 2), ((uint)image.Width, (uint)image.Height));
+    }
+
+    /// <summary>
+    /// A 3x3 corner (9 vertices, 4 quads) in each format the mesh pipeline offers, picked by name
+    /// as the format picker does; FBX is FBXAscii with Binary set. The library writes each; the
+    /// text formats show their 9 vertices (STL as 8 triangles).
+    /// </summary>
+    [Theory]
+    [InlineData("Obj", "# File produced by Open Asset Import Library", "v ", 9)]
+    [InlineData("Stl", "solid ", "vertex ", 24)]
+    [InlineData("FBXAscii", "; FBX 7", "Vertices: *27 {", 1)]
+    [InlineData("FBX", "Kaydara FBX Binary", null, 0)]
+    [InlineData("Collada", "<?xml", "<accessor count=\"9\"", 1)]
+    [InlineData("Gltf2", "{", "\"count\": 9,", 1)]
+    public void MeshExportWritesEachFormat(string id, string start, string vertexLine, int count)
+    {
+        export.Area = new RectF(0, 0, 3f / heightMap.Width, 3f / heightMap.Height);
+        MeshExportPipeline mesh = new() { ParsedPixelType = id == "FBX" ? "FBXAscii" : id };
+        if (mesh.Format is ExportInfoFbx fbx)
+            fbx.Binary = id == "FBX";
+        Assert.Equal(id, ((IMeshExportInfo)mesh.Format).ExportID);
+        string path = Path.Combine(dir, "terrain" + mesh.Format.Extension);
+
+        export.ExportSingle(mesh, path);
+        Finish();
+
+        string text = File.ReadAllText(path);
+        Assert.StartsWith(start, text);
+        if (vertexLine != null)
+            Assert.Equal(count, text.Split('\n').Count(l => l.Trim().StartsWith(vertexLine)));
     }
 }

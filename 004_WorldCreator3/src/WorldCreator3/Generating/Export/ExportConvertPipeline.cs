@@ -55,7 +55,7 @@ namespace WorldCreator3.Generating.Export
             constantBuffer = new ManagedConstantBuffer<ConstantBufferData>();
             ExportInfos = WritesMesh
                 ? new IExportInfo[] { new ExportInfoObj(), new ExportInfoFbx(), new ExportInfoCollada(), new ExportInfoGltf2(), new ExportInfoStl() }
-                : new IExportInfo[] { new ExportInfoPng(), new ExportInfoJpeg { Quality = 75 }, new ExportInfoTarga(), new ExportInfoBmp(), new ExportInfoTiff(), new ExportInfoRaw(), new ExportInfoExr() };
+                : new IExportInfo[] { new ExportInfoPng(), new ExportInfoJpeg { Quality = 75 }, new ExportInfoTarga(), new ExportInfoBmp(), new ExportInfoTiff(), new ExportInfoRaw { Channels = ExportChannels.R }, new ExportInfoExr() };
             Format = ExportInfos[0];
         }
 
