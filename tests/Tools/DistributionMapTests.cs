@@ -26,6 +26,8 @@ public class DistributionMapTests
         properties.Settings.Filter.Initialize();
         biomes.RootBiome.Filters.Add(properties);
         biomes.SelectedFilter = properties;
+        WC.Properties.TerrainBase.TerrainWidth = WC.Properties.TerrainBase.TerrainHeight = 64;
+        WC.Generator.Generate();
         WC.Update();
         DistributionControl rules = Ui.Canvas.GetRoot().Enumerate(false).OfType<DistributionControl>()
             .Single(c => c.IsEnabledInHierarchy() && c.GetRoot == properties.Distribution.RootDistribution);
