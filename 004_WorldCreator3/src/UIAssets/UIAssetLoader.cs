@@ -80,9 +80,13 @@ namespace UIAssets
                 return null;
         }
 
+        /// <summary>
+        /// The files in the save folder when it exists (the data folder beside the program, where
+        /// the editor saves), else the embedded resources.
+        /// </summary>
         private IEnumerable<string> GetAllResources(string path)
         {
-            foreach (var p in ResourceHelper.GetAllResources())
+            foreach (var p in Directory.Exists(path) ? Directory.EnumerateFiles(path, "*", SearchOption.AllDirectories) : ResourceHelper.GetAllResources())
             {
                 yield return p;
             }

@@ -98,7 +98,10 @@ public static class ResourceHelper
     /// <returns>The bytes of the file</returns>
     public static byte[] LoadFileBytes(string fileName) => GetBytesFromResource(fileName);
 
-    public static string GetText(string fileName) => GetTextFromResource(fileName);
+    /// <summary>
+    ///     The text of a file on disk, else of the embedded resource of that name
+    /// </summary>
+    public static string GetText(string fileName) => File.Exists(fileName) ? File.ReadAllText(fileName) : GetTextFromResource(fileName);
 
     /// <summary>
     ///     Return a stream for a embedded resource

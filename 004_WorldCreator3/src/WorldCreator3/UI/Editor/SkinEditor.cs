@@ -130,9 +130,11 @@ public class SkinEditor : Control
 		cbStyles.SetElements(skinnames.ToArray());
 		cbShape.OnClick += (_, _) => Canvas.ShowDialog(UIDialog.CreateTextField("Save As", Path.GetFileNameWithoutExtension(skin.ShapeFileName),(a) =>
 		{
+			// The dialog also reports Cancel when it closes, which saves nothing.
+			if (a.DialogResult != UIDialog.DialogResult.Ok) return;
 			// Shape files are saved next to the skin file, not in the folder the shape file came
 			// from.
-			string path = Path.GetDirectoryName(skin.FilePath) + Path.DirectorySeparatorChar + a.Text + ".uishape";
+			string path = Path.GetDirectoryName(skin.FilePath) + Path.DirectorySeparatorChar + a.Text + ".layout";
 
 			if (File.Exists(path))
 			{
@@ -156,7 +158,8 @@ public class SkinEditor : Control
 
 		cbShading.OnClick += (_, _) => Canvas.ShowDialog(UIDialog.CreateTextField("Save As", Path.GetFileNameWithoutExtension(skin.ShadingFileName),(a) =>
 		{
-			string path = Path.GetDirectoryName(skin.FilePath) + Path.DirectorySeparatorChar + a.Text + ".uishading";
+			if (a.DialogResult != UIDialog.DialogResult.Ok) return;
+			string path = Path.GetDirectoryName(skin.FilePath) + Path.DirectorySeparatorChar + a.Text + ".shading";
 
 			if (File.Exists(path))
 			{

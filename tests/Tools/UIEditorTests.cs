@@ -1,0 +1,129 @@
+using System.Numerics;
+using System.Runtime.CompilerServices;
+using UIAssets;
+using Veldrid;
+using Veldrid.Sdl2;
+using WorldCreator3.UI;
+using WorldCreator3.UI.Controls;
+using App.Editing;
+using Xunit;
+using WC = WorldCreator3.WorldCreator;
+
+namespace Tests.Tools;
+
+/// <summary>
+/// The layout and skin editor over the started program. Nothing in the program switches it on, so
+/// the test sets its edit mode. Its saves go to the data folder beside the program (the test's
+/// output folder), whose files are put back afterwards.
+/// </summary>
+[Collection("Session")]
+public class UIEditorTests : IDisposable
+{
+    private static readonly string[] Saved = ["ui/template.xml", "ui/uiskin.uiskin", "ui/base.layout", "ui/base.shading"];
+    private readonly Dictionary<string, byte[]> originals = Saved.ToDictionary(f => f, f => File.ReadAllBytes(WC.DataPath + f));
+    private readonly UIEditor editor = WC.UIEditor;
+
+    public UIEditorTests()
+    {
+        editor.EditMode = true;
+        WC.Update();
+    }
+
+    public void Dispose()
+    {
+        foreach ((string file, byte[] bytes) in originals)
+            File.WriteAllBytes(WC.DataPath + file, bytes);
+        Ui.Canvas.ControlTemplateFile.Load();
+        editor.EditorWindow.SkinEditor.Skin.Load();
+        editor.EditMode = false;
+        WC.Update();
+    }
+
+    private static void Key(SDL_EventType type, SDL_Keycode key, SDL_Keymod mod)
+    {
+        SDL_Event e = default;
+        ref SDL_KeyboardEvent keyboard = ref Unsafe.As<SDL_Event, SDL_KeyboardEvent>(ref e);
+        keyboard.type = type;
+        keyboard.keysym.sym = key;
+        keyboard.keysym.mod = mod;
+        Sdl2Native.SDL_PushEvent(ref e);
+        WC.Update();
+    }
+
+    /// <summary>
+    /// The saved shape of a control tree: names, styles and layout, child by child.
+    /// </summary>
+    private static string Tree(Control c)
+        => $"{c.Name}:{c.StyleName}:{c.HorizontalLayoutMode}:{c.VerticalLayoutMode}:{c.Padding}[{string.Join(",", c.Select(Tree))}]";
+
+    [Fact]
+    public void ATreeEditAndAStyleEditAreSavedByTheToolboxAndLoadBackEqual()
+    {
+        // Tree: pressing a template in the toolbox opens it in the layout editor; Ctrl+D in the
+        // tree duplicates the selected control into its parent.
+        Control entry = Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateList").Last();
+        Ui.Raise(Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateDragLayer"), nameof(Control.OnMouseDown),
+            InputEvent.MousePress(entry.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
+        Control template = Ui.Canvas.ControlTemplateFile.Get("textbox");
+        Assert.Same(template, editor.EditorWindow.LayoutEditor.SelectedRoot);
+        editor.EditorWindow.LayoutEditor.SelectControl(template[1], true);
+        Key(SDL_EventType.KeyUp, SDL_Keycode.d, SDL_Keymod.LeftControl);
+        Assert.Equal(3, template.Count);
+
+        // Style: the skin editor's style list opens the Button style; its first draw element is
+        // removed with the element's remove button.
+        UISkin skin = editor.EditorWindow.SkinEditor.Skin;
+        editor.EditorWindow.SkinEditor.Enumerate(false).OfType<DictionaryBox<UIStyle>>().Single().SelectedElement = skin.Styles.Single(s => s.Key == "Button");
+        WC.Update();
+        ListBox.ListBoxItem element = editor.EditorWindow.SkinEditor.Enumerate(false).OfType<ListBox.ListBoxItem>().First();
+        Ui.Click(element[2]);
+        Assert.Equal(["text"], skin.Styles["Button"].DrawElements);
+
+        Ui.Click(Ui.Canvas.GetRoot().FindControl(c => c.Text == "Save" && c.StyleName == "toolboxButton"));
+
+        var templates = new ControlTemplateFile { FilePath = Ui.Canvas.ControlTemplateFile.FilePath };
+        templates.Load();
+        Assert.Equal(Tree(template), Tree(templates.Get("textbox")));
+        var assets = new UIAssetLoader();
+        assets.LoadAssets(WC.DataPath);
+        UISkin loaded = assets.GetSkin("ui/uiskin.uiskin");
+        Assert.Equal(["text"], loaded.Styles["Button"].DrawElements);
+        Assert.True(UISkin.Compare(skin, loaded));
+        Assert.True(UISkin.Compare(skin.ShapeFile.Shapes, loaded.ShapeFile.Shapes));
+        Assert.True(UISkin.Compare(skin.ShadingFile.Shading, loaded.ShadingFile.Shading));
+    }
+
+    [Fact]
+    public void ShapesSavedAsANewFileAreListedByTheLoaderAndAnExistingNameIsRefused()
+    {
+        string copy = WC.DataPath + "ui/Copy.layout";
+        string[] before = Directory.GetFiles(WC.DataPath + "ui");
+        UISkin skin = editor.EditorWindow.SkinEditor.Skin;
+        // The Save As buttons of the Style, Shaping and Paint tabs.
+        Control saveShapes = editor.EditorWindow.SkinEditor.Enumerate(false).Where(c => c.Text == "Save As").ElementAt(1);
+        try
+        {
+            // The name field starts with the shape file's name, which exists: the dialog stays
+            // open and the file is not overwritten.
+            Ui.Click(saveShapes);
+            Control dialog = editor.GetRoot(UILayer.Dialog)[0];
+            Ui.Click(dialog[2][1]);
+            Assert.Same(dialog, editor.GetRoot(UILayer.Dialog)[0]);
+            Assert.Equal(originals["ui/base.layout"], File.ReadAllBytes(WC.DataPath + "ui/base.layout"));
+
+            ((TextInput2)dialog[1]).Text = "Copy";
+            Ui.Click(dialog[2][1]);
+            Assert.Empty(editor.GetRoot(UILayer.Dialog));
+
+            Assert.Equal([copy], Directory.GetFiles(WC.DataPath + "ui").Except(before).Select(Path.GetFullPath));
+            var assets = new UIAssetLoader();
+            assets.LoadAssets(WC.DataPath);
+            Assert.True(UISkin.Compare(skin.ShapeFile.Shapes, assets.GetShapeFile("Copy").Shapes));
+        }
+        finally
+        {
+            foreach (string file in Directory.GetFiles(WC.DataPath + "ui").Except(before))
+                File.Delete(file);
+        }
+    }
+}
