@@ -123,6 +123,8 @@ namespace WorldCreator3.Settings
                     return;
             }
 
+            // A control that brings no data function of its own reads the member (as the gradient's does).
+            control.DataObjectFunc ??= info;
             group.Add(control);
             if (member is MethodInfo method)
                 control.OnClick += (c, e) => method.Invoke(method.IsStatic ? null : info.GetObject(), null);
