@@ -261,6 +261,18 @@ public class GradientAsset
 	SKBitmap bitmap;
 	Texture texture;
 
+	/// <summary>
+	/// Every segment starts over the whole of its slice, with no distribution.
+	/// </summary>
+	public GradientAsset()
+	{
+		colors = new SKColor[GradientTotalSize];
+		textureColors = new SKColor[GradientTotalSize];
+		Segments = new GradientSegment[GradientParts];
+		for (int i = 0; i < GradientParts; i++)
+			Segments[i] = new GradientSegment { Range = new RangeF(0, 1), DistributionType = new NoneDistribution() };
+	}
+
 	public byte[] Data
 	{
 		get

@@ -14,7 +14,7 @@ namespace WorldCreator3.Settings
         private FilterDistributionPipeline heatmapDistributionPipeline;
         private Veldrid.Texture weightTexture;
 
-        public GradientAsset GradientAsset { get; set; }
+        public GradientAsset GradientAsset { get; set; } = new();
         
         public Veldrid.Texture GetWeightTexture()
         {

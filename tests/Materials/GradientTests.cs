@@ -1,0 +1,51 @@
+using GradientEditor2;
+using SkiaSharp;
+using Veldrid;
+using Veldrid.Sdl2;
+using WorldCreator3.Settings;
+using WorldCreator3.UI;
+using Xunit;
+using WC = WorldCreator3.WorldCreator;
+
+namespace Tests.Materials;
+
+[Collection("Session")]
+public class GradientTests
+{
+    [Fact]
+    public void DraggingAGradientSegmentOntoAnotherSwapsTheirColours()
+    {
+        // A layer with its own gradient: red in the first segment, blue in the third.
+        BiomeSettings biomes = WC.Properties.BiomeSettings;
+        TextureProperties layer = biomes.RootBiome.TextureProperties[0];
+        GradientAsset gradient = layer.Settings.GradientInfo.GradientAsset;
+        layer.Settings.GradientInfo.GradientType = GradientType.Custom;
+        gradient.UpdateGradient(_ => SKColors.Red, 0, false);
+        gradient.UpdateGradient(_ => SKColors.Blue, 2, false);
+        biomes.SelectedBiome = biomes.RootBiome;
+        biomes.SelectedProperty = BiomeProperty.Materials;
+        biomes.SelectedTexture = null;
+        biomes.SelectedTexture = layer;
+        WC.Update();
+        WC.Update();
+
+        Control root = WC.UIManager.Canvases[0].GetRoot(UILayer.Default);
+        GradientEditorControl editor = root.FindControl<GradientEditorControl>();
+        Control[] segments = editor.FindControls(c => c.Name == "segmentControl").ToArray();
+        var from = segments[0].GlobalBounds.Center;
+        var to = segments[2].GlobalBounds.Center;
+
+        // Press on the first segment, move the mouse to the third and release there; the UI
+        // manager hands the release to the dragged control.
+        var press = InputEvent.MousePress(from, MouseButton.Left, SDL_Keymod.None);
+        root.InputEvent(press, true);
+        WC.CursorPosition = to;
+        WC.Update();
+        var release = InputEvent.MouseUp(to, MouseButton.Left, SDL_Keymod.None);
+        root.InputEvent(release, true);
+        press.Dragged.UpdateDrag(release);
+
+        Assert.All(gradient.GetGradientData(0), c => Assert.Equal(SKColors.Blue, c));
+        Assert.All(gradient.GetGradientData(2), c => Assert.Equal(SKColors.Red, c));
+    }
+}
