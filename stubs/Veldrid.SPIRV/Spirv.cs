@@ -1,6 +1,7 @@
 // Stand-in for Veldrid.SPIRV (not served by any registry): there is no shader compiler. Shaders are
-// created from whatever bytes they are given, GLSL "compilation" hands back the source text's
-// bytes unchanged, and reflection finds no vertex inputs and no resource sets.
+// created from whatever bytes they are given, except that a vertex/fragment pair with a missing
+// (empty) stage is refused as the real cross-compiler refuses it, GLSL "compilation" hands back the
+// source text's bytes unchanged, and reflection finds no vertex inputs and no resource sets.
 using System.Text;
 
 namespace Veldrid.SPIRV
@@ -52,7 +53,9 @@ namespace Veldrid.SPIRV
 	public static class ResourceFactoryExtensions
 	{
 		public static Shader[] CreateFromSpirv(this ResourceFactory factory, ShaderDescription vertexShaderDescription, ShaderDescription fragmentShaderDescription, CrossCompileOptions options)
-			=> new[] { factory.CreateShader(vertexShaderDescription), factory.CreateShader(fragmentShaderDescription) };
+			=> vertexShaderDescription.ShaderBytes is not { Length: > 0 } || fragmentShaderDescription.ShaderBytes is not { Length: > 0 }
+				? throw new ArgumentException("A missing shader stage has no module to cross-compile.")
+				: new[] { factory.CreateShader(vertexShaderDescription), factory.CreateShader(fragmentShaderDescription) };
 
 		public static Shader CreateFromSpirv(this ResourceFactory factory, ShaderDescription computeShaderDescription, CrossCompileOptions options)
 			=> factory.CreateShader(computeShaderDescription);

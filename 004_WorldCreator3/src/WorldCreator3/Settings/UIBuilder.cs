@@ -103,6 +103,8 @@ namespace WorldCreator3.Settings
 
             Control control = attribute.Create(info);
             if (control == null) return;
+            // A control that builds its own parts (the gradient editor) reads its data through this.
+            control.DataObjectFunc ??= info;
             switch (attribute.AttributeType)
             {
                 case ControlAttributeType.Container:
@@ -123,8 +125,6 @@ namespace WorldCreator3.Settings
                     return;
             }
 
-            // A control that brings no data function of its own reads the member (as the gradient's does).
-            control.DataObjectFunc ??= info;
             group.Add(control);
             if (member is MethodInfo method)
                 control.OnClick += (c, e) => method.Invoke(method.IsStatic ? null : info.GetObject(), null);
