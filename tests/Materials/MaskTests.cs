@@ -1,6 +1,5 @@
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Distributions;
-using WorldCreator3.UI;
 using WorldCreator3.UI.Actions;
 using Xunit;
 using WC = WorldCreator3.WorldCreator;
@@ -25,7 +24,6 @@ public class MaskTests
         Assert.Equal(1024u, mask.Mask.Width);
         WC.Update();
         Assert.Equal(1024u, mask.ReferenceMask.Width);
-        WC.Update();
 
         int steps = ActionManager.Get.UndoActions.Count();
         MaterialsPanel.Click(editor.FindControl(c => c.Text == WorldCreator3.Properties.Strings.Word_Clear));
