@@ -1,6 +1,5 @@
 using System.Numerics;
 using SkiaSharp;
-using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
@@ -21,16 +20,15 @@ public class ColorLayerTests
         List<TextureProperties> layers = biomes.RootBiome.TextureProperties;
         int before = layers.Count;
 
-        // The materials list as its template binds it: the list's state, its item container and
-        // the add button of the panel title in its Tag.
+        // The layer list as its template (not in the shipped data) binds it: the list's state, its
+        // item container (newest first) and the add button of the panel title in its Tag.
         var add = new Control { LayoutMode = LayoutMode.Absolute, AbsoluteSize = new Vector2(40, 20) };
         var panel = new Control { LayoutMode = LayoutMode.Absolute, AbsoluteSize = new Vector2(400, 400), LayoutDirection = LayoutDirection.Vertical, Tag = add };
         panel.Add(add);
         panel.Add(new Control { Name = "items", LayoutDirection = LayoutDirection.Vertical });
         panel.State = new ColorListState { Container = "items", Invert = true };
         panel.UpdateLayout(false);
-        panel.InputEvent(InputEvent.MousePress(add.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None), true);
-        panel.InputEvent(InputEvent.MouseUp(add.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None), true);
+        MaterialsPanel.Click(add);
 
         Assert.Equal(before + 1, layers.Count);
         TextureProperties layer = layers[^1];
@@ -39,15 +37,16 @@ public class ColorLayerTests
         WC.Update();
 
         // Selecting the layer built its settings in the materials panel; the colour field's picker
-        // writes the chosen colour through the field's data.
-        Control color = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.Name == "MaterialSettingsPanel").FindControl(c => c.DataObjectFunc?.Type == typeof(SKColor));
+        // (its template's state) writes the chosen colour through the field's data.
+        Control color = MaterialsPanel.Root.FindControl(c => c.Name == "MaterialSettingsPanel").FindControl(c => c.DataObjectFunc?.Type == typeof(SKColor));
         var picker = new ColorPickerPopupState();
         color.State = picker;
         picker.SetColor(SKColors.Red);
         Assert.Equal(SKColors.Red, layer.Settings.Color);
 
-        // Ctrl+Z and Ctrl+Y through the main screen's key handling.
-        Control screen = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.Name == "toolScreenContainer");
+        // Ctrl+Z and Ctrl+Y through the main screen's key handling, routed as the canvas routes keys
+        // when no dialog (here the login screen) covers it.
+        Control screen = MaterialsPanel.Root.FindControl(c => c.Name == "toolScreenContainer");
         screen.InputEvent(InputEvent.KeyInput(SDL_Keycode.SDLK_z, SDL_Keymod.LeftControl, InputState.Down), true);
         Assert.Equal(before, layers.Count);
         screen.InputEvent(InputEvent.KeyInput(SDL_Keycode.SDLK_y, SDL_Keymod.LeftControl, InputState.Down), true);
