@@ -47,5 +47,8 @@ public class GradientTests
 
         Assert.All(gradient.GetGradientData(0), c => Assert.Equal(SKColors.Blue, c));
         Assert.All(gradient.GetGradientData(2), c => Assert.Equal(SKColors.Red, c));
+        // The scene's gradient texture is rebuilt from the new colours (B8G8R8A8).
+        byte[] texels = Tests.Imaging.MipmapTests.ReadLevel(WC.Renderer.Graphics, gradient.GetTexture(), 0);
+        Assert.Equal(new byte[] { 255, 0, 0, 255 }, texels[..4]);
     }
 }
