@@ -50,8 +50,8 @@ namespace WorldCreator3.Settings
             Distribution.Load(cl);
             Settings.GradientInfo?.Load(cl);
         }
-        public TextureSettings Settings { get; set; }
-        public DistributionSettings Distribution { get; set; }
+        public TextureSettings Settings { get; set; } = new();
+        public DistributionSettings Distribution { get; set; } = new();
     }
     public class TextureSettings : Equ.MemberwiseEquatable<TextureSettings>, IBiomeSettings
     {

@@ -1,0 +1,33 @@
+using Settings.Sliders;
+using Veldrid;
+using Veldrid.Sdl2;
+using WorldCreator3.Settings;
+using WorldCreator3.Settings.Distributions;
+using WorldCreator3.UI;
+using Xunit;
+using WC = WorldCreator3.WorldCreator;
+
+namespace Tests.Materials;
+
+[Collection("Session")]
+public class DistributionRuleTests
+{
+    [Fact]
+    public void ARuleChosenFromTheAddPopupJoinsTheLayersDistributionAndItsSliderSetsIt()
+    {
+        TextureProperties layer = WC.Properties.BiomeSettings.RootBiome.TextureProperties[0];
+        var editor = MaterialsPanel.AddRule(MaterialsPanel.Show(layer), typeof(PerlinNoiseDistribution));
+        var rule = Assert.IsType<PerlinNoiseDistribution>(layer.Distribution.RootDistribution.Last());
+
+        // The new rule is selected and its settings shown: a press three quarters along the scale
+        // slider's track (which the blank skin gives no height) sets the scale.
+        WC.Update();
+        SliderControl scale = editor.FindControl(c => c.Name == "Scale").FindControl<SliderControl>();
+        Control track = scale.FindControl(c => c.Name == "MouseSlider");
+        var at = new System.Numerics.Vector2(track.GlobalBounds.Left + track.GlobalBounds.Width * 0.75f, track.GlobalBounds.Center.Y);
+        var press = InputEvent.MousePress(at, MouseButton.Left, SDL_Keymod.None);
+        track.InputEvent(press, false);
+        press.Dragged.UpdateDrag(InputEvent.MouseUp(at, MouseButton.Left, SDL_Keymod.None));
+        Assert.InRange(rule.Scale, 0.6f, 0.9f);
+    }
+}
