@@ -51,7 +51,7 @@ public static class WorldCreator
 	private static                 RenderDoc             RenderDoc  { get; set; }
 	public static                  DeviceStats           DeviceStats { get; private set; }
 	public static                  string                ProjectPath { get; set; }
-	public static                  bool                  ChangesEnabled { get; set; }
+	public static                  bool                  ChangesEnabled { get; set; } = true;
 	public static                  SceneView             SceneView => sceneView;
 	public static                  SkiaRenderer          SkiaRenderer => skiaRenderer;
 	public static                  AreaEditor            AreaEditor { get; } = new();

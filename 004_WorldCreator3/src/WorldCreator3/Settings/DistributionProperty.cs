@@ -84,7 +84,7 @@ public abstract partial class DistributionProperty : EventList<DistributionPrope
     public bool ClampResult { get; set; }
     [IgnoreDataMember] public DistributionProperty Parent { get; private set; }
     [IgnoreDataMember] public virtual int PassCount => 1;
-    public List<DistributionEffect> Effects { get; set; }
+    public List<DistributionEffect> Effects { get; set; } = new();
 
     [JsonIgnore] public bool IsDirty { get; set; }
 

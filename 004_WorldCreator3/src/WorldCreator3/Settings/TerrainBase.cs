@@ -20,11 +20,11 @@ public class TerrainBase
 
     [UIIgnore]
     [RangeSliderControl(64f, 4096f, false, "TerrainWidth", PropertyChangedType.BaseShapeChanged)]
-    public float TerrainWidth { get; set; }
+    public float TerrainWidth { get; set; } = 1024;
 
     [UIIgnore]
     [RangeSliderControl(64f, 4096f, false, "TerrainHeight", PropertyChangedType.BaseShapeChanged)]
-    public float TerrainHeight { get; set; }
+    public float TerrainHeight { get; set; } = 1024;
 
     [SortableList("Precision", PropertyChangedType.ForceGenerate | PropertyChangedType.AllChanged, true)]
     public PrecisionEnum Precision { get; set; }

@@ -84,7 +84,7 @@ namespace WorldCreator3.Settings
         }
         [Layout("Textures", UI.LayoutMode.Fill, UI.LayoutMode.Shrink, UI.LayoutDirection.Vertical, 0f, 0f, "container", 0f, 10f, 0f, 0f, 0f, -1, false, Order = 2)]
         [TextureSettingsEditor("Textures", PropertyChangedType.TextureSettingsChanged)]
-        public TextureSet Textures { get; set; }
+        public TextureSet Textures { get; set; } = new();
         [MemberNameControl("IsGloss", PropertyChangedType.TextureSettingsChanged)]
         [Layout("TexturingSettings", UI.LayoutMode.Fill, UI.LayoutMode.Shrink, UI.LayoutDirection.Vertical, 0f, 0f, null, 0f, 4f, 0f, 0f, 10f, -1, true, Order = 2)]
         public bool IsGloss { get; set; }
