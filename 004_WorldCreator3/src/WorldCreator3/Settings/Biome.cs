@@ -137,6 +137,7 @@ namespace WorldCreator3.Settings
         {
             // Map must be non-null here. Initialize receives this biome.
             Map!.Initialize(this); // is always there for serialization purpose
+            BaseShape ??= baseShapeFilters[0];
             while (LevelStep.Count < 15) LevelStep.Add(100);
             // Each child gets its Parent set before its own AfterDeserialization, so the whole
             // subtree is linked by the time this call returns.

@@ -255,6 +255,7 @@ public class WCProperties
 
     public Biome LoadBiome(string filePath)
     {
+        string name = Path.GetFileNameWithoutExtension(filePath);
         filePath = UnpackIfPackage(filePath);
 
         var biome = new Biome();
@@ -270,7 +271,7 @@ public class WCProperties
         var customProperties = new Dictionary<string, string>();
         JsonConvert.PopulateObject(biomeJson, biome, JsonSettingsProvider.ConfigureProject(filePath, projectType, projectType, customProperties));
 
-        biome.Name = Path.GetFileNameWithoutExtension(filePath);
+        biome.Name = name;
         biome.AfterDeserialization();
         return biome;
     }
