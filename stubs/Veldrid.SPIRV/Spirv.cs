@@ -1,6 +1,7 @@
 // Stand-in for Veldrid.SPIRV (not served by any registry): there is no shader compiler. Shaders are
-// created from whatever bytes they are given, GLSL "compilation" hands back the source text's
-// bytes unchanged, and reflection finds no vertex inputs and no resource sets.
+// created from whatever bytes they are given (an empty vertex/fragment pair is refused), GLSL
+// "compilation" hands back the source text's bytes unchanged, and reflection finds no vertex inputs
+// and no resource sets.
 using System.Text;
 
 namespace Veldrid.SPIRV
@@ -51,8 +52,12 @@ namespace Veldrid.SPIRV
 
 	public static class ResourceFactoryExtensions
 	{
+		// An empty module (a shader that is missing) is refused, as the compiler refuses it; the
+		// callers then keep the resource layouts that their code gave the pipeline.
 		public static Shader[] CreateFromSpirv(this ResourceFactory factory, ShaderDescription vertexShaderDescription, ShaderDescription fragmentShaderDescription, CrossCompileOptions options)
-			=> new[] { factory.CreateShader(vertexShaderDescription), factory.CreateShader(fragmentShaderDescription) };
+			=> vertexShaderDescription.ShaderBytes.Length == 0 || fragmentShaderDescription.ShaderBytes.Length == 0
+				? throw new InvalidOperationException("Empty shader module")
+				: new[] { factory.CreateShader(vertexShaderDescription), factory.CreateShader(fragmentShaderDescription) };
 
 		public static Shader CreateFromSpirv(this ResourceFactory factory, ShaderDescription computeShaderDescription, CrossCompileOptions options)
 			=> factory.CreateShader(computeShaderDescription);

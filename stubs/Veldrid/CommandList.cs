@@ -93,21 +93,24 @@ namespace Veldrid
 			});
 		}
 
-		// A scaled copy of the top levels. Each destination texel takes the source texel it falls
-		// on (no filtering); textures of different formats are left as they are.
+		// A scaled copy of the top levels that converts between formats, as a blit does. Each
+		// destination texel takes the source texel it falls on (no filtering).
 		public void CopyResampleTexture(Texture source, Texture destination, uint sourceArrayLayer = 0, uint destinationArrayLayer = 0, uint layerCount = 1)
 		{
-			if(source.Format != destination.Format) return;
 			recorded.Add(() =>
 			{
-				uint texel = FormatHelpers.GetSizeInBytes(source.Format);
+				uint texel = FormatHelpers.GetSizeInBytes(source.Format), dstTexel = FormatHelpers.GetSizeInBytes(destination.Format);
 				for(uint l = 0; l < layerCount; l++)
 				{
 					uint src = source.SubresourceOffset(0, sourceArrayLayer + l), dst = destination.SubresourceOffset(0, destinationArrayLayer + l);
 					for(uint y = 0; y < destination.Height; y++)
 						for(uint x = 0; x < destination.Width; x++)
-							Array.Copy(source.Bytes, src + (y * source.Height / destination.Height) * source.RowPitch(0) + (x * source.Width / destination.Width) * texel,
-								destination.Bytes, dst + y * destination.RowPitch(0) + x * texel, texel);
+						{
+							uint s = src + (y * source.Height / destination.Height) * source.RowPitch(0) + (x * source.Width / destination.Width) * texel;
+							uint d = dst + y * destination.RowPitch(0) + x * dstTexel;
+							if(source.Format == destination.Format) Array.Copy(source.Bytes, s, destination.Bytes, d, texel);
+							else FormatHelpers.Encode(destination.Format, FormatHelpers.Decode(source.Format, source.Bytes.AsSpan((int)s))).CopyTo(destination.Bytes, d);
+						}
 				}
 			});
 		}

@@ -95,6 +95,28 @@ namespace Veldrid
 			}
 			return texel;
 		}
+
+		// The colour of the texel at the start of the bytes (missing components read 0, alpha 1).
+		internal static RgbaFloat Decode(PixelFormat f, ReadOnlySpan<byte> texel)
+		{
+			float[] v = { 0, 0, 0, 1 };
+			int count = Components(f), b = (int)GetSizeInBytes(f) / count;
+			string name = f.ToString();
+			Span<byte> word = stackalloc byte[8];
+			for(int i = 0; i < count; i++)
+			{
+				word.Clear();
+				texel.Slice(i * b, b).CopyTo(word);
+				long signed = BinaryPrimitives.ReadInt64LittleEndian(word) << (64 - 8 * b) >> (64 - 8 * b);
+				ulong unsigned = BinaryPrimitives.ReadUInt64LittleEndian(word);
+				v[i] = name.EndsWith("Float") ? (b == 2 ? (float)BinaryPrimitives.ReadHalfLittleEndian(word) : BinaryPrimitives.ReadSingleLittleEndian(word))
+					: name.EndsWith("SNorm") ? Math.Max(-1, signed / (float)((1L << (8 * b - 1)) - 1))
+					: name.EndsWith("SInt") ? signed
+					: name.EndsWith("UInt") ? unsigned
+					: unsigned / (float)((1UL << (8 * b)) - 1);
+			}
+			return f == PixelFormat.B8_G8_R8_A8_UNorm ? new RgbaFloat(v[2], v[1], v[0], v[3]) : new RgbaFloat(v[0], v[1], v[2], v[3]);
+		}
 	}
 
 	[Flags]

@@ -18,7 +18,7 @@ namespace Tests.Terrain;
 [Collection("Session")]
 public class BiomeTests(Tests.Session.SessionFixture session, Xunit.Abstractions.ITestOutputHelper o)
 {
-    private static void Raise(Control c, string name, params object[] args)
+    internal static void Raise(Control c, string name, params object[] args)
         => ((Delegate)typeof(Control).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(c))!.DynamicInvoke(args);
 
     private static TreeView<Biome> NewProjectTree()
