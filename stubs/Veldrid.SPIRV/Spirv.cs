@@ -1,7 +1,7 @@
 // Stand-in for Veldrid.SPIRV (not served by any registry): there is no shader compiler. Shaders are
-// created from whatever bytes they are given (an empty vertex/fragment pair is refused), GLSL
-// "compilation" hands back the source text's bytes unchanged, and reflection finds no vertex inputs
-// and no resource sets.
+// created from whatever bytes they are given, except that a vertex/fragment pair with a missing
+// (empty) stage is refused as the real cross-compiler refuses it, GLSL "compilation" hands back the
+// source text's bytes unchanged, and reflection finds no vertex inputs and no resource sets.
 using System.Text;
 
 namespace Veldrid.SPIRV
@@ -52,11 +52,9 @@ namespace Veldrid.SPIRV
 
 	public static class ResourceFactoryExtensions
 	{
-		// An empty module (a shader that is missing) is refused, as the compiler refuses it; the
-		// callers then keep the resource layouts that their code gave the pipeline.
 		public static Shader[] CreateFromSpirv(this ResourceFactory factory, ShaderDescription vertexShaderDescription, ShaderDescription fragmentShaderDescription, CrossCompileOptions options)
-			=> vertexShaderDescription.ShaderBytes.Length == 0 || fragmentShaderDescription.ShaderBytes.Length == 0
-				? throw new InvalidOperationException("Empty shader module")
+			=> vertexShaderDescription.ShaderBytes is not { Length: > 0 } || fragmentShaderDescription.ShaderBytes is not { Length: > 0 }
+				? throw new ArgumentException("A missing shader stage has no module to cross-compile.")
 				: new[] { factory.CreateShader(vertexShaderDescription), factory.CreateShader(fragmentShaderDescription) };
 
 		public static Shader CreateFromSpirv(this ResourceFactory factory, ShaderDescription computeShaderDescription, CrossCompileOptions options)
