@@ -52,9 +52,11 @@ namespace WorldCreator3.Settings
                         info ??= IsStructure(attribute) ? null : memberInfo;
                         Place(attribute, IsStructure(attribute) ? dataInfo : memberInfo, member, propertyChangedType, ref container, ref group, ref tabs);
                     }
+                    // A member that only heads a section (a Category) shows the object it holds in it.
+                    if (attributes.Count > 0) info ??= new UIPropertyInfo(() => dataInfo?.GetData(), member as PropertyInfo, PropertyChangedType.Nothing);
 
                     if (info != null && !skipInside && member is PropertyInfo property && !property.IsDefined(typeof(UISkipInsideAttribute), true)
-                        && property.PropertyType.IsClass && property.PropertyType != typeof(string) && info.GetData() is { } value)
+                        && !property.PropertyType.IsValueType && property.PropertyType != typeof(string) && info.GetData() is { } value)
                         BuildUI(group, value.GetType(), null, info, propertyChangedType);
                 }
             }

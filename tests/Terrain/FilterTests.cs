@@ -1,0 +1,98 @@
+using System.Numerics;
+using System.Reflection;
+using Veldrid;
+using Veldrid.Sdl2;
+using WorldCreator3.Generating;
+using WorldCreator3.Generating.Filter;
+using WorldCreator3.Settings;
+using WorldCreator3.UI;
+using WorldCreator3.UI.Controls.State;
+using Xunit;
+using WC = WorldCreator3.WorldCreator;
+
+namespace Tests.Terrain;
+
+/// <summary>
+/// The filters panel of the biomes tab. Its list control asks for the control template "Content",
+/// which the shipped templates lack (the materials list asks for the same name with another list
+/// state): the test binds it as that template would, with the filter list state, an item container
+/// and an item template, around the panel's own list control and add button.
+/// </summary>
+[Collection("Session")]
+public class FilterTests
+{
+    private static readonly BiomeSettings Biomes = WC.Properties.BiomeSettings;
+
+    private static Control FilterList()
+    {
+        WC.NewProject(true);
+        Biomes.SelectedBiome = Biomes.RootBiome;
+        Biomes.SelectedProperty = BiomeProperty.Filters;
+        Control list = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.TemplateControl == "Content");
+        ControlTemplateFile templates = WC.UIManager.Canvases[0].ControlTemplateFile;
+        if (templates.Get("filteritem") == null)
+            templates.Add("filteritem", new Control { StyleName = "Item", HorizontalLayoutMode = LayoutMode.Fill, VerticalLayoutMode = LayoutMode.Absolute, AbsoluteHeight = 20 });
+        list.Add(new Control { Name = "items", LayoutDirection = LayoutDirection.Vertical, HorizontalLayoutMode = LayoutMode.Fill, VerticalLayoutMode = LayoutMode.Shrink });
+        list.State = new FilterListState { Container = "items", ItemTemplate = "filteritem" };
+        return list;
+    }
+
+    /// <summary>
+    /// The add button opens the popup; the pointer over a category shows its filters, and a press
+    /// on one adds it once the frame has run.
+    /// </summary>
+    private static Type AddFromCategory(Control list, FilterCategory category)
+    {
+        var add = (Control)list.Tag;
+        BiomeTests.Raise(add, nameof(Control.OnClick), add, InputEvent.MouseUp(add.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
+        WC.Update();
+        var popup = WC.UIManager.Canvases[0].GetRoot(UILayer.Overlay).FindControl<FilterPopupList>();
+        Control group = popup.FindControl(c => c.Tag is FilterCategory f && f == category);
+        group.InputEvent(InputEvent.MouseMoved(group.GlobalBounds.Center, default), true);
+        WC.Update();
+        Control entry = ((Control)group.GetCustomProperty("popuplist_subgroup", true))[0];
+        entry.InputEvent(InputEvent.MousePress(entry.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None), false);
+        WC.Update();
+        return (Type)entry.Tag;
+    }
+
+    private static PropertyChangedType PendingChanges
+        => (PropertyChangedType)typeof(WC).GetField("propertyChangedTypes", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+
+    [Fact]
+    public void FiltersAreAddedFromTheCategoriesReorderedConfiguredAndRemoved()
+    {
+        Control list = FilterList();
+        List<FilterProperties> filters = Biomes.RootBiome.Filters;
+        Type general = AddFromCategory(list, FilterCategory.General);
+        Type erosion = AddFromCategory(list, FilterCategory.Erosion);
+        Assert.Equal([general, erosion], filters.Select(f => f.Settings.Filter.GetType()));
+        Assert.Same(filters[1], Biomes.SelectedFilter);
+
+        // The second item dragged above the first, once the frame has laid the list out.
+        WC.Update();
+        Control items = list.FindControl(c => c.Name == "items");
+        Vector2 from = items[1].GlobalBounds.Center, to = new(items[0].GlobalBounds.Center.X, items[0].GlobalBounds.Top + 2);
+        BiomeTests.Raise(items[1], nameof(Control.OnDragStart), items[1], InputEvent.MousePress(from, MouseButton.Left, SDL_Keymod.None));
+        BiomeTests.Raise(items[1], nameof(Control.OnDragging), items[1], InputEvent.MouseMoved(to, to - from));
+        BiomeTests.Raise(items[1], nameof(Control.OnDragEnd), items[1], InputEvent.MouseUp(to, MouseButton.Left, SDL_Keymod.None));
+        WC.Update();
+        Assert.Equal([erosion, general], filters.Select(f => f.Settings.Filter.GetType()));
+
+        // The selected filter's settings panel: its strength set as its slider sets it.
+        var filter = (FilterBase)Biomes.SelectedFilter.Settings.Filter;
+        Control strength = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.DataObjectFunc is UIPropertyInfo p
+            && p.ControlAttribute?.Name == nameof(FilterBase.GeneralStrength) && p.GetObject() == filter);
+        strength.DataObjectFunc.SetData(40f, true);
+        Assert.Equal(40f, filter.GeneralStrength);
+        Assert.True(PendingChanges.HasFlag(PropertyChangedType.FilterChanged));
+        WC.Update();
+
+        // Delete on the list removes the selected filter.
+        list.Focus();
+        list.InputEvent(InputEvent.KeyInput(SDL_Keycode.SDLK_DELETE, SDL_Keymod.None, InputState.Up), false);
+        WC.Update();
+        Assert.Equal([general], filters.Select(f => f.Settings.Filter.GetType()));
+        Assert.Null(Biomes.SelectedFilter);
+    }
+}
