@@ -4,6 +4,7 @@ using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
+using WorldCreator3.UI.Actions;
 using WorldCreator3.UI.Controls;
 using WorldCreator3.Util;
 using Xunit;
@@ -113,5 +114,38 @@ public class BiomeTests(Tests.Session.SessionFixture session, Xunit.Abstractions
         Biome imported = root[1];
         Assert.NotSame(biome, imported);
         Assert.Equal(Settings(biome), Settings(imported));
+    }
+
+    private static void Drag(TreeView<Biome> tree, Biome biome, Vector2 to)
+    {
+        tree.SetSelection(biome);
+        Vector2 from = TitleAt(tree, biome, 0.5f);
+        Raise(tree, nameof(Control.OnDragStart), tree, InputEvent.MousePress(from, MouseButton.Left, SDL_Keymod.None));
+        Raise(tree, nameof(Control.OnDragging), tree, InputEvent.MouseMoved(to, to - from));
+        Raise(tree, nameof(Control.OnDragEnd), tree, InputEvent.MouseUp(to, MouseButton.Left, SDL_Keymod.None));
+        WC.Update();
+    }
+
+    [Fact]
+    public void ARowsUpperThirdDropsBeforeItItsLowerThirdAfterItAndUndoPutsTheBiomeBack()
+    {
+        var tree = NewProjectTree();
+        Biome root = WC.Properties.BiomeSettings.RootBiome;
+        for (int i = 0; i < 3; i++)
+            AddBiome(tree);
+        WC.Update();
+        Biome a = root[0], b = root[1], c = root[2];
+
+        // Down within the same parent: after C, counted once A has left its place.
+        Drag(tree, a, TitleAt(tree, c, 0.9f));
+        Assert.Equal([b, c, a], root);
+        // Up: before B.
+        Drag(tree, c, TitleAt(tree, b, 0.1f));
+        Assert.Equal([c, b, a], root);
+
+        Assert.True(ActionManager.Get.Undo());
+        Assert.Equal([b, c, a], root);
+        Assert.True(ActionManager.Get.Undo());
+        Assert.Equal([a, b, c], root);
     }
 }

@@ -19,7 +19,7 @@ namespace Tests.Terrain;
 /// and an item template, around the panel's own list control and add button.
 /// </summary>
 [Collection("Session")]
-public class FilterTests
+public class FilterTests(Tests.Session.SessionFixture session)
 {
     private static readonly BiomeSettings Biomes = WC.Properties.BiomeSettings;
 
@@ -56,6 +56,20 @@ public class FilterTests
         return (Type)entry.Tag;
     }
 
+    /// <summary>
+    /// Drags an item of the list onto a point at the given height of another item's row.
+    /// </summary>
+    private static void Drag(Control list, int item, int onto, float part)
+    {
+        Control items = list.FindControl(c => c.Name == "items");
+        Vector2 from = items[item].GlobalBounds.Center;
+        Vector2 to = new(items[onto].GlobalBounds.Center.X, items[onto].GlobalBounds.Top + items[onto].GlobalBounds.Height * part);
+        BiomeTests.Raise(items[item], nameof(Control.OnDragStart), items[item], InputEvent.MousePress(from, MouseButton.Left, SDL_Keymod.None));
+        BiomeTests.Raise(items[item], nameof(Control.OnDragging), items[item], InputEvent.MouseMoved(to, to - from));
+        BiomeTests.Raise(items[item], nameof(Control.OnDragEnd), items[item], InputEvent.MouseUp(to, MouseButton.Left, SDL_Keymod.None));
+        WC.Update();
+    }
+
     private static PropertyChangedType PendingChanges
         => (PropertyChangedType)typeof(WC).GetField("propertyChangedTypes", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
 
@@ -63,6 +77,7 @@ public class FilterTests
     public void FiltersAreAddedFromTheCategoriesReorderedConfiguredAndRemoved()
     {
         Control list = FilterList();
+        long logged = GenerateTests.LogLength(session);
         List<FilterProperties> filters = Biomes.RootBiome.Filters;
         Type general = AddFromCategory(list, FilterCategory.General);
         Type erosion = AddFromCategory(list, FilterCategory.Erosion);
@@ -71,12 +86,7 @@ public class FilterTests
 
         // The second item dragged above the first, once the frame has laid the list out.
         WC.Update();
-        Control items = list.FindControl(c => c.Name == "items");
-        Vector2 from = items[1].GlobalBounds.Center, to = new(items[0].GlobalBounds.Center.X, items[0].GlobalBounds.Top + 2);
-        BiomeTests.Raise(items[1], nameof(Control.OnDragStart), items[1], InputEvent.MousePress(from, MouseButton.Left, SDL_Keymod.None));
-        BiomeTests.Raise(items[1], nameof(Control.OnDragging), items[1], InputEvent.MouseMoved(to, to - from));
-        BiomeTests.Raise(items[1], nameof(Control.OnDragEnd), items[1], InputEvent.MouseUp(to, MouseButton.Left, SDL_Keymod.None));
-        WC.Update();
+        Drag(list, 1, 0, 0.1f);
         Assert.Equal([erosion, general], filters.Select(f => f.Settings.Filter.GetType()));
 
         // The selected filter's settings panel: its strength set as its slider sets it.
@@ -88,11 +98,40 @@ public class FilterTests
         Assert.True(PendingChanges.HasFlag(PropertyChangedType.FilterChanged));
         WC.Update();
 
+        // Its area switched on: the area editor then follows it in each frame.
+        Control area = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.DataObjectFunc is UIPropertyInfo p
+            && p.ControlAttribute?.Name == nameof(FilterArea.Enabled) && p.GetObject() == filter.Area);
+        area.DataObjectFunc.SetData(true, true);
+        Assert.True(filter.Area.Enabled);
+        WC.Update();
+        WC.Update();
+
         // Delete on the list removes the selected filter.
         list.Focus();
         list.InputEvent(InputEvent.KeyInput(SDL_Keycode.SDLK_DELETE, SDL_Keymod.None, InputState.Up), false);
         WC.Update();
         Assert.Equal([general], filters.Select(f => f.Settings.Filter.GetType()));
         Assert.Null(Biomes.SelectedFilter);
+        Assert.Empty(GenerateTests.ErrorsSince(session, logged));
+    }
+
+    [Fact]
+    public void AFilterDraggedDownLandsBeforeTheRowUnderTheCursorNextToItselfNothingMovesAndUndoRestores()
+    {
+        Control list = FilterList();
+        Type a = AddFromCategory(list, FilterCategory.General), b = AddFromCategory(list, FilterCategory.Erosion), c = AddFromCategory(list, FilterCategory.Simulation);
+        List<FilterProperties> filters = Biomes.RootBiome.Filters;
+        WC.Update();
+
+        // Onto the last row: before it, counted once the first has left its place; the rows follow.
+        Drag(list, 0, 2, 0.5f);
+        Assert.Equal([b, a, c], filters.Select(f => f.Settings.Filter.GetType()));
+        Assert.Equal(filters, list.FindControl(c => c.Name == "items").Select(item => item.GetFirstDataFunction(true).GetData()));
+        // Onto the row right after itself: the same order, so no move.
+        Drag(list, 0, 1, 0.5f);
+        Assert.Equal([b, a, c], filters.Select(f => f.Settings.Filter.GetType()));
+
+        Assert.True(WorldCreator3.UI.Actions.ActionManager.Get.Undo());
+        Assert.Equal([a, b, c], filters.Select(f => f.Settings.Filter.GetType()));
     }
 }

@@ -291,13 +291,15 @@ public partial class Control : IEnumerable<Control>
 
     /// <summary>
     /// Inserts a control, taking it from its old parent first; the index is clamped to the
-    /// children that remain. A control cannot be put inside itself.
+    /// children that remain. A child moved further down counts the slot with itself still in
+    /// place, as the list states move their items. A control cannot be put inside itself.
     /// </summary>
     public void Insert(int index, Control control)
     {
         if (control == null) throw new ArgumentNullException(nameof(control));
         if (control == this || IsParent(control))
             throw new ArgumentException("A control cannot contain itself.", nameof(control));
+        if (control.Parent == this && children.IndexOf(control) < index) index--;
         control.Parent?.Remove(control);
         index = Math.Clamp(index, 0, children.Count);
         children.Insert(index, control);
