@@ -66,12 +66,9 @@ public class BiomeTests(Tests.Session.SessionFixture session, Xunit.Abstractions
         Assert.NotSame(a, copy);
         Assert.Equal(Settings(a), Settings(copy));
 
+        // Dropped on the middle of B's row: under B.
         WC.Update();
-        tree.SetSelection(a);
-        Vector2 from = TitleAt(tree, a, 0.5f), to = TitleAt(tree, b, 0.5f);
-        Raise(tree, nameof(Control.OnDragStart), tree, InputEvent.MousePress(from, MouseButton.Left, SDL_Keymod.None));
-        Raise(tree, nameof(Control.OnDragging), tree, InputEvent.MouseMoved(to, to - from));
-        Raise(tree, nameof(Control.OnDragEnd), tree, InputEvent.MouseUp(to, MouseButton.Left, SDL_Keymod.None));
+        Drag(tree, a, TitleAt(tree, b, 0.5f));
         Assert.Equal([b, copy], root);
         Assert.Same(a, Assert.Single(b));
 
@@ -80,7 +77,6 @@ public class BiomeTests(Tests.Session.SessionFixture session, Xunit.Abstractions
         Assert.Empty(b);
         Assert.Same(b, tree.SelectedNode.Item);
         Assert.Null(tree.FindTreeViewElement(x => x == a));
-    
     }
 
     /// <summary>
