@@ -1,0 +1,137 @@
+using System.Numerics;
+using System.Reflection;
+using Veldrid;
+using Veldrid.Sdl2;
+using WorldCreator3.Generating;
+using WorldCreator3.Generating.Filter;
+using WorldCreator3.Settings;
+using WorldCreator3.UI;
+using WorldCreator3.UI.Controls.State;
+using Xunit;
+using WC = WorldCreator3.WorldCreator;
+
+namespace Tests.Terrain;
+
+/// <summary>
+/// The filters panel of the biomes tab. Its list control asks for the control template "Content",
+/// which the shipped templates lack (the materials list asks for the same name with another list
+/// state): the test binds it as that template would, with the filter list state, an item container
+/// and an item template, around the panel's own list control and add button.
+/// </summary>
+[Collection("Session")]
+public class FilterTests(Tests.Session.SessionFixture session)
+{
+    private static readonly BiomeSettings Biomes = WC.Properties.BiomeSettings;
+
+    private static Control FilterList()
+    {
+        WC.NewProject(true);
+        Biomes.SelectedBiome = Biomes.RootBiome;
+        Biomes.SelectedProperty = BiomeProperty.Filters;
+        Control list = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.TemplateControl == "Content");
+        ControlTemplateFile templates = WC.UIManager.Canvases[0].ControlTemplateFile;
+        if (templates.Get("filteritem") == null)
+            templates.Add("filteritem", new Control { StyleName = "Item", HorizontalLayoutMode = LayoutMode.Fill, VerticalLayoutMode = LayoutMode.Absolute, AbsoluteHeight = 20 });
+        list.Add(new Control { Name = "items", LayoutDirection = LayoutDirection.Vertical, HorizontalLayoutMode = LayoutMode.Fill, VerticalLayoutMode = LayoutMode.Shrink });
+        list.State = new FilterListState { Container = "items", ItemTemplate = "filteritem" };
+        return list;
+    }
+
+    /// <summary>
+    /// The add button opens the popup; the pointer over a category shows its filters, and a press
+    /// on one adds it once the frame has run.
+    /// </summary>
+    private static Type AddFromCategory(Control list, FilterCategory category)
+    {
+        var add = (Control)list.Tag;
+        BiomeTests.Raise(add, nameof(Control.OnClick), add, InputEvent.MouseUp(add.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
+        WC.Update();
+        var popup = WC.UIManager.Canvases[0].GetRoot(UILayer.Overlay).FindControl<FilterPopupList>();
+        Control group = popup.FindControl(c => c.Tag is FilterCategory f && f == category);
+        group.InputEvent(InputEvent.MouseMoved(group.GlobalBounds.Center, default), true);
+        WC.Update();
+        Control entry = ((Control)group.GetCustomProperty("popuplist_subgroup", true))[0];
+        entry.InputEvent(InputEvent.MousePress(entry.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None), false);
+        WC.Update();
+        return (Type)entry.Tag;
+    }
+
+    /// <summary>
+    /// Drags an item of the list onto a point at the given height of another item's row.
+    /// </summary>
+    private static void Drag(Control list, int item, int onto, float part)
+    {
+        Control items = list.FindControl(c => c.Name == "items");
+        Vector2 from = items[item].GlobalBounds.Center;
+        Vector2 to = new(items[onto].GlobalBounds.Center.X, items[onto].GlobalBounds.Top + items[onto].GlobalBounds.Height * part);
+        BiomeTests.Raise(items[item], nameof(Control.OnDragStart), items[item], InputEvent.MousePress(from, MouseButton.Left, SDL_Keymod.None));
+        BiomeTests.Raise(items[item], nameof(Control.OnDragging), items[item], InputEvent.MouseMoved(to, to - from));
+        BiomeTests.Raise(items[item], nameof(Control.OnDragEnd), items[item], InputEvent.MouseUp(to, MouseButton.Left, SDL_Keymod.None));
+        WC.Update();
+    }
+
+    private static PropertyChangedType PendingChanges
+        => (PropertyChangedType)typeof(WC).GetField("propertyChangedTypes", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+
+    [Fact]
+    public void FiltersAreAddedFromTheCategoriesReorderedConfiguredAndRemoved()
+    {
+        Control list = FilterList();
+        long logged = GenerateTests.LogLength(session);
+        List<FilterProperties> filters = Biomes.RootBiome.Filters;
+        Type general = AddFromCategory(list, FilterCategory.General);
+        Type erosion = AddFromCategory(list, FilterCategory.Erosion);
+        Assert.Equal([general, erosion], filters.Select(f => f.Settings.Filter.GetType()));
+        Assert.Same(filters[1], Biomes.SelectedFilter);
+
+        // The second item dragged above the first, once the frame has laid the list out.
+        WC.Update();
+        Drag(list, 1, 0, 0.1f);
+        Assert.Equal([erosion, general], filters.Select(f => f.Settings.Filter.GetType()));
+
+        // The selected filter's settings panel: its strength set as its slider sets it.
+        var filter = (FilterBase)Biomes.SelectedFilter.Settings.Filter;
+        Control strength = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.DataObjectFunc is UIPropertyInfo p
+            && p.ControlAttribute?.Name == nameof(FilterBase.GeneralStrength) && p.GetObject() == filter);
+        strength.DataObjectFunc.SetData(40f, true);
+        Assert.Equal(40f, filter.GeneralStrength);
+        Assert.True(PendingChanges.HasFlag(PropertyChangedType.FilterChanged));
+        WC.Update();
+
+        // Its area switched on: the area editor then follows it in each frame.
+        Control area = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.DataObjectFunc is UIPropertyInfo p
+            && p.ControlAttribute?.Name == nameof(FilterArea.Enabled) && p.GetObject() == filter.Area);
+        area.DataObjectFunc.SetData(true, true);
+        Assert.True(filter.Area.Enabled);
+        WC.Update();
+        WC.Update();
+
+        // Delete on the list removes the selected filter.
+        list.Focus();
+        list.InputEvent(InputEvent.KeyInput(SDL_Keycode.SDLK_DELETE, SDL_Keymod.None, InputState.Up), false);
+        WC.Update();
+        Assert.Equal([general], filters.Select(f => f.Settings.Filter.GetType()));
+        Assert.Null(Biomes.SelectedFilter);
+        Assert.Empty(GenerateTests.ErrorsSince(session, logged));
+    }
+
+    [Fact]
+    public void AFilterDraggedDownLandsBeforeTheRowUnderTheCursorNextToItselfNothingMovesAndUndoRestores()
+    {
+        Control list = FilterList();
+        Type a = AddFromCategory(list, FilterCategory.General), b = AddFromCategory(list, FilterCategory.Erosion), c = AddFromCategory(list, FilterCategory.Simulation);
+        List<FilterProperties> filters = Biomes.RootBiome.Filters;
+        WC.Update();
+
+        // Onto the last row: before it, counted once the first has left its place; the rows follow.
+        Drag(list, 0, 2, 0.5f);
+        Assert.Equal([b, a, c], filters.Select(f => f.Settings.Filter.GetType()));
+        Assert.Equal(filters, list.FindControl(c => c.Name == "items").Select(item => item.GetFirstDataFunction(true).GetData()));
+        // Onto the row right after itself: the same order, so no move.
+        Drag(list, 0, 1, 0.5f);
+        Assert.Equal([b, a, c], filters.Select(f => f.Settings.Filter.GetType()));
+
+        Assert.True(WorldCreator3.UI.Actions.ActionManager.Get.Undo());
+        Assert.Equal([a, b, c], filters.Select(f => f.Settings.Filter.GetType()));
+    }
+}
