@@ -97,7 +97,7 @@ namespace WorldCreator3.Settings
         [Layout(nameof(FieldOfView), LayoutMode.Fill, LayoutMode.Shrink, LayoutDirection.Vertical, parent: "container", marginX: margin, paddingX: padding, Order = 2)]
         [Category("Camera", "MenuCategory", order: 1)]
         [RangeSliderControl(1.0f, 180f, false, nameof(FieldOfView), PropertyChangedType.RenderSettingsChanged)]
-        public float FieldOfView { get; set; }
+        public float FieldOfView { get; set; } = 90;
         /// <summary>
         /// No control attribute. The toolbar's Dof toggle sets it and raises the render change.
         /// </summary>
