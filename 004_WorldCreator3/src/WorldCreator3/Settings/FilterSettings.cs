@@ -12,5 +12,5 @@ public class FilterSettings : IBiomeSettings
 	public IFilter Filter { get; set; }
 
 
-	public bool Enabled {get; set; }
+	public bool Enabled {get; set; } = true;
 }

@@ -18,6 +18,7 @@ public class Curve {
       public ControlPoint Clone() => (ControlPoint)MemberwiseClone();
    }
 
+   [Newtonsoft.Json.JsonProperty(ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace)]
    public List<ControlPoint> ControlPoints { get; set; }
 
    public Curve() {

@@ -40,6 +40,7 @@ public abstract class FilterBase : IFilter
 	public FilterOperationCompare OperationCompare { get; set; } = FilterOperationCompare.Threshold;
 
 	[ToggleControl("LevelStep", PropertyChangedType.FilterChanged)]
+	[Newtonsoft.Json.JsonProperty(ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace)]
 	public virtual List<float> LevelStep { get; set; } = new();
 
 	[Category("Area", null, false, 0)]
@@ -89,6 +90,12 @@ public abstract class FilterBase : IFilter
 		return max;
 	}
 	
+	/// <summary>
+	/// A new filter acts at full strength on every level, as a new biome does; a loaded filter's
+	/// steps replace these.
+	/// </summary>
+	protected FilterBase() => FillLevelSteps(Enumerable.Repeat(100f, 15).ToArray());
+
 	protected void FillLevelSteps(params float[] v)
 	{
 		LevelStep.Clear();

@@ -41,7 +41,7 @@ namespace WorldCreator3.Generating.Filter
         private BufferedPipeline<CurveBuffer> pipeline;
 
         [ChangeablePropertyAttribute.CurveAttribute("Curve", PropertyChangedType.FilterChanged)]
-        public Curve Curve { get; set; }
+        public Curve Curve { get; set; } = new();
         [RangeControl(-500f, 500f, "SourceRange", PropertyChangedType.FilterChanged, false)]
         public RangeF SourceRange { get; set; }
         [RangeControl(-500f, 500f, "DestinationRange", PropertyChangedType.FilterChanged, false)]

@@ -50,7 +50,8 @@ namespace WorldCreator3.Generating.Filter
         public float RainStrength { get; set; }
 
         [ToggleControl("RainLevels", PropertyChangedType.FilterChanged)]
-        public List<float> RainLevels { get; set; }
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
+        public List<float> RainLevels { get; set; } = [.. Enumerable.Repeat(100f, 15)];
 
         [MemberNameControl("UseRainMap", PropertyChangedType.FilterChanged)]
         public bool UseRainMap { get; set; }
@@ -122,6 +123,7 @@ namespace WorldCreator3.Generating.Filter
         {
             dataBuffer = new ManagedConstantBuffer<ErosionParams>();
             dataBuffer.Update(null);
+            particleBuffer = new(true);
 
             finalizePipeline = new BufferedPipeline<FinalizeParams>(Strings2.StringLookup.Decode2(unchecked(871583463 + 1109265106) ^ 1980789081));
             finalizePipeline.BuildPipeline(Array.Empty<ResourceLayoutElementDescription>());

@@ -110,7 +110,8 @@ namespace WorldCreator3.Generating.Filter
 		public float RainStrength { get; set; }
 
 		[ToggleControl("RainLevels", PropertyChangedType.FilterChanged)]
-		public List<float> RainLevels { get; set; }
+		[JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
+		public List<float> RainLevels { get; set; } = [.. Enumerable.Repeat(100f, 15)];
 
 		[MemberNameControl("UseRainMap", PropertyChangedType.FilterChanged)]
 		public bool UseRainMap { get; set; }
@@ -179,6 +180,7 @@ namespace WorldCreator3.Generating.Filter
 		{
 			dataBuffer = new ManagedConstantBuffer<ErosionParameters>();
 			dataBuffer.Update(null);
+			particleBuffer = new(true);
 
 			finalizePipeline = new BufferedPipeline<FinalizeParameters>("FinalizePushConstants");
 			finalizePipeline.BuildPipeline(Array.Empty<ResourceLayoutElementDescription>());
