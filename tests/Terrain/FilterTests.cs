@@ -23,7 +23,7 @@ public class FilterTests(Tests.Session.SessionFixture session)
 {
     private static readonly BiomeSettings Biomes = WC.Properties.BiomeSettings;
 
-    private static Control FilterList()
+    internal static Control FilterList()
     {
         WC.NewProject(true);
         Biomes.SelectedBiome = Biomes.RootBiome;
@@ -41,7 +41,7 @@ public class FilterTests(Tests.Session.SessionFixture session)
     /// The add button opens the popup; the pointer over a category shows its filters, and a press
     /// on one adds it once the frame has run.
     /// </summary>
-    private static Type AddFromCategory(Control list, FilterCategory category)
+    internal static Type AddFromCategory(Control list, FilterCategory category, int index = 0)
     {
         var add = (Control)list.Tag;
         BiomeTests.Raise(add, nameof(Control.OnClick), add, InputEvent.MouseUp(add.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
@@ -50,7 +50,7 @@ public class FilterTests(Tests.Session.SessionFixture session)
         Control group = popup.FindControl(c => c.Tag is FilterCategory f && f == category);
         group.InputEvent(InputEvent.MouseMoved(group.GlobalBounds.Center, default), true);
         WC.Update();
-        Control entry = ((Control)group.GetCustomProperty("popuplist_subgroup", true))[0];
+        Control entry = ((Control)group.GetCustomProperty("popuplist_subgroup", true))[index];
         entry.InputEvent(InputEvent.MousePress(entry.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None), false);
         WC.Update();
         return (Type)entry.Tag;

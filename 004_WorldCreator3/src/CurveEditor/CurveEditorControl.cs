@@ -255,7 +255,10 @@ namespace CurveEditor
         {
             RenderControlPoints();
 
-            arg1.Canvas.DrawBitmap(fieldBitmap, arg2.GlobalBounds.ToSkiaRect());
+            // Before the first layout the field has no size; SkiaSharp 2.88 refuses to draw an
+            // empty bitmap (it draws through an image, which an empty bitmap doesn't make).
+            if (!fieldBitmap.DrawsNothing)
+                arg1.Canvas.DrawBitmap(fieldBitmap, arg2.GlobalBounds.ToSkiaRect());
         }
 
         private void FieldBackground_DragStart(Control arg1, InputEvent args)

@@ -21,10 +21,10 @@ public abstract class BaseShapeFilter
     protected abstract string ShaderName { get; }
 
     [RangeSliderControl(0f, 1f, false, "Strength", PropertyChangedType.BaseShapeChanged)]
-    public float Strength { get; set; }
+    public float Strength { get; set; } = 1f;
 
     [RangeSliderControl(1f, 12f, false, "StartLevel", PropertyChangedType.BaseShapeChanged)]
-    public int StartLevel { get; set; }
+    public int StartLevel { get; set; } = 1;
 
     [SeparatorControl("Seed", PropertyChangedType.BaseShapeChanged)]
     public uint Seed { get; set; }
