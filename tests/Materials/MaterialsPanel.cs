@@ -28,11 +28,17 @@ internal static class MaterialsPanel
     }
 
     /// <summary>
-    /// A click routed as the canvas routes it, from the control itself: the login screen covers
-    /// the canvas here, and the blank control templates leave rows overlapping their neighbours.
+    /// A click routed as the canvas routes it, from the control itself (the login screen covers
+    /// the canvas here), after the panel is scrolled down to it as the user scrolls.
     /// </summary>
     public static void Click(Control control)
     {
+        Control view = control.FindParent(c => c.VerticalScroll);
+        if (view != null && control.GlobalBounds.Bottom > view.GlobalBounds.Bottom)
+        {
+            view.VerticalScrollOffset += control.GlobalBounds.Bottom - view.GlobalBounds.Bottom;
+            WC.Update();
+        }
         var press = InputEvent.MousePress(control.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None);
         control.InputEvent(press, true);
         control.InputEvent(InputEvent.MouseUp(control.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None), true);

@@ -61,7 +61,7 @@ public class UIEditorTests : IDisposable
     {
         // Tree: pressing a template in the toolbox opens it in the layout editor; Ctrl+D in the
         // tree duplicates the selected control into its parent.
-        Control entry = Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateList").Last();
+        Control entry = Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateList").First(e => e[0][0].Text == "textbox");
         Ui.Raise(Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateDragLayer"), nameof(Control.OnMouseDown),
             InputEvent.MousePress(entry.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
         Control template = Ui.Canvas.ControlTemplateFile.Get("textbox");
