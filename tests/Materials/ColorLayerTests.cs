@@ -1,5 +1,5 @@
-using System.Numerics;
 using SkiaSharp;
+using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
@@ -20,15 +20,17 @@ public class ColorLayerTests
         List<TextureProperties> layers = biomes.RootBiome.TextureProperties;
         int before = layers.Count;
 
-        // The layer list as its template (not in the shipped data) binds it: the list's state, its
-        // item container (newest first) and the add button of the panel title in its Tag.
-        var add = new Control { LayoutMode = LayoutMode.Absolute, AbsoluteSize = new Vector2(40, 20) };
-        var panel = new Control { LayoutMode = LayoutMode.Absolute, AbsoluteSize = new Vector2(400, 400), LayoutDirection = LayoutDirection.Vertical, Tag = add };
-        panel.Add(add);
-        panel.Add(new Control { Name = "items", LayoutDirection = LayoutDirection.Vertical });
-        panel.State = new ColorListState { Container = "items", Invert = true };
-        panel.UpdateLayout(false);
-        MaterialsPanel.Click(add);
+        // The panel's layer list: its template "Content" gives the item container and the panel
+        // title's add button stands in its Tag; the filter list shares that template, so the list
+        // state (newest first) is bound here, kept through later template updates. The button
+        // shows a hidden string, which has no width to press on: its click is raised on it.
+        biomes.SelectedProperty = BiomeProperty.Materials;
+        WC.Update();
+        Control list = MaterialsPanel.Root.FindControl(c => c.Name == "MaterialSettingsPanel").Parent.FindControl(c => c.TemplateControl == "Content");
+        list.OverrideProperties.Add(nameof(Control.State));
+        list.State = new ColorListState { Container = "items", Invert = true };
+        var add = (Control)list.Tag;
+        Tests.Terrain.BiomeTests.Raise(add, nameof(Control.OnClick), add, InputEvent.MouseUp(add.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
 
         Assert.Equal(before + 1, layers.Count);
         TextureProperties layer = layers[^1];
@@ -37,10 +39,9 @@ public class ColorLayerTests
         WC.Update();
 
         // Selecting the layer built its settings in the materials panel; the colour field's picker
-        // (its template's state) writes the chosen colour through the field's data.
+        // (the state of its template) writes the chosen colour through the field's data.
         Control color = MaterialsPanel.Root.FindControl(c => c.Name == "MaterialSettingsPanel").FindControl(c => c.DataObjectFunc?.Type == typeof(SKColor));
-        var picker = new ColorPickerPopupState();
-        color.State = picker;
+        var picker = (ColorPickerPopupState)color.FindControl(c => c.State is ColorPickerPopupState).State;
         picker.SetColor(SKColors.Red);
         Assert.Equal(SKColors.Red, layer.Settings.Color);
 

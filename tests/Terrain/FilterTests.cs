@@ -13,10 +13,10 @@ using WC = WorldCreator3.WorldCreator;
 namespace Tests.Terrain;
 
 /// <summary>
-/// The filters panel of the biomes tab. Its list control asks for the control template "Content",
-/// which the shipped templates lack (the materials list asks for the same name with another list
-/// state): the test binds it as that template would, with the filter list state, an item container
-/// and an item template, around the panel's own list control and add button.
+/// The filters panel of the biomes tab. Its list control takes the control template "Content",
+/// which gives it its item container; the materials list takes the same template with another list
+/// state, so the template holds none: the test binds the filter list state (kept through later
+/// template updates) with an item template, around the panel's own list control and add button.
 /// </summary>
 [Collection("Session")]
 public class FilterTests(Tests.Session.SessionFixture session)
@@ -32,7 +32,7 @@ public class FilterTests(Tests.Session.SessionFixture session)
         ControlTemplateFile templates = WC.UIManager.Canvases[0].ControlTemplateFile;
         if (templates.Get("filteritem") == null)
             templates.Add("filteritem", new Control { StyleName = "Item", HorizontalLayoutMode = LayoutMode.Fill, VerticalLayoutMode = LayoutMode.Absolute, AbsoluteHeight = 20 });
-        list.Add(new Control { Name = "items", LayoutDirection = LayoutDirection.Vertical, HorizontalLayoutMode = LayoutMode.Fill, VerticalLayoutMode = LayoutMode.Shrink });
+        list.OverrideProperties.Add(nameof(Control.State));
         list.State = new FilterListState { Container = "items", ItemTemplate = "filteritem" };
         return list;
     }
