@@ -1,0 +1,100 @@
+using System.Numerics;
+using WorldCreator3.Settings;
+using WorldCreator3.UI;
+using WorldCreator3.UI.Controls.State;
+using WorldCreator3.Util.Extensions;
+using Xunit;
+using WC = WorldCreator3.WorldCreator;
+
+namespace Tests.UI;
+
+/// <summary>
+/// The shipped control templates (Data/ui/template.xml) as the program loads them.
+/// </summary>
+[Collection("Session")]
+public class TemplateTests
+{
+    /// <summary>
+    /// Every template the code names by a plain key, with the state it gives its control and the
+    /// children that state finds by fixed names (the names a state holds in its own properties
+    /// are checked for every state).
+    /// </summary>
+    private static readonly Dictionary<string, (Type State, string[] Children)> Named = new()
+    {
+        ["textbox"] = (typeof(TextState), []),
+        ["controlgeneraldecimal"] = (typeof(TextState), []),
+        ["settingscontrolchild"] = (typeof(ColorPickerPopupState), ["colorpreview", "colortext"]),
+        ["LabelProperty"] = (typeof(DropDownState), []),
+        ["ExportTypeContainer"] = (typeof(ToggleState), []),
+        ["slider"] = (typeof(RangeSliderState), []),
+        ["Biome"] = (typeof(BiomeState), []),
+        ["Content"] = (null, ["items"]),
+        ["colorpickerpopup"] = (null, []), ["settingscontrolpropertycontrol"] = (null, []), ["PanelExpandable"] = (null, []),
+        ["UI/tabs.xml"] = (null, []), ["UI/tabortab.xml"] = (null, []), ["UI/category.xml"] = (null, []),
+        ["Header"] = (null, []), ["Button"] = (null, []), ["UIToggleButtonTemplate"] = (null, []),
+        ["Shared.PropertyGroup.Name"] = (null, []), ["WMaterialSetting"] = (null, []),
+        ["Controls/AttributeTemplate"] = (null, []), ["Controls/Text"] = (null, []), ["Controls/BP_2_Items"] = (null, []),
+        ["Controls/BP_ResetButton"] = (null, []), ["Controls/BP_PropertyChangedButton"] = (null, []),
+        ["settingscontrolproperty"] = (null, []), ["MenuCategory"] = (null, []), ["MenuCategories"] = (null, []),
+        ["ToolbarContainer"] = (null, []), ["BiomeSettings"] = (null, []), ["BiomeSettingsContainer"] = (null, []),
+        ["DistributionSettings"] = (null, []),
+    };
+
+    [Fact]
+    public void EveryTemplateTheCodeNamesGivesItsStateAndTheChildrenTheStateLooksUp()
+    {
+        Control root = WC.UIManager.Canvases[0].GetRoot(UILayer.Default);
+        foreach ((string name, (Type state, string[] children)) in Named)
+        {
+            Control control = root.AddGet(new Control { TemplateControl = name });
+            try
+            {
+                Assert.True(WC.UIManager.Canvases[0].ControlTemplateFile.Get(name) != null, name);
+                Assert.Equal(state, control.State?.GetType());
+                if (state != null) Assert.Same(control, control.State.GetControl());
+                IEnumerable<string> looked = control.State?.GetType().GetProperties()
+                    .Where(p => p.PropertyType == typeof(string) && p.CanWrite && p.Name != nameof(TextState.TextboxStyle))
+                    .Select(p => (string)p.GetValue(control.State)).Where(v => v != null) ?? [];
+                foreach (string child in looked.Concat(children))
+                    Assert.True(control.FindControl(c => c.Name == child) != null, $"{name}: {child}");
+            }
+            finally
+            {
+                control.Remove();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The map panel's position field: its coordinate state builds a north and an east box from
+    /// the decimal template when it is refreshed on the canvas (as leaving the UI editor does), and
+    /// typing a latitude writes the position in Mercator units.
+    /// </summary>
+    [Fact]
+    public void ACoordinateFieldBuildsItsDecimalBoxesAndTypingWritesThePosition()
+    {
+        BiomeSettings biomes = WC.Properties.BiomeSettings;
+        BiomeProperty shown = biomes.SelectedProperty;
+        biomes.SelectedBiome = biomes.RootBiome;
+        biomes.SelectedProperty = BiomeProperty.Map;
+        try
+        {
+            Control field = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.State is CoordinateState);
+            field.State.Refresh();
+            Control[] boxes = field.Where(c => c.TemplateControl == "controlgeneraldecimal").ToArray();
+            Assert.Equal(2, boxes.Length);
+            float east = biomes.RootBiome.Map.Position.MercatorToLonLat().X;
+
+            ((TextState)boxes[0].State).SetText("10", true);
+
+            Vector2 expected = new Vector2(east, 10).LonLatToMercator();
+            Assert.Equal(expected.X, biomes.RootBiome.Map.Position.X, 3);
+            Assert.Equal(expected.Y, biomes.RootBiome.Map.Position.Y, 3);
+        }
+        finally
+        {
+            // The map preview is not drawn in later frames.
+            biomes.SelectedProperty = shown;
+        }
+    }
+}
