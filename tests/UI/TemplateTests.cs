@@ -17,7 +17,7 @@ public class TemplateTests
     /// <summary>
     /// Every template the code names by a plain key, with the state it gives its control and the
     /// children that state finds by fixed names (the names a state holds in its own properties
-    /// are checked for every state).
+    /// are checked for every state). None sets a text, so a control keeps its own (a tab's caption).
     /// </summary>
     private static readonly Dictionary<string, (Type State, string[] Children)> Named = new()
     {
@@ -46,11 +46,12 @@ public class TemplateTests
         Control root = WC.UIManager.Canvases[0].GetRoot(UILayer.Default);
         foreach ((string name, (Type state, string[] children)) in Named)
         {
-            Control control = root.AddGet(new Control { TemplateControl = name });
+            Control control = root.AddGet(new Control { TemplateControl = name, Text = "own" });
             try
             {
                 Assert.True(WC.UIManager.Canvases[0].ControlTemplateFile.Get(name) != null, name);
                 Assert.Equal(state, control.State?.GetType());
+                Assert.Equal("own", control.Text);
                 if (state != null) Assert.Same(control, control.State.GetControl());
                 IEnumerable<string> looked = control.State?.GetType().GetProperties()
                     .Where(p => p.PropertyType == typeof(string) && p.CanWrite && p.Name != nameof(TextState.TextboxStyle))

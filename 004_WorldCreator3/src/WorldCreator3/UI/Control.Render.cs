@@ -169,7 +169,7 @@ public partial class Control
 
     /// <summary>
     /// Copies the template named TemplateControl from the canvas's template file: its saved
-    /// properties except those in OverrideProperties (the group "Layout" included), its state, and
+    /// properties that it sets, except those in OverrideProperties (the group "Layout" included), its state, and
     /// its children, which replace the children copied before and are marked WasGenerated. Then
     /// the children are updated from their own templates.
     /// </summary>
@@ -198,8 +198,9 @@ public partial class Control
     private void ApplyTemplate(Control template)
     {
         templateApplied = true;
+        // A value the template leaves unset (a null text or icon) keeps this control's own.
         foreach (PropertyInfo property in templateProperties)
-            if (!IsOverridden(property.Name)) property.SetValue(this, property.GetValue(template));
+            if (!IsOverridden(property.Name) && property.GetValue(template) is { } value) property.SetValue(this, value);
 
         if (!IsOverridden(nameof(State)))
         {
