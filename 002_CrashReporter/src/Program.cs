@@ -40,8 +40,8 @@ namespace CrashReporter
 					// in file names, so they become '_'.
 					string text2 = DateTime.Now.ToString(CultureInfo.InvariantCulture).Replace('/', '_').Replace(':', '_')
 						.Replace("\\", "_");
-					// Dropping "Versions\\" puts the emergency save in the parent of the versions
-					// folder.
+					// Dropping the "Versions" folder from the path puts the emergency save in the
+					// parent of the versions folder.
 					string filePath = WorldCreator3.WorldCreator.User.GetVersionFilePath("WorldCreatorSave_" + text2 + ".take").Replace("Versions" + Path.DirectorySeparatorChar, "");
 					WorldCreator3.WorldCreator.Properties.Save(filePath, ProjectType.Default, true);
 					Logger.Log("Failsaved project at " + filePath + ".", LogType.Info);

@@ -44,43 +44,21 @@ public class UserLoginTests
         return answer;
     }
 
+    // The server's refusal and the refusals before connecting are shown through the login
+    // screen (tests/UI/LoginScreenTests); here, the branch with no server listening.
     [Fact]
-    public void AnEmptyEmailIsRefusedWithoutConnecting()
+    public void AMissingServerFailsTheConnection()
     {
-        var login = new UserLogin();
-        bool? success = null;
-
-        login.Login("", "secret", (_, s) => success = s);
-
-        // Answered before Login returned, and no licence was asked for.
-        Assert.False(success);
-        Assert.Null(login.License);
-        Assert.False(login.LoggedIn);
-    }
-
-    [Fact]
-    public void TheLicenceServerRefusesALoginAndAMissingServerFailsTheConnection()
-    {
-        var server = new Server();
-        server.Start(0);
-        var login = new UserLogin { ServerPort = server.Port };
-        try
-        {
-            var (message, success) = LogIn(login, "user@example.com", "secret");
-
-            Assert.False(success);
-            Assert.Contains("refuses", message);
-            Assert.False(login.LoggedIn);
-        }
-        finally
-        {
-            server.Stop();
-        }
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var login = new UserLogin { ServerPort = port };
 
         var (error, connected) = LogIn(login, "user@example.com", "secret");
 
         Assert.False(connected);
-        Assert.DoesNotContain("refuses", error);
+        Assert.Equal(nameof(WorldCreator3.Properties.Strings.Login_CouldNotConnect), error);
         Assert.False(login.LoggedIn);
     }
 

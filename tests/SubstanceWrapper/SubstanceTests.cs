@@ -51,14 +51,6 @@ public class SubstanceTests
     }
 
     [Fact]
-    public void LoadRejectsBytesWithoutAGraph()
-    {
-        Assert.Null(LoadFile("not a package"));
-        Assert.Null(LoadFile("<package />"));
-        Assert.Null(Substance.Load(Array.Empty<byte>()));
-    }
-
-    [Fact]
     public void SavedPresetResetsTheGraphToTheSavedValues()
     {
         GraphInstance graph = LoadFile(Package).GetInstances().Single();

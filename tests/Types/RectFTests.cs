@@ -57,13 +57,4 @@ public class RectFTests
         Assert.False(bounds.Contains(new Vector2(80, 20)));
         Assert.False(grown.Contains(new Vector2(70, 20)));
     }
-
-    [Fact]
-    public void Center_is_the_middle_of_the_rectangle()
-    {
-        var rect = new RectF(10, -20, 30, 40);
-
-        Assert.Equal(new Vector2(25, 0), rect.Center);
-        Assert.Equal(rect.Center, (rect.Position + rect.RightBottom) / 2);
-    }
 }

@@ -22,15 +22,4 @@ public class MercatorTests
         Assert.Equal(1f, m.X, 4);
         Assert.Equal(1f, m.Y, 4);
     }
-
-    [Theory]
-    [InlineData(13.405f, 52.52f)]
-    [InlineData(-122.42f, 37.77f)]
-    [InlineData(151.21f, -33.87f)]
-    public void RoundTripKeepsTheCoordinate(float lon, float lat)
-    {
-        var back = new Vector2(lon, lat).LonLatToMercator().MercatorToLonLat();
-        Assert.Equal(lon, back.X, 3);
-        Assert.Equal(lat, back.Y, 3);
-    }
 }

@@ -52,12 +52,12 @@ namespace WorldCreator3.Settings
             heatmapDistributionPipeline?.Dispose();
             heatmapDistributionPipeline = null;
             
-            GradientAsset?.Unload();
+            GradientAsset.Unload();
         }
 
         public void Load(Veldrid.CommandList cl)
         {
-            GradientAsset?.Load(cl);
+            GradientAsset.Load(cl);
         }
 
         /// <summary>

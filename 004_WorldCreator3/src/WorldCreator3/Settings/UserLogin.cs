@@ -62,14 +62,14 @@ public class UserLogin
     }
 
     /// <summary>
-    /// Asks the licence server. The callback runs once, on the connection's thread, except for an
-    /// e-mail or password refused before connecting, which is answered at once.
-    /// </summary>
-    /// <summary>
     /// A message whose text is hidden has none: the screen then shows its key, as it does for plain keys.
     /// </summary>
     private static string Message(string text, string key) => text ?? key;
 
+    /// <summary>
+    /// Asks the licence server. The callback runs once, on the connection's thread, except for an
+    /// e-mail or password refused before connecting, which is answered at once.
+    /// </summary>
     public void Login(string email, string password, Action<string, bool> callback)
     {
         if (string.IsNullOrEmpty(email) || !IsValidEmail(email) || string.IsNullOrEmpty(password))
