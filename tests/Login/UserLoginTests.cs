@@ -58,7 +58,7 @@ public class UserLoginTests
         var (error, connected) = LogIn(login, "user@example.com", "secret");
 
         Assert.False(connected);
-        Assert.Equal(nameof(WorldCreator3.Properties.Strings.Login_CouldNotConnect), error);
+        Assert.Equal(WorldCreator3.Properties.Strings.Login_CouldNotConnect, error);
         Assert.False(login.LoggedIn);
     }
 

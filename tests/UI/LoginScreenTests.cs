@@ -153,7 +153,7 @@ public class LoginScreenTests : IDisposable
             LoginScreen screen = Show();
             LogIn(screen, "", "secret");
 
-            Assert.NotNull(Showing(screen, t => t == nameof(WorldCreator3.Properties.Strings.Login_EnterMailAddress)));
+            Assert.NotNull(Showing(screen, t => t == WorldCreator3.Properties.Strings.Login_EnterMailAddress));
             Thread.Sleep(200);
             Assert.False(listener.Pending());
             Frame();

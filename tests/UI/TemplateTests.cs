@@ -94,7 +94,6 @@ public class TemplateTests
         }
         finally
         {
-            // The map preview is not drawn in later frames.
             biomes.SelectedProperty = shown;
         }
     }

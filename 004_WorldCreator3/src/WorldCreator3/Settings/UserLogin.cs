@@ -62,11 +62,6 @@ public class UserLogin
     }
 
     /// <summary>
-    /// A message whose text is hidden has none: the screen then shows its key, as it does for plain keys.
-    /// </summary>
-    private static string Message(string text, string key) => text ?? key;
-
-    /// <summary>
     /// Asks the licence server. The callback runs once, on the connection's thread, except for an
     /// e-mail or password refused before connecting, which is answered at once.
     /// </summary>
@@ -75,9 +70,9 @@ public class UserLogin
         if (string.IsNullOrEmpty(email) || !IsValidEmail(email) || string.IsNullOrEmpty(password))
         {
             IsValid = false;
-            callback(string.IsNullOrEmpty(email) ? Message(Strings.Login_EnterMailAddress, nameof(Strings.Login_EnterMailAddress))
-                : !IsValidEmail(email) ? Message(Strings.Login_EnterValidMailAddress, nameof(Strings.Login_EnterValidMailAddress))
-                : Message(Strings.Login_EnterPassword, nameof(Strings.Login_EnterPassword)), false);
+            callback(string.IsNullOrEmpty(email) ? Strings.Login_EnterMailAddress
+                : !IsValidEmail(email) ? Strings.Login_EnterValidMailAddress
+                : Strings.Login_EnterPassword, false);
             return;
         }
 
@@ -99,14 +94,14 @@ public class UserLogin
         }
 
         var connection = new TcpConnection();
-        connection.OnConnectFailed += () => ConnectionError(Message(Strings.Login_CouldNotConnect, nameof(Strings.Login_CouldNotConnect)));
+        connection.OnConnectFailed += () => ConnectionError(Strings.Login_CouldNotConnect);
         connection.OnMessageReceived += args =>
         {
             ServerConnectResponse(args, Answer);
             if (answered == 1)
                 args.Connection.Close();
         };
-        connection.OnClosed += args => ConnectionError(Message(Strings.Login_ConnectionFailed, nameof(Strings.Login_ConnectionFailed)));
+        connection.OnClosed += args => ConnectionError(Strings.Login_ConnectionFailed);
         connection.Send(new TcpMessage(TcpMessageType.LoginRequest,
             JsonConvert.SerializeObject(new { Email = email, Password = password, Hardware = License.HardwareInformation })));
         Task.Run(() => connection.Connect(ServerAddress, ServerPort));

@@ -154,16 +154,16 @@ public static class WorldCreatorUI {
         });
         // A title whose text is hidden has none: its tab shows the key, as plain keys show theirs
         // (the tab view keys its tabs by title).
-        tabView.AddCategory(Strings.MenuCategory_Biomes ?? nameof(Strings.MenuCategory_Biomes), (""), GenerateBiomeEditorPanel())
+        tabView.AddCategory(Strings.MenuCategory_Biomes, (""), GenerateBiomeEditorPanel())
             .Tag = PropertyTab.Biomes;
-        tabView.AddCategory(Strings.MenuCategory_Lighting ?? nameof(Strings.MenuCategory_Lighting), (""), GenerateLightingPanel())
+        tabView.AddCategory(Strings.MenuCategory_Lighting, (""), GenerateLightingPanel())
             .Tag = PropertyTab.Lighting;
         // Tagged Save; the export panel compares against Save to refresh its preview when this tab
         // opens.
-        tabView.AddCategory(Strings.MenuCategory_Export ?? nameof(Strings.MenuCategory_Export), (""), GenerateExportPanel())
+        tabView.AddCategory(Strings.MenuCategory_Export, (""), GenerateExportPanel())
             .Tag = PropertyTab.Save;
         tabView.AddSpace();
-        tabView.AddCategory(Strings.MenuCategory_Settings ?? nameof(Strings.MenuCategory_Settings), (""), GenerateSettingsPanel())
+        tabView.AddCategory(Strings.MenuCategory_Settings, (""), GenerateSettingsPanel())
             .Tag = PropertyTab.Settings;
         // Each tab's Tag must be a PropertyTab, because the cast here assumes every tab raising
         // the event carries one.
