@@ -36,13 +36,15 @@ namespace WorldCreator3.UI.Controls.State
 			if (this.control != null) throw new NotSupportedException();
 
 			this.control = control;
+			// Built without a canvas, it builds its textboxes when it is first drawn on one.
+			control.OnBeforeRenderControl += (_, _) => { if (textboxX == null) Refresh(); };
 			Refresh();
 		}
 		public override void Refresh()
 		{
 			Release();
 			// Removes the labels and textboxes from earlier refreshes before rebuilding them.
-			// Without a canvas it stops here, so the textboxes stay null.
+			// Without a canvas it stops here, so the textboxes stay null until the first draw.
 			control.Clear();
 			if (control.Canvas == null) return;
 
