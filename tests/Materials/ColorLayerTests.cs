@@ -1,8 +1,10 @@
 using SkiaSharp;
+using Tests.Tools;
 using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
+using WorldCreator3.UI.Controls;
 using WorldCreator3.UI.Controls.State;
 using Xunit;
 using WC = WorldCreator3.WorldCreator;
@@ -13,30 +15,29 @@ namespace Tests.Materials;
 public class ColorLayerTests
 {
     [Fact]
-    public void AColourLayerIsAddedItsColourSetAndCtrlZCtrlYUndoAndRedoTheAdd()
+    public void ColourLayersAreAddedTheirColourSetAndCtrlZCtrlYUndoAndRedoTheAdd()
     {
         BiomeSettings biomes = WC.Properties.BiomeSettings;
-        biomes.SelectedBiome = biomes.RootBiome;
+        WC.NewProject(true);
+        WC.Update();
         List<TextureProperties> layers = biomes.RootBiome.TextureProperties;
         int before = layers.Count;
 
-        // The panel's layer list: its template "Content" gives the item container and the panel
-        // title's add button stands in its Tag; the filter list shares that template, so the list
-        // state (newest first) is bound here, kept through later template updates. The button
-        // shows a hidden string, which has no width to press on: its click is raised on it.
-        biomes.SelectedProperty = BiomeProperty.Materials;
-        WC.Update();
-        Control list = MaterialsPanel.Root.FindControl(c => c.Name == "MaterialSettingsPanel").Parent.FindControl(c => c.TemplateControl == "Content");
-        list.OverrideProperties.Add(nameof(Control.State));
-        list.State = new ColorListState { Container = "items", Invert = true };
+        // The Materials button of the root biome's row opens its layer list; the list's add button
+        // stands in its Tag. The button shows a hidden string, which has no width to press on:
+        // its click is raised on it.
+        Ui.Raise(MaterialsPanel.Root.FindControl<TreeView<Biome>>().FindControl(c => c.Name == "Materials"), nameof(Control.OnMouseDown));
+        Assert.Equal(BiomeProperty.Materials, biomes.SelectedProperty);
+        Control list = MaterialsPanel.Root.FindControl(c => c.State is ColorListState);
         var add = (Control)list.Tag;
-        Tests.Terrain.BiomeTests.Raise(add, nameof(Control.OnClick), add, InputEvent.MouseUp(add.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
+        Ui.Click(add);
+        Ui.Click(add);
 
-        Assert.Equal(before + 1, layers.Count);
+        Assert.Equal(before + 2, layers.Count);
         TextureProperties layer = layers[^1];
         Assert.Same(layer, biomes.SelectedTexture);
-        // The deferred rebuild of the new layer runs in the next frame.
-        WC.Update();
+        // The list shows the newest layer first.
+        Assert.Equal(layers.AsEnumerable().Reverse(), list.FindControl(c => c.Name == "items").Select(c => c.GetFirstDataFunction().GetData()));
 
         // Selecting the layer built its settings in the materials panel; the colour field's picker
         // (the state of its template) writes the chosen colour through the field's data.
@@ -49,7 +50,7 @@ public class ColorLayerTests
         // when no dialog (here the login screen) covers it.
         Control screen = MaterialsPanel.Root.FindControl(c => c.Name == "toolScreenContainer");
         screen.InputEvent(InputEvent.KeyInput(SDL_Keycode.SDLK_z, SDL_Keymod.LeftControl, InputState.Down), true);
-        Assert.Equal(before, layers.Count);
+        Assert.Equal(before + 1, layers.Count);
         screen.InputEvent(InputEvent.KeyInput(SDL_Keycode.SDLK_y, SDL_Keymod.LeftControl, InputState.Down), true);
         Assert.Same(layer, layers[^1]);
     }

@@ -1,11 +1,14 @@
 using System.Numerics;
 using System.Reflection;
+using App.Controls.Toggle;
+using Tests.Tools;
 using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator3.Generating;
 using WorldCreator3.Generating.Filter;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
+using WorldCreator3.UI.Controls;
 using WorldCreator3.UI.Controls.State;
 using Xunit;
 using WC = WorldCreator3.WorldCreator;
@@ -13,10 +16,8 @@ using WC = WorldCreator3.WorldCreator;
 namespace Tests.Terrain;
 
 /// <summary>
-/// The filters panel of the biomes tab. Its list control takes the control template "Content",
-/// which gives it its item container; the materials list takes the same template with another list
-/// state, so the template holds none: the test binds the filter list state (kept through later
-/// template updates) with an item template, around the panel's own list control and add button.
+/// The filters panel of the biomes tab, opened by the Filters button of the root biome's row in
+/// the biome tree; its list control is the program's filter list.
 /// </summary>
 [Collection("Session")]
 public class FilterTests(Tests.Session.SessionFixture session)
@@ -26,15 +27,12 @@ public class FilterTests(Tests.Session.SessionFixture session)
     internal static Control FilterList()
     {
         WC.NewProject(true);
-        Biomes.SelectedBiome = Biomes.RootBiome;
-        Biomes.SelectedProperty = BiomeProperty.Filters;
-        Control list = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.TemplateControl == "Content");
-        ControlTemplateFile templates = WC.UIManager.Canvases[0].ControlTemplateFile;
-        if (templates.Get("filteritem") == null)
-            templates.Add("filteritem", new Control { StyleName = "Item", HorizontalLayoutMode = LayoutMode.Fill, VerticalLayoutMode = LayoutMode.Absolute, AbsoluteHeight = 20 });
-        list.OverrideProperties.Add(nameof(Control.State));
-        list.State = new FilterListState { Container = "items", ItemTemplate = "filteritem" };
-        return list;
+        WC.Update();
+        Control root = Ui.Canvas.GetRoot(UILayer.Default);
+        Ui.Raise(root.FindControl<TreeView<Biome>>().FindControl(c => c.Name == "Filters"), nameof(Control.OnMouseDown));
+        Assert.Equal(BiomeProperty.Filters, Biomes.SelectedProperty);
+        Assert.Same(Biomes.RootBiome, Biomes.SelectedBiome);
+        return root.FindControl(c => c.State is FilterListState);
     }
 
     /// <summary>
@@ -76,6 +74,7 @@ public class FilterTests(Tests.Session.SessionFixture session)
     [Fact]
     public void FiltersAreAddedFromTheCategoriesReorderedConfiguredAndRemoved()
     {
+        using var _ = Ui.BehindLogin();
         Control list = FilterList();
         long logged = GenerateTests.LogLength(session);
         List<FilterProperties> filters = Biomes.RootBiome.Filters;
@@ -98,13 +97,22 @@ public class FilterTests(Tests.Session.SessionFixture session)
         Assert.True(PendingChanges.HasFlag(PropertyChangedType.FilterChanged));
         WC.Update();
 
-        // Its area switched on: the area editor then follows it in each frame.
-        Control area = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.DataObjectFunc is UIPropertyInfo p
+        // Its area switched on by its toggle, which shows the area's fields: the area editor then
+        // follows it in each frame. The position's X box, typed into, moves the area (its field
+        // shows 1024ths of the terrain).
+        Control root = WC.UIManager.Canvases[0].GetRoot(UILayer.Default);
+        Control area = root.FindControl(c => c.DataObjectFunc is UIPropertyInfo p
             && p.ControlAttribute?.Name == nameof(FilterArea.Enabled) && p.GetObject() == filter.Area);
-        area.DataObjectFunc.SetData(true, true);
+        Ui.Raise(area.FindControl<ToggleButton>(), nameof(Control.OnMouseDown));
         Assert.True(filter.Area.Enabled);
-        WC.Update();
-        WC.Update();
+        Control position = root.FindControl(c => c.State is Vector2State && c.GetFirstDataFunction() is UIPropertyInfo p
+            && p.ControlAttribute?.Name == nameof(FilterArea.Position) && p.GetObject() == filter.Area);
+        Control x = position.First(c => c.TemplateControl == "textbox");
+        x.Focus();
+        foreach (SDL_Keycode key in new[] { SDL_Keycode.SDLK_END, SDL_Keycode.SDLK_BACKSPACE })
+            Ui.Canvas.SendInputEvent(InputEvent.KeyInput(key, SDL_Keymod.None, InputState.Down));
+        Ui.Type("256");
+        Assert.Equal(new Vector2(0.25f, 0), filter.Area.Position);
 
         // Delete on the list removes the selected filter.
         list.Focus();

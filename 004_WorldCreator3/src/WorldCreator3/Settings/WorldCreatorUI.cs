@@ -18,6 +18,7 @@ using WorldCreator3.UI;
 using WorldCreator3.UI.Actions;
 using WorldCreator3.UI.Base;
 using WorldCreator3.UI.Controls;
+using WorldCreator3.UI.Controls.State;
 using WorldCreator3.Util;
 using WorldCreator3.Util.Extensions;
 using WorldCreator3.Util.Platform;
@@ -955,7 +956,9 @@ public static class WorldCreatorUI {
         left.AddGet(new Control {
             TemplateControl = "Content",
             Tag = headerPanel,
-            Margin = TitleMargin
+            Margin = TitleMargin,
+            OverrideProperties = { nameof(Control.State) },
+            State = new FilterListState { Container = "items", ItemTemplate = "filteritem" }
         }).OverrideProperties.Add("Tag");
 
         Control filterSettings = AddContainer(result);
@@ -1177,7 +1180,9 @@ public static class WorldCreatorUI {
         Control materialPresetsTreeView = leftContainer.AddGet(new Control {
             TemplateControl = "Content",
             Tag = materialHeaderPanel,
-            Margin = TitleMargin
+            Margin = TitleMargin,
+            OverrideProperties = { nameof(Control.State) },
+            State = new ColorListState { Container = "items", ItemTemplate = "coloritem", Invert = true }
         });
         materialPresetsTreeView.OverrideProperties.Add("Tag");
         Control materialPresetPanel = result.AddGet(new Control {
