@@ -1,10 +1,12 @@
 using System.Globalization;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
+using Tests.Tools;
 using Veldrid;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Generating.Export;
 using WorldCreator3.Settings;
+using WorldCreator3.UI;
 using Xunit;
 using WC = WorldCreator3.WorldCreator;
 
@@ -42,6 +44,41 @@ public class ExportRunTests : IDisposable
     }
 
     private void Finish() => Assert.True(SpinWait.SpinUntil(() => export.ProgressHandler.Finished, 10000));
+
+    /// <summary>
+    /// The export tab as the user works it: opened, it lists the project's preset and the preset's
+    /// pipelines; the preset picked from its list, a pipeline from the element list, its format
+    /// changed in its settings (picked by name, as the format picker does), then Export All.
+    /// </summary>
+    [Fact]
+    public void TheExportTabPicksAPresetAndAPipelineWhoseFormatIsChangedAndExportAllWritesItsFiles()
+    {
+        Control root = Ui.Canvas.GetRoot(UILayer.Default);
+        Control[] Rows() => root.FindControls(c => c.TemplateControl == "ExportListItem").ToArray();
+        void Open(string tab) => Ui.Raise(root.FindControl(c => c.Name == "tab" && c[0].Text == tab), nameof(Control.OnMouseDown));
+        Open(WorldCreator3.Properties.Strings.MenuCategory_Export);
+        Assert.Equal(preset.ExportPipelines, Rows().Select(r => r.GetFirstDataFunction().GetObject()));
+
+        ExportPreset chosen = null;
+        export.OnPresetSelected += p => chosen = p;
+        Ui.Raise(root.FindControl(c => c.TemplateControl == "ExportPresetItem"), nameof(Control.OnMouseDown));
+        Assert.Same(preset, chosen);
+        IExportPipeline height = preset.ExportPipelines.OfType<HeightmapExportPipeline>().Single();
+        Ui.Raise(Rows()[preset.ExportPipelines.IndexOf(height)], nameof(Control.OnMouseDown));
+        Assert.Same(height, preset.SelectedPipeline);
+        root.FindControl(c => c.Name == "ImageSaveSettings" && c.GetFirstDataFunction().GetObject() == height).DataObjectFunc.SetData("PNG", true);
+        Assert.IsType<ExportInfoPng>(height.Format);
+
+        Ui.Click(root.FindControl(c => c.Text == WorldCreator3.Properties.Strings.Button_Export_ExportAll));
+        Finish();
+
+        // The included pipelines (the height and splat maps), the height map as PNG.
+        string[] expected = preset.ExportPipelines.Where(p => p.Enabled).SelectMany(p => Enumerable.Range(0, p.ExportItemCount).Select(i => p.GetFileName((uint)i))).ToArray();
+        Assert.EndsWith(".png", height.GetFileName(0));
+        Assert.Equal(expected.Order(), Directory.GetFiles(dir).Select(Path.GetFileName).Order());
+        // The biomes tab again, for the other tests.
+        Open(WorldCreator3.Properties.Strings.MenuCategory_Biomes);
+    }
 
     [Fact]
     public void ExportAllWritesTheIncludedPipelinesUnderTheirNames()

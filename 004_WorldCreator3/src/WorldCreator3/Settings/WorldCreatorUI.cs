@@ -1340,7 +1340,7 @@ public static class WorldCreatorUI {
         Control scrollContainer = result.AddGet(new Control {
             LayoutMode = LayoutMode.Fill,
             LayoutDirection = LayoutDirection.Vertical,
-            Name = (""),
+            Name = ("ScrollContainer"),
             VerticalScroll = true,
             ClipContent = true,
             Margin = new Margin(0, 0, 0, 6)
@@ -1348,22 +1348,24 @@ public static class WorldCreatorUI {
 
         Control presetsContainer = AddContainer(scrollContainer);
         Control addPresetButton = AddTitleWithButton(presetsContainer, Strings.MenuCategory_ExportPresets, Strings.Button_Add);
-        addPresetButton.Name = ("");
+        addPresetButton.Name = (Properties.DefaultAddButtonName);
         Control list = presetsContainer.AddGet(new Control {
-            TemplateControl = (""),
-            Margin = TitleMargin
+            TemplateControl = ("ExportPresetList"),
+            Margin = TitleMargin,
+            DataObjectFunc = new UIDataInfoDelegates(null, () => new[] { WorldCreator.Properties.Export.SelectedPreset }, null)
         });
-        list.SetCustomProperty((""), addPresetButton);
+        list.SetCustomProperty((Properties.DefaultAddButtonName), addPresetButton);
         list.OverrideProperties.Add("Tag");
 
         Control elementsContainer = AddContainer(scrollContainer);
         Control addElementButton = AddTitleWithButton(elementsContainer, Strings.MenuCategory_ExportElements, Strings.Button_Add);
-        addElementButton.Name = ("");
+        addElementButton.Name = (Properties.DefaultAddButtonName);
         list = elementsContainer.AddGet(new Control {
-            TemplateControl = (""),
-            Margin = TitleMargin
+            TemplateControl = ("ExportList"),
+            Margin = TitleMargin,
+            DataObjectFunc = new UIDataInfoDelegates(null, () => WorldCreator.Properties.Export.SelectedPreset?.ExportPipelines, null)
         });
-        list.SetCustomProperty((""), addElementButton);
+        list.SetCustomProperty((Properties.DefaultAddButtonName), addElementButton);
         list.OverrideProperties.Add("Tag");
         elementsContainer.Enabled = false;
 
@@ -1439,6 +1441,7 @@ public static class WorldCreatorUI {
         // selected preset drives the settings area.
         void onPresetSelected(ExportPreset? preset) {
             elementsContainer.Enabled = preset != null;
+            elementsContainer.UpdateControlsUI();
             if (selectedPreset != null) selectedPreset.OnPipelineSelected -= showPipelineSettings;
             selectedPreset = preset;
             if (selectedPreset != null) selectedPreset.OnPipelineSelected += showPipelineSettings;
@@ -1462,6 +1465,7 @@ public static class WorldCreatorUI {
         void resetExportButtons() => WorldCreator.DeferAction(resetExportUi);
 
         WorldCreator.Properties.Export.OnPresetSelected += onPresetSelected;
+        onPresetSelected(selectedPreset);
         // While an export runs, Export All shows Abort, the other buttons are hidden, and the list
         // is grayed out and takes no input. Removing before adding keeps a single finish handler
         // on each handler object, even if an export starts again.

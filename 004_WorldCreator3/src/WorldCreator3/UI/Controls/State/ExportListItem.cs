@@ -5,8 +5,8 @@ using WorldCreator3.Util.Platform;
 namespace WorldCreator3.UI.Controls.State
 {
     /// <summary>
-    /// Row for one export pipeline: highlighted when it is the selected preset's pipeline, with a
-    /// button that saves only this pipeline.
+    /// Row for one export pipeline (or preset): a press selects it; highlighted when it is the
+    /// selected preset's pipeline, with a button that saves only this pipeline.
     /// </summary>
     [Annotations.Label("exportitem")]
     public class ExportListItem : ControlState
@@ -44,7 +44,7 @@ namespace WorldCreator3.UI.Controls.State
 
         private IExportPipeline pipeline;
 
-        private string selectedStyle;
+        private string selectedStyle = "highlighted";
         private string defaultStyle;
         private string toggleControlName;
         private string saveControlName;
@@ -120,6 +120,9 @@ namespace WorldCreator3.UI.Controls.State
 
         private void PropertiesClick(Control arg1, InputEvent arg2)
         {
+            // A pipeline's row selects it in its preset, a preset's row selects the preset.
+            if (pipeline != null) preset.SelectedPipeline = pipeline;
+            else if (control.GetFirstDataFunction()?.GetObject() is ExportPreset chosen) WorldCreator.Properties.Export.SelectedPreset = chosen;
             UpdateUI();
         }
 
@@ -153,7 +156,7 @@ namespace WorldCreator3.UI.Controls.State
                 if (titleControl != null) titleControl.StyleName = defaultStyle;
             }
 
-            if (titleControl != null) titleControl.Text = pipeline?.ToString();
+            if (titleControl != null) titleControl.Text = control?.GetFirstDataFunction()?.GetObject()?.ToString();
         }
 
         public override void UpdateData(bool recordAction)

@@ -109,8 +109,9 @@ public class ListState : ControlState
             foreach (var itm in value)
             {
                 var child = container.AddGet(new Control());
-                child.TemplateControl = itemTemplate;
+                // The item is bound before the template, whose state reads it.
                 child.DataObjectFunc = new UIPropertyInfo(() => itm);
+                child.TemplateControl = itemTemplate;
             }
         }
     }
