@@ -19,12 +19,13 @@ public class SubstanceTextureSetTests(Tests.Session.SessionFixture session)
             "<output identifier=\"height\" label=\"Height\" use=\"HEIGHT\" />" +
             "</graph></package>");
 
-        // What the package button of the layer's panel does with the chosen file.
-        SubstanceTextureSet set = SubstanceTextureSet.Load(file);
+        // The package's picture in the layer's panel loads the package chosen in its dialog.
         TextureProperties layer = WC.Properties.BiomeSettings.RootBiome.TextureProperties[0];
         layer.Settings.Textures.MaterialType = MaterialType.Substance;
-        layer.Settings.Textures.SubstanceInfo = set;
         Control panel = MaterialsPanel.Show(layer);
+        using (Tests.Tools.Ui.AnswerFileDialogs(file))
+            MaterialsPanel.Click(panel.FindControl(c => c.Cursor == Veldrid.Sdl2.SDL_SystemCursor.Hand && c.AbsoluteSize == new System.Numerics.Vector2(200)));
+        SubstanceTextureSet set = layer.Settings.Textures.SubstanceInfo;
         Assert.Single(panel.FindControl(c => c.Name == "MaterialSubstanceSliders"));
 
         // The layer rebuilds as the layer list has it rebuilt: the package renders, and the engine

@@ -21,7 +21,8 @@ namespace Tests.Projects;
 
 /// <summary>
 /// New, save, load and sync of the project that the started program holds, driven through the
-/// methods that the dialogs, the start menu and the toolbar hand their paths to.
+/// toolbar, the dialogs (the file dialogs answered on standard input) and the start menu, and
+/// through the methods that they hand their paths to.
 /// </summary>
 [Collection("Session")]
 public class ProjectTests : IDisposable
@@ -101,12 +102,19 @@ public class ProjectTests : IDisposable
     }
 
     [Fact]
-    public void AWorkingFileSavedAsThenSavedAgainLoadsBackItsSettings()
+    public void SaveAsAndLoadAskForTheFileAndACancelledLoadKeepsTheProject()
     {
         string path = Path.Combine(dir, "Hills.wcp");
         WC.Properties.TerrainBase.TerrainWidth = 2048;
-        // Save As: the dialog hands the chosen path and kind to Save.
-        WC.Properties.Save(path, ProjectType.World, true);
+        // Save As: the dialog's Save asks for the file; a name without extension gets the kind's.
+        using (Tests.Tools.Ui.AnswerFileDialogs(Path.Combine(dir, "Hills")))
+        {
+            Toolbar.SaveAs();
+            WC.Update();
+            var dialog = Assert.IsType<NewProjectDialog>(Assert.Single(WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog)));
+            Click(dialog.Enumerate(false).OfType<TextButton>().Single(b => b.Text == Texts.Action_Save));
+            WC.Update();
+        }
         Assert.Equal(path, WC.ProjectPath);
         Assert.Contains("Hills", WC.Window.Title);
         Assert.Equal(2048, JObject.Parse(File.ReadAllText(path))["TerrainBase"]!["TerrainWidth"]!.Value<float>());
@@ -115,9 +123,16 @@ public class ProjectTests : IDisposable
         WC.Properties.TerrainBase.TerrainWidth = 512;
         Assert.True(WC.Save());
 
+        // Load: an empty answer cancels and keeps the project; the file's path loads it.
         WC.NewProject(true);
-        Assert.NotEqual(512, WC.Properties.TerrainBase.TerrainWidth);
-        Assert.True(WC.Load(path));
+        float width = WC.Properties.TerrainBase.TerrainWidth;
+        using (Tests.Tools.Ui.AnswerFileDialogs("", path))
+        {
+            WC.LoadDialog(true);
+            Assert.Equal(width, WC.Properties.TerrainBase.TerrainWidth);
+            Assert.Equal("", WC.ProjectPath);
+            WC.LoadDialog(true);
+        }
         Assert.Equal(512, WC.Properties.TerrainBase.TerrainWidth);
         Assert.Equal(ProjectType.WorkingFileAbsolutePaths, WC.Properties.ProjectType);
         Assert.Equal(path, WC.ProjectPath);

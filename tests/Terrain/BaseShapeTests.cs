@@ -44,11 +44,13 @@ public class BaseShapeTests(Tests.Session.SessionFixture session)
         string image = Path.Combine(session.UserFolder, "height.png");
         using (var white = new Image<L8>(8, 8, new L8(255)))
             white.SaveAsPng(image);
-        BaseShapeEditor editor = WC.SceneView.BaseShapeEditor;
-        editor.Import(image);
+        // The panel's import button takes the image chosen in its dialog.
+        using (Tests.Tools.Ui.AnswerFileDialogs(image))
+            BiomeTests.Raise(panel.FindControl(c => c.Text == WorldCreator3.Properties.Strings.Word_Import_Verb), nameof(Control.OnClick), null, click);
         WC.Update();
         Assert.All(biome.CustomBaseShape.Data, h => Assert.Equal(1, h));
 
+        BaseShapeEditor editor = WC.SceneView.BaseShapeEditor;
         editor.FlipX();
         WC.Update();
         var op = (ManagedConstantBuffer<BaseShapeEditor.Operation>)typeof(BaseShapeEditor)

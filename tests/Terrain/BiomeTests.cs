@@ -101,8 +101,13 @@ public class BiomeTests(Tests.Session.SessionFixture session, Xunit.Abstractions
         biome.Color = SkiaSharp.SKColors.Orange;
         string path = Path.Combine(session.UserFolder, "Dunes." + BiomeSettings.BiomesExtension);
 
-        // What the export button does once its file dialog has given the path.
-        WC.Properties.SaveBiome(biome, path);
+        // The biome panel's export button, before its import button, saves the selected biome to
+        // the file chosen in its dialog.
+        tree.SetSelection(biome);
+        Control import = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.Text == WorldCreator3.Properties.Strings.Word_Import_Verb);
+        Control export = import.Parent[import.Parent.IndexOf(import) - 1];
+        using (Tests.Tools.Ui.AnswerFileDialogs(path))
+            Raise(export, nameof(Control.OnClick), export, InputEvent.MousePress(export.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
         Assert.True(WC.Properties.IsPackage(path));
 
         tree.Drop(TitleAt(tree, root, 0.5f), new DropEvent(path));

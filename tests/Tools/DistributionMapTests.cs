@@ -8,14 +8,13 @@ using WC = WorldCreator3.WorldCreator;
 namespace Tests.Tools;
 
 /// <summary>
-/// The distribution map export of the filter panel's rules, from the path and filter index that
-/// the (Win32) save dialog returns.
+/// The distribution map export of the filter panel's rules, through its button and the save dialog.
 /// </summary>
 [Collection("Session")]
 public class DistributionMapTests
 {
     [Fact]
-    public void TheRulesHeatMapIsWrittenAsAGreyPngOfTheHeightMapsSize()
+    public void TheRulesHeatMapIsSavedAsAGreyPngOfTheHeightMapsSize()
     {
         using var _ = Ui.BehindLogin();
         BiomeSettings biomes = WC.Properties.BiomeSettings;
@@ -33,17 +32,17 @@ public class DistributionMapTests
             .Single(c => c.IsEnabledInHierarchy() && c.GetRoot == properties.Distribution.RootDistribution);
 
         string folder = Directory.CreateTempSubdirectory().FullName;
-        foreach ((int filter, byte depth) in new[] { (1, (byte)8), (2, (byte)16) })
-        {
-            string path = Path.Combine(folder, $"map{filter}.png");
-            rules.ExportDistributionMap((path, filter));
+        string path = Path.Combine(folder, "map.png");
+        // The export button closes the rules' preset bar.
+        using (Ui.AnswerFileDialogs(path))
+            Ui.Click(rules.Enumerate(false).OfType<PresetEditing.PresetSelectorBar>().Single().Last());
 
-            byte[] png = File.ReadAllBytes(path);
-            Assert.Equal(WC.Generator.FinalHeightMap.Width, BinaryPrimitives.ReadUInt32BigEndian(png.AsSpan(16)));
-            Assert.Equal(WC.Generator.FinalHeightMap.Height, BinaryPrimitives.ReadUInt32BigEndian(png.AsSpan(20)));
-            Assert.Equal(depth, png[24]);
-            Assert.Equal(0, png[25]);
-        }
+        // The save dialog answers with its first filter, the 8-bit one.
+        byte[] png = File.ReadAllBytes(path);
+        Assert.Equal(WC.Generator.FinalHeightMap.Width, BinaryPrimitives.ReadUInt32BigEndian(png.AsSpan(16)));
+        Assert.Equal(WC.Generator.FinalHeightMap.Height, BinaryPrimitives.ReadUInt32BigEndian(png.AsSpan(20)));
+        Assert.Equal(8, png[24]);
+        Assert.Equal(0, png[25]);
         Directory.Delete(folder, true);
     }
 }

@@ -97,19 +97,21 @@ public class PresetTests(Tests.Session.SessionFixture session)
         ActionManager.Get.Undo();
         Assert.Equal(7f, TerraceSize.GetValue(filter));
 
-        // Import: the files the import dialog hands over are copied into the folder and listed.
-        string shared = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Shared.text");
-        File.Copy(saved, shared);
+        // Import: the files chosen in the import dialog are copied into the folder and listed.
+        string import = Directory.CreateTempSubdirectory().FullName;
+        string[] chosen = [Path.Combine(import, "Shared.text"), Path.Combine(import, "Wide.text")];
+        foreach (string file in chosen)
+            File.Copy(saved, file);
         list = Open(bar, true);
+        using (Ui.AnswerFileDialogs(string.Join(";", chosen)))
+            Ui.Click(ShowFolder(list, "Mine").Enumerate(false).OfType<LabelControls.TitleLabel>().Single());
         PresetDirectory mine = presets.Directories.Single(d => d.Info.Name == "Mine");
-        list.Import(mine, [shared]);
-        mine = presets.Directories.Single(d => d.Info.Name == "Mine");
-        Assert.Equal(["Shared", "Steps"], mine.Files.Select(f => f.Name).Order());
+        Assert.Equal(["Shared", "Steps", "Wide"], mine.Files.Select(f => f.Name).Order());
 
         // Delete: a preset dragged onto the delete box goes once confirmed; an empty folder at once.
         list = Open(bar, true);
         var deleteBox = Ui.Canvas.GetRoot().FindControl(c => c.Name == "PrecisionGroupBox").GlobalBounds.Center;
-        foreach (string name in new[] { "Steps", "Shared" })
+        foreach (string name in new[] { "Steps", "Shared", "Wide" })
         {
             ShowFolder(list, "Mine");
             Ui.Drag(Entry(list, name, false), deleteBox);

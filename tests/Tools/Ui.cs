@@ -1,9 +1,12 @@
 using System.Numerics;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
 using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
+using Xunit;
 using WC = WorldCreator3.WorldCreator;
 
 namespace Tests.Tools;
@@ -75,6 +78,34 @@ internal static class Ui
     /// Answers the dialog on the canvas with its last button (Ok).
     /// </summary>
     public static void Confirm() => Click(Canvas.GetRoot(UILayer.Dialog)[0][1].Last());
+
+    /// <summary>
+    /// The user's answers to the file dialogs that follow, one line each (the dialogs' stand-in in
+    /// stubs/Win32 reads a line of standard input; empty is Cancel): standard input becomes a pipe
+    /// holding the lines, then its end, until disposed.
+    /// </summary>
+    public static IDisposable AnswerFileDialogs(params string[] lines)
+    {
+        int[] ends = new int[2];
+        Assert.Equal(0, pipe(ends));
+        int stdin = dup(0);
+        Assert.Equal(0, dup2(ends[0], 0));
+        close(ends[0]);
+        byte[] text = Encoding.UTF8.GetBytes(string.Concat(lines.Select(line => line + "\n")));
+        Assert.Equal(text.Length, write(ends[1], text, text.Length));
+        close(ends[1]);
+        return new Restore(() =>
+        {
+            dup2(stdin, 0);
+            close(stdin);
+        });
+    }
+
+    [DllImport("libc")] private static extern int pipe(int[] ends);
+    [DllImport("libc")] private static extern int dup(int fd);
+    [DllImport("libc")] private static extern int dup2(int fd, int to);
+    [DllImport("libc")] private static extern nint write(int fd, byte[] bytes, nint count);
+    [DllImport("libc")] private static extern int close(int fd);
 
     private sealed class Restore(Action restore) : IDisposable
     {

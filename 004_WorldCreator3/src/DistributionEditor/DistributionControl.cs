@@ -156,14 +156,7 @@ internal sealed class DistributionControl : Control
         // 16-bit.
         if (!FileDialog.SaveFile(ref WorldCreator.User.DistributionSaveFolder, Strings2.StringLookup.Decode2(-339469274 - 1123048658 ^ -1462582248), out (string, int) result, filters))
             return;
-        ExportDistributionMap(result);
-    }
 
-    /// <summary>
-    /// Writes the rules' heat map to the path the save dialog returned, as a grey PNG.
-    /// </summary>
-    internal void ExportDistributionMap((string, int) result)
-    {
         // A staging texture at the final height map size, so the CPU can map the R32_Float heatmap
         // for reading.
         using var texture = WorldCreator.Renderer.Graphics.ResourceFactory.CreateTexture(new TextureDescription(

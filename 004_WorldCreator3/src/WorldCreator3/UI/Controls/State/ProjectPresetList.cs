@@ -160,31 +160,25 @@ namespace WorldCreator3.UI.Controls.State
                 // The remembered import folder is passed by ref, and only files with this
                 // directory's extension are offered.
                 if (FileDialog.OpenFiles(ref WorldCreator.User.PresetImportFolder, out var paths, new FileDialog.Filter(Strings.Property_Preset, "*" + directory.Extension)))
-                    Import(directory, paths);
+                {
+                    foreach (var path in paths)
+                    {
+                        try
+                        {
+                            // Overwrites a preset with the same file name. Each file is copied in
+                            // its own try, so one failure does not stop the rest.
+                            File.Copy(path, directory.Info.FullName + Path.DirectorySeparatorChar + Path.GetFileName(path), true);
+                        }
+                        catch (Exception e)
+                        {
+                            Logger.Log("Could not import preset", e, LogType.Error);
+                        }
+                    }
+                    presetDirectory.UpdateFolders(presetDirectory.Info);
+                    Canvas?.ShowPopup(null, null);
+                }
             };
             return button;
-        }
-
-        /// <summary>
-        /// Copies the files the import dialog returned into the folder, rescans and closes the popup.
-        /// </summary>
-        internal void Import(PresetDirectory directory, string[] paths)
-        {
-            foreach (var path in paths)
-            {
-                try
-                {
-                    // Overwrites a preset with the same file name. Each file is copied in
-                    // its own try, so one failure does not stop the rest.
-                    File.Copy(path, directory.Info.FullName + Path.DirectorySeparatorChar + Path.GetFileName(path), true);
-                }
-                catch (Exception e)
-                {
-                    Logger.Log("Could not import preset", e, LogType.Error);
-                }
-            }
-            presetDirectory.UpdateFolders(presetDirectory.Info);
-            Canvas?.ShowPopup(null, null);
         }
 
         /// <summary>
