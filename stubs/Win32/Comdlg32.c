@@ -32,23 +32,6 @@ typedef struct {
 
 enum { AllowMultiSelect = 0x200, FileMustExist = 0x1000 };
 
-/* Writes len bytes of UTF-8 as UTF-16 into out, which has room for size units, and ends them
- * with a null. */
-static void ToUtf16(const unsigned char *text, size_t len, uint16_t *out, size_t size) {
-	size_t n = 0;
-	for (size_t i = 0; i < len && n + 3 < size;) {
-		uint32_t c = text[i++];
-		int more = (c >= 0xC0) + (c >= 0xE0) + (c >= 0xF0);
-		if (more) c &= 0xFF >> (more + 2);
-		while (more-- && i < len) c = c << 6 | (text[i++] & 0x3F);
-		if (c >= 0x10000) {
-			out[n++] = 0xD800 | (c - 0x10000) >> 10;
-			out[n++] = 0xDC00 | (c & 0x3FF);
-		} else out[n++] = c;
-	}
-	out[n] = 0;
-}
-
 int GetOpenFileName(OpenFileName *ofn) {
 	char cwd[PATH_MAX], answer[8192], path[PATH_MAX], result[PATH_MAX + sizeof answer];
 	const char *folder = StartFolder(ofn->InitialDir, cwd, sizeof cwd);

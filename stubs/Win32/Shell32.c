@@ -24,8 +24,8 @@ char *SHBrowseForFolderW(SelectFolderInfo *info) {
 	return strdup(path);
 }
 
-/* Writes the list's path into the caller's buffer of MAX_PATH (260). */
-int SHGetPathFromIDListW(const char *list, char *path) {
-	snprintf(path, 260, "%s", list);
+/* Writes the list's path into the caller's buffer of MAX_PATH (260) UTF-16 characters. */
+int SHGetPathFromIDListW(const char *list, uint16_t *path) {
+	ToUtf16((const unsigned char *)list, strlen(list), path, 260);
 	return 1;
 }

@@ -167,13 +167,21 @@ public class ProjectTests : IDisposable
     [Fact]
     public void AFolderProjectKeepsItsFilesBesideTheProjectFile()
     {
-        // As the save dialog lays it out: <location>/<name>/<name>.wcp.
+        // The save dialog lays it out as <location>/<name>/<name>.wcp, the location from the folder dialog.
         string folder = Path.Combine(dir, "Hills");
-        Directory.CreateDirectory(folder);
         string path = Path.Combine(folder, "Hills.wcp");
         RootTextures.AlbedoTexture = new AssetPath(texture);
         WC.Properties.TerrainBase.TerrainWidth = 2048;
-        WC.Properties.Save(path, ProjectType.Folder, true);
+        using (Tests.Tools.Ui.AnswerFileDialogs(dir))
+        {
+            Toolbar.SaveAs();
+            WC.Update();
+            var dialog = Assert.IsType<NewProjectDialog>(Assert.Single(WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog)));
+            Click(dialog.Enumerate(false).OfType<TypeChoice>().Single().Single(b => (ProjectType)b.Tag == ProjectType.Folder));
+            dialog.Enumerate(false).OfType<TextInput.TextBox>().Single().ReplaceText("Hills", false);
+            Click(dialog.Enumerate(false).OfType<TextButton>().Single(b => b.Text == Texts.Action_Save));
+        }
+        Assert.Equal(path, WC.ProjectPath);
 
         Assert.Equal(File.ReadAllBytes(texture), File.ReadAllBytes(Path.Combine(folder, "rock.png")));
         Assert.Equal("rock.png", JObject.Parse(File.ReadAllText(path))["BiomeSettings"]!["RootBiome"]!["TextureProperties"]![0]!["Settings"]!["Textures"]!["AlbedoTexture"]!.Value<string>());

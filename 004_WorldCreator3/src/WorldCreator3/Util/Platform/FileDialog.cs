@@ -35,7 +35,7 @@ namespace WorldCreator3.Util.Platform {
 
 		[SuppressMessage("ReSharper", "InconsistentNaming")]
 		[DllImport("Shell32.dll", EntryPoint = "SHGetPathFromIDListW", CharSet = CharSet.Auto, SetLastError = true)]
-		private static extern bool SHGetPathFromIDList(nint p0, string p1);
+		private static extern bool SHGetPathFromIDList(nint p0, [MarshalAs(UnmanagedType.LPWStr)] string p1);
 
 		/// <summary>
 		/// SaveFile reads Filters[0] of the first filter, so that filter needs at least one
