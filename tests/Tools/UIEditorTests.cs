@@ -60,7 +60,8 @@ public class UIEditorTests : IDisposable
     public void ATreeEditAndAStyleEditAreSavedByTheToolboxAndLoadBackEqual()
     {
         // Tree: pressing a template in the toolbox opens it in the layout editor; Ctrl+D in the
-        // tree duplicates the selected control into its parent.
+        // tree duplicates the selected control into its parent, Ctrl+Z undoes that and Ctrl+Y
+        // redoes it.
         Control entry = Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateList").First(e => e[0][0].Text == "textbox");
         Ui.Raise(Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateDragLayer"), nameof(Control.OnMouseDown),
             InputEvent.MousePress(entry.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
@@ -68,6 +69,10 @@ public class UIEditorTests : IDisposable
         Assert.Same(template, editor.EditorWindow.LayoutEditor.SelectedRoot);
         editor.EditorWindow.LayoutEditor.SelectControl(template[1], true);
         Key(SDL_EventType.KeyUp, SDL_Keycode.d, SDL_Keymod.LeftControl);
+        Assert.Equal(3, template.Count);
+        Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_z, SDL_Keymod.LeftControl);
+        Assert.Equal(2, template.Count);
+        Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_y, SDL_Keymod.LeftControl);
         Assert.Equal(3, template.Count);
 
         // Style: the skin editor's style list opens the Button style; its first draw element is

@@ -252,12 +252,12 @@ namespace WorldCreator3.UI
                 {
                     DeleteCurrentControl();
                 }
-                else if ((e.Key == SDL_Keycode.SDLK_y) && (e.KeyState != InputState.Up) &&
+                else if ((e.Key == SDL_Keycode.SDLK_z) && (e.KeyState != InputState.Up) &&
                          e.ModifierKeys.HasFlag(SDL_Keymod.LeftControl))
                 {
                     ActionManager.Get.Undo();
                 }
-                else if ((e.Key == SDL_Keycode.SDLK_z) && (e.KeyState != InputState.Up) &&
+                else if ((e.Key == SDL_Keycode.SDLK_y) && (e.KeyState != InputState.Up) &&
                          e.ModifierKeys.HasFlag(SDL_Keymod.LeftControl))
                 {
                     ActionManager.Get.Redo();
