@@ -51,7 +51,7 @@ public class ExportRunTests : IDisposable
         uint layers = WC.Generator.Weightmap.Target.ArrayLayers;
         Assert.Equal((int)layers, splat.ExportItemCount);
         ExportPreset preset = new() { Name = "Test" };
-        preset.ExportPipelines.Add(new HeightmapExportPipeline { Enabled = true, NamingConvention = "height_%Width%x%Height%%Format%", Format = new ExportInfoRaw { BitDepth = RawBitDepth.Int16 } });
+        preset.ExportPipelines.Add(new HeightmapExportPipeline { Enabled = true, NamingConvention = "%ToString%_%Width%x%Height%%Format%", Format = new ExportInfoRaw { BitDepth = RawBitDepth.Int16 } });
         preset.ExportPipelines.Add(new NormalMapExportPipeline { NamingConvention = "normal%Format%" });
         preset.ExportPipelines.Add(splat);
         export.SelectedPreset = preset;
@@ -60,9 +60,10 @@ public class ExportRunTests : IDisposable
         export.ExportPreset();
         Finish();
 
-        // The normal map is not included; the height map's name carries the size of the area.
+        // The normal map is not included; the height map's name carries its own name and the size
+        // of the area.
         int w = (int)heightMap.Width / 2, h = (int)heightMap.Height / 4;
-        string[] expected = Enumerable.Range(0, (int)layers).Select(i => $"splat_{i}.raw").Prepend($"height_{w}x{h}.raw").ToArray();
+        string[] expected = Enumerable.Range(0, (int)layers).Select(i => $"splat_{i}.raw").Prepend($"Height Map_{w}x{h}.raw").ToArray();
         Assert.Equal(expected, Directory.GetFiles(dir).Select(Path.GetFileName).Order().ToArray());
         Assert.Equal(w * h * 2, new FileInfo(Path.Combine(dir, expected[0])).Length);
         Assert.All(expected.Skip(1), f => Assert.Equal(w * h, new FileInfo(Path.Combine(dir, f)).Length));

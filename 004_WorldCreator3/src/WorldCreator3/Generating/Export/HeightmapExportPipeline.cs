@@ -190,7 +190,7 @@ namespace WorldCreator3.Generating.Export
 
         public override string ToString()
         {
-            return "WorldCreator currently doesn't export meshes.";
+            return "Height Map";
         }
     }
 }
