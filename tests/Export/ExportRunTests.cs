@@ -130,6 +130,7 @@ public class ExportRunTests : IDisposable
         if (mesh.Format is ExportInfoFbx fbx)
             fbx.Binary = id == "FBX";
         Assert.Equal(id, ((IMeshExportInfo)mesh.Format).ExportID);
+        Assert.StartsWith(((IMeshExportInfo)mesh.Format).FileFormat.ToString(), id, StringComparison.OrdinalIgnoreCase);
         string path = Path.Combine(dir, "terrain" + mesh.Format.Extension);
 
         export.ExportSingle(mesh, path);

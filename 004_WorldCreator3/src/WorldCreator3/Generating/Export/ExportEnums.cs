@@ -17,6 +17,7 @@ public enum MeshExportFormat
     Collada,
     Gltf2,
     Fbx,
+    Stl,
 }
 
 /// <summary>

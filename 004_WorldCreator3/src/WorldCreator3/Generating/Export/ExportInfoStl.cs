@@ -8,7 +8,7 @@ namespace WorldCreator3.Generating.Export;
 /// </summary>
 internal class ExportInfoStl : IMeshExportInfo
 {
-    public MeshExportFormat FileFormat => MeshExportFormat.Obj;
+    public MeshExportFormat FileFormat => MeshExportFormat.Stl;
 
     public string ExportID => "Stl";
 
