@@ -12,8 +12,8 @@ namespace Tests.Export;
 
 /// <summary>
 /// Export runs of the started program's project, through the export tab's calls (Export All,
-/// Export Selected, a single item). The project gets a 64 m terrain, as a loaded project carries
-/// its size (a new one has none), and is generated. Over the renderer stand-in the convert passes
+/// Export Selected, a single item). The project gets a 128 x 64 m terrain, as a loaded project
+/// carries its size, and is generated. Over the renderer stand-in the convert passes
 /// compute nothing: the texture files hold blank pixels, the mesh holds the uploaded heights.
 /// </summary>
 [Collection("Session")]
@@ -29,7 +29,8 @@ public class ExportRunTests : IDisposable
         preset = export.SelectedPreset;
         export.ExportFolder = dir;
         TerrainBase terrain = WC.Properties.TerrainBase;
-        terrain.TerrainWidth = terrain.TerrainHeight = 64;
+        terrain.TerrainWidth = 128;
+        terrain.TerrainHeight = 64;
         WC.Generator.Generate();
         heightMap = WC.Generator.FinalHeightMap;
     }
@@ -72,26 +73,26 @@ public class ExportRunTests : IDisposable
     [Fact]
     public void ExportSelectedWritesTheHeightsAsAnObjGrid()
     {
-        // Each height is its column over the width; the GPU computes nothing for the mesh.
+        // Each cell's height is its index over 256; the GPU computes nothing for the mesh.
         uint width = heightMap.Width;
-        float[] heights = Enumerable.Range(0, (int)(width * heightMap.Height)).Select(i => i % width / (float)width).ToArray();
+        float[] heights = Enumerable.Range(0, (int)(width * heightMap.Height)).Select(i => i / 256f).ToArray();
         WC.Renderer.Graphics.UpdateTexture(heightMap, heights, 0, 0, 0, width, heightMap.Height, 1, 0, 0);
-        // A 3x3 corner, normalized: vertices are half a unit apart.
-        export.Area = new RectF(0, 0, 3f / width, 3f / heightMap.Height);
+        // A 4 x 2 corner of the 128 x 64 map, normalized: vertices are a third of a unit apart.
+        export.Area = new RectF(0, 0, 4f / width, 2f / heightMap.Height);
 
         export.ExportElement(new MeshExportPipeline { Format = new ExportInfoObj(), NamingConvention = "terrain%Format%", Normalize = true });
         Finish();
 
         string[] obj = File.ReadAllLines(Path.Combine(dir, "terrain.obj"));
         float[][] vertices = obj.Where(l => l.StartsWith("v ")).Select(l => l[2..].Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray()).ToArray();
-        Assert.Equal(9, vertices.Length);
-        Assert.Equal(4, obj.Count(l => l.StartsWith("f ")));
-        // The area is read transposed, from the far columns: vertex x 0, 0.5, 1 takes column
-        // width - 3, - 2, - 1.
+        Assert.Equal(3, obj.Count(l => l.StartsWith("f ")));
+        // Four columns by two rows, each vertex with the height of its own cell.
+        (int, int)[] cells = vertices.Select(v => ((int)MathF.Round(v[0] * 3), (int)MathF.Round(v[2] * 3))).ToArray();
+        Assert.Equal(Enumerable.Range(0, 8).Select(i => (i % 4, i / 4)).Order(), cells.Order());
         TerrainBase terrain = WC.Properties.TerrainBase;
         float heightScale = terrain.GetHeightScale() * terrain.PrecisionToFactor(terrain.Precision);
-        foreach (float[] v in vertices)
-            Assert.Equal((width - 3 + v[0] * 2) / width * heightScale * 0.5f, v[1], 3);
+        foreach ((float[] v, (int x, int y)) in vertices.Zip(cells))
+            Assert.Equal(heights[y * width + x] * heightScale / 3, v[1], 3);
     }
 
     [Fact]

@@ -190,10 +190,6 @@ internal class MeshExportPipeline : ExportConvertPipeline<MeshExportPipeline.Mes
 
                 //Size
                 Rectangle exportArea = GetExportArea(heightMap.Width, heightMap.Height);
-                // Transposes and mirrors the export area into the height map's row layout: width
-                // and height swap, and X counts from the far edge. Example: map height 1024, area
-                // Y 100 and height 512 gives X = 1024 - 512 - 100 = 412.
-                exportArea = new Rectangle((int)(heightMap.Height - exportArea.Height) - exportArea.Y, exportArea.X, exportArea.Height, exportArea.Width);
 
                 int width = exportArea.Width;
                 int height = exportArea.Height;
@@ -254,10 +250,8 @@ internal class MeshExportPipeline : ExportConvertPipeline<MeshExportPipeline.Mes
                         //Color
                         if (colorMapPointer != (uint*)0)
                         {
-                            // The colour texture is read transposed (x picks the row, y the
-                            // column). It is assumed to have the same row stride as the height
-                            // map.
-                            index = (x + exportArea.X) * (int)heightMap.Width + y + exportArea.Y;
+                            // The colour texture has the height map's size, so the height's index
+                            // picks the same cell.
                             uint color = colorMapPointer[index];
                             // The low byte is red, then green, then blue; the top byte is dropped.
                             colors.Add(new SkiaSharp.SKColor((byte)(color & 0xFF), (byte)((color >> 8) & 0xFF), (byte)((color >> 16) & 0xFF)).ToColor4D());
