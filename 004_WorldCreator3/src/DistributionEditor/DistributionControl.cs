@@ -185,7 +185,7 @@ internal sealed class DistributionControl : Control
         {
             Span<R16> row = image.Frames[0].PixelBuffer.DangerousGetRowSpan(y);
             for (int x = 0; x < width; x++)
-                row[x].Value = (ushort)(view[x * width + y] * 65535f);
+                row[x].Value = (ushort)(view[y * width + x] * 65535f);
         }
 
         image.SaveAsPng(result.Item1, new PngEncoder

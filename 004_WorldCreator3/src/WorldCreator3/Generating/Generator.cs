@@ -788,8 +788,10 @@ namespace WorldCreator3.Generating
         }
 
         /// <summary>
-        /// Copies texture.Width by Height from FinalTexture, so the target must not be larger. The
-        /// list is ended and submitted even if the caller began it, then begun again.
+        /// Copies FinalTexture, at the final terrain resolution, into the target's corner. A target of
+        /// the height map's size (each side rounded up to a power of two) can be larger; its other
+        /// texels are left as they are. The list is ended and submitted even if the caller began it,
+        /// then begun again.
         /// </summary>
         public void GenerateHeatmap(DistributionProperty property, Texture texture)
         {
@@ -814,7 +816,7 @@ namespace WorldCreator3.Generating
 
             generatorData.CommandList.CopyTexture(distributionResources.FinalTexture, 0, 0, 0, 0, 0,
                 texture, 0, 0, 0, 0, 0,
-                texture.Width, texture.Height, texture.Depth, 1);
+                texture.Width.Min(distributionResources.FinalTexture.Width), texture.Height.Min(distributionResources.FinalTexture.Height), texture.Depth, 1);
 
             generatorData.CommandList.End();
             Renderer.Graphics.SubmitCommands(generatorData.CommandList);
