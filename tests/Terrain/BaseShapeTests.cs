@@ -21,7 +21,7 @@ namespace Tests.Terrain;
 public class BaseShapeTests(Tests.Session.SessionFixture session)
 {
     [Fact]
-    public void TheEditorSubdividesImportsAnImageMirrorsAndUndoesOnTheShapeData()
+    public void TheEditorSubdividesImportsTiffRawAndExrMirrorsAndUndoesOnTheShapeData()
     {
         WC.NewProject(true);
         Biome biome = WC.Properties.BiomeSettings.RootBiome;
@@ -41,9 +41,9 @@ public class BaseShapeTests(Tests.Session.SessionFixture session)
         Assert.Equal(16, biome.CustomBaseShape.Data.Length);
         Assert.All(biome.CustomBaseShape.Data, h => Assert.Equal(0, h));
 
-        string image = Path.Combine(session.UserFolder, "height.png");
+        string image = Path.Combine(session.UserFolder, "height.tiff");
         using (var white = new Image<L8>(8, 8, new L8(255)))
-            white.SaveAsPng(image);
+            white.SaveAsTiff(image);
         BaseShapeEditor editor = WC.SceneView.BaseShapeEditor;
         editor.Import(image);
         WC.Update();
@@ -66,5 +66,25 @@ public class BaseShapeTests(Tests.Session.SessionFixture session)
         WC.Update();
         Assert.Equal(16, biome.CustomBaseShape.Data.Length);
         Assert.All(biome.CustomBaseShape.Data, h => Assert.Equal(0, h));
+
+        // A RAW file opens the RAW import dialog, whose settings read it: 4 x 4 bytes, i * 16 each.
+        string raw = Path.Combine(session.UserFolder, "height.raw");
+        File.WriteAllBytes(raw, Enumerable.Range(0, 16).Select(i => (byte)(i * 16)).ToArray());
+        editor.Import(raw);
+        WC.Update();
+        Control dialog = Tests.Tools.Ui.Canvas.GetRoot(UILayer.Dialog).Last();
+        Tests.Tools.RawImportTests.Set(dialog, nameof(RawImportSettings.BitDepth), WorldCreator3.Generating.Export.RawBitDepth.Int8);
+        Tests.Tools.RawImportTests.Set(dialog, nameof(RawImportSettings.Width), 4);
+        Tests.Tools.RawImportTests.Set(dialog, nameof(RawImportSettings.Height), 4);
+        Tests.Tools.Ui.Click(dialog[2][1]);
+        WC.Update();
+        Assert.Equal(Enumerable.Range(0, 16).Select(i => i * 16 / 255f), biome.CustomBaseShape.Data, (a, b) => MathF.Abs(a - b) < 1e-5f);
+
+        // An EXR file goes to the EXR reader: 4 x 4 samples, 10 * row + column each.
+        string exr = Path.Combine(session.UserFolder, "height.exr");
+        File.WriteAllBytes(exr, Tests.Interop.ExrReaderTests.WriteExr(4, 4, 0));
+        editor.Import(exr);
+        WC.Update();
+        Assert.Equal(Enumerable.Range(0, 16).Select(i => i / 4 * 10f + i % 4), biome.CustomBaseShape.Data);
     }
 }

@@ -33,7 +33,7 @@ public class RawImportTests : IDisposable
     /// <summary>
     /// Sets a setting through the dialog's control that is bound to it.
     /// </summary>
-    private static void Set(Control dialog, string setting, object value)
+    internal static void Set(Control dialog, string setting, object value)
         => dialog.Enumerate(false).Select(c => c.DataObjectFunc).OfType<UIPropertyInfo>()
             .First(p => p.ControlAttribute?.MemberName == setting).SetData(value, true);
 

@@ -398,9 +398,9 @@ public class BaseShapeEditor : IDisposable
     {
         var cl = WorldCreator.Renderer.MainCommandList;
         var baseShape = WorldCreator.Properties.BiomeSettings.SelectedBiome.CustomBaseShape;
-        // Paths ending in .exr go through the raw import dialog. Paths ending in .tiff go through
+        // Paths ending in .raw go through the raw import dialog. Paths ending in .exr go through
         // ExrConverter, and everything else goes through ImageSharp as a 16-bit float texture.
-        if (filePath.EndsWith(".exr", StringComparison.InvariantCultureIgnoreCase))
+        if (filePath.EndsWith(".raw", StringComparison.InvariantCultureIgnoreCase))
         {
             WorldCreator.UIManager.Canvases[0].ShowDialog(UIDialog.CreateRawImport(filePath, result =>
             {
@@ -485,7 +485,7 @@ public class BaseShapeEditor : IDisposable
             return;
         }
 
-        var import = filePath.EndsWith(".tiff", StringComparison.InvariantCultureIgnoreCase) ? ExrConverter.LoadTexture(filePath) : new ImageSharpTextureR16f(filePath).CreateDeviceTexture(WorldCreator.Renderer.Graphics, WorldCreator.Renderer.Graphics.ResourceFactory);
+        var import = filePath.EndsWith(".exr", StringComparison.InvariantCultureIgnoreCase) ? ExrConverter.LoadTexture(filePath) : new ImageSharpTextureR16f(filePath).CreateDeviceTexture(WorldCreator.Renderer.Graphics, WorldCreator.Renderer.Graphics.ResourceFactory);
         // A failed load leaves the shape and the undo history untouched.
         if (import is null)
         {
