@@ -324,7 +324,7 @@ public static class WorldCreator
 					case UIDialog.DialogResult.Yes:
 						if(UIEditor.EditMode)
 							SaveAll();
-						if(!SaveAsDialog())
+						if(!Save())
 							return;
 						break;
 				}
