@@ -933,7 +933,7 @@ public static class WorldCreator
 		var file = User.LastProjectSaveFolder ?? ProjectPath;
 		// Opens in the last folder used for a project, falling back to the current project path,
 		// and stores the chosen file's folder for next time.
-		if(FileDialog.OpenFile(ref file, out var resultPath, new FileDialog.Filter(WorldCreator3.Properties.Strings.Description_WorldCreator3Project, "wcs", "wcb")))
+		if(FileDialog.OpenFile(ref file, out var resultPath, new FileDialog.Filter(WorldCreator3.Properties.Strings.Description_WorldCreator3Project, "wcp", "wcpp")))
 		{
 			Load(resultPath);
 			User.LastProjectSaveFolder = Path.GetDirectoryName(resultPath);
