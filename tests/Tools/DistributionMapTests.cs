@@ -28,7 +28,8 @@ public class DistributionMapTests
         properties.Settings.Filter.Initialize();
         biomes.RootBiome.Filters.Add(properties);
         biomes.SelectedFilter = properties;
-        // A 100 x 60 m terrain: the height map rounds each side up to a power of two, 128 x 64.
+        // A 100 x 60 m terrain at 1 m: the height map rounds each side up to a power of two, 128 x 64.
+        WC.Properties.TerrainBase.Precision = PrecisionEnum.Meter_1;
         WC.Properties.TerrainBase.TerrainWidth = 100;
         WC.Properties.TerrainBase.TerrainHeight = 60;
         WC.Generator.Generate();
