@@ -70,14 +70,17 @@ public class BaseShapeTests(Tests.Session.SessionFixture session)
         // A RAW file opens the RAW import dialog, whose settings read it: 4 x 4 bytes, i * 16 each.
         string raw = Path.Combine(session.UserFolder, "height.raw");
         File.WriteAllBytes(raw, Enumerable.Range(0, 16).Select(i => (byte)(i * 16)).ToArray());
-        editor.Import(raw);
-        WC.Update();
-        Control dialog = Tests.Tools.Ui.Canvas.GetRoot(UILayer.Dialog).Last();
-        Tests.Tools.RawImportTests.Set(dialog, nameof(RawImportSettings.BitDepth), WorldCreator3.Generating.Export.RawBitDepth.Int8);
-        Tests.Tools.RawImportTests.Set(dialog, nameof(RawImportSettings.Width), 4);
-        Tests.Tools.RawImportTests.Set(dialog, nameof(RawImportSettings.Height), 4);
-        Tests.Tools.Ui.Click(dialog[2][1]);
-        WC.Update();
+        using (Tests.Tools.Ui.BehindLogin())
+        {
+            editor.Import(raw);
+            WC.Update();
+            Control dialog = Tests.Tools.Ui.Canvas.GetRoot(UILayer.Dialog)[0];
+            Tests.Tools.RawImportTests.Set(dialog, nameof(RawImportSettings.BitDepth), WorldCreator3.Generating.Export.RawBitDepth.Int8);
+            Tests.Tools.RawImportTests.Set(dialog, nameof(RawImportSettings.Width), 4);
+            Tests.Tools.RawImportTests.Set(dialog, nameof(RawImportSettings.Height), 4);
+            Tests.Tools.Ui.Click(dialog[2][1]);
+            WC.Update();
+        }
         Assert.Equal(Enumerable.Range(0, 16).Select(i => i * 16 / 255f), biome.CustomBaseShape.Data, (a, b) => MathF.Abs(a - b) < 1e-5f);
 
         // An EXR file goes to the EXR reader: 4 x 4 samples, 10 * row + column each.
