@@ -26,7 +26,7 @@ public class ColorLayerTests
         // The Materials button of the root biome's row opens its layer list; the list's add button
         // stands in its Tag. The button shows a hidden string, which has no width to press on:
         // its click is raised on it.
-        Ui.Raise(MaterialsPanel.Root.FindControl<TreeView<Biome>>().FindControl(c => c.Name == "Materials"), nameof(Control.OnMouseDown));
+        Ui.ShowRootBiome("Materials");
         Assert.Equal(BiomeProperty.Materials, biomes.SelectedProperty);
         Control list = MaterialsPanel.Root.FindControl(c => c.State is ColorListState);
         var add = (Control)list.Tag;

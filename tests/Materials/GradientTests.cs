@@ -22,8 +22,7 @@ public class GradientTests
         layer.Settings.GradientInfo.GradientType = GradientType.Custom;
         gradient.UpdateGradient(_ => SKColors.Red, 0, false);
         gradient.UpdateGradient(_ => SKColors.Blue, 2, false);
-        biomes.SelectedBiome = biomes.RootBiome;
-        biomes.SelectedProperty = BiomeProperty.Materials;
+        Tests.Tools.Ui.ShowRootBiome("Materials");
         biomes.SelectedTexture = null;
         biomes.SelectedTexture = layer;
         WC.Update();

@@ -19,8 +19,7 @@ internal static class MaterialsPanel
     public static Control Show(TextureProperties layer)
     {
         BiomeSettings biomes = WC.Properties.BiomeSettings;
-        biomes.SelectedBiome = biomes.RootBiome;
-        biomes.SelectedProperty = BiomeProperty.Materials;
+        Tests.Tools.Ui.ShowRootBiome("Materials");
         biomes.SelectedTexture = null;
         biomes.SelectedTexture = layer;
         WC.Update();

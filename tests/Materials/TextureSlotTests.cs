@@ -29,8 +29,7 @@ public class TextureSlotTests(Tests.Session.SessionFixture session)
         BiomeSettings biomes = WC.Properties.BiomeSettings;
         TextureProperties layer = biomes.RootBiome.TextureProperties[0];
         layer.Settings.Textures.MaterialType = MaterialType.Textures;
-        biomes.SelectedBiome = biomes.RootBiome;
-        biomes.SelectedProperty = BiomeProperty.Materials;
+        Tests.Tools.Ui.ShowRootBiome("Materials");
         biomes.SelectedTexture = null;
         biomes.SelectedTexture = layer;
         WC.Update();

@@ -37,8 +37,7 @@ public class HiddenTextTests(Tests.Session.SessionFixture session)
     {
         BiomeSettings biomes = WC.Properties.BiomeSettings;
         BiomeProperty shown = biomes.SelectedProperty;
-        biomes.SelectedBiome = biomes.RootBiome;
-        biomes.SelectedProperty = BiomeProperty.Map;
+        Tests.Tools.Ui.ShowRootBiome("Map");
         long logged = Tests.Terrain.GenerateTests.LogLength(session);
         try
         {

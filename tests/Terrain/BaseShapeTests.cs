@@ -25,8 +25,7 @@ public class BaseShapeTests(Tests.Session.SessionFixture session)
     {
         WC.NewProject(true);
         Biome biome = WC.Properties.BiomeSettings.RootBiome;
-        WC.Properties.BiomeSettings.SelectedBiome = biome;
-        WC.Properties.BiomeSettings.SelectedProperty = BiomeProperty.CustomBaseShape;
+        Tests.Tools.Ui.ShowRootBiome("CustomBaseShape");
         Control panel = WC.UIManager.Canvases[0].GetRoot(UILayer.Default)
             .FindControl(c => c.Text == WorldCreator3.Properties.Strings.Word_Create_Verb).Parent.Parent;
         var click = InputEvent.MousePress(default, MouseButton.Left, SDL_Keymod.None);

@@ -92,8 +92,7 @@ public class FilterGenerationTests(Tests.Session.SessionFixture session)
         }
 
         // The biome's operation from its panel's list.
-        WC.Properties.BiomeSettings.SelectedBiome = root;
-        WC.Properties.BiomeSettings.SelectedProperty = BiomeProperty.Biome;
+        Tests.Tools.Ui.ShowRootBiome("BiomeButton");
         WC.Update();
         Control operation = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.DataObjectFunc is UIPropertyInfo p
             && p.ControlAttribute?.Name == nameof(Biome.Operation) && p.GetObject() == root);

@@ -29,7 +29,7 @@ public class FilterTests(Tests.Session.SessionFixture session)
         WC.NewProject(true);
         WC.Update();
         Control root = Ui.Canvas.GetRoot(UILayer.Default);
-        Ui.Raise(root.FindControl<TreeView<Biome>>().FindControl(c => c.Name == "Filters"), nameof(Control.OnMouseDown));
+        Ui.ShowRootBiome("Filters");
         Assert.Equal(BiomeProperty.Filters, Biomes.SelectedProperty);
         Assert.Same(Biomes.RootBiome, Biomes.SelectedBiome);
         return root.FindControl(c => c.State is FilterListState);

@@ -20,8 +20,7 @@ public class DistributionMapTests
     {
         using var _ = Ui.BehindLogin();
         BiomeSettings biomes = WC.Properties.BiomeSettings;
-        biomes.SelectedBiome = biomes.RootBiome;
-        biomes.SelectedProperty = BiomeProperty.Filters;
+        Ui.ShowRootBiome("Filters");
         var properties = new FilterProperties();
         properties.Settings.Filter = (IFilter)Activator.CreateInstance(typeof(WC).Assembly.GetType("WorldCreator3.Generating.Filter.FilterTerrace")!)!;
         properties.Settings.Filter.Initialize();

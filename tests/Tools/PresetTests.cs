@@ -30,8 +30,7 @@ public class PresetTests(Tests.Session.SessionFixture session)
     private static (IFilter filter, PresetSelectorBar bar) SelectTerraceFilter()
     {
         BiomeSettings biomes = WC.Properties.BiomeSettings;
-        biomes.SelectedBiome = biomes.RootBiome;
-        biomes.SelectedProperty = BiomeProperty.Filters;
+        Ui.ShowRootBiome("Filters");
         var properties = new FilterProperties();
         properties.Settings.Filter = (IFilter)Activator.CreateInstance(Terrace)!;
         properties.Settings.Filter.Initialize();
@@ -148,8 +147,7 @@ public class PresetTests(Tests.Session.SessionFixture session)
     {
         using var _ = Ui.BehindLogin();
         BiomeSettings biomes = WC.Properties.BiomeSettings;
-        biomes.SelectedBiome = biomes.RootBiome;
-        biomes.SelectedProperty = BiomeProperty.Materials;
+        Ui.ShowRootBiome("Materials");
         TextureProperties texture = biomes.RootBiome.TextureProperties[0];
         biomes.SelectedTexture = null;
         biomes.SelectedTexture = texture;

@@ -6,6 +6,7 @@ using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
+using WorldCreator3.UI.Controls;
 using Xunit;
 using WC = WorldCreator3.WorldCreator;
 
@@ -52,6 +53,13 @@ internal static class Ui
     }
 
     public static void Click(Control control) => Raise(control, nameof(Control.OnClick));
+
+    /// <summary>
+    /// Presses the named button of the root biome's row in the biomes tab's tree (Filters,
+    /// Materials, Map, CustomBaseShape, BiomeButton), which shows that panel of the root biome.
+    /// </summary>
+    public static void ShowRootBiome(string button) =>
+        Raise(Canvas.GetRoot().FindControl<TreeView<Biome>>().FindControl(c => c.Name == button), nameof(Control.OnMouseDown));
 
     /// <summary>
     /// Types into the focused control and presses Enter, through the canvas's input.

@@ -76,8 +76,7 @@ public class TemplateTests
     {
         BiomeSettings biomes = WC.Properties.BiomeSettings;
         BiomeProperty shown = biomes.SelectedProperty;
-        biomes.SelectedBiome = biomes.RootBiome;
-        biomes.SelectedProperty = BiomeProperty.Map;
+        Tests.Tools.Ui.ShowRootBiome("Map");
         try
         {
             Control field = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.State is CoordinateState);
