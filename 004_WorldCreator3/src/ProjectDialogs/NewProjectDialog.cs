@@ -20,10 +20,13 @@ namespace ProjectDialogs {
 			// Declared before assignment so the OnDrawAfter lambda below can capture the panel it
 			// belongs to.
 			Control DialogPanel = null;
+			// The panel is centred on the dialog, which covers the screen.
+			LayoutDirection = LayoutDirection.None;
 			DialogPanel = AddGet<Control>(new Control {
 				HorizontalLayoutMode = LayoutMode.Absolute,
 				VerticalLayoutMode = LayoutMode.Content,
 				AbsoluteWidth = 500,
+				Alignment = Alignment.Center,
 
 				LayoutDirection = LayoutDirection.Vertical,
 				OnDrawAfter = (i, c) => {

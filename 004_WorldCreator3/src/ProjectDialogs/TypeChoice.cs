@@ -5,7 +5,8 @@ using WorldCreator3.UI.Controls;
 
 namespace ProjectDialogs {
 	/// <summary>
-	/// The kinds a project can be saved as, one button each; the chosen one shows selected.
+	/// The kinds a project can be saved as, one button each under the other (a caption takes the
+	/// dialog's width); the chosen one shows selected.
 	/// </summary>
 	class TypeChoice : ValueWidget<ProjectType> {
 		private static readonly ProjectType[] Kinds = { ProjectType.World, ProjectType.Package, ProjectType.Folder };
@@ -13,7 +14,7 @@ namespace ProjectDialogs {
 		public TypeChoice() {
 			HorizontalLayoutMode = LayoutMode.Fill;
 			VerticalLayoutMode = LayoutMode.Shrink;
-			LayoutDirection = LayoutDirection.Horizontal;
+			LayoutDirection = LayoutDirection.Vertical;
 			foreach (ProjectType kind in Kinds)
 				AddGet(new TextButton { HorizontalLayoutMode = LayoutMode.Fill, Text = kind.ToDisplayString(), Tag = kind }).OnClick += (c, e) => Choose(kind);
 			ShowValue(Value);
