@@ -29,7 +29,7 @@ public partial class Control : IEnumerable<Control>
     private bool enabled = true, hasFocus;
 
     // Result of the last layout: bounds and the clip rectangle inherited from the ancestors.
-    private Vector2 desiredSize, position, size, lastSize;
+    private Vector2 desiredSize, styleSize, position, size, lastSize;
     private Vector2 clipMin = new(float.MinValue), clipMax = new(float.MaxValue);
     private float verticalScrollOffset, maxScrollOffset;
 
@@ -674,8 +674,9 @@ public partial class Control : IEnumerable<Control>
     private static float Extent(Margin m, int axis) => axis == 0 ? m.Width : m.Height;
 
     /// <summary>
-    /// Bottom-up: the size each control asks for. Absolute gives AbsoluteSize, Content the size of
-    /// its style or children, Shrink and Fill the extent of the children plus padding.
+    /// Bottom-up: the size each control asks for. Absolute gives AbsoluteSize; Content, Shrink and
+    /// Fill the extent of the children plus padding, but at least what the style draws plus
+    /// padding (a label asks for its text, an icon for its size).
     /// </summary>
     private void Measure()
     {
@@ -695,8 +696,12 @@ public partial class Control : IEnumerable<Control>
         extent += new Vector2(Padding.Width, Padding.Height);
 
         Vector2 style = Vector2.Zero;
-        if (HorizontalLayoutMode == LayoutMode.Content || VerticalLayoutMode == LayoutMode.Content)
+        if (HorizontalLayoutMode != LayoutMode.Absolute || VerticalLayoutMode != LayoutMode.Absolute)
             MeasureStyle(ref style);
+        // What the style draws sits inside the padding.
+        for (int axis = 0; axis < 2; axis++)
+            if (style[axis] > 0) style[axis] += Extent(Padding, axis);
+        styleSize = style;
 
         Vector2 desired = default;
         for (int axis = 0; axis < 2; axis++)
@@ -704,8 +709,7 @@ public partial class Control : IEnumerable<Control>
             float value = Mode(axis) switch
             {
                 LayoutMode.Absolute => axis == 0 ? AbsoluteWidth : AbsoluteHeight,
-                LayoutMode.Content => MathF.Max(style[axis], extent[axis]),
-                _ => extent[axis]
+                _ => MathF.Max(style[axis], extent[axis])
             };
             desired[axis] = Clamp(axis, value);
         }
@@ -722,9 +726,9 @@ public partial class Control : IEnumerable<Control>
 
     /// <summary>
     /// Top-down: gives every enabled child its bounds. Along the layout direction the children
-    /// follow each other; Fill children share what the others and all margins leave, by their
-    /// fill weight. Across it (and on both axes with direction None) each child is placed by its
-    /// alignment in the inner area less its margin; Fill takes that whole space.
+    /// follow each other; Fill children get what their style draws and share what is left, by
+    /// their fill weight. Across it (and on both axes with direction None) each child is placed
+    /// by its alignment in the inner area less its margin; Fill takes that whole space.
     /// </summary>
     private void ArrangeChildren()
     {
@@ -737,8 +741,9 @@ public partial class Control : IEnumerable<Control>
         {
             if (!child.Enabled || main < 0) continue;
             fixedSum += Extent(child.Margin, main);
-            if (child.Mode(main) == LayoutMode.Fill) weightSum += child.FillWeight(main);
-            else fixedSum += child.desiredSize[main];
+            bool fill = child.Mode(main) == LayoutMode.Fill;
+            if (fill) weightSum += child.FillWeight(main);
+            fixedSum += fill ? child.styleSize[main] : child.desiredSize[main];
         }
         float free = main < 0 ? 0 : MathF.Max(0, innerSize[main] - fixedSum);
 
@@ -753,7 +758,7 @@ public partial class Control : IEnumerable<Control>
                 if (child.Mode(axis) != LayoutMode.Fill)
                     s[axis] = child.desiredSize[axis];
                 else if (axis == main)
-                    s[axis] = child.Clamp(axis, weightSum > 0 ? free * child.FillWeight(axis) / weightSum : 0);
+                    s[axis] = child.Clamp(axis, child.styleSize[axis] + (weightSum > 0 ? free * child.FillWeight(axis) / weightSum : 0));
                 else
                     s[axis] = child.Clamp(axis, innerSize[axis] - Extent(child.Margin, axis));
             }
