@@ -36,6 +36,8 @@ namespace WorldCreator3.Settings.HoverControls
             {
                 Name = Name,
                 TemplateControl = templateName,
+                // Drawn by its icon: without a template it takes the skin's style of this name.
+                StyleName = "HoverHintControl",
                 LayoutDirection = LayoutDirection.None
             };
 
