@@ -22,7 +22,8 @@ namespace WorldCreator3.Settings
     /// given here. A member's Equality/InequalityChecks enable its controls only while they hold.
     /// Unless skipInside or UISkipInside, the object a property holds is built the same way after
     /// the property's controls. With previous (an earlier build of the panel), the properties a
-    /// control there overrides are kept on the control of the same path.</para>
+    /// control there overrides are kept on the control of the same path. The outermost build then
+    /// has the panel show its data (UpdateControlsUI).</para>
     /// </summary>
     public static class UIBuilder
     {
@@ -66,6 +67,8 @@ namespace WorldCreator3.Settings
             }
 
             if (previous != null) KeepOverrides(parent, previous);
+            // A built panel shows the values of its data from the start.
+            if (building.Count == 0) parent.UpdateControlsUI();
         }
 
         static bool IsStructure(ControlAttribute attribute) => attribute.AttributeType is ControlAttributeType.Container
