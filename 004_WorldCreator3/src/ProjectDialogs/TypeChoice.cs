@@ -16,7 +16,7 @@ namespace ProjectDialogs {
 			VerticalLayoutMode = LayoutMode.Shrink;
 			LayoutDirection = LayoutDirection.Vertical;
 			foreach (ProjectType kind in Kinds)
-				AddGet(new TextButton { HorizontalLayoutMode = LayoutMode.Fill, Text = kind.ToDisplayString(), Tag = kind }).OnClick += (c, e) => Choose(kind);
+				AddGet(new TextButton { HorizontalLayoutMode = LayoutMode.Fill, Text = kind.ToDisplayString(), Tag = kind, Margin = new Margin(0, 0, 0, 2) }).OnClick += (c, e) => Choose(kind);
 			ShowValue(Value);
 		}
 
