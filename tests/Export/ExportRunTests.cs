@@ -49,7 +49,7 @@ public class ExportRunTests : IDisposable
     /// <summary>
     /// The export tab as the user works it: opened, it lists the project's preset and the preset's
     /// pipelines; the preset picked from its list, a pipeline from the element list, its format
-    /// changed in its settings (picked by name, as the format picker does), then Export All.
+    /// chosen with the format picker (whose settings block follows at once), then Export All.
     /// </summary>
     [Fact]
     public void TheExportTabPicksAPresetAndAPipelineWhoseFormatIsChangedAndExportAllWritesItsFiles()
@@ -67,8 +67,12 @@ public class ExportRunTests : IDisposable
         IExportPipeline height = preset.ExportPipelines.OfType<HeightmapExportPipeline>().Single();
         Ui.Raise(Rows()[preset.ExportPipelines.IndexOf(height)], nameof(Control.OnMouseDown));
         Assert.Same(height, preset.SelectedPipeline);
-        root.FindControl(c => c.Name == "ImageSaveSettings" && c.GetFirstDataFunction().GetObject() == height).DataObjectFunc.SetData("PNG", true);
+        Control picker = root.FindControl(c => c.Name == "ImageSaveSettings");
+        Ui.Raise(picker.FindControl(c => c.Name == "Background"), nameof(Control.OnMouseDown));
+        Ui.Raise(Ui.Canvas.GetRoot(UILayer.Overlay).FindControl(c => c.Text == "PNG"), nameof(Control.OnMouseDown));
         Assert.IsType<ExportInfoPng>(height.Format);
+        Assert.Equal("PNG", picker.FindControl(c => c.Name == "Selection").Text);
+        Assert.NotNull(root.FindControl(c => c.Name == nameof(ExportInfoPng.Is16Bit)));
 
         Ui.Click(root.FindControl(c => c.Text == WorldCreator3.Properties.Strings.Button_Export_ExportAll));
         Finish();
@@ -84,8 +88,8 @@ public class ExportRunTests : IDisposable
     [Fact]
     public void ExportAllWritesTheIncludedPipelinesUnderTheirNames()
     {
-        // The splat map's format is picked by name, as the format picker does: RAW, one layer a file.
-        SplatmapExportPipeline splat = new() { Enabled = true, NamingConvention = "splat_%idx%%Format%", ParsedPixelType = "Raw" };
+        // The splat map as RAW of one channel, as its format list offers it: one layer a file.
+        SplatmapExportPipeline splat = new() { Enabled = true, NamingConvention = "splat_%idx%%Format%", Format = new ExportInfoRaw { Channels = ExportChannels.R } };
         uint layers = WC.Generator.Weightmap.Target.ArrayLayers;
         Assert.Equal((int)layers, splat.ExportItemCount);
         ExportPreset preset = new() { Name = "Test" };
@@ -150,8 +154,8 @@ public class ExportRunTests : IDisposable
     }
 
     /// <summary>
-    /// A 3x3 corner (9 vertices, 4 quads) in each format the mesh pipeline offers, picked by name
-    /// as the format picker does; FBX is FBXAscii with Binary set. The library writes each; the
+    /// A 3x3 corner (9 vertices, 4 quads) in each format the mesh pipeline offers, picked from its
+    /// list by name; FBX is FBXAscii with Binary set. The library writes each; the
     /// text formats show their 9 vertices (STL as 8 triangles).
     /// </summary>
     [Theory]
@@ -164,7 +168,8 @@ public class ExportRunTests : IDisposable
     public void MeshExportWritesEachFormat(string id, string start, string vertexLine, int count)
     {
         export.Area = new RectF(0, 0, 3f / heightMap.Width, 3f / heightMap.Height);
-        MeshExportPipeline mesh = new() { ParsedPixelType = id == "FBX" ? "FBXAscii" : id };
+        MeshExportPipeline mesh = new();
+        mesh.Format = mesh.ExportInfos.Single(i => i.ToString() == (id == "FBX" ? "FBXAscii" : id));
         if (mesh.Format is ExportInfoFbx fbx)
             fbx.Binary = id == "FBX";
         Assert.Equal(id, ((IMeshExportInfo)mesh.Format).ExportID);

@@ -29,7 +29,7 @@ public class TemplateTests
         ["slider"] = (typeof(RangeSliderState), []),
         ["Biome"] = (typeof(BiomeState), []),
         ["Content"] = (null, ["items"]),
-        ["colorpickerpopup"] = (null, []), ["settingscontrolpropertycontrol"] = (null, []), ["PanelExpandable"] = (null, []),
+        ["colorpickerpopup"] = (null, []), ["settingscontrolpropertycontrol"] = (null, []), ["PanelExpandable"] = (typeof(DropDownState), []),
         ["UI/tabs.xml"] = (null, []), ["UI/tabortab.xml"] = (null, []), ["UI/category.xml"] = (null, []),
         ["Header"] = (null, []), ["Button"] = (null, []), ["UIToggleButtonTemplate"] = (null, []),
         ["Shared.PropertyGroup.Name"] = (null, []), ["WMaterialSetting"] = (null, []),

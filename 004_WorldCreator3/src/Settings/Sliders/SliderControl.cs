@@ -194,6 +194,7 @@ namespace Settings.Sliders {
 		/// the converter stay unchanged.
 		/// </summary>
 		protected override void UpdateUI() {
+			if (GetCustomProperty(WorldCreator3.Properties.Strings.CustomControls.MaxValue, false) is float max) Max = max;
 			if (GetFirstDataFunction(true)?.GetData() is float f) {
 				value = (f - Min) / (Max - Min);
 				usedInt = false;

@@ -9,12 +9,14 @@ namespace WorldCreator3.Properties {
         }
 
         internal static class AttributeData {
-            internal const string AddFloatOverride = nameof(AddFloatOverride);
+            // The drop-down state hands its choice to the "onvaluechanged" custom property.
+            internal const string AddFloatOverride = "onvaluechanged";
         }
 
         internal static class CustomControls {
-            internal const string SaveArea = nameof(SaveArea);
-            // The slider states read their maximum from the "max" custom property.
+            // The name of the row that the pipelines' PreviewLayer attribute gives.
+            internal const string SaveArea = "PreviewLayer";
+            // The sliders and slider states read their maximum from the "max" custom property.
             internal const string MaxValue = "max";
         }
 

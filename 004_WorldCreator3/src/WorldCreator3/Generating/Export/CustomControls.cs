@@ -167,7 +167,7 @@ public static class CustomControls
                 uint maxLayer = pipeline.Layers - 1;
                 Control control = c[1];
                 control.SetCustomProperty(Strings.CustomControls.MaxValue, (float)maxLayer);
-                control.State?.Refresh();
+                control.UpdateControlsUI();
                 c.Enabled = maxLayer != 0;
             }
             else c.Enabled = false;
@@ -211,6 +211,9 @@ public static class CustomControls
 
             UIBuilder.BuildUI(propertyContainer, v.GetType(), null, 
                 new UIPropertyInfo(() => v), PropertyChangedType.Nothing, true);
+            // Built within the panel's own build, which does not update it, the block is updated
+            // here to show its values.
+            propertyContainer.UpdateControlsUI();
             // Pixel types with no settings leave the block empty and disabled.
             propertyContainer.Enabled = propertyContainer.Count != 0;
             

@@ -81,17 +81,17 @@ namespace WorldCreator3.Generating.Export
         public IExportInfo[] ExportInfos { get; }
 
         /// <summary>
-        /// The format picker shows PixelType, the name of the current format, and writes the chosen
-        /// name to ParsedPixelType, which makes the entry of ExportInfos with that name the Format.
+        /// The format picker lists PixelType, the formats of ExportInfos by name, and writes the
+        /// chosen one to ParsedPixelType, which makes it the Format.
         /// </summary>
         [JsonIgnore]
-        public string PixelType => Format?.ToString();
+        public IExportInfo[] PixelType => ExportInfos;
 
         [JsonIgnore]
-        public string ParsedPixelType
+        public IExportInfo ParsedPixelType
         {
-            get => PixelType;
-            set => Format = Array.Find(ExportInfos, i => i.ToString() == value) ?? Format;
+            get => Format;
+            set => Format = value;
         }
 
         public virtual bool IsPreviewLinear() => true;
@@ -100,7 +100,8 @@ namespace WorldCreator3.Generating.Export
         /// The area is kept in the shared export settings, so every exporter reads and writes the
         /// same crop rectangle.
         /// </summary>
-        [CustomControl("Format", typeof(CustomControls), nameof(CustomControls.Format), false)]
+        [CustomControl("Format", typeof(CustomControls), nameof(CustomControls.Format), true)]
+        [UISkipInside]
         public IExportInfo Format { get; set; }
 
         [MemberNameControl(nameof(FlipX), PropertyChangedType.ExportPreviewChanged)]

@@ -28,7 +28,7 @@ namespace WorldCreator3.Generating.Export
         [SortableListAttribute("GameEngine", PropertyChangedType.Nothing, true)]
         public GameEngineType GameEngine { get; set; } = GameEngineType.Unity;
 
-        [CustomControl("GameEngineScaling", typeof(HeightmapInfoPanel), "GameEngineScaling", false)]
+        [CustomControl("GameEngineScaling", typeof(HeightmapInfoPanel), nameof(HeightmapInfoPanel.AttachInfoPanel), false)]
         public float GameEngineScaling { get; set; }
 
         public enum GameEngineType
