@@ -112,6 +112,24 @@ public class ExportRunTests : IDisposable
     }
 
     [Fact]
+    public void AFolderThatCannotBeMadeIsReportedAndTheNextExportWrites()
+    {
+        // sysfs makes no folders, not even for root: the run is refused as an unwritable file is.
+        IExportPipeline height = preset.ExportPipelines.OfType<HeightmapExportPipeline>().Single();
+        using FileStream log = new(WorldCreator3.Util.Logger.FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        log.Position = log.Length;
+        export.ExportFolder = "/sys/x";
+        export.ExportElement(height);
+        Assert.True(export.ProgressHandler.Finished);
+        Assert.Contains(string.Format(WorldCreator3.Properties.Strings.Error_OpenFileWriting, "/sys/x"), new StreamReader(log).ReadToEnd());
+
+        export.ExportFolder = dir;
+        export.ExportElement(height);
+        Finish();
+        Assert.Equal(height.GetFileName(0), Path.GetFileName(Assert.Single(Directory.GetFiles(dir))));
+    }
+
+    [Fact]
     public void ExportSelectedWritesTheHeightsAsAnObjGrid()
     {
         // Each cell's height is its index over 256; the GPU computes nothing for the mesh.

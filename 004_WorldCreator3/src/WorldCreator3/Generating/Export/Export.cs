@@ -157,10 +157,21 @@ public class Export
         int count = singlePath == null ? pipelines.Sum(p => p.ExportItemCount) : pipelines.Length;
         if (!ProgressHandler.Finished || count == 0) return;
 
+        string folder = singlePath == null ? ExportFolder : Path.GetDirectoryName(Path.GetFullPath(singlePath));
+        try
+        {
+            Directory.CreateDirectory(folder);
+        }
+        catch (Exception)
+        {
+            // A folder that can't be made is reported as a file that can't be written, and no run starts.
+            Logger.Log(string.Format(Properties.Strings.Error_OpenFileWriting, folder), LogType.Error);
+            return;
+        }
+
         cancel = new CancellationTokenSource();
         ProgressHandler.StartProgress(count);
         OnExportStart?.Invoke(cancel.Token, ProgressHandler);
-        Directory.CreateDirectory(singlePath == null ? ExportFolder : Path.GetDirectoryName(Path.GetFullPath(singlePath)));
 
         foreach (IExportPipeline pipeline in pipelines)
         {
