@@ -139,11 +139,12 @@ public class ExportRunTests : IDisposable
         // A 4 x 2 corner of the 128 x 64 map, normalized: vertices are a third of a unit apart.
         export.Area = new RectF(0, 0, 4f / width, 2f / heightMap.Height);
 
-        export.ExportElement(new MeshExportPipeline { Format = new ExportInfoObj(), NamingConvention = "terrain%Format%", Normalize = true });
+        export.ExportElement(new MeshExportPipeline { Format = new ExportInfoObj(), NamingConvention = "terrain%Format%", Normalize = true, IncludeTexcoords = true });
         Finish();
 
         string[] obj = File.ReadAllLines(Path.Combine(dir, "terrain.obj"));
-        float[][] vertices = obj.Where(l => l.StartsWith("v ")).Select(l => l[2..].Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray()).ToArray();
+        float[][] Numbers(string start) => obj.Where(l => l.StartsWith(start)).Select(l => l[start.Length..].Trim().Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray()).ToArray();
+        float[][] vertices = Numbers("v ");
         Assert.Equal(3, obj.Count(l => l.StartsWith("f ")));
         // Four columns by two rows, each vertex with the height of its own cell.
         (int, int)[] cells = vertices.Select(v => ((int)MathF.Round(v[0] * 3), (int)MathF.Round(v[2] * 3))).ToArray();
@@ -152,6 +153,14 @@ public class ExportRunTests : IDisposable
         float heightScale = terrain.GetHeightScale() * terrain.PrecisionToFactor(terrain.Precision);
         foreach ((float[] v, (int x, int y)) in vertices.Zip(cells))
             Assert.Equal(heights[y * width + x] * heightScale / 3, v[1], 3);
+        // Each face corner's texture coordinate follows its vertex: u = x / 3 across, v = y / 1 down.
+        float[][] texcoords = Numbers("vt ");
+        foreach (string[] corner in obj.Where(l => l.StartsWith("f ")).SelectMany(l => l[2..].Trim().Split(' ')).Select(c => c.Split('/')))
+        {
+            float[] v = vertices[int.Parse(corner[0]) - 1], uv = texcoords[int.Parse(corner[1]) - 1];
+            Assert.Equal(v[0], uv[0], 3);
+            Assert.Equal(v[2] * 3, uv[1], 3);
+        }
     }
 
     [Fact]

@@ -235,15 +235,15 @@ internal class MeshExportPipeline : ExportConvertPipeline<MeshExportPipeline.Mes
                         //Texcoords
                         if (IncludeTexcoords)
                         {
-                            // u follows rows and v follows columns; for glTF 2, v is flipped to 1
-                            // - x/(width-1).
+                            // u follows x and v follows y, as the vertices do; for glTF 2, v is
+                            // flipped to 1 - y/(height-1).
                             if (exportInfo.FileFormat != MeshExportFormat.Gltf2)
                             {
-                                texcoords.Add(new Vector3D((float)y / (height - 1), (float)x / (width - 1), 0));
+                                texcoords.Add(new Vector3D((float)x / (width - 1), (float)y / (height - 1), 0));
                             }
                             else
                             {
-                                texcoords.Add(new Vector3D((float)y / (height - 1), 1 - (float)x / (width - 1), 0));
+                                texcoords.Add(new Vector3D((float)x / (width - 1), 1 - (float)y / (height - 1), 0));
                             }
                         }
 
