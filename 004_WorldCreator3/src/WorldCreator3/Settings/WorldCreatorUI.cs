@@ -1418,6 +1418,8 @@ public static class WorldCreatorUI {
         Control exportSelectedButton = AddButton(folderButtons, Strings.Button_Export_ExportSelected, 20);
         Control exportAllButton = AddButton(folderButtons, Strings.Button_Export_ExportAll, 20);
         exportAllButton.Margin = new Margin(5, 0, 0, 0);
+        // The buttons clip their captions, so that a row too short for them shortens them.
+        foreach (Control button in folderButtons) button.ClipContent = true;
 
         selectFolderButton.OnMouseDown += (c, e) => FileDialog.SelectFolder(ref WorldCreator.Properties.Export.ExportFolder, out _);
         openFolderButton.OnMouseDown += (c, e) => WorldCreator.Properties.Export.OpenExportFolder();

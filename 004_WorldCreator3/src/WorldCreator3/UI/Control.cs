@@ -728,7 +728,9 @@ public partial class Control : IEnumerable<Control>
     /// Top-down: gives every enabled child its bounds. Along the layout direction the children
     /// follow each other; Fill children get what their style draws and share what is left, by
     /// their fill weight. Across it (and on both axes with direction None) each child is placed
-    /// by its alignment in the inner area less its margin; Fill takes that whole space.
+    /// by its alignment in the inner area less its margin; Fill takes that whole space. A row too
+    /// short for its children takes what it lacks from those that clip their content, by their
+    /// width (a column scrolls instead).
     /// </summary>
     private void ArrangeChildren()
     {
@@ -736,16 +738,18 @@ public partial class Control : IEnumerable<Control>
         Vector2 innerSize = Vector2.Max(Vector2.Zero, size - new Vector2(Padding.Width, Padding.Height));
         int main = LayoutDirection == LayoutDirection.None ? -1 : (int)LayoutDirection;
 
-        float fixedSum = 0, weightSum = 0;
+        float fixedSum = 0, weightSum = 0, clipped = 0;
         foreach (Control child in children)
         {
             if (!child.Enabled || main < 0) continue;
             fixedSum += Extent(child.Margin, main);
             bool fill = child.Mode(main) == LayoutMode.Fill;
             if (fill) weightSum += child.FillWeight(main);
+            else if (child.ClipContent) clipped += child.desiredSize[main];
             fixedSum += fill ? child.styleSize[main] : child.desiredSize[main];
         }
         float free = main < 0 ? 0 : MathF.Max(0, innerSize[main] - fixedSum);
+        float cut = main == 0 && clipped > 0 ? MathF.Min(1, MathF.Max(0, fixedSum - innerSize[main]) / clipped) : 0;
 
         // Sizes first, so that the scroll offset can be clamped to the content before placing.
         float contentHeight = 0;
@@ -756,7 +760,7 @@ public partial class Control : IEnumerable<Control>
             for (int axis = 0; axis < 2; axis++)
             {
                 if (child.Mode(axis) != LayoutMode.Fill)
-                    s[axis] = child.desiredSize[axis];
+                    s[axis] = child.desiredSize[axis] * (axis == main && child.ClipContent ? 1 - cut : 1);
                 else if (axis == main)
                     s[axis] = child.Clamp(axis, child.styleSize[axis] + (weightSum > 0 ? free * child.FillWeight(axis) / weightSum : 0));
                 else
