@@ -22,7 +22,7 @@ public class DistributionRuleTests
         // The new rule is selected and its settings shown: a press three quarters along the scale
         // slider's track (which the blank skin gives no height) sets the scale.
         WC.Update();
-        SliderControl scale = editor.FindControl(c => c.Name == "Scale").FindControl<SliderControl>();
+        SliderControl scale = editor.FindControl(c => c.Name == "settingscontrolScale").FindControl<SliderControl>();
         Control track = scale.FindControl(c => c.Name == "MouseSlider");
         var at = new System.Numerics.Vector2(track.GlobalBounds.Left + track.GlobalBounds.Width * 0.75f, track.GlobalBounds.Center.Y);
         var press = InputEvent.MousePress(at, MouseButton.Left, SDL_Keymod.None);

@@ -95,7 +95,7 @@ public class FilterGenerationTests(Tests.Session.SessionFixture session)
         Tests.Tools.Ui.ShowRootBiome("BiomeButton");
         WC.Update();
         Control operation = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.DataObjectFunc is UIPropertyInfo p
-            && p.ControlAttribute?.Name == nameof(Biome.Operation) && p.GetObject() == root);
+            && p.ControlAttribute?.MemberName == nameof(Biome.Operation) && p.GetObject() == root);
         constants.Update(new byte[256]);
         operation.DataObjectFunc.SetData(BaseShapeOperation.None, true);
         Generate();

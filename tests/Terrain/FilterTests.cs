@@ -91,7 +91,7 @@ public class FilterTests(Tests.Session.SessionFixture session)
         // The selected filter's settings panel: its strength set as its slider sets it.
         var filter = (FilterBase)Biomes.SelectedFilter.Settings.Filter;
         Control strength = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.DataObjectFunc is UIPropertyInfo p
-            && p.ControlAttribute?.Name == nameof(FilterBase.GeneralStrength) && p.GetObject() == filter);
+            && p.ControlAttribute?.MemberName == nameof(FilterBase.GeneralStrength) && p.GetObject() == filter);
         strength.DataObjectFunc.SetData(40f, true);
         Assert.Equal(40f, filter.GeneralStrength);
         Assert.True(PendingChanges.HasFlag(PropertyChangedType.FilterChanged));
@@ -102,11 +102,11 @@ public class FilterTests(Tests.Session.SessionFixture session)
         // shows 1024ths of the terrain).
         Control root = WC.UIManager.Canvases[0].GetRoot(UILayer.Default);
         Control area = root.FindControl(c => c.DataObjectFunc is UIPropertyInfo p
-            && p.ControlAttribute?.Name == nameof(FilterArea.Enabled) && p.GetObject() == filter.Area);
+            && p.ControlAttribute?.MemberName == nameof(FilterArea.Enabled) && p.GetObject() == filter.Area);
         Ui.Raise(area.FindControl<ToggleButton>(), nameof(Control.OnMouseDown));
         Assert.True(filter.Area.Enabled);
         Control position = root.FindControl(c => c.State is Vector2State && c.GetFirstDataFunction() is UIPropertyInfo p
-            && p.ControlAttribute?.Name == nameof(FilterArea.Position) && p.GetObject() == filter.Area);
+            && p.ControlAttribute?.MemberName == nameof(FilterArea.Position) && p.GetObject() == filter.Area);
         Control x = position.First(c => c.TemplateControl == "textbox");
         x.Focus();
         foreach (SDL_Keycode key in new[] { SDL_Keycode.SDLK_END, SDL_Keycode.SDLK_BACKSPACE })

@@ -31,7 +31,7 @@ public class GenerateTests(Tests.Session.SessionFixture session)
     {
         WC.NewProject(true);
         Control precision = WC.UIManager.Canvases[0].GetRoot(UILayer.Default)
-            .FindControl(c => c.DataObjectFunc is UIPropertyInfo p && p.ControlAttribute?.Name == nameof(TerrainBase.Precision));
+            .FindControl(c => c.DataObjectFunc is UIPropertyInfo p && p.ControlAttribute?.MemberName == nameof(TerrainBase.Precision));
         long logged = LogLength(session);
 
         // The precision's control raises ForceGenerate | AllChanged.

@@ -17,7 +17,7 @@ namespace Tests.Tools;
 [Collection("Session")]
 public class ScreenshotTests
 {
-    private static void Press(SDL_Keycode key)
+    internal static void Press(SDL_Keycode key)
     {
         foreach (SDL_EventType type in new[] { SDL_EventType.KeyDown, SDL_EventType.KeyUp })
         {
@@ -70,7 +70,7 @@ public class ScreenshotTests
 
             Press(SDL_Keycode.SDLK_F12);
             string f12 = Assert.Single(Directory.GetFiles(folder, "WorldCreator-*.jpg").Except(before));
-            Ui.Click(Ui.Canvas.GetRoot(UILayer.Default).FindControl(c => c.Name == nameof(Toolbar.Screenshot)));
+            Ui.Click(Ui.Canvas.GetRoot(UILayer.Default).FindControl(c => c.Name == "settingscontrol" + nameof(Toolbar.Screenshot)));
             string toolbar = Assert.Single(Directory.GetFiles(folder, "WorldCreator-*.jpg").Except(before).Except([f12]));
             Texture target = WC.Renderer.MainRenderTexture;
             foreach (string file in new[] { f12, toolbar })

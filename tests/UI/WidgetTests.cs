@@ -40,9 +40,9 @@ public class WidgetTests
         UIBuilder.BuildUI(panel, typeof(Sample), null, new UIPropertyInfo(() => sample));
 
         // The category header, then its group holding the rows; ignored and plain members get none.
-        Assert.Equal(new[] { "General", "GeneralGroup" }, panel.Select(c => c.Name));
+        Assert.Equal(new[] { "settingscontrolGeneral", "GeneralGroup" }, panel.Select(c => c.Name));
         Control group = panel[1];
-        Assert.Equal(new[] { "Enabled", "Detail" }, group.Select(c => c.Name));
+        Assert.Equal(new[] { "settingscontrolEnabled", "Detail" }, group.Select(c => c.Name));
         Assert.False(group[1].Enabled);
 
         ToggleButton toggle = group[0].FindControl<ToggleButton>();

@@ -73,7 +73,7 @@ public class Export
         selectedPreset = new ExportPreset { Name = "Default" };
         selectedPreset.ExportPipelines.AddRange(new IExportPipeline[]
         {
-            new HeightmapExportPipeline { Enabled = true, Format = new ExportInfoRaw { BitDepth = RawBitDepth.Int16 } },
+            new HeightmapExportPipeline { Enabled = true, Format = new ExportInfoRaw { BitDepth = RawBitDepth.Int16, Channels = ExportChannels.R } },
             new SplatmapExportPipeline { Enabled = true },
             new NormalMapExportPipeline(),
             new ColormapExportPipeline(),
