@@ -3,9 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using Configuration;
 using Newtonsoft.Json;
+using SettingsControls;
 using SkiaSharp;
+using Tuning;
 using WorldCreator3.Settings;
+using WorldCreator3.Settings.Attributes;
+using WorldCreator3.Settings.ChildControls;
 using WorldCreator3.Settings.Presets;
+using WorldCreator3.UI;
+using TextBoxControlAttribute = zIE380sy1mu80wONs0r.TextBoxControlAttribute;
 
 namespace WorldCreator3;
 
@@ -54,6 +60,7 @@ public class User
 
     public event Action<bool> OnRealtimeGeneratorToggled;
 
+    [MemberNameControl(nameof(RealtimeGenerator))]
     public bool RealtimeGenerator
     {
         get => realtimeGenerator;
@@ -65,8 +72,14 @@ public class User
         }
     }
 
+    [MemberNameControl(nameof(LimitFps))]
     public bool LimitFps { get; set; } = true;
+    [RangeSliderControl(1, 240, false, nameof(TargetFps))]
     public int TargetFps { get; set; } = 60;
+    [MemberNameControl(nameof(UpdateTerrainWhileGenerating))]
+    public bool UpdateTerrainWhileGenerating { get; set; }
+    [TextBoxControl(nameof(MapTilerServiceToken))]
+    public string MapTilerServiceToken { get; set; }
     /// <summary>
     /// -1 until an adapter is chosen.
     /// </summary>
@@ -85,23 +98,30 @@ public class User
     public string LastMaskImportFolder;
     public string LastBaseShapeImportFolder;
 
+    [MemberNameControl(nameof(ShowHeatmap), PropertyChangedType.HeatmapChanged)]
+    [Category("UserInterface", "MenuCategory", order: 1)]
+    [Layout(nameof(ShowHeatmap), LayoutMode.Fill, LayoutMode.Shrink, LayoutDirection.Vertical, parent: "container", marginX: Scene.margin, paddingX: Scene.padding, Order = 2)]
     public bool ShowHeatmap { get; set; }
+    [MemberNameControl(nameof(ShowTopo), PropertyChangedType.RenderSettingsChanged)]
     public bool ShowTopo { get; set; }
+    [ChildControl(nameof(Highlight))]
     public SKColor Highlight { get; set; } = SKColors.DodgerBlue;
     public SKColor HeatmapFill { get; set; } = SKColors.Red;
     public SKColor HeatmapBackground { get; set; } = SKColors.Transparent;
     public SKColor AreaFill { get; set; } = SKColors.White.WithAlpha(64);
     public SKColor AreaBorder { get; set; } = SKColors.White;
+    [ChildControl(nameof(MainBackground))]
     public SKColor MainBackground { get; set; } = SKColors.Black;
     public bool SunEnabled { get; set; } = true;
+    [MemberNameControl(nameof(TransparentBackground))]
     public bool TransparentBackground { get; set; }
+    [MemberNameControl(nameof(TransparentMenu))]
     public bool TransparentMenu { get; set; }
     public float BlurStrength { get; set; } = 0.25f;
 
     public bool GenerateFilters { get; set; } = true;
     public bool GenerateMaterials { get; set; } = true;
     public bool FilterLivePreview { get; set; }
-    public bool UpdateTerrainWhileGenerating { get; set; }
     public float PerformanceTimeScale { get; set; } = 1f;
     /// <summary>
     /// Milliseconds the generator may take per frame: one frame at 60 fps.
@@ -113,8 +133,9 @@ public class User
     public int MaxGenerationSteps { get; set; } = 32;
 
     public bool UseTextureImportPattern { get; set; }
+    [Category(nameof(TextureImportPatterns), "MenuCategory", order: 1)]
+    [Layout(nameof(TextureImportPatterns), LayoutMode.Fill, LayoutMode.Shrink, LayoutDirection.Vertical, parent: "container", marginX: Scene.margin, paddingX: Scene.padding, Order = 2)]
     public TextureImportPattern TextureImportPatterns { get; set; } = new();
-    public string MapTilerServiceToken { get; set; }
 
     public void AddRecentProject(string path)
     {
