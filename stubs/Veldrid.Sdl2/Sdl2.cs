@@ -51,6 +51,7 @@ namespace Veldrid.Sdl2
 		SDLK_y = 'y',
 		SDLK_z = 'z',
 		K_F1 = 0x4000003A,
+		SDLK_F2 = 0x4000003B,
 		SDLK_F5 = 0x4000003E,
 		SDLK_F6 = 0x4000003F,
 		SDLK_F11 = 0x40000044,

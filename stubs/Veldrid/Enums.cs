@@ -193,7 +193,7 @@ namespace Veldrid
 	public enum Key
 	{
 		ShiftLeft, ControlLeft, AltLeft, Escape, KeypadEnter,
-		F1, F3, F5, F6, F11, F12,
+		F1, F2, F3, F5, F6, F11, F12,
 		A, D, E, F, Q, R, S, T, W,
 	}
 

@@ -12,9 +12,9 @@ using WC = WorldCreator3.WorldCreator;
 namespace Tests.Tools;
 
 /// <summary>
-/// The layout and skin editor over the started program. Nothing in the program switches it on, so
-/// the test sets its edit mode. Its saves go to the data folder beside the program (the test's
-/// output folder), whose files are put back afterwards.
+/// The layout and skin editor over the started program, switched on behind the login by the main
+/// loop's F2. Its saves go to the data folder beside the program (the test's output folder), whose
+/// files are put back afterwards.
 /// </summary>
 [Collection("Session")]
 public class UIEditorTests : IDisposable
@@ -22,11 +22,12 @@ public class UIEditorTests : IDisposable
     private static readonly string[] Saved = ["ui/template.xml", "ui/uiskin.uiskin", "ui/base.layout", "ui/base.shading"];
     private readonly Dictionary<string, byte[]> originals = Saved.ToDictionary(f => f, f => File.ReadAllBytes(WC.DataPath + f));
     private readonly UIEditor editor = WC.UIEditor;
+    private readonly IDisposable login = Ui.BehindLogin();
 
     public UIEditorTests()
     {
-        editor.EditMode = true;
-        WC.Update();
+        Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_F2, SDL_Keymod.None);
+        Key(SDL_EventType.KeyUp, SDL_Keycode.SDLK_F2, SDL_Keymod.None);
     }
 
     public void Dispose()
@@ -37,6 +38,7 @@ public class UIEditorTests : IDisposable
         editor.EditorWindow.SkinEditor.Skin.Load();
         editor.EditMode = false;
         WC.Update();
+        login.Dispose();
     }
 
     private static void Key(SDL_EventType type, SDL_Keycode key, SDL_Keymod mod)
@@ -55,6 +57,15 @@ public class UIEditorTests : IDisposable
     /// </summary>
     private static string Tree(Control c)
         => $"{c.Name}:{c.StyleName}:{c.HorizontalLayoutMode}:{c.VerticalLayoutMode}:{c.Padding}[{string.Join(",", c.Select(Tree))}]";
+
+    [Fact]
+    public void F2SwitchesTheEditorOnAndPressedAgainOff()
+    {
+        Assert.True(editor.EditMode);
+        Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_F2, SDL_Keymod.None);
+        Key(SDL_EventType.KeyUp, SDL_Keycode.SDLK_F2, SDL_Keymod.None);
+        Assert.False(editor.EditMode);
+    }
 
     [Fact]
     public void ATreeEditAndAStyleEditAreSavedByTheToolboxAndLoadBackEqual()

@@ -624,6 +624,8 @@ public static class WorldCreator
 
 		if(!UIManager.IsDialogActive)
 		{
+			if(Input.IsKeyPressed(Key.F2))
+				UIEditor.EditMode = !UIEditor.EditMode;
 			if(Input.IsKeyPressed(Key.F3))
 				UIManager.Enabled = !UIManager.Enabled;
 
