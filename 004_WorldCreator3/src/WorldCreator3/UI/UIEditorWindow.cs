@@ -23,6 +23,8 @@ public class UIEditorWindow : Control
         LayoutDirection = LayoutDirection.Vertical;
         Selectable = true;
         StyleName = "window";
+        // Beside the editor's 200 px toolbox.
+        Margin = new Margin(200, 0, 0, 0);
 
         var bar = AddGet(new Control
             { Text = "UI-Editor", VerticalLayoutMode = LayoutMode.Content, HorizontalLayoutMode = LayoutMode.Fill, StyleName = "editor_bar"});

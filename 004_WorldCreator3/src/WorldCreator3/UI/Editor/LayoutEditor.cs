@@ -49,6 +49,10 @@ public class LayoutEditor : UI.Control
 			HorizontalLayoutMode = UI.LayoutMode.Fill,
 			VerticalLayoutMode = LayoutMode.Shrink,
 			MinHeight = 150,
+			// As tall as the skin tab's panel, so the editor window stays within the screen; the
+			// tree scrolls inside.
+			MaxHeight = 1000,
+			ClipContent = true,
 			LayoutDirection = LayoutDirection.Horizontal,
 		});
 
