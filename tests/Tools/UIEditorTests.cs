@@ -12,9 +12,9 @@ using WC = WorldCreator3.WorldCreator;
 namespace Tests.Tools;
 
 /// <summary>
-/// The layout and skin editor over the started program, switched on behind the login by the main
-/// loop's F2. Its saves go to the data folder beside the program (the test's output folder), whose
-/// files are put back afterwards.
+/// The layout and skin editor over the started program, switched on by the main loop's F2 behind
+/// the login (the login screen then comes back). Its saves go to the data folder beside the program
+/// (the test's output folder), whose files are put back afterwards.
 /// </summary>
 [Collection("Session")]
 public class UIEditorTests : IDisposable
@@ -22,13 +22,8 @@ public class UIEditorTests : IDisposable
     private static readonly string[] Saved = ["ui/template.xml", "ui/uiskin.uiskin", "ui/base.layout", "ui/base.shading"];
     private readonly Dictionary<string, byte[]> originals = Saved.ToDictionary(f => f, f => File.ReadAllBytes(WC.DataPath + f));
     private readonly UIEditor editor = WC.UIEditor;
-    private readonly IDisposable login = Ui.BehindLogin();
 
-    public UIEditorTests()
-    {
-        Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_F2, SDL_Keymod.None);
-        Key(SDL_EventType.KeyUp, SDL_Keycode.SDLK_F2, SDL_Keymod.None);
-    }
+    public UIEditorTests() => PressF2();
 
     public void Dispose()
     {
@@ -38,7 +33,19 @@ public class UIEditorTests : IDisposable
         editor.EditorWindow.SkinEditor.Skin.Load();
         editor.EditMode = false;
         WC.Update();
-        login.Dispose();
+    }
+
+    /// <summary>
+    /// Behind the login the scene renders, as the start menu taken off after a login turns it on;
+    /// its frames take the ray casts that the main screen asks for meanwhile.
+    /// </summary>
+    private static void PressF2()
+    {
+        using var _ = Ui.BehindLogin();
+        WC.SceneEnabled = true;
+        Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_F2, SDL_Keymod.None);
+        Key(SDL_EventType.KeyUp, SDL_Keycode.SDLK_F2, SDL_Keymod.None);
+        WC.SceneEnabled = false;
     }
 
     private static void Key(SDL_EventType type, SDL_Keycode key, SDL_Keymod mod)
@@ -62,8 +69,7 @@ public class UIEditorTests : IDisposable
     public void F2SwitchesTheEditorOnAndPressedAgainOff()
     {
         Assert.True(editor.EditMode);
-        Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_F2, SDL_Keymod.None);
-        Key(SDL_EventType.KeyUp, SDL_Keycode.SDLK_F2, SDL_Keymod.None);
+        PressF2();
         Assert.False(editor.EditMode);
     }
 
