@@ -27,7 +27,7 @@ public class SettingsTabTests
             Assert.True(panel.IsEnabledInHierarchy());
 
             Ui.Raise(panel.FindControl(c => c is ToggleButton && c.Name == nameof(User.LimitFps)), nameof(Control.OnMouseDown));
-            Control fps = panel.FindControl(c => c.Name == nameof(User.TargetFps)).FindControl<SliderControl>().Textbox;
+            Control fps = panel.FindControl(c => c.Name == "settingscontrol" + nameof(User.TargetFps)).FindControl<SliderControl>().Textbox;
             fps.Focus();
             Ui.Raise(fps, nameof(Control.OnDoubleClick));
             Ui.Type("30");
