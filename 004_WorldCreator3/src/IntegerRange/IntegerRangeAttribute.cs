@@ -28,6 +28,8 @@ namespace IntegerRange
             // A new converter is built for each control, using the readonly bounds. The text
             // field's values pass through it.
             var converter = new TextConverterInt(MinValue, MaxValue);
+            // Typed text updates the data without an undo record.
+            converter.OnTextChanged += v => propertyInfo.SetData(v, false);
 
             c.AddGet<IntField>(new()
             {
