@@ -89,6 +89,15 @@ public class ColorPickerPopupState : ControlState
             control2.Add(control3);
             control.Canvas.ShowPopup(control2, control);
             lastPopup = control2;
+            // The template's text box edits the colour as hex text (AARRGGBB).
+            if (control3.FindControl(c => c.State is TextState)?.State is TextState textState)
+            {
+                var converter = new TextConverterHexColor();
+                textState.Converter = converter;
+                if (control1.DataObjectFunc?.GetData() is SKColor color)
+                    converter.Value = color;
+                converter.OnTextChanged += SetColor;
+            }
         }
     }
 
