@@ -19,13 +19,15 @@ namespace WorldCreator3.UI.Controls.State
         {
             if (this.control == control) return;
             this.control = control;
+            // Built without a canvas, it builds its boxes when it is first drawn on one.
+            control.OnBeforeRenderControl += (_, _) => { if (boxes[0] == null) Refresh(); };
             Refresh();
         }
 
         public override void Refresh()
         {
             control.Clear();
-            // Without a canvas there is no template, so nothing is built.
+            // Without a canvas there is no template, so nothing is built until the first draw.
             if (control.Canvas == null) return;
             string[] names = { "X", "Y", Properties.Strings.Abbreviation_Width, Properties.Strings.Abbreviation_Height };
             for (int i = 0; i < 4; i++)

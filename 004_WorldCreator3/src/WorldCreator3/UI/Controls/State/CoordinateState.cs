@@ -30,6 +30,8 @@ namespace WorldCreator3.UI.Controls.State
             // second, different control throws.
             if (this.control != null) throw new NotSupportedException();
             this.control = control;
+            // Built without a canvas, it builds its text boxes when it is first drawn on one.
+            control.OnBeforeRenderControl += (_, _) => { if (textboxN == null) Refresh(); };
             Refresh();
         }
 
@@ -37,8 +39,8 @@ namespace WorldCreator3.UI.Controls.State
         {
             Release();
             control.Clear();
-            // Without a canvas nothing is built. The text boxes stay null, and UpdateUI then does
-            // nothing.
+            // Without a canvas nothing is built. The text boxes stay null until the first draw, and
+            // UpdateUI then does nothing.
             if (control.Canvas == null) return;
 
             textboxN = Create(Strings.Abbreviation_North + " [Lat]", out textConverterN, out textStateN);
