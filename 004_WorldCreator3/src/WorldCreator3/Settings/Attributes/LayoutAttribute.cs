@@ -56,9 +56,10 @@ namespace WorldCreator3.Settings.Attributes
         }
 
         /// <summary>
-        /// fillmode and minmode are the horizontal and vertical layout modes.
+        /// fillmode and minmode are the horizontal and vertical layout modes; the group stacks its
+        /// rows vertically, as the other groups do.
         /// </summary>
-        public LayoutAttribute(string name, LayoutMode fillmode, LayoutMode minmode) : this(name, horizontalLayout: fillmode, verticalLayout: minmode) { }
+        public LayoutAttribute(string name, LayoutMode fillmode, LayoutMode minmode) : this(name, horizontalLayout: fillmode, verticalLayout: minmode, layoutDirection: LayoutDirection.Vertical) { }
 
         /// <summary>
         /// parent is the style of the group ("container", as the other groups pass it); marginX
