@@ -20,6 +20,6 @@ namespace WorldCreator3.UI.Controls.State
     /// </summary>
     public static class DataVisualizer
     {
-        public const string SeperatorCharText = nameof(SeperatorCharText);
+        public const string SeperatorCharText = ": ";
     }
 }
