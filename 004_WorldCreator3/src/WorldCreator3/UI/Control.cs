@@ -36,7 +36,11 @@ public partial class Control : IEnumerable<Control>
     #region Properties
     [JsonProperty] public string Name { get; set; }
     [JsonProperty] public virtual string Text { get; set; }
-    public string GetText() => Text;
+    /// <summary>
+    /// The text drawn: Text or, when it is null, the control's custom property "text" (a list row's
+    /// caption).
+    /// </summary>
+    public string GetText() => Text ?? GetCustomProperty("text", false) as string;
     [JsonProperty] public string IconName { get; set; }
     public object Tag { get; set; }
 
