@@ -16,5 +16,8 @@ public class TreeViewElementBiome : TreeViewElement<Biome>
 
     protected override TreeViewElement<Biome> CreateElement(Biome item) => new TreeViewElementBiome(item);
 
-    protected override string GetTitle() => Item?.Name;
+    /// <summary>
+    /// The template's title label shows the name, so the row itself shows none.
+    /// </summary>
+    protected override string GetTitle() => null;
 }

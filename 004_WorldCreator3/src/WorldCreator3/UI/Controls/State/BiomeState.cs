@@ -449,6 +449,9 @@ public class BiomeState : ControlState
         // after a toggle.
         if (biome == null)
             return;
+        // The name follows a rename.
+        if (titleLabel != null)
+            titleLabel.Text = biome.Name;
         if (visibleButton != null)
             visibleButton.IconName = biome.Enabled ? "icons.visible" : "icons.invisible";
     }
