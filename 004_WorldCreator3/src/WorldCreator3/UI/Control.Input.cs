@@ -206,7 +206,8 @@ public partial class Control
     /// <summary>
     /// A left press focuses the deepest Selectable control and starts the drag of the deepest
     /// DragEnabled one before OnMouseDown runs, so handlers see the new focus and can take the
-    /// drag over with StartDrag.
+    /// drag over with StartDrag. A press on a control inside this one uses the event, so the
+    /// layers below (under a popup) get none.
     /// </summary>
     private void MousePress(InputEvent e, List<Control> chain)
     {
@@ -225,6 +226,7 @@ public partial class Control
         foreach (Control c in chain)
             c.DoTransition(TransitionType.MouseDown);
         Bubble(e, chain);
+        if (chain.Count > 0 && chain[0] != this) e.Use();
     }
 
     /// <summary>
