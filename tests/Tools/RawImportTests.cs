@@ -50,9 +50,12 @@ public class RawImportTests : IDisposable
         WorldCreator3.WorldCreator.Update();
         Set(dialog, nameof(RawImportSettings.BitDepth), RawBitDepth.Int16);
         Set(dialog, nameof(RawImportSettings.BigEndian), true);
-        Set(dialog, nameof(RawImportSettings.HeaderSize), 3);
-        Set(dialog, nameof(RawImportSettings.Width), 3);
-        Set(dialog, nameof(RawImportSettings.Height), 2);
+        // The sizes are typed into their boxes.
+        void Type(string setting, string text) => Ui.Retype(dialog.FindControl(c => c.Name == "DataValue" && c.Parent.Name == setting), text);
+        Type(nameof(RawImportSettings.HeaderSize), "3");
+        Type(nameof(RawImportSettings.Width), "3");
+        Type(nameof(RawImportSettings.Height), "2");
+        Assert.Equal((3, 2, 3), (User.RawImportSettings.Width, User.RawImportSettings.Height, User.RawImportSettings.HeaderSize));
         Control ok = dialog[2][1];
 
         // 3 + 3 x 2 x 2 bytes are more than the file holds: the dialog stays with its warning.
@@ -61,7 +64,7 @@ public class RawImportTests : IDisposable
         Assert.Same(dialog, Ui.Canvas.GetRoot(UILayer.Dialog)[0]);
         Assert.Equal("RawImport_Warning_FileToSmall", dialog[1].Last().Text);
 
-        Set(dialog, nameof(RawImportSettings.Width), 2);
+        Type(nameof(RawImportSettings.Width), "2");
         Ui.Click(ok);
         (UIDialog.DialogResult result, RawImportSettings settings) = Assert.Single(results);
         Assert.Equal(UIDialog.DialogResult.Ok, result);

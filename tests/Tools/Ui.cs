@@ -73,6 +73,21 @@ internal static class Ui
     }
 
     /// <summary>
+    /// Double-clicks a text box by pointer (which focuses it and selects its text), then types the
+    /// text over the selection and presses Enter.
+    /// </summary>
+    public static void Retype(Control box, string text)
+    {
+        Vector2 at = box.GlobalBounds.Center;
+        for (int i = 0; i < 2; i++)
+        {
+            WC.UIManager.SendInputEvent(InputEvent.MousePress(at, MouseButton.Left, SDL_Keymod.None));
+            WC.UIManager.SendInputEvent(InputEvent.MouseUp(at, MouseButton.Left, SDL_Keymod.None));
+        }
+        Type(text);
+    }
+
+    /// <summary>
     /// Drags a control to a point and drops it there.
     /// </summary>
     public static void Drag(Control control, Vector2 to)
