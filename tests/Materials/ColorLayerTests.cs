@@ -17,6 +17,7 @@ public class ColorLayerTests
     [Fact]
     public void ColourLayersAreAddedTheirColourSetAndCtrlZCtrlYUndoAndRedoTheAdd()
     {
+        using var _ = Ui.BehindLogin();
         BiomeSettings biomes = WC.Properties.BiomeSettings;
         WC.NewProject(true);
         WC.Update();
@@ -39,11 +40,12 @@ public class ColorLayerTests
         // The list shows the newest layer first.
         Assert.Equal(layers.AsEnumerable().Reverse(), list.FindControl(c => c.Name == "items").Select(c => c.GetFirstDataFunction().GetData()));
 
-        // Selecting the layer built its settings in the materials panel; the colour field's picker
-        // (the state of its template) writes the chosen colour through the field's data.
+        // Selecting the layer built its settings in the materials panel; a click on the colour field
+        // opens its picker, whose text box, typed into, writes the colour through the field's data
+        // (without an undo step, as the picker records none).
         Control color = MaterialsPanel.Root.FindControl(c => c.Name == "MaterialSettingsPanel").FindControl(c => c.DataObjectFunc?.Type == typeof(SKColor));
-        var picker = (ColorPickerPopupState)color.FindControl(c => c.State is ColorPickerPopupState).State;
-        picker.SetColor(SKColors.Red);
+        Ui.Click(color.FindControl(c => c.State is ColorPickerPopupState));
+        Ui.Retype(Ui.Canvas.CurrentPopup.FindControl(c => c.State is TextState), "FF0000");
         Assert.Equal(SKColors.Red, layer.Settings.Color);
 
         // Ctrl+Z and Ctrl+Y through the main screen's key handling, routed as the canvas routes keys
