@@ -68,21 +68,28 @@ public class TemplateTests
     }
 
     /// <summary>
-    /// The map panel's position field: its coordinate state builds a north and an east box from
-    /// the decimal template when it is refreshed on the canvas (as leaving the UI editor does), and
-    /// typing a latitude writes the position in Mercator units.
+    /// The map panel's position field and the export tab's area field, built off the canvas as
+    /// settings panels are, build their boxes from the decimal template when first drawn: a north
+    /// and an east box, and X, Y, width and height. Typing a latitude writes the position in
+    /// Mercator units.
     /// </summary>
     [Fact]
-    public void ACoordinateFieldBuildsItsDecimalBoxesAndTypingWritesThePosition()
+    public void CoordinateAndAreaFieldsBuildTheirDecimalBoxesAndTypingWritesThePosition()
     {
+        using var _ = Tests.Tools.Ui.BehindLogin();
         BiomeSettings biomes = WC.Properties.BiomeSettings;
         BiomeProperty shown = biomes.SelectedProperty;
+        Control root = WC.UIManager.Canvases[0].GetRoot(UILayer.Default);
+        Control[] Boxes(Control field) => field.Where(c => c.TemplateControl == "controlgeneraldecimal").ToArray();
+        void Open(string tab) => Tests.Tools.Ui.Raise(root.FindControl(c => c.Name == "tab" && c[0].Text == tab), nameof(Control.OnMouseDown));
+        Open(WorldCreator3.Properties.Strings.MenuCategory_Export);
+        Tests.Tools.Ui.Raise(root.FindControl(c => c.TemplateControl == "ExportListItem"), nameof(Control.OnMouseDown));
+        Assert.Equal(4, Boxes(root.FindControl(c => c.State is AreaState)).Length);
+        Open(WorldCreator3.Properties.Strings.MenuCategory_Biomes);
         Tests.Tools.Ui.ShowRootBiome("Map");
         try
         {
-            Control field = WC.UIManager.Canvases[0].GetRoot(UILayer.Default).FindControl(c => c.State is CoordinateState);
-            field.State.Refresh();
-            Control[] boxes = field.Where(c => c.TemplateControl == "controlgeneraldecimal").ToArray();
+            Control[] boxes = Boxes(root.FindControl(c => c.State is CoordinateState));
             Assert.Equal(2, boxes.Length);
             float east = biomes.RootBiome.Map.Position.MercatorToLonLat().X;
 
