@@ -1,9 +1,12 @@
 using GradientEditor2;
+using PresetEditing;
 using SkiaSharp;
 using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator3.Settings;
 using WorldCreator3.UI;
+using WorldCreator3.UI.Controls;
+using WorldCreator3.UI.Controls.State;
 using Xunit;
 using WC = WorldCreator3.WorldCreator;
 
@@ -49,5 +52,34 @@ public class GradientTests
         // The scene's gradient texture is rebuilt from the new colours (B8G8R8A8).
         byte[] texels = Tests.Imaging.MipmapTests.ReadLevel(WC.Renderer.Graphics, gradient.GetTexture(), 0);
         Assert.Equal(new byte[] { 255, 0, 0, 255 }, texels[..4]);
+    }
+
+    /// <summary>
+    /// By pointer: a segment pressed shows its settings with a preset bar, whose edit button opens
+    /// the preset popup over the segment's Blend dropdown; the popup's button, pressed, turns into
+    /// its name box instead of the dropdown opening its list.
+    /// </summary>
+    [Fact]
+    public void APresetPopupButtonTakesThePressBeforeTheDropdownUnderIt()
+    {
+        using var _ = Tests.Tools.Ui.BehindLogin();
+        TextureProperties layer = WC.Properties.BiomeSettings.RootBiome.TextureProperties[0];
+        layer.Settings.GradientInfo.GradientType = GradientType.Custom;
+        GradientEditorControl editor = MaterialsPanel.Show(layer).FindControl<GradientEditorControl>();
+        void Press(Control c)
+        {
+            WC.UIManager.SendInputEvent(InputEvent.MousePress(c.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
+            WC.UIManager.SendInputEvent(InputEvent.MouseUp(c.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
+            WC.Update();
+        }
+        Press(editor.FindControls(c => c.Name == "segmentControl").ElementAt(1));
+        Press(editor.FindControl<PresetSelectorBar>()[0]);
+        WC.Update(); // the popup is placed once laid out
+        var popup = Assert.IsType<ProjectPresetList>(Tests.Tools.Ui.Canvas.CurrentPopup);
+        TextInputButton button = popup.FindControl<TextInputButton>();
+        Assert.NotNull(MaterialsPanel.Root.Pick(button.GlobalBounds.Center).FindParent(c => c.Name == "OperationMode"));
+        Press(button);
+        Assert.Same(popup, Tests.Tools.Ui.Canvas.CurrentPopup);
+        Assert.True(button.FindControl<TextInput.TextBox>().Enabled);
     }
 }
