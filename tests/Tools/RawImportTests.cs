@@ -51,7 +51,7 @@ public class RawImportTests : IDisposable
         Set(dialog, nameof(RawImportSettings.BitDepth), RawBitDepth.Int16);
         Set(dialog, nameof(RawImportSettings.BigEndian), true);
         // The sizes are typed into their boxes.
-        void Type(string setting, string text) => Ui.Retype(dialog.FindControl(c => c.Name == "DataValue" && c.Parent.Name == setting), text);
+        void Type(string setting, string text) => Ui.Retype(dialog.FindControl(c => c.Name == "DataValue" && c.Parent.Name == "settingscontrol" + setting), text);
         Type(nameof(RawImportSettings.HeaderSize), "3");
         Type(nameof(RawImportSettings.Width), "3");
         Type(nameof(RawImportSettings.Height), "2");
