@@ -81,6 +81,9 @@ public class ExportRunTests : IDisposable
         string[] expected = preset.ExportPipelines.Where(p => p.Enabled).SelectMany(p => Enumerable.Range(0, p.ExportItemCount).Select(i => p.GetFileName((uint)i))).ToArray();
         Assert.EndsWith(".png", height.GetFileName(0));
         Assert.Equal(expected.Order(), Directory.GetFiles(dir).Select(Path.GetFileName).Order());
+        // A splat map of one layer has no other layer to preview.
+        Ui.Raise(Rows()[preset.ExportPipelines.IndexOf(preset.ExportPipelines.OfType<SplatmapExportPipeline>().Single())], nameof(Control.OnMouseDown));
+        Assert.False(root.FindControl(c => c.Name == "settingscontrol" + nameof(SplatmapExportPipeline.PreviewLayer)).Enabled);
         // The biomes tab again, for the other tests.
         Open(WorldCreator3.Properties.Strings.MenuCategory_Biomes);
     }

@@ -14,8 +14,8 @@ namespace WorldCreator3.Properties {
         }
 
         internal static class CustomControls {
-            // The name of the row that the pipelines' PreviewLayer attribute gives.
-            internal const string SaveArea = "PreviewLayer";
+            // The name that its resource entry gives the pipelines' PreviewLayer row.
+            internal const string SaveArea = "settingscontrolPreviewLayer";
             // The sliders and slider states read their maximum from the "max" custom property.
             internal const string MaxValue = "max";
         }
