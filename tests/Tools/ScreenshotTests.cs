@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 using SkiaSharp;
 using Veldrid;
@@ -17,19 +16,6 @@ namespace Tests.Tools;
 [Collection("Session")]
 public class ScreenshotTests
 {
-    internal static void Press(SDL_Keycode key)
-    {
-        foreach (SDL_EventType type in new[] { SDL_EventType.KeyDown, SDL_EventType.KeyUp })
-        {
-            SDL_Event e = default;
-            ref SDL_KeyboardEvent keyboard = ref Unsafe.As<SDL_Event, SDL_KeyboardEvent>(ref e);
-            keyboard.type = type;
-            keyboard.keysym.sym = key;
-            Sdl2Native.SDL_PushEvent(ref e);
-            WC.Update();
-        }
-    }
-
     [Fact]
     public void F11SavesTheFrameWithItsUiInAnImageOfTheRenderTargetsSize()
     {
@@ -39,7 +25,7 @@ public class ScreenshotTests
         string[] before = Directory.GetFiles(folder, "WorldCreator-*.png");
         WC.Update();
 
-        Press(SDL_Keycode.SDLK_F11);
+        Ui.Press(SDL_Keycode.SDLK_F11);
 
         string file = Assert.Single(Directory.GetFiles(folder, "WorldCreator-*.png").Except(before));
         using SKBitmap image = SKBitmap.Decode(file);
@@ -68,7 +54,7 @@ public class ScreenshotTests
             string[] before = Directory.GetFiles(folder, "WorldCreator-*.jpg");
             WC.Update();
 
-            Press(SDL_Keycode.SDLK_F12);
+            Ui.Press(SDL_Keycode.SDLK_F12);
             string f12 = Assert.Single(Directory.GetFiles(folder, "WorldCreator-*.jpg").Except(before));
             Ui.Click(Ui.Canvas.GetRoot(UILayer.Default).FindControl(c => c.Name == "settingscontrol" + nameof(Toolbar.Screenshot)));
             string toolbar = Assert.Single(Directory.GetFiles(folder, "WorldCreator-*.jpg").Except(before).Except([f12]));

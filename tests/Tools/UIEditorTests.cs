@@ -1,5 +1,4 @@
 using System.Numerics;
-using System.Runtime.CompilerServices;
 using UIAssets;
 using Veldrid;
 using Veldrid.Sdl2;
@@ -43,20 +42,8 @@ public class UIEditorTests : IDisposable
     {
         using var _ = Ui.BehindLogin();
         WC.SceneEnabled = true;
-        Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_F2, SDL_Keymod.None);
-        Key(SDL_EventType.KeyUp, SDL_Keycode.SDLK_F2, SDL_Keymod.None);
+        Ui.Press(SDL_Keycode.SDLK_F2);
         WC.SceneEnabled = false;
-    }
-
-    private static void Key(SDL_EventType type, SDL_Keycode key, SDL_Keymod mod)
-    {
-        SDL_Event e = default;
-        ref SDL_KeyboardEvent keyboard = ref Unsafe.As<SDL_Event, SDL_KeyboardEvent>(ref e);
-        keyboard.type = type;
-        keyboard.keysym.sym = key;
-        keyboard.keysym.mod = mod;
-        Sdl2Native.SDL_PushEvent(ref e);
-        WC.Update();
     }
 
     /// <summary>
@@ -85,11 +72,11 @@ public class UIEditorTests : IDisposable
         Control template = Ui.Canvas.ControlTemplateFile.Get("textbox");
         Assert.Same(template, editor.EditorWindow.LayoutEditor.SelectedRoot);
         editor.EditorWindow.LayoutEditor.SelectControl(template[1], true);
-        Key(SDL_EventType.KeyUp, SDL_Keycode.d, SDL_Keymod.LeftControl);
+        Ui.Key(SDL_EventType.KeyUp, SDL_Keycode.d, SDL_Keymod.LeftControl);
         Assert.Equal(3, template.Count);
-        Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_z, SDL_Keymod.LeftControl);
+        Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_z, SDL_Keymod.LeftControl);
         Assert.Equal(2, template.Count);
-        Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_y, SDL_Keymod.LeftControl);
+        Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_y, SDL_Keymod.LeftControl);
         Assert.Equal(3, template.Count);
 
         // Style: the skin editor's style list opens the Button style; its first draw element is

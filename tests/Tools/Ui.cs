@@ -1,5 +1,6 @@
 using System.Numerics;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using Veldrid;
@@ -70,6 +71,30 @@ internal static class Ui
             Canvas.SendInputEvent(InputEvent.CharacterInput(c.ToString(), SDL_Keymod.None));
         Canvas.SendInputEvent(InputEvent.KeyInput(SDL_Keycode.Return, SDL_Keymod.None, InputState.Down));
         WC.Update();
+    }
+
+    /// <summary>
+    /// Queues a key event in SDL's event queue, as the window hands it to the main loop, and runs a
+    /// program frame.
+    /// </summary>
+    public static void Key(SDL_EventType type, SDL_Keycode key, SDL_Keymod mod = SDL_Keymod.None)
+    {
+        SDL_Event e = default;
+        ref SDL_KeyboardEvent keyboard = ref Unsafe.As<SDL_Event, SDL_KeyboardEvent>(ref e);
+        keyboard.type = type;
+        keyboard.keysym.sym = key;
+        keyboard.keysym.mod = mod;
+        Sdl2Native.SDL_PushEvent(ref e);
+        WC.Update();
+    }
+
+    /// <summary>
+    /// A key pressed and released through SDL's event queue.
+    /// </summary>
+    public static void Press(SDL_Keycode key)
+    {
+        Key(SDL_EventType.KeyDown, key);
+        Key(SDL_EventType.KeyUp, key);
     }
 
     /// <summary>

@@ -99,7 +99,7 @@ public class ScreenDataTests
         WC.Properties.Save(Path.Combine(dir, "Hills.wcp"), ProjectType.World, true);
         WC.Properties.Save(Path.Combine(dir, "Valley.wcp"), ProjectType.World, true);
 
-        ScreenshotTests.Press(Veldrid.Sdl2.SDL_Keycode.K_F1);
+        Ui.Press(Veldrid.Sdl2.SDL_Keycode.K_F1);
         var menu = Assert.IsType<StartMenu>(Ui.Canvas.GetRoot(UILayer.Dialog).Single());
         Assert.Equal(2, menu.FindControl<RecentProjectList>().Count(row => row.Enumerate(false).Any(c => c.Text?.StartsWith(dir) == true)));
         Assert.DoesNotContain(menu.Enumerate(true), c => !string.IsNullOrEmpty(c.StyleName) && !Ui.Canvas.Skin.Styles.TryGetValue(c.StyleName, out _));
