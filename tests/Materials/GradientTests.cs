@@ -68,8 +68,7 @@ public class GradientTests
         GradientEditorControl editor = MaterialsPanel.Show(layer).FindControl<GradientEditorControl>();
         void Press(Control c)
         {
-            WC.UIManager.SendInputEvent(InputEvent.MousePress(c.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
-            WC.UIManager.SendInputEvent(InputEvent.MouseUp(c.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
+            Tests.Tools.Ui.Tap(c);
             WC.Update();
         }
         Press(editor.FindControls(c => c.Name == "segmentControl").ElementAt(1));

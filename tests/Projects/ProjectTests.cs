@@ -1,5 +1,4 @@
 using System.IO.Compression;
-using System.Numerics;
 using System.Reflection;
 using System.Xml;
 using App.Login;
@@ -8,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using ProjectDialogs;
 using StartScreen;
 using Tests.Session;
+using Tests.Tools;
 using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator3.Settings;
@@ -52,13 +52,6 @@ public class ProjectTests : IDisposable
     }
 
     private static TextureSet RootTextures => WC.Properties.BiomeSettings.RootBiome.TextureProperties[0].Settings.Textures;
-
-    private static void Click(Control control)
-    {
-        Vector2 at = control.GlobalBounds.Center;
-        WC.UIManager.Canvases[0].SendInputEvent(InputEvent.MousePress(at, MouseButton.Left, SDL_Keymod.None));
-        WC.UIManager.Canvases[0].SendInputEvent(InputEvent.MouseUp(at, MouseButton.Left, SDL_Keymod.None));
-    }
 
     [Fact]
     public void NewProjectAsksToSaveTheOpenProjectAndReplacesIt()
@@ -112,7 +105,7 @@ public class ProjectTests : IDisposable
             Toolbar.SaveAs();
             WC.Update();
             var dialog = Assert.IsType<NewProjectDialog>(Assert.Single(WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog)));
-            Click(dialog.Enumerate(false).OfType<TextButton>().Single(b => b.Text == Texts.Action_Save));
+            Ui.Tap(dialog.Enumerate(false).OfType<TextButton>().Single(b => b.Text == Texts.Action_Save));
             WC.Update();
         }
         Assert.Equal(path, WC.ProjectPath);
@@ -177,9 +170,9 @@ public class ProjectTests : IDisposable
             Toolbar.SaveAs();
             WC.Update();
             var dialog = Assert.IsType<NewProjectDialog>(Assert.Single(WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog)));
-            Click(dialog.Enumerate(false).OfType<TypeChoice>().Single().Single(b => (ProjectType)b.Tag == ProjectType.Folder));
+            Ui.Tap(dialog.Enumerate(false).OfType<TypeChoice>().Single().Single(b => (ProjectType)b.Tag == ProjectType.Folder));
             dialog.Enumerate(false).OfType<TextInput.TextBox>().Single().ReplaceText("Hills", false);
-            Click(dialog.Enumerate(false).OfType<TextButton>().Single(b => b.Text == Texts.Action_Save));
+            Ui.Tap(dialog.Enumerate(false).OfType<TextButton>().Single(b => b.Text == Texts.Action_Save));
         }
         Assert.Equal(path, WC.ProjectPath);
 
@@ -242,7 +235,7 @@ public class ProjectTests : IDisposable
         RecentProjectList list = menu.Enumerate(false).OfType<RecentProjectList>().Single();
         Assert.Equal(["Second", "First"], list.Select(row => row.Enumerate(false).First(c => c.Text != null).Text).Take(2));
 
-        Click(list[1]);
+        Ui.Tap(list[1]);
         WC.Update();
 
         Assert.Equal(first, WC.ProjectPath);
@@ -262,10 +255,10 @@ public class ProjectTests : IDisposable
 
         Assert.False(name.HasFocus);
         // Choosing a folder project puts the name box in focus.
-        Click(dialog.Enumerate(false).OfType<TypeChoice>().Single().Single(b => (ProjectType)b.Tag == ProjectType.Folder));
+        Ui.Tap(dialog.Enumerate(false).OfType<TypeChoice>().Single().Single(b => (ProjectType)b.Tag == ProjectType.Folder));
         Assert.True(name.HasFocus);
         // Without a name, Save asks for no folder and keeps the dialog open.
-        Click(dialog.Enumerate(false).OfType<TextButton>().Single(b => b.Text == Texts.Action_Save));
+        Ui.Tap(dialog.Enumerate(false).OfType<TextButton>().Single(b => b.Text == Texts.Action_Save));
         WC.Update();
         Assert.Contains(dialog, WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog));
         Assert.Equal("", WC.ProjectPath);

@@ -103,13 +103,19 @@ internal static class Ui
     /// </summary>
     public static void Retype(Control box, string text)
     {
-        Vector2 at = box.GlobalBounds.Center;
-        for (int i = 0; i < 2; i++)
-        {
-            WC.UIManager.SendInputEvent(InputEvent.MousePress(at, MouseButton.Left, SDL_Keymod.None));
-            WC.UIManager.SendInputEvent(InputEvent.MouseUp(at, MouseButton.Left, SDL_Keymod.None));
-        }
+        Tap(box);
+        Tap(box);
         Type(text);
+    }
+
+    /// <summary>
+    /// A left press and release by pointer at the control's centre, through the main canvas's input.
+    /// </summary>
+    public static void Tap(Control control)
+    {
+        Vector2 at = control.GlobalBounds.Center;
+        Canvas.SendInputEvent(InputEvent.MousePress(at, MouseButton.Left, SDL_Keymod.None));
+        Canvas.SendInputEvent(InputEvent.MouseUp(at, MouseButton.Left, SDL_Keymod.None));
     }
 
     /// <summary>
