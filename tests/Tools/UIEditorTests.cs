@@ -63,12 +63,11 @@ public class UIEditorTests : IDisposable
     [Fact]
     public void ATreeEditAndAStyleEditAreSavedByTheToolboxAndLoadBackEqual()
     {
-        // Tree: pressing a template in the toolbox opens it in the layout editor; Ctrl+D in the
+        // Tree: a template in the toolbox, tapped, opens in the layout editor; Ctrl+D in the
         // tree duplicates the selected control into its parent, Ctrl+Z undoes that and Ctrl+Y
         // redoes it.
-        Control entry = Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateList").First(e => e[0][0].Text == "textbox");
-        Ui.Raise(Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateDragLayer"), nameof(Control.OnMouseDown),
-            InputEvent.MousePress(entry.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
+        using var _ = Ui.BehindLogin();
+        Ui.Tap(Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateList").First(e => e[0][0].Text == "textbox"));
         Control template = Ui.Canvas.ControlTemplateFile.Get("textbox");
         Assert.Same(template, editor.EditorWindow.LayoutEditor.SelectedRoot);
         editor.EditorWindow.LayoutEditor.SelectControl(template[1], true);
@@ -79,8 +78,10 @@ public class UIEditorTests : IDisposable
         Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_y, SDL_Keymod.LeftControl);
         Assert.Equal(3, template.Count);
 
-        // Style: the skin editor's style list opens the Button style; its first draw element is
-        // removed with the element's remove button.
+        // Style: the editor window's Skin tab, tapped, shows the skin editor, whose style list opens
+        // the Button style; its first draw element is removed with the element's remove button.
+        Ui.Tap(editor.EditorWindow.FindControl(c => c.Name == "tab" && c[0].Text == "Skin"));
+        Assert.True(editor.EditorWindow.SkinEditor.IsEnabledInHierarchy());
         UISkin skin = editor.EditorWindow.SkinEditor.Skin;
         editor.EditorWindow.SkinEditor.Enumerate(false).OfType<DictionaryBox<UIStyle>>().Single().SelectedElement = skin.Styles.Single(s => s.Key == "Button");
         WC.Update();
@@ -88,7 +89,7 @@ public class UIEditorTests : IDisposable
         Ui.Click(element[2]);
         Assert.Equal(["text"], skin.Styles["Button"].DrawElements);
 
-        Ui.Click(Ui.Canvas.GetRoot().FindControl(c => c.Text == "Save" && c.StyleName == "toolboxButton"));
+        Ui.Tap(Ui.Canvas.GetRoot().FindControl(c => c.Text == "Save" && c.StyleName == "toolboxButton"));
 
         var templates = new ControlTemplateFile { FilePath = Ui.Canvas.ControlTemplateFile.FilePath };
         templates.Load();

@@ -109,13 +109,15 @@ internal static class Ui
     }
 
     /// <summary>
-    /// A left press and release by pointer at the control's centre, through the main canvas's input.
+    /// A left press and release by pointer at the control's centre, through the program's input
+    /// (every canvas, the UI editor's over the main one), and a program frame.
     /// </summary>
     public static void Tap(Control control)
     {
         Vector2 at = control.GlobalBounds.Center;
-        Canvas.SendInputEvent(InputEvent.MousePress(at, MouseButton.Left, SDL_Keymod.None));
-        Canvas.SendInputEvent(InputEvent.MouseUp(at, MouseButton.Left, SDL_Keymod.None));
+        WC.UIManager.SendInputEvent(InputEvent.MousePress(at, MouseButton.Left, SDL_Keymod.None));
+        WC.UIManager.SendInputEvent(InputEvent.MouseUp(at, MouseButton.Left, SDL_Keymod.None));
+        WC.Update();
     }
 
     /// <summary>

@@ -94,7 +94,8 @@ public partial class Control
                 return;
         }
 
-        List<Control> chain = InputChain(e.MousePosition);
+        bool press = e.Type is InputEventType.MouseDown or InputEventType.MouseUp;
+        List<Control> chain = InputChain(e.MousePosition, press ? TakesPress : null);
         switch (e.Type)
         {
             case InputEventType.MouseDown:
@@ -121,16 +122,25 @@ public partial class Control
     /// The picked control and its ancestors up to this control; just this control when the mouse
     /// is over it but over nothing pickable inside it.
     /// </summary>
-    private List<Control> InputChain(Vector2 point)
+    private List<Control> InputChain(Vector2 point, Func<Control, bool> filter = null)
     {
         var chain = new List<Control>();
-        PickAll(point, chain, false, null, true, true);
+        PickAll(point, chain, false, filter, true, true);
         Control target = chain.Count > 0 ? chain[0] : ClippedContains(point) ? this : null;
         chain.Clear();
         for (Control c = target; c != null; c = c == this ? null : c.Parent)
             chain.Add(c);
         return chain;
     }
+
+    /// <summary>
+    /// A control that draws nothing, holds nothing and has no press handler (an input layer such as
+    /// the UI editor's popupLayer, there for key and scroll input) lets presses through to what
+    /// lies beneath it.
+    /// </summary>
+    private static bool TakesPress(Control c)
+        => c.Count > 0 || !string.IsNullOrEmpty(c.StyleName) || !string.IsNullOrEmpty(c.Text) || c.Selectable ||
+           c.DragEnabled || c.OnMouseDown != null || c.OnMouseUp != null || c.OnClick != null || c.OnDoubleClick != null;
 
     private void Raise(InputEvent e)
     {
@@ -204,10 +214,10 @@ public partial class Control
     }
 
     /// <summary>
-    /// A left press focuses the deepest Selectable control and starts the drag of the deepest
-    /// DragEnabled one before OnMouseDown runs, so handlers see the new focus and can take the
-    /// drag over with StartDrag. A press on a control inside this one uses the event, so the
-    /// layers below (under a popup) get none.
+    /// A left press focuses the deepest Selectable control before OnMouseDown runs, so handlers
+    /// see the new focus; after it, unless a handler took the drag with StartDrag, it starts the
+    /// drag of the deepest DragEnabled one (which a handler may have just enabled). A press on a
+    /// control inside this one uses the event, so the layers below (under a popup) get none.
     /// </summary>
     private void MousePress(InputEvent e, List<Control> chain)
     {
@@ -221,11 +231,12 @@ public partial class Control
                 selectable.Focus();
                 e.Focus();
             }
-            chain.Find(c => c.DragEnabled && c.InputEnabled)?.StartDrag(e);
         }
         foreach (Control c in chain)
             c.DoTransition(TransitionType.MouseDown);
         Bubble(e, chain);
+        if (e.MouseButton == MouseButton.Left && e.Dragged == null)
+            chain.Find(c => c.DragEnabled && c.InputEnabled)?.StartDrag(e);
         if (chain.Count > 0 && chain[0] != this) e.Use();
     }
 

@@ -342,6 +342,9 @@ namespace WorldCreator3.UI
                     _editorWindow.LayoutEditor.OnControlValueChanged += UpdateToolScreen;
                     _editorWindow.LayoutEditor.SelectControl(tta.sourceControl, true);
                     ActionManager.Get.CloseGroup();
+                    // Used, so that the editor layer beneath does not turn the editor back to the
+                    // tool screen.
+                    ev.Use();
                 }
                 else
                 {
