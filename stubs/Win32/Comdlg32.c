@@ -74,10 +74,13 @@ int GetSaveFileName(OpenFileName *ofn) {
 	const char *folder = StartFolder(ofn->InitialDir, cwd, sizeof cwd);
 	if (!Ask(ofn->Title, folder, ofn->File, answer, sizeof answer)) return 0;
 	Resolve(folder, answer, path, sizeof path);
-	/* A name typed without an extension gets the default one. */
+	/* A name typed without an extension gets the default one, given bare ("wcp") or as a pattern
+	 * ("*.tga"), of which the part after the last dot is the extension. */
 	const char *name = strrchr(path, '/');
-	if (ofn->DefaultExtension && *ofn->DefaultExtension && !strchr(name ? name : path, '.'))
-		snprintf(path + strlen(path), sizeof path - strlen(path), ".%s", ofn->DefaultExtension);
+	const char *ext = ofn->DefaultExtension ? strrchr(ofn->DefaultExtension, '.') : NULL;
+	ext = ext ? ext + 1 : ofn->DefaultExtension;
+	if (ext && *ext && !strchr(name ? name : path, '.'))
+		snprintf(path + strlen(path), sizeof path - strlen(path), ".%s", ext);
 	snprintf(ofn->File, ofn->MaxFile, "%s", path);
 	ofn->FilterIndex = 1;
 	return 1;

@@ -48,12 +48,14 @@ public class ExportRunTests : IDisposable
 
     /// <summary>
     /// The export tab as the user works it: opened, it lists the project's preset and the preset's
-    /// pipelines; the preset picked from its list, a pipeline from the element list, its format
-    /// chosen with the format picker (whose settings block follows at once), then Export All.
+    /// pipelines; the preset picked from its list, a pipeline tapped in the element list, its format
+    /// chosen with the format picker (whose settings block follows at once), then Export All; a
+    /// row's Save answered with a name without extension writes it with the format's extension.
     /// </summary>
     [Fact]
     public void TheExportTabPicksAPresetAndAPipelineWhoseFormatIsChangedAndExportAllWritesItsFiles()
     {
+        using var _ = Ui.BehindLogin();
         Control root = Ui.Canvas.GetRoot(UILayer.Default);
         Control[] Rows() => root.FindControls(c => c.TemplateControl == "ExportListItem").ToArray();
         void Open(string tab) => Ui.Raise(root.FindControl(c => c.Name == "tab" && c[0].Text == tab), nameof(Control.OnMouseDown));
@@ -65,11 +67,13 @@ public class ExportRunTests : IDisposable
         Ui.Raise(root.FindControl(c => c.TemplateControl == "ExportPresetItem"), nameof(Control.OnMouseDown));
         Assert.Same(preset, chosen);
         IExportPipeline height = preset.ExportPipelines.OfType<HeightmapExportPipeline>().Single();
-        Ui.Raise(Rows()[preset.ExportPipelines.IndexOf(height)], nameof(Control.OnMouseDown));
+        Ui.Tap(Rows()[preset.ExportPipelines.IndexOf(height)].FindControl(c => c.Name == "Selection"));
         Assert.Same(height, preset.SelectedPipeline);
+        // A tapped row opens nothing over the tab, so the format picker beneath takes its taps.
+        Assert.Empty(Ui.Canvas.GetRoot(UILayer.Overlay));
         Control picker = root.FindControl(c => c.Name == "ImageSaveSettings");
-        Ui.Raise(picker.FindControl(c => c.Name == "Background"), nameof(Control.OnMouseDown));
-        Ui.Raise(Ui.Canvas.GetRoot(UILayer.Overlay).FindControl(c => c.Text == "PNG"), nameof(Control.OnMouseDown));
+        Ui.Tap(picker.FindControl(c => c.Name == "Background"));
+        Ui.Tap(Ui.Canvas.GetRoot(UILayer.Overlay).FindControl(c => c.Text == "PNG"));
         Assert.IsType<ExportInfoPng>(height.Format);
         Assert.Equal("PNG", picker.FindControl(c => c.Name == "Selection").Text);
         Assert.NotNull(root.FindControl(c => c.Name == nameof(ExportInfoPng.Is16Bit)));
@@ -82,8 +86,13 @@ public class ExportRunTests : IDisposable
         Assert.EndsWith(".png", height.GetFileName(0));
         Assert.Equal(expected.Order(), Directory.GetFiles(dir).Select(Path.GetFileName).Order());
         // A splat map of one layer has no other layer to preview.
-        Ui.Raise(Rows()[preset.ExportPipelines.IndexOf(preset.ExportPipelines.OfType<SplatmapExportPipeline>().Single())], nameof(Control.OnMouseDown));
+        IExportPipeline splat = preset.ExportPipelines.OfType<SplatmapExportPipeline>().Single();
+        Ui.Raise(Rows()[preset.ExportPipelines.IndexOf(splat)], nameof(Control.OnMouseDown));
         Assert.False(root.FindControl(c => c.Name == "settingscontrol" + nameof(SplatmapExportPipeline.PreviewLayer)).Enabled);
+        using (Ui.AnswerFileDialogs(Path.Combine(dir, "single", "splat_single")))
+            Ui.Tap(Rows()[preset.ExportPipelines.IndexOf(splat)].FindControl(c => c.Name == "Save"));
+        Finish();
+        Assert.Equal(["splat_single" + splat.Format.Extension], Directory.GetFiles(Path.Combine(dir, "single")).Select(Path.GetFileName));
         // The biomes tab again, for the other tests.
         Open(WorldCreator3.Properties.Strings.MenuCategory_Biomes);
     }

@@ -111,7 +111,7 @@ namespace WorldCreator3.UI.Controls.State
             // The dialog starts in the export folder and lists only files with the pipeline
             // format's extension.
             string exportPath = WorldCreator.Properties.Export.ExportFolder + @"\";
-            if(FileDialog.SaveFile(ref exportPath, file, out var newPath, new FileDialog.Filter($"{pipeline.Format}", $"*.{pipeline.Format.Extension}")))
+            if(FileDialog.SaveFile(ref exportPath, file, out var newPath, new FileDialog.Filter($"{pipeline.Format}", $"*{pipeline.Format.Extension}")))
             {
                 WorldCreator.Properties.Export.ExportSingle(pipeline, newPath.Path);
             }
