@@ -25,6 +25,10 @@ public class SettingsTabTests
             Ui.Raise(Ui.Canvas.GetRoot().FindControl(c => c.Name == "tabContainer").Last(), nameof(Control.OnMouseDown));
             Control panel = Ui.Canvas.GetRoot().FindControl(c => c.Name == "MainPanel");
             Assert.True(panel.IsEnabledInHierarchy());
+            // A category header shows its name and is as tall as that line of text.
+            Control header = panel.FindControl(c => c.Name == "settingscontrolUserInterface");
+            Assert.EndsWith("User Interface", header.GetText());
+            Assert.InRange(header.GlobalBounds.Height, 1, 30);
 
             Ui.Raise(panel.FindControl(c => c is ToggleButton && c.Name == nameof(User.LimitFps)), nameof(Control.OnMouseDown));
             Control fps = panel.FindControl(c => c.Name == "settingscontrol" + nameof(User.TargetFps)).FindControl<SliderControl>().Textbox;

@@ -38,9 +38,9 @@ public partial class Control : IEnumerable<Control>
     [JsonProperty] public virtual string Text { get; set; }
     /// <summary>
     /// The text drawn: Text or, when it is null, the control's custom property "text" (a list row's
-    /// caption).
+    /// caption) or "localized:name" (a category header's name).
     /// </summary>
-    public string GetText() => Text ?? GetCustomProperty("text", false) as string;
+    public string GetText() => Text ?? (GetCustomProperty("text", false) ?? GetCustomProperty("localized:name", false)) as string;
     [JsonProperty] public string IconName { get; set; }
     public object Tag { get; set; }
 

@@ -36,6 +36,8 @@ namespace WorldCreator3.Settings.Attributes
                 Name = Name,
                 TemplateControl = templateName,
                 DataObjectFunc = propertyInfo,
+                // Kept over the template's layout by the "Layout" override below: as tall as its name.
+                VerticalLayoutMode = LayoutMode.Shrink,
             };
 
             control.OverrideProperties.Add("Layout");
