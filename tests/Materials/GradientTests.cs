@@ -66,18 +66,13 @@ public class GradientTests
         TextureProperties layer = WC.Properties.BiomeSettings.RootBiome.TextureProperties[0];
         layer.Settings.GradientInfo.GradientType = GradientType.Custom;
         GradientEditorControl editor = MaterialsPanel.Show(layer).FindControl<GradientEditorControl>();
-        void Press(Control c)
-        {
-            Tests.Tools.Ui.Tap(c);
-            WC.Update();
-        }
-        Press(editor.FindControls(c => c.Name == "segmentControl").ElementAt(1));
-        Press(editor.FindControl<PresetSelectorBar>()[0]);
+        Tests.Tools.Ui.Tap(editor.FindControls(c => c.Name == "segmentControl").ElementAt(1));
+        Tests.Tools.Ui.Tap(editor.FindControl<PresetSelectorBar>()[0]);
         WC.Update(); // the popup is placed once laid out
         var popup = Assert.IsType<ProjectPresetList>(Tests.Tools.Ui.Canvas.CurrentPopup);
         TextInputButton button = popup.FindControl<TextInputButton>();
         Assert.NotNull(MaterialsPanel.Root.Pick(button.GlobalBounds.Center).FindParent(c => c.Name == "OperationMode"));
-        Press(button);
+        Tests.Tools.Ui.Tap(button);
         Assert.Same(popup, Tests.Tools.Ui.Canvas.CurrentPopup);
         Assert.True(button.FindControl<TextInput.TextBox>().Enabled);
     }

@@ -106,7 +106,6 @@ public class ProjectTests : IDisposable
             WC.Update();
             var dialog = Assert.IsType<NewProjectDialog>(Assert.Single(WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog)));
             Ui.Tap(dialog.Enumerate(false).OfType<TextButton>().Single(b => b.Text == Texts.Action_Save));
-            WC.Update();
         }
         Assert.Equal(path, WC.ProjectPath);
         Assert.Contains("Hills", WC.Window.Title);
@@ -236,7 +235,6 @@ public class ProjectTests : IDisposable
         Assert.Equal(["Second", "First"], list.Select(row => row.Enumerate(false).First(c => c.Text != null).Text).Take(2));
 
         Ui.Tap(list[1]);
-        WC.Update();
 
         Assert.Equal(first, WC.ProjectPath);
         Assert.Equal(2048, WC.Properties.TerrainBase.TerrainWidth);
@@ -259,7 +257,6 @@ public class ProjectTests : IDisposable
         Assert.True(name.HasFocus);
         // Without a name, Save asks for no folder and keeps the dialog open.
         Ui.Tap(dialog.Enumerate(false).OfType<TextButton>().Single(b => b.Text == Texts.Action_Save));
-        WC.Update();
         Assert.Contains(dialog, WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog));
         Assert.Equal("", WC.ProjectPath);
     }

@@ -1,6 +1,5 @@
 using System.Numerics;
 using UIAssets;
-using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Controls;
