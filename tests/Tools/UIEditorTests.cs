@@ -1,5 +1,6 @@
 using System.Numerics;
 using UIAssets;
+using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Controls;
@@ -76,6 +77,11 @@ public class UIEditorTests : IDisposable
         Assert.Equal(2, template.Count);
         Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_y, SDL_Keymod.LeftControl);
         Assert.Equal(3, template.Count);
+        // Delete removes the selected duplicate, and one Ctrl+Z brings back just that.
+        Ui.Press(SDL_Keycode.SDLK_DELETE);
+        Assert.Equal(2, template.Count);
+        Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_z, SDL_Keymod.LeftControl);
+        Assert.Equal(3, template.Count);
 
         // Style: the editor window's Skin tab, tapped, shows the skin editor, whose style list opens
         // the Button style; its first draw element is removed with the element's remove button.
@@ -100,6 +106,33 @@ public class UIEditorTests : IDisposable
         Assert.True(UISkin.Compare(skin, loaded));
         Assert.True(UISkin.Compare(skin.ShapeFile.Shapes, loaded.ShapeFile.Shapes));
         Assert.True(UISkin.Compare(skin.ShadingFile.Shading, loaded.ShadingFile.Shading));
+    }
+
+    /// <summary>
+    /// A toolbox entry pressed, moved onto the tool screen and released there by pointer: the drop
+    /// is one undo step and adds a control that refers to the entry's template and is built from it.
+    /// </summary>
+    [Fact]
+    public void AToolboxEntryDraggedOntoTheToolScreenAddsAControlWithItsTemplate()
+    {
+        using var _ = Ui.BehindLogin();
+        Control entry = Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateList").First(e => e[0][0].Text == "textbox");
+        Control target = Ui.Canvas.GetRoot().FindControl(c => c.Name == "toolScreenContainer")[0];
+        Vector2 from = entry.GlobalBounds.Center, to = target.GlobalBounds.Center;
+        WC.UIManager.SendInputEvent(InputEvent.MousePress(from, MouseButton.Left, SDL_Keymod.None));
+        WC.UIManager.SendInputEvent(InputEvent.MouseMoved(from + new Vector2(10), new Vector2(10)));
+        WC.Update();
+        WC.UIManager.SendInputEvent(InputEvent.MouseMoved(to, to - from));
+        WC.Update();
+        WC.UIManager.SendInputEvent(InputEvent.MouseUp(to, MouseButton.Left, SDL_Keymod.None));
+        WC.Update();
+        Control added = editor.EditorWindow.LayoutEditor.SelectedControl, parent = added.Parent;
+        Assert.Equal("textbox", added.TemplateControl);
+        Assert.Equal(Ui.Canvas.ControlTemplateFile.Get("textbox").Count, added.Count);
+        int count = parent.Count;
+        Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_z, SDL_Keymod.LeftControl);
+        Assert.Null(added.Parent);
+        Assert.Equal(count - 1, parent.Count);
     }
 
     [Fact]

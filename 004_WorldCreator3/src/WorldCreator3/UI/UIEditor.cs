@@ -48,8 +48,9 @@ namespace WorldCreator3.UI
             set
             {
                 // The tool screen container moves between the editor layer and the editor root.
-                // When edit mode is off, it sits directly under the root and passes input down, so
-                // the screens work normally.
+                // When edit mode is off, it sits directly under the root and takes input and passes it
+                // down, so the screens work normally. In edit mode its own key handler stays off too,
+                // since the editor's keys undo and redo there.
                 _editMode = value;
                 if (_editMode)
                 {
@@ -58,7 +59,7 @@ namespace WorldCreator3.UI
                     _toolboxContainer.Enabled = true;
                     _editorRoot.Add(_editorLayer);
                     _editorLayer.Add(_toolScreenContainer);
-                    _toolScreenContainer.PassInputDown = false;
+                    _toolScreenContainer.InputEnabled = _toolScreenContainer.PassInputDown = false;
                 }
                 else
                 {
@@ -67,7 +68,7 @@ namespace WorldCreator3.UI
                     _toolboxContainer.Enabled = false;
                     _editorRoot.Remove(_editorLayer);
                     _editorRoot.Add(_toolScreenContainer);
-                    _toolScreenContainer.PassInputDown = true;
+                    _toolScreenContainer.InputEnabled = _toolScreenContainer.PassInputDown = true;
                     // Leaving edit mode re-reads each control's bound state so that the screens
                     // show the current values.
                     foreach (Control child in _toolScreenContainer.GetChildren(true, false))
@@ -230,7 +231,7 @@ namespace WorldCreator3.UI
                 LayoutMode = LayoutMode.Fill, LayoutDirection = LayoutDirection.Horizontal,
                 Name = "toolScreenContainer"
             });
-            _toolScreenContainer.PassInputDown = false;
+            _toolScreenContainer.InputEnabled = _toolScreenContainer.PassInputDown = false;
             
             WorldCreator3.Settings.WorldCreatorUI.Build(_toolScreenContainer);
             _toolScreenContainer.TemplateControl = "";
@@ -608,7 +609,7 @@ namespace WorldCreator3.UI
                         // A toolbox item that carries a tag becomes a new control that refers to
                         // the template by name. Any other control is duplicated.
                         Control newControl = ctrl.Tag != null
-                            ? new Control {TemplateControl = ctrl.Name}
+                            ? new Control {TemplateControl = ctrl.TemplateControl}
                             : ctrl.Duplicate();
                         Control previousSelection = _editorWindow.LayoutEditor.SelectedControl;
                         Control previousRoot = _editorWindow.LayoutEditor.SelectedRoot;
