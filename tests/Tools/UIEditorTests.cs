@@ -2,6 +2,7 @@ using System.Numerics;
 using UIAssets;
 using Veldrid;
 using Veldrid.Sdl2;
+using WorldCreator3.Core.Types;
 using WorldCreator3.UI;
 using WorldCreator3.UI.Controls;
 using App.Editing;
@@ -118,14 +119,7 @@ public class UIEditorTests : IDisposable
         using var _ = Ui.BehindLogin();
         Control entry = Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateList").First(e => e[0][0].Text == "textbox");
         Control target = Ui.Canvas.GetRoot().FindControl(c => c.Name == "toolScreenContainer")[0];
-        Vector2 from = entry.GlobalBounds.Center, to = target.GlobalBounds.Center;
-        WC.UIManager.SendInputEvent(InputEvent.MousePress(from, MouseButton.Left, SDL_Keymod.None));
-        WC.UIManager.SendInputEvent(InputEvent.MouseMoved(from + new Vector2(10), new Vector2(10)));
-        WC.Update();
-        WC.UIManager.SendInputEvent(InputEvent.MouseMoved(to, to - from));
-        WC.Update();
-        WC.UIManager.SendInputEvent(InputEvent.MouseUp(to, MouseButton.Left, SDL_Keymod.None));
-        WC.Update();
+        DragByPointer(entry.GlobalBounds.Center, target.GlobalBounds.Center);
         Control added = editor.EditorWindow.LayoutEditor.SelectedControl, parent = added.Parent;
         Assert.Equal("textbox", added.TemplateControl);
         Assert.Equal(Ui.Canvas.ControlTemplateFile.Get("textbox").Count, added.Count);
@@ -133,6 +127,66 @@ public class UIEditorTests : IDisposable
         Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_z, SDL_Keymod.LeftControl);
         Assert.Null(added.Parent);
         Assert.Equal(count - 1, parent.Count);
+    }
+
+    /// <summary>
+    /// A left press, two moves and a release by pointer, each followed by a program frame.
+    /// </summary>
+    private static void DragByPointer(Vector2 from, Vector2 to)
+    {
+        WC.UIManager.SendInputEvent(InputEvent.MousePress(from, MouseButton.Left, SDL_Keymod.None));
+        WC.UIManager.SendInputEvent(InputEvent.MouseMoved(from + new Vector2(10), new Vector2(10)));
+        WC.Update();
+        WC.UIManager.SendInputEvent(InputEvent.MouseMoved(to, to - from));
+        WC.Update();
+        WC.UIManager.SendInputEvent(InputEvent.MouseUp(to, MouseButton.Left, SDL_Keymod.None));
+        WC.Update();
+    }
+
+    /// <summary>
+    /// In edit mode a press on the right panel's first tab caption, moved and released over the
+    /// last tab, moves the caption, and one Ctrl+Z puts it back; a tap on a tool screen control
+    /// then selects it and leaves it, as the undo did, where it was.
+    /// </summary>
+    [Fact]
+    public void PressesOnTheToolScreenMoveAndSelectItsControls()
+    {
+        using var _ = Ui.BehindLogin();
+        Control screen = Ui.Canvas.GetRoot().FindControl(c => c.Name == "toolScreenContainer");
+        Control seed = screen.FindControl(c => c.Name == "_seedtextbox", true, true);
+        List<RectF> bounds = seed.Enumerate(true).Select(c => c.GlobalBounds).ToList();
+        Control tabs = screen.FindControl(c => c.Name == "tabContainer", true, true), caption = tabs[0][0];
+        DragByPointer(caption.GlobalBounds.Center, tabs.Last().GlobalBounds.Center);
+        Assert.NotSame(tabs[0], caption.Parent);
+        Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_z, SDL_Keymod.LeftControl);
+        Assert.Same(tabs[0], caption.Parent);
+
+        Ui.Tap(seed);
+        WC.Update();
+        Assert.Same(seed, editor.EditorWindow.LayoutEditor.SelectedControl);
+        Assert.Equal(bounds, seed.Enumerate(true).Select(c => c.GlobalBounds));
+    }
+
+    /// <summary>
+    /// The wheel over the toolbox scrolls its template list, and an entry's "x", tapped, asks
+    /// before its template goes: Cancel keeps it, OK removes the template and its entry.
+    /// </summary>
+    [Fact]
+    public void TheToolboxScrollsAndItsDeleteButtonRemovesATemplateOnceConfirmed()
+    {
+        using var _ = Ui.BehindLogin();
+        Control list = Ui.Canvas.GetRoot().FindControl(c => c.Name == "templateList");
+        WC.UIManager.SendInputEvent(InputEvent.Scrolled(list.GlobalBounds.Center, -1));
+        Assert.True(list.VerticalScrollOffset > 0);
+
+        Control entry = list.First(e => e[0][0].Text == "Header"), dialogs = editor.GetRoot(UILayer.Dialog);
+        Ui.Tap(entry[0][1]);
+        Ui.Tap(dialogs[0][1][0]);
+        Assert.NotNull(Ui.Canvas.ControlTemplateFile.Get("Header"));
+        Ui.Tap(entry[0][1]);
+        Ui.Tap(dialogs[0][1].Last());
+        Assert.Null(Ui.Canvas.ControlTemplateFile.Get("Header"));
+        Assert.Null(entry.Parent);
     }
 
     [Fact]

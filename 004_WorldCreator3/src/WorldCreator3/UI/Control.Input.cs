@@ -120,14 +120,20 @@ public partial class Control
 
     /// <summary>
     /// The picked control and its ancestors up to this control; just this control when the mouse
-    /// is over it but over nothing pickable inside it.
+    /// is over it but over nothing pickable inside it. An input layer that draws and holds nothing
+    /// (such as the UI editor's template drag layer) comes first, and what its handlers leave goes
+    /// on to the control beneath it.
     /// </summary>
     private List<Control> InputChain(Vector2 point, Func<Control, bool> filter = null)
     {
+        var picked = new List<Control>();
+        PickAll(point, picked, false, filter, false, true);
         var chain = new List<Control>();
-        PickAll(point, chain, false, filter, true, true);
-        Control target = chain.Count > 0 ? chain[0] : ClippedContains(point) ? this : null;
-        chain.Clear();
+        int i = 0;
+        for (; i < picked.Count - 1 && picked[i].Count == 0 && string.IsNullOrEmpty(picked[i].StyleName) &&
+               string.IsNullOrEmpty(picked[i].Text); i++)
+            chain.Add(picked[i]);
+        Control target = i < picked.Count ? picked[i] : ClippedContains(point) ? this : null;
         for (Control c = target; c != null; c = c == this ? null : c.Parent)
             chain.Add(c);
         return chain;

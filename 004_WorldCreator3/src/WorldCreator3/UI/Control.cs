@@ -847,18 +847,20 @@ public partial class Control : IEnumerable<Control>
         => PickAll(position, result, includeIgnored, filter, false, false);
 
     /// <summary>
-    /// With forInput the children of a control with PassInputDown false are not entered.
+    /// With forInput the children of a control with PassInputDown false are not entered, and the
+    /// control takes the input itself even with IgnorePicking (so its parents' handlers run).
     /// </summary>
     private bool PickAll(Vector2 point, List<Control> result, bool includeIgnored, Func<Control, bool> filter, bool first, bool forInput)
     {
         if (!Enabled || !Visible) return false;
         bool inside = ClippedContains(point);
+        bool blocks = forInput && !PassInputDown;
         foreach (Control child in DrawOrder().Reverse())
         {
-            if ((!inside && !child.IgnoreInsideParent) || (forInput && !PassInputDown)) continue;
+            if ((!inside && !child.IgnoreInsideParent) || blocks) continue;
             if (child.PickAll(point, result, includeIgnored, filter, first, forInput) && first) return true;
         }
-        if (!inside || (IgnorePicking && !includeIgnored) || (filter != null && !filter(this))) return false;
+        if (!inside || (IgnorePicking && !includeIgnored && !blocks) || (filter != null && !filter(this))) return false;
         result.Add(this);
         return true;
     }

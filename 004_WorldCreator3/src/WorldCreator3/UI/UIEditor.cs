@@ -567,6 +567,8 @@ namespace WorldCreator3.UI
 
         private void DropControl(bool copy)
         {
+            // A press released without a move is a click: DragControl saved and changed nothing.
+            if (_dragParent == null) _dragControl = null;
             if (_dragControl == null) return;
             
             // Restores the layout state saved when the drag began, so the dropped control lays out
