@@ -31,6 +31,8 @@ public class UIEditorTests : IDisposable
         Ui.Canvas.ControlTemplateFile.Load();
         editor.EditorWindow.SkinEditor.Skin.Load();
         editor.EditMode = false;
+        // The layout editor shows the tool screen again, as after the start.
+        editor.EditorWindow.LayoutEditor.SetRoot(Ui.Canvas.GetRoot().FindControl(c => c.Name == "toolScreenContainer"), false, false);
         WC.Update();
     }
 
@@ -51,6 +53,24 @@ public class UIEditorTests : IDisposable
     /// </summary>
     private static string Tree(Control c)
         => $"{c.Name}:{c.StyleName}:{c.HorizontalLayoutMode}:{c.VerticalLayoutMode}:{c.Padding}[{string.Join(",", c.Select(Tree))}]";
+
+    /// <summary>
+    /// Taps the editor window's Layout tab, then a control's row in the layout editor's tree, and
+    /// returns the selected control.
+    /// </summary>
+    private Control Select(string name)
+    {
+        Ui.Tap(editor.EditorWindow.FindControl(c => c.Name == "tab" && c[0].Text == "Layout"));
+        Ui.Tap(editor.EditorWindow.LayoutEditor.FindControl(c => c.StyleName == "Item" && c.Text == name));
+        return editor.EditorWindow.LayoutEditor.SelectedControl;
+    }
+
+    /// <summary>
+    /// The editors of the layout editor's property tab, one a row: each is named after its property
+    /// and tagged with its row, whose first child is the label.
+    /// </summary>
+    private Control[] PropertyEditors()
+        => editor.EditorWindow.LayoutEditor.Enumerate(false).Where(c => c.Tag is Control row && c.Parent?.Parent == row).ToArray();
 
     [Fact]
     public void F2SwitchesTheEditorOnAndPressedAgainOff()
@@ -167,5 +187,55 @@ public class UIEditorTests : IDisposable
             foreach (string file in Directory.GetFiles(WC.DataPath + "ui").Except(before))
                 File.Delete(file);
         }
+    }
+
+    /// <summary>
+    /// A tool-screen control tapped in the tree shows its name, text, style and template (the
+    /// template row's dropdown) in the four rows of the property tab.
+    /// </summary>
+    [Fact]
+    public void ASelectedControlShowsItsNameTextStyleAndTemplateInFourRows()
+    {
+        using var _ = Ui.BehindLogin();
+        Select("_seedtextbox");
+        Control[] rows = PropertyEditors();
+        Assert.Equal(["Name", "Text", "StyleName", "TemplateControl"], rows.Select(r => r.Name));
+        string[] labels = ["Name", "Text", "Style Name", "Template Control"];
+        Assert.All(rows.Zip(labels), r => Assert.StartsWith(r.Second, ((Control)r.First.Tag)[0].Text));
+        Assert.Equal(["_seedtextbox", "", "Textbox", "textbox"], rows.Select(r => (r.Find(c => c is ComboBoxEdit) ?? r).Text));
+    }
+
+    /// <summary>
+    /// A tool-screen control that no template drives takes the text typed over its Text row.
+    /// </summary>
+    [Fact]
+    public void TextTypedIntoTheTextRowReachesTheSelectedControl()
+    {
+        using var _ = Ui.BehindLogin();
+        Control group = Select("PrecisionGroupBox");
+        try
+        {
+            Ui.Retype(PropertyEditors().Single(r => r.Name == "Text"), "Hello");
+            Assert.Equal("Hello", group.Text);
+        }
+        finally
+        {
+            group.Text = null;
+        }
+    }
+
+    /// <summary>
+    /// A name typed over the Style Name row's text that the skin has no style of is refused: the
+    /// field shows it, the control keeps its style.
+    /// </summary>
+    [Fact]
+    public void AStyleNameTheSkinLacksIsRefused()
+    {
+        using var _ = Ui.BehindLogin();
+        Control home = Select("settingscontrolHome");
+        Control style = PropertyEditors().Single(r => r.Name == "StyleName");
+        Ui.Retype(style, "Bogus");
+        Assert.Equal("Bogus", style.Text);
+        Assert.Equal("HoverHintControl", home.StyleName);
     }
 }

@@ -63,13 +63,14 @@ internal static class Ui
         Raise(Canvas.GetRoot().FindControl<TreeView<Biome>>().FindControl(c => c.Name == button), nameof(Control.OnMouseDown));
 
     /// <summary>
-    /// Types into the focused control and presses Enter, through the canvas's input.
+    /// Types into the focused control and presses Enter, through the program's input (every
+    /// canvas, so the UI editor's fields too).
     /// </summary>
     public static void Type(string text)
     {
         foreach (char c in text)
-            Canvas.SendInputEvent(InputEvent.CharacterInput(c.ToString(), SDL_Keymod.None));
-        Canvas.SendInputEvent(InputEvent.KeyInput(SDL_Keycode.Return, SDL_Keymod.None, InputState.Down));
+            WC.UIManager.SendInputEvent(InputEvent.CharacterInput(c.ToString(), SDL_Keymod.None));
+        WC.UIManager.SendInputEvent(InputEvent.KeyInput(SDL_Keycode.Return, SDL_Keymod.None, InputState.Down));
         WC.Update();
     }
 

@@ -119,7 +119,9 @@ namespace TextInput
             LayoutDirection = LayoutDirection.None;
             ClipContent = true;
             textLabel = this.AddGet(new Control() { LayoutMode = LayoutMode.Content, StyleName = textStyle });
-            caret = this.AddGet(new Control() { StyleName = Strings2.StringLookup.Decode2(unchecked(-(-593454268)) ^ 593460326), Visible = false });
+            // The caret takes no presses, so a second click on the box is a double click even
+            // where the first one put the caret.
+            caret = this.AddGet(new Control() { StyleName = Strings2.StringLookup.Decode2(unchecked(-(-593454268)) ^ 593460326), Visible = false, IgnorePicking = true });
             // The text is set only after textLabel exists, because Text reads and writes through
             // it.
             Text = "";
@@ -383,10 +385,11 @@ namespace TextInput
         private void HandleCharacterInput(Control sender, InputEvent input)
         {
             ActionManager.Get.OpenGroup(Strings2.StringLookup.Decode2(-2091515158 ^ -2091508826));
-            if (hasSelection) DeleteSelection();
-            // A selection is replaced by the typed character. The caret only advances if the text
-            // actually changed.
-            if (SetText(textLabel.Text.Insert(caretIndex, input.Character))) SetCaret(caretIndex + 1, false, true);
+            // A selection is replaced by the typed character in one text change, so listeners never
+            // see the text without both. The caret only advances if the text actually changed.
+            string text = hasSelection ? textLabel.Text.Remove(anchorIndex.Min(caretIndex), (anchorIndex - caretIndex).Abs()) : textLabel.Text;
+            if (hasSelection) SetCaret(anchorIndex.Min(caretIndex), false, true);
+            if (SetText(text.Insert(caretIndex, input.Character))) SetCaret(caretIndex + 1, false, true);
             ActionManager.Get.CloseGroup();
         }
 

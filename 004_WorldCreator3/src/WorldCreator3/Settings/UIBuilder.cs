@@ -143,7 +143,7 @@ namespace WorldCreator3.Settings
             group.OnBeforeRenderControl += (_, _) => control.Enabled = Holds();
         }
 
-        static void KeepOverrides(Control parent, Control previous)
+        internal static void KeepOverrides(Control parent, Control previous)
         {
             int rootLength = parent.GetPath().Length;
             foreach (Control control in parent.Enumerate(false))

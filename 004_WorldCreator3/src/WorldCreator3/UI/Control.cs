@@ -34,8 +34,8 @@ public partial class Control : IEnumerable<Control>
     private float verticalScrollOffset, maxScrollOffset;
 
     #region Properties
-    [JsonProperty] public string Name { get; set; }
-    [JsonProperty] public virtual string Text { get; set; }
+    [JsonProperty, UIEditorAttributeString] public string Name { get; set; }
+    [JsonProperty, UIEditorAttributeString] public virtual string Text { get; set; }
     /// <summary>
     /// The text drawn: Text or, when it is null, the control's custom property "text" (a list row's
     /// caption) or "localized:name" (a category header's name).
@@ -44,7 +44,7 @@ public partial class Control : IEnumerable<Control>
     [JsonProperty] public string IconName { get; set; }
     public object Tag { get; set; }
 
-    [JsonProperty]
+    [JsonProperty, UIEditorAttributeStringDropdownStyle]
     public string StyleName
     {
         get => styleName;
@@ -59,7 +59,7 @@ public partial class Control : IEnumerable<Control>
     /// <summary>
     /// Name of the template in the canvas's template file that this control copies.
     /// </summary>
-    [JsonProperty]
+    [JsonProperty, UIEditorAttributeStringDropdownTemplate]
     public string TemplateControl
     {
         get => templateControl;

@@ -70,8 +70,8 @@ public class ControlTemplateFile : WCFile
     public bool Apply(Control control)
     {
         // The control's TemplateControl must name an existing template, which the control then
-        // replaces.
-        if (!controlTemplates.ContainsKey(control.TemplateControl))
+        // replaces; a control without one changes nothing.
+        if (Get(control.TemplateControl) == null)
             return false;
         RemoveGenerated(control);
         controlTemplates[control.TemplateControl] = control;

@@ -439,8 +439,9 @@ namespace WorldCreator3.UI
             path = start >= 0 ? path.Substring(start.Value) : "";
             Control previous = _toolScreenContainer.Duplicate();
             _toolScreenContainer.ClearAndDelete();
-            UIBuilder.BuildUI(_toolScreenContainer, typeof(WCProperties), previous,
-                new UIPropertyInfo(() => WorldCreator.Properties, null, null), PropertyChangedType.Nothing, true);
+            // Built again as at the start (and by RefreshUI), keeping what its controls override.
+            WorldCreatorUI.Build(_toolScreenContainer);
+            UIBuilder.KeepOverrides(_toolScreenContainer, previous);
             _editorWindow.LayoutEditor.SetRoot(_toolScreenContainer, false, false);
             _editorWindow.LayoutEditor.SelectControl(_toolScreenContainer.GetFromPath(path) ?? _toolScreenContainer, false);
             // Undo history is cleared because its actions refer to controls that have now been

@@ -24,8 +24,8 @@ namespace WorldCreator3.UI
             editfield.OnSelectionChanged += (lastSelection, newSelection, byUser) =>
             {
                 // Selection changes not made by the user, such as from Callback, are not written
-                // back.
-                if (byUser)
+                // back, nor is text that the converter refuses.
+                if (byUser && (editfield.Converter?.Convert (newSelection, true) ?? true))
                 {
                     property.SetValue (objectGetter (), string.IsNullOrWhiteSpace (newSelection) ? null : newSelection);
                     valueChangedCallback ();

@@ -29,11 +29,15 @@ namespace WorldCreator3.UI.Controls
                 Name = "SelectionList",
             });
 
+            // The names are drawn over the entries and take no input, so a press on a name
+            // reaches its entry.
             nameContainer = AddGet(new Control
             {
                 LayoutMode = LayoutMode.Shrink,
                 LayoutDirection = LayoutDirection.Vertical,
                 Name = "NameContainer",
+                IgnorePicking = true,
+                PassInputDown = false,
             });
            
             Rebuild();

@@ -80,14 +80,15 @@ public class LayoutEditor : UI.Control
 			ToolBar.Enabled = !isTemplate;
 			Root = root;
 			Path = path;
-			Tree.Set(new TreeViewElementText<Control>(root), false);
+			// The tree reports the new root as selected, so the property rows show it.
+			Tree.Set(new TreeViewElementText<Control>(root), true);
 			SelectControl(root, false);
 		}, () => {
 			IsTemplate = wasTemplate;
 			Root = prevRoot;
 			ToolBar.Enabled = !wasTemplate;
 			Path = prevPath;
-			Tree.Set(new TreeViewElementText<Control>(prevRoot), false);
+			Tree.Set(new TreeViewElementText<Control>(prevRoot), true);
 			SelectControl(prevSelection, false);
 				
 		}, !recordAction);
