@@ -280,16 +280,27 @@ public class UIEditorTests : IDisposable
 
     /// <summary>
     /// A name typed over the Style Name row's text that the skin has no style of is refused: the
-    /// field shows it, the control keeps its style.
+    /// field shows it, the control keeps its style. A style tapped in the row's list is taken.
     /// </summary>
     [Fact]
-    public void AStyleNameTheSkinLacksIsRefused()
+    public void AStyleNameTheSkinLacksIsRefusedAndOneTappedInTheListIsTaken()
     {
         using var _ = Ui.BehindLogin();
         Control home = Select("settingscontrolHome");
         Control style = PropertyEditors().Single(r => r.Name == "StyleName");
-        Ui.Retype(style, "Bogus");
-        Assert.Equal("Bogus", style.Text);
-        Assert.Equal("HoverHintControl", home.StyleName);
+        try
+        {
+            Ui.Retype(style, "Bogus");
+            Assert.Equal("Bogus", style.Text);
+            Assert.Equal("HoverHintControl", home.StyleName);
+
+            Ui.Retype(style, "Butto");
+            Ui.Tap(editor.GetRoot(UILayer.Overlay).Enumerate(false).Single(c => c.Name == "NameContainer").First(c => c.Text == "Button"));
+            Assert.Equal("Button", home.StyleName);
+        }
+        finally
+        {
+            home.StyleName = "HoverHintControl";
+        }
     }
 }

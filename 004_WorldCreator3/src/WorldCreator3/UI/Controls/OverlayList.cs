@@ -37,7 +37,6 @@ namespace WorldCreator3.UI.Controls
                 LayoutDirection = LayoutDirection.Vertical,
                 Name = "NameContainer",
                 IgnorePicking = true,
-                PassInputDown = false,
             });
            
             Rebuild();
@@ -108,6 +107,7 @@ namespace WorldCreator3.UI.Controls
                 {
                     StyleName = "OverlayNameEntry",
                     Text = element.ToString(),
+                    IgnorePicking = true,
                     LayoutMode = LayoutMode.Content,
                     AbsoluteSize = new Vector2(100, 30),
                     Margin = new Margin(5, 5, 10, 5)
