@@ -378,17 +378,24 @@ namespace TextInput
         /// </summary>
         private void DeleteSelection()
         {
+            SetText(RemoveSelection());
+        }
+
+        /// <summary>
+        /// The text without the selection; the caret moves to where the selection began.
+        /// </summary>
+        private string RemoveSelection()
+        {
             string remaining = textLabel.Text.Remove(anchorIndex.Min(caretIndex), (anchorIndex - caretIndex).Abs());
             SetCaret(anchorIndex.Min(caretIndex), false, true);
-            SetText(remaining);
+            return remaining;
         }
         private void HandleCharacterInput(Control sender, InputEvent input)
         {
             ActionManager.Get.OpenGroup(Strings2.StringLookup.Decode2(-2091515158 ^ -2091508826));
             // A selection is replaced by the typed character in one text change, so listeners never
             // see the text without both. The caret only advances if the text actually changed.
-            string text = hasSelection ? textLabel.Text.Remove(anchorIndex.Min(caretIndex), (anchorIndex - caretIndex).Abs()) : textLabel.Text;
-            if (hasSelection) SetCaret(anchorIndex.Min(caretIndex), false, true);
+            string text = hasSelection ? RemoveSelection() : textLabel.Text;
             if (SetText(text.Insert(caretIndex, input.Character))) SetCaret(caretIndex + 1, false, true);
             ActionManager.Get.CloseGroup();
         }

@@ -130,8 +130,7 @@ public partial class Control
         PickAll(point, picked, false, filter, false, true);
         var chain = new List<Control>();
         int i = 0;
-        for (; i < picked.Count - 1 && picked[i].Count == 0 && string.IsNullOrEmpty(picked[i].StyleName) &&
-               string.IsNullOrEmpty(picked[i].Text); i++)
+        for (; i < picked.Count - 1 && IsBare(picked[i]); i++)
             chain.Add(picked[i]);
         Control target = i < picked.Count ? picked[i] : ClippedContains(point) ? this : null;
         for (Control c = target; c != null; c = c == this ? null : c.Parent)
@@ -140,13 +139,18 @@ public partial class Control
     }
 
     /// <summary>
-    /// A control that draws nothing, holds nothing and has no press handler (an input layer such as
-    /// the UI editor's popupLayer, there for key and scroll input) lets presses through to what
-    /// lies beneath it.
+    /// A control that draws nothing and holds nothing: an input layer.
+    /// </summary>
+    private static bool IsBare(Control c)
+        => c.Count == 0 && string.IsNullOrEmpty(c.StyleName) && string.IsNullOrEmpty(c.Text);
+
+    /// <summary>
+    /// A bare control with no press handler (an input layer such as the UI editor's popupLayer,
+    /// there for key and scroll input) lets presses through to what lies beneath it.
     /// </summary>
     private static bool TakesPress(Control c)
-        => c.Count > 0 || !string.IsNullOrEmpty(c.StyleName) || !string.IsNullOrEmpty(c.Text) || c.Selectable ||
-           c.DragEnabled || c.OnMouseDown != null || c.OnMouseUp != null || c.OnClick != null || c.OnDoubleClick != null;
+        => !IsBare(c) || c.Selectable || c.DragEnabled || c.OnMouseDown != null || c.OnMouseUp != null ||
+           c.OnClick != null || c.OnDoubleClick != null;
 
     private void Raise(InputEvent e)
     {
