@@ -158,8 +158,10 @@ namespace App.Controls.TexturePicker
 
         public override void UpdateData(bool a)
         {
-            // The flag passed on is always false, whatever value of a is given.
-            GetFirstDataFunction(true)?.SetData(this.assetPath, false, null);
+            // The flag passed on is the value of a, except to a delegate data function: the
+            // texture set editor's setter records its own undo step.
+            WorldCreator3.Settings.IUIDataInfo data = GetFirstDataFunction(true);
+            data?.SetData(this.assetPath, a && data is not WorldCreator3.Settings.UIDataInfoDelegates, null);
         }
     }
 }
