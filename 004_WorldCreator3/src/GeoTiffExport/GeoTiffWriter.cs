@@ -84,6 +84,14 @@ internal class GeoTiffWriter
 		// Must come before Open so the geo tags are known when SetField is called on them.
 		Tiff.SetTagExtender(RegisterGeoTiffTags);
 		tiff = Tiff.Open(path, "wb");
+		if (tiff == null)
+		{
+			Logger.Log("Failed opening tif for writing: " + path, LogType.Error);
+			write = delegate
+			{
+			};
+			return;
+		}
 		tiff.SetField(TiffTag.IMAGEWIDTH, width);
 		tiff.SetField(TiffTag.IMAGELENGTH, height);
 		if (format == TiffExportFormat.Int8)
