@@ -624,6 +624,18 @@ namespace HeightMapGeneration
         public void Dispose()
         {
             Pipeline?.Dispose();
+            foreach (var item in passes)
+                item.ReleaseResources();
+            passes.Clear();
+            resourceSet?.Dispose();
+            weightTextureView?.Dispose();
+            weightTexture?.Dispose();
+            passTextureView?.Dispose();
+            passTexture?.Dispose();
+            valuesBuffer?.Dispose();
+            paramsBuffer?.Dispose();
+            resourceLayout?.Dispose();
+            texturesLayout?.Dispose();
             clampSampler?.Dispose();
             wrapSampler?.Dispose();
         }
