@@ -94,6 +94,7 @@ namespace PropertyEditors
                     ActionManager.Get.Do("Create Shader", () =>
                     {
                         property.SetValue (target, newObj);
+                        valueChangedCallback?.Invoke ();
                         shaderNameLabel.Text = "Remove Shader";
                         comboBox.Enabled     = false;
                         EnableShader (shaderControl);
@@ -102,6 +103,7 @@ namespace PropertyEditors
                     () =>
                     {
                         property.SetValue (target, null);
+                        valueChangedCallback?.Invoke ();
                         shaderNameLabel.Text = "Create Shader";
                         comboBox.Enabled = true;
                         EnableShader (null);
@@ -114,6 +116,7 @@ namespace PropertyEditors
                     ActionManager.Get.Do("Remove Shader", () =>
                     {
                         property.SetValue (target, null);
+                        valueChangedCallback?.Invoke ();
                         EnableShader (null);
                         comboBox.Enabled     = true;
                         shaderNameLabel.Text = "Create Shader";
@@ -121,6 +124,7 @@ namespace PropertyEditors
                     () =>
                     {
                         property.SetValue (target, lastObj);
+                        valueChangedCallback?.Invoke ();
                         // The panel comes from the restored object's type, not from the current
                         // combo selection.
                         EnableShader (shaders [lastObj.GetType ()].Control);
