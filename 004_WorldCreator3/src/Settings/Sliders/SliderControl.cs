@@ -138,13 +138,12 @@ namespace Settings.Sliders {
 			// E.g. width 200, pos.X 20, sensitivity 0.1 changes value by 0.01.
 			float valueChange = (pos.X / GlobalBounds.Width) * sensitivity;
 			if (InverseSlider) valueChange = -valueChange;
-			// For integer data with ActionOnChange, value and data change only when this move
-			// lands on a different integer; such a change is sent as final.
+			// For integer data with ActionOnChange, value accumulates every move and data changes
+			// only when value lands on a different integer; such a change is sent as final.
 			if (usedInt && ActionOnChange) {
-				float old = FloatExtensions.Saturate(value + valueChange);
 				int index = GetIndex(value);
-				if (index != GetIndex(old)) {
-					value = old;
+				value = FloatExtensions.Saturate(value + valueChange);
+				if (index != GetIndex(value)) {
 					UpdateData(true);
 				}
 			} else {
