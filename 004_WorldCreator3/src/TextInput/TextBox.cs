@@ -91,12 +91,12 @@ namespace TextInput
 
         /// <summary>
         /// The caret move and the text change are grouped into one undo step. The caret is moved to
-        /// the new end first when the anchor would fall outside the shorter text.
+        /// the new end first when the anchor or caret would fall outside the shorter text.
         /// </summary>
         public void ReplaceText(string text, bool recordUndo)
         {
             ActionManager.Get.OpenGroup(Strings2.StringLookup.Decode2(~-1039086112 ^ 1039084249));
-            if (anchorIndex > text.Length) SetCaret(text.Length, false, true);
+            if (anchorIndex > text.Length || caretIndex > text.Length) SetCaret(text.Length, false, true);
             SetText(text, recordUndo);
             ActionManager.Get.CloseGroup();
         }
@@ -301,7 +301,7 @@ namespace TextInput
                             else if (caretIndex > 0)
                             {
                                 int previousIndex = caretIndex;
-                                if (SetText(textLabel.Text.Remove(caretIndex - 1, 1))) SetCaret(previousIndex - 1, shift, true);
+                                if (SetText(textLabel.Text.Remove(caretIndex - 1, 1))) SetCaret(previousIndex - 1, false, true);
                             }
                             ActionManager.Get.CloseGroup();
                             break;

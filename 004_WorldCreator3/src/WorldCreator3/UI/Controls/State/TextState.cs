@@ -293,7 +293,7 @@ namespace WorldCreator3.UI.Controls.State
                             // stringIdx through SetCursor.
                             int idx = stringIdx;
                             if (TextChanged(textControl.Text.Remove(stringIdx - 1, 1)))
-                                SetCursor(idx - 1, shift, true);
+                                SetCursor(idx - 1, false, true);
                         }
                         ActionManager.Get.CloseGroup();
                         break;
