@@ -55,13 +55,16 @@ namespace Veldrid.ImageSharp
 
             var mipLevels = TextureHelper.ComputeMipLevels(width, height);
 
+            var config = SixLabors.ImageSharp.Configuration.Default.Clone();
+            config.PreferContiguousImageBuffers = true;
+
             SixLabors.ImageSharp.Image[] mipChain;
             if (part.FloatChannels.Count > 0)
             {
                 _format = PixelFormat.R32_Float;
                 _pixelSizeInBytes = 4;
 
-                var image = new SixLabors.ImageSharp.Image<R32>((int)width, (int)height);
+                var image = new SixLabors.ImageSharp.Image<R32>(config, (int)width, (int)height);
                 if (image.DangerousTryGetSinglePixelMemory(out var imageData))
                 {
                     using (var h = imageData.Pin())
@@ -82,7 +85,7 @@ namespace Veldrid.ImageSharp
                 _format = PixelFormat.R16_Float;
                 _pixelSizeInBytes = 2;
 
-                var image = new SixLabors.ImageSharp.Image<R16F>((int)width, (int)height);
+                var image = new SixLabors.ImageSharp.Image<R16F>(config, (int)width, (int)height);
                 if (image.DangerousTryGetSinglePixelMemory(out var imageData))
                 {
                     using (var h = imageData.Pin())
