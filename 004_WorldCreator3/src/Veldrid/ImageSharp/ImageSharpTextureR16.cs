@@ -15,7 +15,7 @@ namespace Veldrid.ImageSharp
         public uint Width => (uint)Images[0].Width;
         public uint Height => (uint)Images[0].Height;
         public PixelFormat Format => _format;
-        public uint PixelSizeInBytes { get => 1; }
+        public uint PixelSizeInBytes { get => 2; }
         public uint MipLevels { get => (uint)Images.Length; }
 
         /// <summary>
