@@ -125,8 +125,8 @@ namespace Veldrid.ImageSharp
                 }
 
                 var frame = imageSharpImage.Frames[0];
-                // Pinning row 0 gives the start of the frame's pixels. The copies below read past
-                // that row, so they depend on the rows lying back to back in memory.
+                // Pinning row 0 gives the start of the frame's pixels. The single block copy below
+                // reads past that row, so it is used only when the rows lie back to back in memory.
                 fixed (void* pin = &MemoryMarshal.GetReference(frame.PixelBuffer.DangerousGetRowSpan(0)))
                 {
                     var map = gd.Map(texture, MapMode.Write, i);
@@ -136,7 +136,7 @@ namespace Veldrid.ImageSharp
                     // A mapped row may be padded. For example, a 100-pixel row is 200 bytes, but
                     // with a RowPitch of 256, row y starts at y*256 in the destination and at
                     // y*200 in the source.
-                    if (dstWidth == map.RowPitch)
+                    if (dstWidth == map.RowPitch && frame.DangerousTryGetSinglePixelMemory(out _))
                     {
                         Unsafe.CopyBlock(map.Data.ToPointer(), pin, (uint)(imageSharpImage.Width * imageSharpImage.Height * PixelSizeInBytes));
                     }
@@ -145,8 +145,10 @@ namespace Veldrid.ImageSharp
                         for (uint y = 0; y < imageSharpImage.Height; y++)
                         {
                             byte* dstStart = (byte*)((ulong)map.Data.ToPointer() + (y * map.RowPitch));
-                            byte* srcStart = (byte*)((ulong)pin + (y * srcWidth));
-                            Unsafe.CopyBlock(dstStart, srcStart, dstWidth);
+                            fixed (void* srcStart = &MemoryMarshal.GetReference(frame.PixelBuffer.DangerousGetRowSpan((int)y)))
+                            {
+                                Unsafe.CopyBlock(dstStart, srcStart, dstWidth);
+                            }
                         }
                     }
 
