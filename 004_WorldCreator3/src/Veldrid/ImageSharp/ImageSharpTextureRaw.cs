@@ -45,6 +45,20 @@ namespace Veldrid.ImageSharp
                     Marshal.Copy(data, 0, new IntPtr(h.Pointer), length);
                 }
             }
+            else
+            {
+                int offset = 0;
+                image.ProcessPixelRows(accessor =>
+                {
+                    for (int y = 0; y < accessor.Height && offset < data.Length; y++)
+                    {
+                        Span<byte> row = MemoryMarshal.AsBytes(accessor.GetRowSpan(y));
+                        int count = Math.Min(row.Length, data.Length - offset);
+                        data.AsSpan(offset, count).CopyTo(row);
+                        offset += count;
+                    }
+                });
+            }
 
             if (mipmap)
             {
