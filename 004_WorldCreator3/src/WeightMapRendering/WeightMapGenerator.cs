@@ -117,7 +117,7 @@ namespace WeightMapRendering
                     index++;
                 }
 
-                if (!changed)
+                if (!changed && index == _distributionProperties.Count)
                     return;
             }
             _activeBiome = biome;
