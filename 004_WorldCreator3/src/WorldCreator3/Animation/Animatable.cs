@@ -17,7 +17,7 @@ internal class AnimatableFloat : Animatable<float>
 {
     public override float Get(Animatable<float> next, float v)
     {
-        return Interpolate.Lerp(Value, next.Value, v);
+        return Interpolate.Lerp(next.Value, Value, v);
     }
 }
 
