@@ -170,7 +170,7 @@ public struct R16 : IPixel<R16>
 
     /// <inheritdoc/>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public void FromVector4(Vector4 vector) => this.Value = (ushort)(vector.X * 65535f);
+    public void FromVector4(Vector4 vector) => this.Value = (ushort)vector.X;
 
     /// <inheritdoc/>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
