@@ -48,6 +48,7 @@ public static class Texture3DLoader
 
         // Blocks until the copy finishes, so the returned texture already holds the data.
         Renderer.Graphics.WaitForIdle();
+        stagingTexture.Dispose();
 
         return texture;
     }
