@@ -84,7 +84,7 @@ public class EventList<T> : IList<T>, IDisposable
         // Removes from the end one at a time, raising only the single hierarchy event after the
         // loop.
         while (internalList.Count > 0)
-            internalList.RemoveAt(internalList.Count - 1);
+            RemoveAt(internalList.Count - 1);
         deactivateHierarchyChange = false;
         HierarchyChanged();
     }
