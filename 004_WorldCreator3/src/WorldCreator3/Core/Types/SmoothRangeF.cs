@@ -64,13 +64,21 @@ public struct SmoothRangeF {
       SmoothRangeF result = this;
       if (result.Min < min)
          result.Min = min;
+      else if (result.Min > max)
+         result.Min = max;
       if (result.MinSmooth < min)
          result.MinSmooth = min;
+      else if (result.MinSmooth > max)
+         result.MinSmooth = max;
 
       if (result.Max > max)
          result.Max = max;
+      else if (result.Max < min)
+         result.Max = min;
       if (result.MaxSmooth > max)
          result.MaxSmooth = max;
+      else if (result.MaxSmooth < min)
+         result.MaxSmooth = min;
 
       return result;
    }
