@@ -130,8 +130,9 @@ public class BaseShapeGenerator : IDisposable
 
         if (biome.BaseShape is BaseShapeClassic bbs)
         {
-            // The classic shape uses its own offsets instead of the biome's; both are scaled by
-            // stepSize.
+            // The classic shape uses its own seed and offsets instead of the biome's; the offsets
+            // are scaled by stepSize.
+            data.ConstantBuffer.Data.Seed = bbs.Seed + WorldCreator.Properties.TerrainBase.Seed;
             data.ConstantBuffer.Data.RandOffset = new System.Numerics.Vector2(bbs.OffsetX * stepSize, bbs.OffsetZ * stepSize);
         }
         else
