@@ -185,7 +185,7 @@ namespace WorldCreator3.Generating.Biomes
 
                 // Picks the first running total above the random value, so biome i is chosen with
                 // probability distribution[i].
-                for (; bestDistribution < cumulativeDistribution.Length; bestDistribution++)
+                for (; bestDistribution < cumulativeDistribution.Length - 1; bestDistribution++)
                 {
                     if (random_value < cumulativeDistribution[bestDistribution])
                     {
