@@ -100,7 +100,7 @@ public class MinMaxPipeline : IDisposable
 		for (int i = 0; i < tmp.MipLevels; i++)
 		{
 			// For i > 0, resource set i reads mip i-1 and writes mip i.
-			MinMaxTextureViews.Add(factory.CreateTextureView(new TextureViewDescription(tmp, heightMap.Format, (uint)i, 1, 0, 1)));
+			MinMaxTextureViews.Add(factory.CreateTextureView(new TextureViewDescription(tmp, tmp.Format, (uint)i, 1, 0, 1)));
 			if (i > 0)
 			{
 				ResourceSets.Add(factory.CreateResourceSet(new ResourceSetDescription(pipeline.Description.ResourceLayouts[0], MinMaxTextureViews[i - 1], MinMaxTextureViews[i])));
