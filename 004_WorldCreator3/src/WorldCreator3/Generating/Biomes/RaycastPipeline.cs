@@ -19,11 +19,11 @@ public class RaycastPipeline
 {
     public void CastRay(Ray ray, Action<Ray, Vector3?> callback, bool clamp = false)
     {
-        // The slot is this request's position among those queued since the last Update. Its result
-        // lives at byte SlotIndex * 4 of resultBuffer, which holds 16 floats.
+        // The slot is this request's position among those queued since the last Update, wrapped to
+        // the 16 slots. Its result lives at byte SlotIndex * 4 of resultBuffer, which holds 16 floats.
         rayQueue.Enqueue(new RaycastRequest(ray, callback, false, clamp)
         {
-            SlotIndex = rayQueue.Count
+            SlotIndex = rayQueue.Count % 16
         });
     }
 
@@ -33,7 +33,7 @@ public class RaycastPipeline
         // height, not a ray distance.
         rayQueue.Enqueue(new RaycastRequest(new Ray(new Vector3(pos.X, 0, pos.Y), Vector3.UnitY), callback, true, clamp)
         {
-            SlotIndex = rayQueue.Count
+            SlotIndex = rayQueue.Count % 16
         });
     }
 
