@@ -58,7 +58,7 @@ namespace WorldCreator3.Generating.Biomes
                 case PixelFormat.R32_G32_Float: return "rg32f";
                 case PixelFormat.R8_G8_UNorm: return "rg8";
                 case PixelFormat.R8_G8_B8_A8_UNorm: return "rgba8";
-                case PixelFormat.R8_G8_B8_A8_UInt: return "rgba8";
+                case PixelFormat.R8_G8_B8_A8_UInt: return "rgba8ui";
                 case PixelFormat.R8_G8_B8_A8_SInt: return "rgba8i";
 
                 case PixelFormat.R16_G16_B16_A16_Float: return "rgba16f";
@@ -86,8 +86,8 @@ namespace WorldCreator3.Generating.Biomes
 
                 case PixelFormat.R32_UInt: return "r32ui";
                 case PixelFormat.R32_SInt: return "r32i";
-                case PixelFormat.R32_G32_UInt: return "rg32";
-                case PixelFormat.R32_G32_SInt: return "rg32";
+                case PixelFormat.R32_G32_UInt: return "rg32ui";
+                case PixelFormat.R32_G32_SInt: return "rg32i";
 
                 case PixelFormat.R8_UInt: return "r8ui";
                 case PixelFormat.R16_UInt: return "r16ui";
