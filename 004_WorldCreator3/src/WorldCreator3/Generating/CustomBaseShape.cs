@@ -269,6 +269,10 @@ public class CustomBaseShape : IDisposable
         uint size = (uint) (1 << Subdivision);
         if (heightTexture == null || heightTexture.Width != size || heightTexture.Height != size)
         {
+            // Lets the GPU stop using the old textures before they are disposed.
+            WorldCreator.Renderer.Graphics.WaitForIdle();
+            heightTextureStaging?.Dispose();
+            heightTexture?.Dispose();
             heightTextureStaging = WorldCreator.Renderer.Graphics.ResourceFactory.CreateTexture(
                 new TextureDescription(size, size, 1, 1, 1, PixelFormat.R32_Float,
                     TextureUsage.Staging, TextureType.Texture2D));
@@ -329,7 +333,7 @@ public class CustomBaseShape : IDisposable
 
         // Shifts the heights so the lowest written value becomes 0. Negative minimums are left as
         // they are.
-        if (minHeight > 0)
+        if (minHeight > 0 && minHeight != float.MaxValue)
         {
             for (int i = 0; i < pixels; i++)
                 pData[i] -= minHeight;
