@@ -60,6 +60,7 @@ public static class CustomControls
         Vector2 moveStart = Vector2.Zero;
         Vector2 targetRect = Vector2.Zero;
         RectF exportArea = default;
+        RectF startArea = default;
         bool inMove = false;
         imagePreview.DragEnabled = true;
         imagePreview.OnDragStart += (control, ev) =>
@@ -79,6 +80,7 @@ public static class CustomControls
                     : Vector2.One;
                 UIManager.SetOverrideCursor(cursor);
                 exportArea = GetSelectedExportArea();
+                startArea = Properties.Export.Area;
                 moveStart = ev.MousePosition;
             }
             
@@ -127,9 +129,9 @@ public static class CustomControls
             if (!inMove) return;
 
             // Adds one undo step per drag, and only if the area changed.
-            if (Properties.Export.Area != exportArea)
+            if (Properties.Export.Area != startArea)
             {
-                RectF oldValue = exportArea;
+                RectF oldValue = startArea;
                 RectF newValue = Properties.Export.Area;
                 ActionManager.Get.Add("exportModifyArea", () => Properties.Export.Area = newValue,
                     () => Properties.Export.Area = oldValue);
