@@ -176,7 +176,7 @@ namespace WorldCreator3.Generating.Export
             {
                 { PixelFormat.R8_G8_B8_A8_UNorm, "float"},
                 { PixelFormat.R8_UNorm, "uint"},
-                { PixelFormat.R32_G32_B32_A32_Float, "int"},
+                { PixelFormat.R32_G32_B32_A32_Float, "float"},
                 { PixelFormat.R16_G16_B16_A16_UNorm, "uint"},
                 { PixelFormat.R32_Float, "float"}
             };
@@ -229,6 +229,7 @@ namespace WorldCreator3.Generating.Export
 
             constantBuffer.Data.Width = (int)width;
             constantBuffer.Data.Height = (int)height;
+            constantBuffer.Data.Index = (int)index;
             // Bit mask read by the shader: FlipX=1, FlipY=2, Transpose=4. For example, FlipY plus
             // Transpose gives 6.
             constantBuffer.Data.FlipXY = (FlipX ? 1 : 0) | (FlipY ? 2 : 0) | (Transpose ? 4 : 0);
@@ -431,6 +432,8 @@ namespace WorldCreator3.Generating.Export
 
             Convert(resourceSet, res, outputFormat, idx, width, height, true);
             TextureExporter.SaveInBackground(convTexture, path, idx, this, (ITextureExportInfo)Format, cancelToken, progressHandler.GetNextItem(), GetExportArea(width, height), out string exportError);
+            if (exportError != null)
+                error = exportError;
 
             if (!commandBufferBegun)
                 cl.End();
