@@ -19,6 +19,8 @@ public class ProgressHandler
 
     List<ProgressItem> items = new List<ProgressItem>();
     int currentIndex = 0;
+    readonly object syncRoot = new object();
+    bool raised;
 
     public ProgressHandler()
     {
@@ -32,10 +34,16 @@ public class ProgressHandler
 
     private void CheckFinished()
     {
-        foreach (var item in items)
+        lock (syncRoot)
         {
-            if (item.finishedFlag == 0)
+            foreach (var item in items)
+            {
+                if (item.finishedFlag == 0)
+                    return;
+            }
+            if (raised)
                 return;
+            raised = true;
         }
 
         OnAllItemsFinished?.Invoke();
@@ -44,16 +52,17 @@ public class ProgressHandler
     public void StartProgress(int itemCount)
     {
         Finished = false;
-        currentIndex = 0;
-        items.Clear();
-        // With zero items the run finishes at once.
-        if (itemCount == 0)
-            OnAllItemsFinished?.Invoke();
-        else
+        lock (syncRoot)
         {
+            currentIndex = 0;
+            items.Clear();
+            raised = itemCount == 0;
             for (int i = 0; i < itemCount; i++)
                 items.Add(new ProgressItem(this));
         }
+        // With zero items the run finishes at once.
+        if (itemCount == 0)
+            OnAllItemsFinished?.Invoke();
     }
 
 
@@ -61,8 +70,12 @@ public class ProgressHandler
     {
         // With the list empty, CheckFinished finds nothing unfinished and always raises
         // OnAllItemsFinished.
-        items.Clear();
-        currentIndex = 0;
+        lock (syncRoot)
+        {
+            items.Clear();
+            currentIndex = 0;
+            raised = false;
+        }
         CheckFinished();
     }
 
