@@ -64,7 +64,7 @@ namespace WorldCreator3.Generating.Filter.Base
         /// Some properties read and write this struct directly; Scale, RiverRange, RiverDepth,
         /// LayersHeight and WallAngle keep their own values and are converted in WriteConstants.
         /// </summary>
-        private CanyonConstants constants;
+        private CanyonConstants constants = new CanyonConstants();
 
         [RangeSliderControl(0.0f, 32.0f, false, "Scale", PropertyChangedType.BaseShapeChanged)]
         [Category("Style", "MenuCategories",true, 0)]

@@ -15,7 +15,7 @@ namespace WorldCreator3.Generating.Filter.Base;
 /// </summary>
 internal class BaseShapeCliff : BaseShapeFilter
 {
-    private CliffConstants constants;
+    private CliffConstants constants = new();
 
     /// <summary>
     /// Rotation stays in degrees for the UI and becomes radians only when the buffer is written.

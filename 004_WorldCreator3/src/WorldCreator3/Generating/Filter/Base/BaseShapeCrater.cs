@@ -15,7 +15,7 @@ namespace WorldCreator3.Generating.Filter.Base;
 /// </summary>
 internal class BaseShapeCrater : BaseShapeFilter
 {
-    private CraterConstants constants;
+    private CraterConstants constants = new();
 
     [Category("Style", "MenuCategories", true, 0)]
     [RangeSliderControl(-1f, 1f, false, "OffsetX", PropertyChangedType.BaseShapeChanged)]
