@@ -54,7 +54,7 @@ internal class FilterAddSet : FilterBase
 
     public override void Rebuild()
     {
-        Rebuild();
+        pipeline.Reload();
     }
     public override void CompileAndSave()
     {
