@@ -124,7 +124,7 @@ namespace WorldCreator3.Settings
             data.ConstantBuffer.Update(data.CommandList);
 
             //Must do the standard memory barrier here
-            data.CommandList.Barrier(Vulkan.VkAccessFlags.ShaderRead, Vulkan.VkAccessFlags.ShaderWrite, Vulkan.VkPipelineStageFlags.ComputeShader,
+            data.CommandList.Barrier(Vulkan.VkAccessFlags.ShaderWrite, Vulkan.VkAccessFlags.ShaderRead, Vulkan.VkPipelineStageFlags.ComputeShader,
                 Vulkan.VkPipelineStageFlags.ComputeShader);
             
             //Generate our distribution steps

@@ -173,7 +173,7 @@ public abstract class FilterBase : IFilter
 		generatorData.ConstantBuffer.Update(cl);
 		
 		// The constant buffer write must be visible to the compute pass before it reads it.
-		cl.Barrier(VkAccessFlags.ShaderRead, VkAccessFlags.ShaderWrite, VkPipelineStageFlags.ComputeShader, VkPipelineStageFlags.ComputeShader);
+		cl.Barrier(VkAccessFlags.ShaderWrite, VkAccessFlags.ShaderRead, VkPipelineStageFlags.ComputeShader, VkPipelineStageFlags.ComputeShader);
 		
 		distributionPipeline.Set(generatorData.Biome, settings?.RootDistribution);
 		WorldCreator.Generator.HeatmapDistributionResources.Update(distributionPipeline);
