@@ -61,7 +61,7 @@ internal class FilterBorderBlend : FilterBase
 
 	public override void Rebuild()
 	{
-		Rebuild();
+		pipeline.Reload();
 	}
 
 	public override void CompileAndSave()
