@@ -52,7 +52,7 @@ internal class FilterBreak : FilterBase
 
 	public override void Rebuild()
 	{
-		Rebuild();
+		pipeline.Reload();
 	}
 
 	public override void CompileAndSave()
