@@ -62,7 +62,7 @@ internal class FilterCanyon : FilterBase
 	
 	public override void Rebuild()
 	{
-		Rebuild();
+		pipeline.Reload();
 	}
 
 	public override void CompileAndSave()
