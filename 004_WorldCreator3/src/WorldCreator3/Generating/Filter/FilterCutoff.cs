@@ -53,7 +53,7 @@ namespace WorldCreator3.Generating.Filter
 
         public override void Rebuild()
         {
-            Rebuild();
+            pipeline.Reload();
         }
 
         public override void CompileAndSave()
