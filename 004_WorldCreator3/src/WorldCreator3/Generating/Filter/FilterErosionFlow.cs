@@ -273,11 +273,9 @@ internal class FilterErosionFlow : FilterBase
 
             commandList.SetPipeline(flowPipeline);
             commandList.SetComputeResourceSet(0, generatorData.ResourceSet);
-            // The flow and blur sets alternate roles each level. On even levels, flow reads Blur
-            // and writes Flow, then blur reads Flow and writes Blur. On odd levels the two
-            // textures swap. Both passes at a level must use the same parity, or a pass reads
-            // stale data.
-            commandList.SetComputeResourceSet(1, i % 2 == 0 ? resourceSetFlow0 : resourceSetFlow1);
+            // Every level uses the same sets. Flow reads Blur and writes Flow, then blur reads
+            // Flow and writes Blur, so each level starts from the previous level's blurred result.
+            commandList.SetComputeResourceSet(1, resourceSetFlow0);
             commandList.Dispatch(flowsizeX, flowsizeY, 1);
 
             // The flow writes must be visible before the blur pass reads them.
@@ -289,7 +287,7 @@ internal class FilterErosionFlow : FilterBase
 
             commandList.SetPipeline(blurPipeline);
             commandList.SetComputeResourceSet(0, generatorData.ResourceSet);
-            commandList.SetComputeResourceSet(1, i % 2 == 0 ? resourceSetBlur0 : resourceSetBlur1);
+            commandList.SetComputeResourceSet(1, resourceSetBlur0);
             commandList.Dispatch(sizeX, sizeY, 1);
 
             // The blur writes must be visible before the next level's flow pass reads them.
