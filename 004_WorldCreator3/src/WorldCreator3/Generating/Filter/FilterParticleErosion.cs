@@ -207,6 +207,7 @@ namespace WorldCreator3.Generating.Filter
                 if (rainMap != null)
                 {
                     rainMapDistributionSettings.Unload();
+                    rainMapDistributionSettings = null;
                     forceResourceUpdate = true;
                     rainMap = null;
                 }

@@ -273,6 +273,7 @@ namespace WorldCreator3.Generating.Filter
 			else if (erosionMap != null)
 			{
 				erosionMapDistributionSettings.Unload();
+				erosionMapDistributionSettings = null;
 				assign = true;
 				erosionMap = null;
 			}
