@@ -210,7 +210,7 @@ public class FlowPipeline
 
     /// <summary>
     /// Sets isNew when the pool hands back a different texture instance. It never clears the flag,
-    /// so the caller starts it at false and one change among several calls is enough.
+    /// so one change among several calls is enough.
     /// </summary>
     private void _checkTexture(ref Texture texRef, PixelFormat format, GeneratorData generatorData, ref bool isNew)
     {
@@ -227,10 +227,10 @@ public class FlowPipeline
         _width = width;
         _height = height;
         _mGeneratedTexture = resultTexture;
+        bool isNew = !_initialized;
         Init();
-        bool isNew = false;
-        // Resource sets are rebuilt only when at least one requested texture differs by reference
-        // from the one already held.
+        // Resource sets are rebuilt when Init has just run or when at least one requested texture
+        // differs by reference from the one already held.
         _generatorData.ReleaseTextures();
         _checkTexture(ref _color, PixelFormat.R32_G32_B32_A32_Float, _generatorData, ref isNew);
         _checkTexture(ref _color2, PixelFormat.R32_G32_B32_A32_Float, _generatorData, ref isNew);
