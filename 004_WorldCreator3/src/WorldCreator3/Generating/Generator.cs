@@ -550,10 +550,10 @@ namespace WorldCreator3.Generating
                     yield return value * texturingProgress + mainProgress + biomesProgress;
                 }
 
-                // TileX and TileZ still hold the previous run's values here, because the current
-                // TerrainBase settings are assigned only at 504. The untiled copy therefore
-                // follows the last run's tiling state.
-                if (seamlessPipeline.TileX || seamlessPipeline.TileZ)
+                // The current TerrainBase settings are read here, because TileX and TileZ are
+                // assigned only at 504. The untiled copy therefore
+                // follows this run's tiling state.
+                if (TerrainBase.SeamlessX || TerrainBase.SeamlessZ)
                 {
                     // The copy is taken before seamlessPipeline.Render changes finalHeightMap, so
                     // FinalHeightMapNoTiling keeps the unblended heights.
