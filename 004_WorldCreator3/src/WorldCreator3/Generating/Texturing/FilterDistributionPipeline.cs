@@ -290,6 +290,10 @@ public class FilterDistributionPipeline : IDisposable
                     index++;
                 }
 
+                // Fewer active layers than stored snapshots also counts as a change.
+                if (!changed && index < lastSteps.Count)
+                    changed = true;
+
                 if (!changed)
                     return;
             }
