@@ -94,11 +94,11 @@ public class InputManager
         keyStates.CopyTo(previousKeyStates, 0);
         foreach (KeyEvent ke in snapshot.KeyEvents) 
         {
-            // On the first focused frame every key with an event counts as down, whatever ke.Down
-            // says.
+            // On the first focused frame every key with an event takes the state that ke.Down
+            // reports.
             if (windowGainedFocus)
             {
-                keyStates[(int)ke.Key] = true;
+                keyStates[(int)ke.Key] = ke.Down;
             }
             else
             {
