@@ -729,7 +729,7 @@ public class BaseShapeEditor : IDisposable
         //Resample height map
         cl.Begin();
 
-        int tempSubdivision = lastSubdivision + 1;
+        int tempSubdivision = newSubdivision;
         {
             uint umax = (uint) 1 << tempSubdivision;
             // LevelStep holds one entry per level, scaled by 0.01, so an entry of 50 gives a
@@ -1215,7 +1215,11 @@ public class BaseShapeEditor : IDisposable
                             Selection(WorldCreator.Input.IsButtonPressed(MouseButton.Left), true);
                     }
                 }
-                else if (WorldCreator.Input.IsButtonReleased(MouseButton.Left)) dragging = false;
+                else if (WorldCreator.Input.IsButtonReleased(MouseButton.Left))
+                {
+                    dragging = false;
+                    RecordAction(true);
+                }
                 else
                 {
                     WorldCreator.SceneView.Camera.IgnoreNextCameraRotate();
@@ -1879,8 +1883,8 @@ public class BaseShapeEditor : IDisposable
         computeResourceSet?.Dispose();
         highlightResourceSet?.Dispose();
         lastTexture?.Dispose();
-        currentReference?.Dispose();
-        lastDepth?.Dispose();
+        currentReference = null;
+        lastDepth = null;
         baseShapeComputePipeline?.Dispose();
         baseShapeComputeShader?.Dispose();
         baseShapeBuffer?.Dispose();
