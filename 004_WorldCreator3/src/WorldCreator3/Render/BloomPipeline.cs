@@ -80,6 +80,7 @@ namespace WorldCreator3.Render
                         TextureSampleCount.Count1
                     );
                 _resultA?.Dispose();
+                _resultB?.Dispose();
                 _resultA = gd.ResourceFactory.CreateTexture(textureDescription);
                 _resultB = gd.ResourceFactory.CreateTexture(textureDescription);
                 // The old set references the replaced textures, so it is rebuilt with them.
