@@ -1181,7 +1181,7 @@ public class BaseShapeEditor : IDisposable
                         // The target point comes from a horizontal plane built from the height hit
                         // at drag start, so it stays defined when the cursor leaves the terrain.
                         // Without an intersection it stays at zero.
-                        if (ray.Intersects(new Plane(Vector3.UnitY, dragMouseHeight), out var distance))
+                        if (ray.Intersects(new Plane(Vector3.UnitY, -dragMouseHeight), out var distance))
                         {
                             var pos = ray.GetPosition(distance);
                             newPosition = new Vector2(pos.X, pos.Z) * (1 << baseShape.Subdivision);
@@ -1226,7 +1226,7 @@ public class BaseShapeEditor : IDisposable
                     WorldCreator.SceneView.Camera.IgnoreNextScrollZoom();
 
                     newPosition = new Vector2();
-                    if (ray.Intersects(new Plane(Vector3.UnitY, dragMouseHeight), out var distance))
+                    if (ray.Intersects(new Plane(Vector3.UnitY, -dragMouseHeight), out var distance))
                     {
                         var pos = ray.GetPosition(distance);
                         newPosition = new Vector2(pos.X, pos.Z) * (1 << baseShape.Subdivision);

@@ -328,7 +328,7 @@ namespace WorldCreator3.Render {
                             // Movements under 0.5 are ignored to avoid jitter.
                             if(input.MouseDelta.Length() > 0.5f) {
                                 //Make raycast with known y-axis (drag point y-axis)
-                                Plane plane = new Plane(-Vector3.UnitY, -p.Y);
+                                Plane plane = new Plane(-Vector3.UnitY, p.Y);
                                 if(Util.Extensions.RayExtensions.Intersects(ray, plane, out float dist)) {
                                     // Moving against the horizontal offset keeps the grabbed point
                                     // under the cursor, and height stays unchanged.
