@@ -93,7 +93,7 @@ namespace WorldCreator3.Render
                 // A field whose type name ends in "C" becomes an array sized in 16-byte slots, so
                 // a 64-byte struct gives "[4]".
                 if (f.FieldType.Name.EndsWith("C"))
-                    code += $"    {f.Name}[{Marshal.SizeOf(f.FieldType) / 16}];\n";
+                    code += $"    vec4 {f.Name}[{Marshal.SizeOf(f.FieldType) / 16}];\n";
                 else
                     code += $"    {GetGLSLType(f.FieldType)} {f.Name}\t;\n";
             }
