@@ -89,6 +89,8 @@ namespace WorldCreator3.Render
             {
                 WorldCreator.Renderer.FlushCommandsAndWait(cl);
                 heatmap?.Dispose();
+                resources?.Dispose();
+                resources = null;
                 heatmap = WorldCreator.Renderer.Graphics.ResourceFactory.CreateTexture(new TextureDescription(
                     HeatmapSource.Width,
                     HeatmapSource.Height,
@@ -117,6 +119,7 @@ namespace WorldCreator3.Render
 
                 // The set binds both the heatmap copy and the scene depth texture. It must be
                 // rebuilt when either object is replaced.
+                recreateResourceSet |= resources == null;
                 if (recreateResourceSet || WorldCreator.SceneView.SceneDepthTexture != lastDepthTexture)
                 {
                     WorldCreator.Renderer.FlushCommandsAndWait(cl);
