@@ -258,8 +258,8 @@ public class RendererNew
             // System.Numerics multiplies row vectors, so view comes before projection in the
             // product.
             Matrix4x4.Invert(camera.View * camera.Projection, out computeShaderConstants.Data.inverseViewProjection);
-            computeShaderConstants.Data.skyStrength = WorldCreator.User.SunEnabled ? WorldCreator.Properties.Scene.SkyStrength : 0;
-            computeShaderConstants.Data.sunStrength = WorldCreator.Properties.Scene.SunStrength;
+            computeShaderConstants.Data.skyStrength = WorldCreator.Properties.Scene.SkyStrength;
+            computeShaderConstants.Data.sunStrength = WorldCreator.User.SunEnabled ? WorldCreator.Properties.Scene.SunStrength : 0;
             computeShaderConstants.Data.sunSize = WorldCreator.Properties.Scene.SunSize;
             computeShaderConstants.Data.shadowSoftness = WorldCreator.Properties.Scene.ShadowSoftness;
             computeShaderConstants.Data.traceExposure = WorldCreator.Properties.Scene.Exposure;
