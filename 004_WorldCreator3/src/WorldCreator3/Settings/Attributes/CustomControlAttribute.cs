@@ -38,7 +38,7 @@ namespace WorldCreator3.Settings.Attributes
             {
                 // Failures are logged, not rethrown, so the plain base control is still returned.
                 Logger.Log($"Cannot bind function ({functionName})" +
-                    $" to {type.Name}" + StringLookup.Decode2(-1562310250 ^ -1562306428), ex, LogType.Error);
+                    $" to {type?.Name}" + StringLookup.Decode2(-1562310250 ^ -1562306428), ex, LogType.Error);
             }
 
             return control;
