@@ -340,9 +340,10 @@ namespace WorldCreator3.Settings
         /// </summary>
         public int GetActiveBiomeCount()
         {
-            int count = Count;
+            int count = 0;
             foreach (Biome biome in this)
-                count += biome.GetActiveBiomeCount();
+                if (biome.Enabled)
+                    count += 1 + biome.GetActiveBiomeCount();
             return count;
         }
 
