@@ -32,7 +32,7 @@ public abstract partial class DistributionProperty : EventList<DistributionPrope
     public string GetCode()
     {
         string code = "";
-        if ( Count > 0 )
+        if ( OrderedProperties.Count > 0 )
         {
             foreach ( DistributionProperty child in OrderedProperties )
             {
