@@ -13,7 +13,6 @@ public class ContrastDistributionEffect : DistributionEffect
  public override string GetLogic()
  {
   return @"
-  state.height *= 2.0;
 ";
  }
 
