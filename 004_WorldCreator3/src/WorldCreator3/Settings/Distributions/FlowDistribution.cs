@@ -87,7 +87,7 @@ namespace WorldCreator3.Settings.Distributions
         {
             // Slot 0 of 1 matches TextureCount, which reports a single texture.
             int tex = GetTextureIndex(0, 1);
-            var activity = GetFieldName("NavActivitySpeed");
+            var activity = GetFieldName("Value");
 
             // Computes s / s^(v*a) = s^(1 - v*a). For example, with v*a = 0.5 and s = 0.25, s
             // becomes 0.5.
