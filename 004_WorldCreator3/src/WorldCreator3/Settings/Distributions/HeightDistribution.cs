@@ -27,7 +27,7 @@ namespace WorldCreator3.Settings.Distributions
             return $$"""
                     float {{h}} = {{GetFieldName("HeightRange")}}.x + (f * f * {{GetFieldName("HeightRange")}}.y) * {{WorldCreator.Properties.TerrainBase.GetHeightScale().ToString(CultureInfo.InvariantCulture)}};
                     //d = max(min(d, 1), 0);
-                    s = s + ({{h}} * d - s) * d * tex_sampler_surfaceSampler(tex_texture{GroupIndex}, _UV).r;
+                    s = s + ({{h}} * d - s) * d * tex_sampler_surfaceSampler(tex_texture{{GroupIndex}}, _UV).r;
                     //s = s + ({{h}} - s) * d;
 
                 """;
