@@ -414,8 +414,11 @@ public class MaskDistribution : DistributionProperty, IDistributionData
                     BuildUI(WorldCreator.SceneView.MaskEditor, maskData);
                     
                     uint texSize = 1u << distrib.Resolution;
-                    distrib.Mask = WorldCreator.Renderer.Graphics.ResourceFactory.CreateTexture(new TextureDescription(texSize, texSize, 1, 1, 1, PixelFormat.R32_Float, TextureUsage.Sampled | TextureUsage.Storage, TextureType.Texture2D));
-                    distrib.Mask.Name = "EditorDistributionMask";
+                    if (distrib.Mask == null)
+                    {
+                        distrib.Mask = WorldCreator.Renderer.Graphics.ResourceFactory.CreateTexture(new TextureDescription(texSize, texSize, 1, 1, 1, PixelFormat.R32_Float, TextureUsage.Sampled | TextureUsage.Storage, TextureType.Texture2D));
+                        distrib.Mask.Name = "EditorDistributionMask";
+                    }
                     WorldCreator.SceneView.MaskEditor.Create();
                     WorldCreator.Change(info.ControlAttribute.PropertyChangedType);
                 }, () =>
