@@ -59,8 +59,9 @@ public class OperationDistributionEffect : DistributionEffect
         return
             $$"""
               float {{varPrefix}}_operationValue = {{value}};
+              {
               int operationIndex = 2 + {{resultIndex}};
-              if (({{condition}} == 1 && noiseSampleRes[operationIndex].r < {{conditionvalue}}) || ({{condition}} == 2 && noiseSampleRes[operationIndex].r > {{conditionvalue}}))
+              if ({{condition}} == 0 || ({{condition}} == 1 && noiseSampleRes[operationIndex].r < {{conditionvalue}}) || ({{condition}} == 2 && noiseSampleRes[operationIndex].r > {{conditionvalue}}))
               {
                   f16vec4 operationResult = noiseSampleRes[operationIndex];
                   float operationValue = {{varPrefix}}_operationValue;
@@ -75,6 +76,7 @@ public class OperationDistributionEffect : DistributionEffect
                   else if ({{operation}} == 4)
                       operationResult = pow(operationResult, f16vec4(operationValue));
                   noiseSampleRes[operationIndex] = operationResult;
+              }
               }
               """;
     }
