@@ -55,9 +55,11 @@ public class SatelliteImageDistribution : DistributionProperty
                 var bitmap = biome?.Map.SkiaSatelliteImage;
                 if (biome == null || bitmap == null)
                     return;
-                // The mouse offset from the control's corner is used directly as pixel
+                // The mouse offset from the control's corner is scaled to pixel
                 // coordinates, clamped to the bitmap's extent.
-                var relativePos = Vector2.Clamp(@event.MousePosition - control.GlobalBounds.Position, Vector2.Zero,
+                var bounds = control.GlobalBounds.ToSkiaRect();
+                var relativePos = Vector2.Clamp((@event.MousePosition - control.GlobalBounds.Position)
+                    / new Vector2(bounds.Width, bounds.Height) * new Vector2(bitmap.Width, bitmap.Height), Vector2.Zero,
                     new Vector2(bitmap.Width, bitmap.Height));
 
                 var pixel = biome.Map.SkiaSatelliteImage.GetPixel(
