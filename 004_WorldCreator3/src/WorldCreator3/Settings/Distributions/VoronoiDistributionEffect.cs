@@ -49,7 +49,7 @@ namespace WorldCreator3.Settings.Distributions
             string getVoronoi = GetFieldName("getVoronoi");
             string noiseFunctionName = GetFieldName("noise");
             string constructionName = GetFieldName("construction");
-            return $"noisefunc {noiseFunctionName} = ({getRiverFlowStrength})({getVoronoi});\n\rconstruction {constructionName}; \n\res{resultIndex} = (s2{noiseFunctionName}.Distribution({constructionName}) -0.5) * 10;";
+            return $"noisefunc {noiseFunctionName} = ({getRiverFlowStrength})({getVoronoi});\n\rconstruction {constructionName}; \n\res{resultIndex} = ({noiseFunctionName}.Distribution({constructionName}) -0.5) * 10;";
         }
     }
 }
