@@ -608,7 +608,7 @@ public class GradientAsset
 	{
 		var gd = WorldCreator.Renderer.Graphics;
 
-		float segSize = 1 / (float)Segments.Length;
+		float segSize = 1 / (float)GradientParts;
 
 		for (var i = 0; i < Segments.Length; i++)
 		{
