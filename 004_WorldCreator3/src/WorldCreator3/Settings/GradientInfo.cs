@@ -136,7 +136,7 @@ namespace WorldCreator3.Settings
             heatmapDistributionPipeline.Generate(data.CommandList, data, WorldCreator.Generator.HeatmapDistributionResources, null, settings.RootDistribution.GetActiveProperties());
             
             //Transfer it at the end
-            data.CommandList.Barrier(Vulkan.VkAccessFlags.ShaderWrite, Vulkan.VkAccessFlags.TransferWrite, Vulkan.VkPipelineStageFlags.ComputeShader,
+            data.CommandList.Barrier(Vulkan.VkAccessFlags.ShaderWrite, Vulkan.VkAccessFlags.TransferRead | Vulkan.VkAccessFlags.TransferWrite, Vulkan.VkPipelineStageFlags.ComputeShader,
                 Vulkan.VkPipelineStageFlags.Transfer);
             
             // The result is copied out of the shared final texture. The barriers on either side of
