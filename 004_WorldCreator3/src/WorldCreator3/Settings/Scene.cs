@@ -47,9 +47,12 @@ namespace WorldCreator3.Settings
         }
         [RangeSliderControl(0.0f, 1.0f, false, nameof(SunAngleVertical), PropertyChangedType.RenderSettingsChanged)]
         public float SunAngleVertical { get => sunAngleVertical; set {
-                // Unlike the horizontal angle, this raises no filter, gradient or texture change,
-                // even though SunDirection depends on it.
+                // Like the horizontal angle, this raises filter, gradient and texture changes,
+                // since SunDirection depends on it.
                 if (sunAngleVertical == value) return;
+                if (WorldCreator.Properties.BiomeSettings.HasActiveFilterDistributionType(typeof(SunDirectionDistribution))) WorldCreator.Change(PropertyChangedType.FilterChanged);
+                if (WorldCreator.Properties.BiomeSettings.HasActiveGradientDistributionType(typeof(SunDirectionDistribution))) WorldCreator.Change(PropertyChangedType.GradientChanged);
+                if (WorldCreator.Properties.BiomeSettings.HasActiveTextureDistributionType(typeof(SunDirectionDistribution))) WorldCreator.Change(PropertyChangedType.TextureDistributionChanged);
                 sunAngleVertical = value;
             } }
         /// <summary>
