@@ -109,7 +109,7 @@ public class SubstanceMaterialPattern
     {
         albedo = "_BaseColor";
         normal = "_NormalMap";
-        ambientocclusion = "_MetallicMap";
+        ambientocclusion = "_AmbientOcclusionMap";
         roughness = "_RoughnessMap";
         displacement = "_HeightMap";
         names = new();
