@@ -55,9 +55,9 @@ namespace WorldCreator3.Settings
                 onSet?.Invoke(obj);
             }
 
-            // A recorded write becomes the start point for the next undo step.
+            // After a recorded write, the next write takes the current value as its start point.
             if(recordAction)
-                previousValue = obj;
+                previousValue = null;
         }
 
         void SetValue(object a)
