@@ -1024,12 +1024,13 @@ public static class WorldCreatorUI {
             // savedFilterJson, don't change what this undo entry restores.
             string newPreset = loadedJson;
             string? oldPreset = savedFilterJson;
+            IFilter? targetFilter = filter;
             ActionManager.Get.Add("Combined Mode", () => {
-                JsonConvert.PopulateObject(newPreset, filter, JsonSettingsProvider.GetDefaultSettings());
+                JsonConvert.PopulateObject(newPreset, targetFilter, JsonSettingsProvider.GetDefaultSettings());
                 WorldCreator.Change(PropertyChangedType.FilterChanged);
                 filterSettings.UpdateControlsUI();
             }, () => {
-                JsonConvert.PopulateObject(oldPreset, filter, JsonSettingsProvider.GetDefaultSettings());
+                JsonConvert.PopulateObject(oldPreset, targetFilter, JsonSettingsProvider.GetDefaultSettings());
                 WorldCreator.Change(PropertyChangedType.FilterChanged);
                 filterSettings.UpdateControlsUI();
             }, null);
