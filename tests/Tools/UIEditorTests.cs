@@ -294,7 +294,14 @@ public class UIEditorTests : IDisposable
             Assert.Equal("Bogus", style.Text);
             Assert.Equal("HoverHintControl", home.StyleName);
 
-            Ui.Retype(style, "Butto");
+            // Typed without Enter, which closes the list; a second frame lays out the list the
+            // first one opened.
+            Ui.Tap(style);
+            Ui.Tap(style);
+            foreach (char c in "Butto")
+                WC.UIManager.SendInputEvent(InputEvent.CharacterInput(c.ToString(), SDL_Keymod.None));
+            WC.Update();
+            WC.Update();
             Ui.Tap(editor.GetRoot(UILayer.Overlay).Enumerate(false).Single(c => c.Name == "NameContainer").First(c => c.Text == "Button"));
             Assert.Equal("Button", home.StyleName);
         }

@@ -74,8 +74,8 @@ internal class ComboBoxEdit : Control
 
   private void KeyInput(Control arg1, InputEvent arg2)
   {
-    // Only the keypad Enter key closes the list and reports the finished text.
-    if (arg2.Key == Key.KeypadEnter)
+    // Either Enter key closes the list and reports the finished text.
+    if (arg2.Key == Key.Return || arg2.Key == Key.KeypadEnter)
     {
       RemoveList();
       RemoveFocus();
