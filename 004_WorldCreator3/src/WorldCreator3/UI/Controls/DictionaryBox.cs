@@ -120,6 +120,7 @@ namespace WorldCreator3.UI.Controls
             }
             this.list = list;
             controlContainer.ClearAndDelete();
+            selectedControl = null;
             if (this.list != null)
             {
                 this.list.OnChildAdd += DictInsert;
@@ -152,7 +153,6 @@ namespace WorldCreator3.UI.Controls
             ActionManager.Get.Do("Duplicate Element", () =>
             {
                 list.Add(name, obj);
-                OnElementCreated?.Invoke(new(name, obj));
             },
             () =>
             {

@@ -199,6 +199,7 @@ namespace WorldCreator3.UI.Controls
 			this.list = list;
 			// Items from the previous list are deleted before the new list's items are built.
 			controlContainer.ClearAndDelete();
+			selectedControl = null;
             if (this.list != null)
 			{
 				this.list.OnChildAdd += ListInsert;
