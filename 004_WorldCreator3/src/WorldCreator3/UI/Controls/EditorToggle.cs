@@ -8,6 +8,8 @@ namespace WorldCreator3.UI.Controls
     {
         private bool value;      
 
+        private readonly bool recordAction;
+
         public bool Value
         {
             get => value;
@@ -26,7 +28,7 @@ namespace WorldCreator3.UI.Controls
             this.StyleName = value ? "ToggleOn" : "ToggleOff";
 
             // Both callbacks pass userAction false, so replaying them records no further action.
-            if(userAction) ActionManager.Get.Add(
+            if(userAction && recordAction) ActionManager.Get.Add(
                 "toggle",
                 () => SetValue(value, false),
                 () => SetValue(!value, false));
@@ -40,6 +42,7 @@ namespace WorldCreator3.UI.Controls
 
         public EditorToggle(bool value = false, bool recordAction = true)
         {
+            this.recordAction = recordAction;
             if (recordAction)
             {
                 this.OnClick += (Control c, InputEvent e) =>
