@@ -23,7 +23,7 @@ namespace WorldCreator3.UI.Controls
         private SKPaint backgroundPaint;
         private UIGradient gradient;
         private Control pinContainer;
-        private int selected = 0;
+        private int selected = -1;
         private int dragStartSelection;
         private float dragStart;
         private float dragStartOff;
@@ -94,11 +94,11 @@ namespace WorldCreator3.UI.Controls
             
             ActionManager.Get.Add("ColorPicker", () =>
             {
-                selected = gradient.SetPosition(elemId, elementPos);
+                selected = gradient.SetPosition(sel, elementPos);
                 Refresh(); 
             }, () =>
             {
-                selected = gradient.SetPosition(sel, elementPosStart);
+                selected = gradient.SetPosition(elemId, elementPosStart);
                 Refresh(); 
             });
         }
