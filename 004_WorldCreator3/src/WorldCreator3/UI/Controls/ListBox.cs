@@ -109,9 +109,9 @@ namespace WorldCreator3.UI.Controls
 				var dup = AddGet(new Control() { LayoutMode = LayoutMode.Content, StyleName = "listbox_element_funcs", Text = FontAwesome.Copy });
 				// Deferred so the list change, which adds or removes item controls, runs outside
 				// this click's handling.
-				dup.OnClick += (c, e) => Canvas.DeferEvent(() => duplicate(name));
+				dup.OnClick += (c, e) => Canvas.DeferEvent(() => duplicate(Item));
 				var rem = AddGet(new Control() { LayoutMode = LayoutMode.Content, StyleName = "listbox_element_funcs", Text = FontAwesome.Times });
-				rem.OnClick += (c, e) => Canvas.DeferEvent(() => remove(name));
+				rem.OnClick += (c, e) => Canvas.DeferEvent(() => remove(Item));
 				Selectable = true;
 			}
 
@@ -131,6 +131,7 @@ namespace WorldCreator3.UI.Controls
 				// Taken once, so redo and undo both write to the same list slot.
 				var oldId = Parent.IndexOf(this);
 				var newText = edit.Text;
+				var previousText = oldText;
 				ActionManager.Get.Do("Perform edit", () =>
 				{
 					ChangeIdx(newText, oldId);
@@ -139,7 +140,7 @@ namespace WorldCreator3.UI.Controls
 				}, () =>
 				{
 					// Undo puts back the text from before the edit and reopens the editor.
-					ChangeIdx(oldText, oldId);
+					ChangeIdx(previousText, oldId);
 					Remove(selection);
 					Insert(0, edit);
 					edit.Edit();
