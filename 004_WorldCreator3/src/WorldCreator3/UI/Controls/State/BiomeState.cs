@@ -369,7 +369,11 @@ public class BiomeState : ControlState
         // with !, so the template must supply them too.
         if (filterButton == null || materialButton == null || titleLabel == null)
             return;
-        BiomeSettings.SelectedBiome = biome;
+        if (BiomeSettings.SelectedBiome != biome)
+        {
+            ClearSelection();
+            return;
+        }
         mapButton!.StyleName = "normal";
         customBaseShapeButton!.StyleName = "normal";
         filterButton!.StyleName = "normal";
