@@ -144,6 +144,7 @@ namespace WorldCreator3.UI.Controls.State
         public override void UpdateUI()
         {
             var dataInfo = control?.GetFirstDataFunction();
+            createInstanceOnSelect = false;
             if (dataInfo?.Type != null)
             {
                 if (dataInfo.Type.IsEnum)
