@@ -173,7 +173,7 @@ namespace WorldCreator3.UI.Controls.State
                 else if (dataInfo.Type.IsArray)
                 {
                     // The array branch fills the grid but sets no selection.
-                    SetValues(dataInfo.GetObject() as IEnumerable<object>);
+                    SetValues((dataInfo.GetData() as IEnumerable)?.Cast<object>());
                 }
             }
         }
