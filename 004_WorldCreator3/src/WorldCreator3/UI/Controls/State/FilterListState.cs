@@ -200,7 +200,10 @@ public class FilterListState : ModifyListState
     {
         Biome biome = WorldCreator.Properties.BiomeSettings.SelectedBiome;
         if (biome?.Filters == null)
+        {
+            lastList.Clear();
             container?.ClearAndDelete();
+        }
         else if (!lastList.SequenceEqual(biome.Filters))
         {
             lastList.Clear();
@@ -347,8 +350,8 @@ public class FilterListState : ModifyListState
         elements.Focus();
 
         // Read once per popup so that closing the popup handles the same mode it was opened with.
-        livePreview = WorldCreator.User.FilterLivePreview;
         tempBiome = WorldCreator.Properties.BiomeSettings.SelectedBiome;
+        livePreview = WorldCreator.User.FilterLivePreview && tempBiome != null;
         if (livePreview)
         {
             tempProps = new FilterProperties();
