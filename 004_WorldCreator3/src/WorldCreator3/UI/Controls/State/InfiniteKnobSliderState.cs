@@ -177,7 +177,8 @@ public class InfiniteKnobSliderState : ControlState
 		line = control?.FindControl(c => c.Name == lineControl, true, true);
 		label = control?.FindControl(c => c.Name == labelControl, true, true);
 		knob = control?.FindControl(c => c.Name == knobControl, true, true);
-		control?.Canvas?.Skin.ShadingFile.Shading.TryGetValue(overlayShadingName, out overlayShading);
+		if (overlayShadingName != null)
+			control?.Canvas?.Skin.ShadingFile.Shading.TryGetValue(overlayShadingName, out overlayShading);
 
 		// Handlers are attached only when both line and knob are found.
 		if (line != null && knob != null)
