@@ -153,7 +153,8 @@ public class InfiniteSliderState : ControlState
 
 		line = control?.FindControl(c => c.Name == lineControl, true, true);
 		label = control?.FindControl(c => c.Name == labelControl, true, true);
-		control?.Canvas?.Skin.ShadingFile.Shading.TryGetValue(overlayShadingName, out overlayShading);
+		if (overlayShadingName != null)
+			control?.Canvas?.Skin.ShadingFile.Shading.TryGetValue(overlayShadingName, out overlayShading);
 
 		if (line != null)
 		{
