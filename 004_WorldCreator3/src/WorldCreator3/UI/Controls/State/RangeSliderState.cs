@@ -205,7 +205,7 @@ public class RangeSliderState : ControlState
 	/// </summary>
 	private void AfterRender(UIRenderInfo arg1, Control arg2)
 	{
-		if (!leftKnob.IsDragged && !rightKnob.IsDragged && !knobLineActive.IsDragged) return;
+		if (knobLineActive == null || (leftKnob?.IsDragged != true && rightKnob?.IsDragged != true && !knobLineActive.IsDragged)) return;
 
 
 		using var p = new SKPaint()
@@ -262,7 +262,7 @@ public class RangeSliderState : ControlState
 	private void Scroll(Control arg1, InputEvent arg2)
 	{
 		//only change the step size while dragging
-		if (!leftKnob.IsDragged && !rightKnob.IsDragged && !knobLineActive.IsDragged)
+		if (leftKnob?.IsDragged != true && rightKnob?.IsDragged != true && knobLineActive?.IsDragged != true)
 			return;
 
 		//consume event
@@ -490,8 +490,11 @@ public class RangeSliderState : ControlState
 		var pos = knobLine.GlobalBounds.Left;
 
 		//update active line
-		knobLineActive.Margin = new Margin(leftKnob.GlobalBounds.Right - pos, 0, 0, 0);
-		knobLineActive.AbsoluteWidth = rightKnob.GlobalBounds.Left - leftKnob.GlobalBounds.Right;
+		if (knobLineActive != null)
+		{
+			knobLineActive.Margin = new Margin(leftKnob.GlobalBounds.Right - pos, 0, 0, 0);
+			knobLineActive.AbsoluteWidth = rightKnob.GlobalBounds.Left - leftKnob.GlobalBounds.Right;
+		}
 
 		// Only drags pass true, so their data writes go unrecorded until the drag ends.
 		if (updateData) UpdateData(recordAction);

@@ -189,7 +189,7 @@ public class SliderState : ControlState
     
     private void Scroll(Control arg1, InputEvent arg2)
     {
-        if (knob.IsDragged || knobLine.IsDragged)
+        if (knob?.IsDragged == true || knobLine.IsDragged)
         {
             arg2.Use();
             // Scrolling up lowers the index and gives a coarser step. For example, index 3 (0.01)

@@ -396,7 +396,7 @@ public class SmoothRangeSliderState : ControlState
 	{
 		// Scrolling only changes precision while a knob or bar is being dragged; otherwise the
 		// event is not used and passes on.
-		if (!(!leftKnob.IsDragged && !smoothLeftKnob.IsDragged && !rightKnob.IsDragged && !smoothRightKnob.IsDragged) || knobLine.IsDragged)
+		if (!(leftKnob?.IsDragged != true && smoothLeftKnob?.IsDragged != true && rightKnob?.IsDragged != true && smoothRightKnob?.IsDragged != true) || knobLine?.IsDragged == true)
 		{
 			arg2.Use();
 			// Each scroll unit shifts the multiplier by a quarter power of ten; scrolling with a
