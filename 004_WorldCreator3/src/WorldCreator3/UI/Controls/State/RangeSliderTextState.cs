@@ -136,6 +136,8 @@ namespace WorldCreator3.UI.Controls.State
 
         public override void UpdateUI()
         {
+            if (control?.GetFirstDataFunction()?.GetData() is RangeF bound)
+                this.value = bound;
             UpdateSliderUI();
             UpdateText();
         }
