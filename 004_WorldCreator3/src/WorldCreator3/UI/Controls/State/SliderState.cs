@@ -252,6 +252,7 @@ public class SliderState : ControlState
 
     private void MouseDown(Control arg1, InputEvent arg2)
     {
+        if (knob == null) return;
         var bounds = knobLine.GlobalBounds;
         // Centres the knob on the cursor and clamps it to the knob's travel. With a 200-wide
         // track, a 20-wide knob and the mouse 110 in from the left, x is 100 and the value is
@@ -259,6 +260,7 @@ public class SliderState : ControlState
         var x = (arg2.MousePosition.X - bounds.Left - knob.GlobalBounds.Width * 0.5f).Clamp(0,
             bounds.Width - knob.GlobalBounds.Width);
         normalizedValue = (x / (bounds.Width - knob.GlobalBounds.Width)).Saturate();
+        if (InverseSlider) normalizedValue = 1f - normalizedValue;
         UpdateData(false);
         UpdateUI();
         // A press on the track continues as a knob drag, so the press and the drag are one
@@ -381,15 +383,15 @@ public class SliderState : ControlState
         }
 
 
-        // For a whole-number slider with ActionOnChange, the value advances and is recorded only
-        // when the rounded integer changes. Each recorded action therefore marks a new number.
+        // For a whole-number slider with ActionOnChange, the value is recorded only when the
+        // rounded integer changes. Each recorded action therefore marks a new number.
         if (isIntSlider && ActionOnChange)
         {
             float oldNormalizedValue = normalizedValue;
             float newNormalizedValue = (normalizedValue + change).Saturate();
+            normalizedValue = newNormalizedValue;
             if (GetIntValue(oldNormalizedValue) != GetIntValue(newNormalizedValue))
             {
-                normalizedValue = newNormalizedValue;
                 UpdateData();
             }
         }
