@@ -487,7 +487,7 @@ public class SmoothRangeSliderState : ControlState
 			smoothRightKnob.DragEnabled = true;
 			smoothRightKnob.Selectable = true;
 		}
-		if (leftValueLabel != null)
+		if (leftValueLabel != null && rightValueLabel != null && minSmoothValueLabel != null && maxSmoothValueLabel != null)
 		{
 			leftValueLabel.OnDragStart += LabelOnDragStart;
 			rightValueLabel.OnDragStart += LabelOnDragStart;
@@ -632,7 +632,7 @@ public class SmoothRangeSliderState : ControlState
 			smoothRightKnob.OnDragEnd -= KnobDragEnd;
 			smoothRightKnob = null;
 		}
-		if (leftValueLabel != null)
+		if (leftValueLabel != null && rightValueLabel != null && minSmoothValueLabel != null && maxSmoothValueLabel != null)
 		{
 			leftValueLabel.OnDragStart -= LabelOnDragStart;
 			rightValueLabel.OnDragStart -= LabelOnDragStart;
@@ -875,7 +875,7 @@ public class SmoothRangeSliderState : ControlState
 	private void RefreshValues(bool recordAction)
 	{
 		// Called before the parts are found, this does nothing.
-		if (leftKnob == null || rightKnob == null || knobLine == null)
+		if (leftKnob == null || rightKnob == null || knobLine == null || knobLineActive == null || smoothLeftKnob == null || smoothRightKnob == null || smoothLineLeft == null || smoothLineRight == null)
 		{
 			return;
 		}
