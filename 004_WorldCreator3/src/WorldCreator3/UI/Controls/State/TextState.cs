@@ -277,7 +277,8 @@ namespace WorldCreator3.UI.Controls.State
                 ActionManager.Get.OpenGroup("TextboxKeyInput");
                 switch (arg2.Key)
                 {
-                    // Only the keypad Enter key raises OnConfirmed.
+                    // Either Enter key raises OnConfirmed.
+                    case SDL_Keycode.Return:
                     case SDL_Keycode.SDLK_KP_ENTER:
                         OnConfirmed?.Invoke(textControl.Text);
                         break;
@@ -511,7 +512,7 @@ namespace WorldCreator3.UI.Controls.State
                         cursor.AbsoluteSize = new Vector2(1f, textShape.GetLineHeight(shading.Paint));
                         // Coordinates are floored so the one-pixel caret lands on whole pixels.
                         cursor.Margin = new Margin(FloatExtensions.FloorFloat(pos.X), FloatExtensions.FloorFloat(pos.Y), 0, 0);
-                        if (selection && startIdx != stringIndex)
+                        if (selection && startIdx != stringIdx)
                         {
                             Vector2 spos =
                                 textShape.GetLocationFromStringIndex(textControl.Text, startIdx, shading.UIPaint) +
