@@ -105,6 +105,8 @@ namespace WorldCreator3.UI.Controls.State
 
 		private void Toggle(Control c, InputEvent e)
 		{
+			// With a named click area, only a press inside its bounds flips the value.
+			if (clickAreaControl != null && !clickAreaControl.GlobalBounds.Contains(e.MousePosition)) return;
 			value = !value;
 			// Recorded, so each click becomes its own undo step.
 			UpdateData(true);
