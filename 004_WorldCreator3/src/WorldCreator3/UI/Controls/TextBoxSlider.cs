@@ -160,12 +160,13 @@ namespace WorldCreator3.UI.Controls
         }
 
         /// <summary>
-        /// Unlike the float slider, this does not raise OnLocationChanged itself.
+        /// Like the float slider, this raises OnLocationChanged itself.
         /// </summary>
         private void TextChanged(int v)
         {
             // The float cast avoids integer division: v 3 between 0 and 10 gives 0.3, not 0.
             Location = (v - (float)MinValue) / (MaxValue - MinValue);
+            OnLocationChanged?.Invoke(Location);
         }
 
         private void LocationChanged(float v)
