@@ -155,7 +155,19 @@ namespace WorldCreator3.UI.Controls
                 var parent = selectedNode.FindParent<TreeViewElement<T>>();
                 if (parent != null) {
                     int index = parent.IndexOfTreeViewElement(selectedNode);
-                    parent.Item.Insert(index + 1, selectedNode.Item.WcDuplicate());
+                    T parentItem = parent.Item;
+                    var duplicate = selectedNode.Item.WcDuplicate();
+                    ActionManager.Get.Do("TreeViewDuplicate", () => {
+                        parentItem.Insert(index + 1, duplicate);
+                        WorldCreator.DeferGraphicsAction(cl => { duplicate.Load(cl); });
+                        WorldCreator.Change(PropertyChangedType.TextureDistributionChanged);
+                    }, () => {
+                        parentItem.Remove(duplicate);
+                        duplicate.Unload();
+                        WorldCreator.Change(PropertyChangedType.TextureDistributionChanged);
+                    }, unregister: false, (b) => {
+                        if (!b) duplicate.Dispose();
+                    });
                 }
             }
             else {
@@ -403,6 +415,7 @@ namespace WorldCreator3.UI.Controls
                 // If idx equals Count the item was last, so it is appended.
                 if (idx == parent.Count) parent.Add(selected);
                 else parent.Insert(idx, selected);
+                WorldCreator.DeferGraphicsAction(cl => { selected.Load(cl); });
                 UpdateUI();
             }, unregister: false);
             ActionManager.Get.CloseGroup();
