@@ -93,6 +93,7 @@ public class SkinEditor : Control
 
 		cbStyle.OnClick += (_, _) => Canvas.ShowDialog(UIDialog.CreateTextField("Save As", Path.GetFileNameWithoutExtension(skin.FileName),(a) =>
 		{
+			if (a.DialogResult != UIDialog.DialogResult.Ok) return;
 			// The file goes in the skin's folder; e.g. FilePath "skins/dark.uiskin" and text
 			// "light" give "skins/light.uiskin".
 			string path = Path.GetDirectoryName(skin.FilePath) + Path.DirectorySeparatorChar + a.Text + ".uiskin";
@@ -101,6 +102,10 @@ public class SkinEditor : Control
 			if (File.Exists(path))
 			{
 				a.Abort();
+			}
+			else
+			{
+				skin.SaveAs(path);
 			}
 		}));
 
