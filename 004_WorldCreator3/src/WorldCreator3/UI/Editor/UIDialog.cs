@@ -248,6 +248,13 @@ namespace WorldCreator3.UI.Editor
             if (textChecker != null)
                 txt.TextState.Converter = new TextConverterString(textChecker);
 
+            // Removal reports Cancel with an empty string.
+            Action<Control> onRemoved = (removed) =>
+            {
+                DialogInfo removedInfo = new DialogInfo(DialogResult.Cancel, "");
+                callback(removedInfo);
+            };
+
             Control buttonBar = main.AddGet(new Control()
             {
                 LayoutMode = LayoutMode.Shrink,
@@ -286,7 +293,10 @@ namespace WorldCreator3.UI.Editor
                     callback(info);
 
                     if (!info.WasAborted)
+                    {
+                        main.OnRemoved -= onRemoved;
                         main.Canvas?.DeferEvent(() => main.Remove());
+                    }
                 }
             };
 
@@ -298,12 +308,7 @@ namespace WorldCreator3.UI.Editor
                 txt.TextState.SelectAll();
             };
 
-            // Removal reports Cancel with an empty string.
-            main.OnRemoved += (c) =>
-            {
-                DialogInfo info = new DialogInfo(DialogResult.Cancel, "");
-                callback(info);
-            };
+            main.OnRemoved += onRemoved;
 
             return main;
         }
@@ -428,6 +433,13 @@ namespace WorldCreator3.UI.Editor
                 HorizontalAlignment = 0
             });
 
+            // Closing the dialog other than through OK reports Cancel with an empty string.
+            Action<Control> onRemoved = (removed) =>
+            {
+                DialogInfo removedInfo = new DialogInfo(DialogResult.Cancel, "");
+                callback(removedInfo);
+            };
+
             buttonBar.AddGet(new Control()
             {
                 Margin = new Margin(25, 0, 0, 0),
@@ -440,15 +452,13 @@ namespace WorldCreator3.UI.Editor
                 callback(info);
 
                 if (!info.WasAborted)
+                {
+                    main.OnRemoved -= onRemoved;
                     main.Canvas?.DeferEvent(() => main.Remove());
+                }
             };
 
-            // Closing the dialog other than through OK reports Cancel with an empty string.
-            main.OnRemoved += (c) =>
-            {
-                DialogInfo info = new DialogInfo(DialogResult.Cancel, "");
-                callback(info);
-            };
+            main.OnRemoved += onRemoved;
 
             return main;
         }
@@ -490,6 +500,12 @@ namespace WorldCreator3.UI.Editor
                 HorizontalAlignment = 0
             });
 
+            Action<Control> onRemoved = (removed) =>
+            {
+                DialogInfo removedInfo = new DialogInfo(DialogResult.Cancel, "");
+                callback(removedInfo);
+            };
+
             buttonBar.AddGet(new Control()
             {
                 StyleName = "ButtonControl",
@@ -502,7 +518,10 @@ namespace WorldCreator3.UI.Editor
                 callback(info);
 
                 if (!info.WasAborted)
+                {
+                    main.OnRemoved -= onRemoved;
                     main.Canvas?.DeferEvent(() => main.Remove());
+                }
             };
 
             buttonBar.AddGet(new Control()
@@ -518,7 +537,10 @@ namespace WorldCreator3.UI.Editor
                 callback(info);
 
                 if (!info.WasAborted)
+                {
+                    main.OnRemoved -= onRemoved;
                     main.Canvas?.DeferEvent(() => main.Remove());
+                }
             };
 
             buttonBar.AddGet(new Control()
@@ -534,14 +556,13 @@ namespace WorldCreator3.UI.Editor
                 callback(info);
 
                 if (!info.WasAborted)
+                {
+                    main.OnRemoved -= onRemoved;
                     main.Canvas?.DeferEvent(() => main.Remove());
+                }
             };
 
-            main.OnRemoved += (c) =>
-            {
-                DialogInfo info = new DialogInfo(DialogResult.Cancel, "");
-                callback(info);
-            };
+            main.OnRemoved += onRemoved;
 
             return main;
         }
