@@ -72,7 +72,7 @@ namespace WorldCreator3.UI
 				// 50 with right 10 and top 5 gives 35.
 				path.RLineTo(0, height - (right + top));
 				path.ArcTo(width, height, width - right, height, right);
-				path.RLineTo(-(width - (top + bottom)), 0);
+				path.RLineTo(-(width - (right + bottom)), 0);
 				path.ArcTo(0, height, 0, height - bottom, bottom);
 				path.RLineTo(0, -(height - (bottom + left)));
 				path.ArcTo(0, 0, left, 0, left);
