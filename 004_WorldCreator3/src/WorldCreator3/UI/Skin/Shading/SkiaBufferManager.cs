@@ -19,11 +19,11 @@ namespace WorldCreator3.UI.Skin.Shading
         private static readonly Dictionary<int, SKPath> _svgs = new Dictionary<int, SKPath>();
 
         /// <summary>
-        /// The typeface contributes only its family name to the key.
+        /// The typeface contributes its family name, weight, width and slant to the key.
         /// </summary>
         private static int GetHashCode(string text, float size, bool fakebold, float spacing, SKTypeface font)
         {
-            return HashCode.Combine(text, size, fakebold, spacing, font.FamilyName);
+            return HashCode.Combine(text, size, fakebold, spacing, font.FamilyName, font.FontWeight, font.FontWidth, font.FontSlant);
         }
 
         public static SKTextBlob Get(string text, float spacing, SKPaint paint)
