@@ -147,7 +147,10 @@ internal class Gradient
 		var color1 = colors[(idx - 1).Clamp(0, colors.Count - 1)];
 		var color2 = colors[idx.Clamp(0, colors.Count - 1)];
 
-		var fac = ((position - color1.Position) / (color2.Position - color1.Position)).Clamp(0, 1);
+		var span = color2.Position - color1.Position;
+		if (span == 0f)
+			return color2.Color;
+		var fac = ((position - color1.Position) / span).Clamp(0, 1);
 		return color1.Color.Interpolate(color2.Color, fac);
 	}
 

@@ -127,7 +127,10 @@ namespace WorldCreator3.UI.Skin.Shading
             var c0 = colors[(index - 1).Clamp(0, colors.Count - 1)];
             var c1 = colors[index.Clamp(0, colors.Count - 1)];
 
-            return c0.Color.Interpolate(c1.Color, Dispatch.FloatExtensions.Clamp((position - c0.Position) / (c1.Position - c0.Position), 0f, 1f));
+            var span = c1.Position - c0.Position;
+            if (span == 0f)
+                return c1.Color;
+            return c0.Color.Interpolate(c1.Color, Dispatch.FloatExtensions.Clamp((position - c0.Position) / span, 0f, 1f));
         }
 
         /// <summary>
