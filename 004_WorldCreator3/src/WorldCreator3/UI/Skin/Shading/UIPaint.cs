@@ -63,6 +63,7 @@ namespace WorldCreator3.UI.Skin.Shading
             {
                 face.Index = ttcIndex;
                 face.UnitsPerEm = paint.Typeface.UnitsPerEm;
+                _font?.Dispose();
                 _font = new Font(face);
                 // Positions come back in 512 units per em. mult rescales them: TextSize 16 gives
                 // 0.03125, so an advance of 256 becomes 8.
@@ -70,7 +71,9 @@ namespace WorldCreator3.UI.Skin.Shading
                 _font.SetFunctionsOpenType();
             }
 
+            _buffer?.Dispose();
             _buffer = new Buffer();
+            _blobBuilder?.Dispose();
             _blobBuilder = new SKTextBlobBuilder();
 
             float x = 0;
