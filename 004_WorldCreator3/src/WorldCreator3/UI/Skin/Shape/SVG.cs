@@ -65,7 +65,8 @@ namespace WorldCreator3.UI.Skin.Shape
 
                 // Normalises the icon to unit size. For example, viewBox "0 0 24 24" scales by
                 // 1/24, so the icon spans 0 to 1.
-                path.Transform(SKMatrix.MakeScale(1f / (m_mBW - m_mBX), 1f / (m_mBH - m_mBY)));
+                path.Transform(SKMatrix.CreateTranslation(-m_mBX, -m_mBY));
+                path.Transform(SKMatrix.MakeScale(1f / m_mBW, 1f / m_mBH));
 
                 return path;
 
