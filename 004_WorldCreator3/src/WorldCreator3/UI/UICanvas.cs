@@ -452,6 +452,7 @@ namespace WorldCreator3.UI
         {
             foreach (var root in _roots)
                 root.UpdateControlsUI();
+            _dialogRoot.UpdateControlsUI();
         }
 
         public virtual void Render(SKCanvas canvas, SKSurface surface, float deltaTime)
