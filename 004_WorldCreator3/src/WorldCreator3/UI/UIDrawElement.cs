@@ -66,7 +66,7 @@ namespace WorldCreator3.UI
 			// element.
 			if (shapeObject == null || shadingObject == null) return Vector2.Zero;
 			UIDrawElement source = drawElementState.ActiveElement;
-			if (source == null) return Vector2.Zero;
+			if (source?.shapeObject == null) return Vector2.Zero;
 			// During a transition, the state's shading supplies the paint instead of the element's
 			// own.
 			if (drawElementState.ActiveTransition != null) return source.shapeObject.GetSize(c, drawElementState.Shading.UIPaint);
