@@ -169,7 +169,9 @@ public class UIEditorAttributeStringDropdownTemplate : UIEditorAttribute
             }
             else if (mTemplates.Templates.Get(text) != null)
             {
-                mTemplates.Templates.Apply(tc.Duplicate());
+                Control t = tc.Duplicate();
+                t.TemplateControl = text;
+                mTemplates.Templates.Apply(t);
                 WorldCreator.UIEditor.Rebuild();
             }
 
