@@ -130,16 +130,24 @@ namespace WorldCreator3.UI
             }
 
             // Transition targets of elements that are kept are kept as well.
-            foreach (var element in DrawElements)
+            bool changed;
+            do
             {
-                if (usedDrawElements.Contains(element.Key))
-                    continue;
-                foreach (var transition in element.Value.Transitions)
+                changed = false;
+                foreach (var element in DrawElements)
                 {
-                    if (usedDrawElements.Contains(transition.Value.TransitionElement))
-                        usedDrawElements.Remove(transition.Value.TransitionElement);
+                    if (usedDrawElements.Contains(element.Key))
+                        continue;
+                    foreach (var transition in element.Value.Transitions)
+                    {
+                        if (usedDrawElements.Contains(transition.Value.TransitionElement))
+                        {
+                            usedDrawElements.Remove(transition.Value.TransitionElement);
+                            changed = true;
+                        }
+                    }
                 }
-            }
+            } while (changed);
 
             foreach (var element in usedDrawElements)
                 DrawElements.Remove(element);
