@@ -82,7 +82,7 @@ namespace WorldCreator3.UI
 
 		private void Renamed(object sender, RenamedEventArgs e)
 		{
-			if (IsSame(e.FullPath, FilePath))
+			if (IsSame(e.OldFullPath, FilePath))
 			{
 				FilePath = e.FullPath;
 				FileChanged();
