@@ -34,12 +34,12 @@ namespace WorldCreator3.Util
             sizes = new Point2[MipLevels];
             sizes[0] = new Point2(width, height);
 
-            // Each level halves both sides with integer division, e.g. 100x60 gives 50x30, 25x15,
-            // 12x7. Sizes above level 0 are only set in GenerateMips, so call it before CopyTo.
+            // Each level halves both sides with integer division, never below 1, e.g. 100x60 gives
+            // 50x30, 25x15, 12x7. Sizes above level 0 are only set in GenerateMips, so call it before CopyTo.
             for (int level = 1; level < MipLevels; level++)
             {
-                width /= 2;
-                height /= 2;
+                width = Math.Max(1, width / 2);
+                height = Math.Max(1, height / 2);
 
                 mips[level] = new T[width * height];
             }
@@ -64,8 +64,8 @@ namespace WorldCreator3.Util
                 int oWidth = width;
                 int oHeight = height;
 
-                width /= 2;
-                height /= 2;
+                width = Math.Max(1, width / 2);
+                height = Math.Max(1, height / 2);
 
                 sizes[level] = new Point2(width, height);
 
@@ -78,11 +78,13 @@ namespace WorldCreator3.Util
                 {
                     for (int x = 0; x < width; x++)
                     {
+                        int x1 = (x * 2 + 1).Min(oWidth - 1);
+                        int y1 = (y * 2 + 1).Min(oHeight - 1);
                         mip[y * width + x] = (
                             data[y * 2 * oWidth + x * 2] +
-                            data[y * 2 * oWidth + x * 2 + 1] +
-                            data[(y * 2 + 1) * oWidth + x * 2] +
-                            data[(y * 2 + 1) * oWidth + x * 2 + 1]) * 0.25f;
+                            data[y * 2 * oWidth + x1] +
+                            data[y1 * oWidth + x * 2] +
+                            data[y1 * oWidth + x1]) * 0.25f;
                     }
                 }
             }
