@@ -17,7 +17,7 @@ namespace WorldCreator3.Util.Extensions
 				return false;
 			}
 
-			d = (-Vector3.Dot(plane.Normal, ray.Origin) + plane.D) /
+			d = (-Vector3.Dot(plane.Normal, ray.Origin) - plane.D) /
 					denominator;
 
 			// Hits at or behind the origin are rejected; d keeps its value.
