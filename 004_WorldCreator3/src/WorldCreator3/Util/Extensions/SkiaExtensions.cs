@@ -55,7 +55,7 @@ namespace WorldCreator3.Util.Extensions
 			return color.Red | ((uint)color.Green << 8) | ((uint)color.Blue << 16) | ((uint)color.Alpha << 24);
 		}
 
-		public static void Fix(this SKRect rect)
+		public static void Fix(this ref SKRect rect)
 		{
 			if (rect.Right < rect.Left)
 				rect.Right = rect.Left;
