@@ -17,7 +17,12 @@ namespace WorldCreator3.Util.Helpers
             float s = 0.3f * 1.5f / 4;
             float p = 0.3f * 1.5f;
 
-            return -0.5f * ((float)Math.Pow(2, 10 * (t -= 1)) * (float)Math.Sin((t - s) * (2 * (float)Math.PI) / p));
+            t *= 2;
+            if (t == 2)
+                return 1;
+            if (t < 1)
+                return -0.5f * ((float)Math.Pow(2, 10 * (t -= 1)) * (float)Math.Sin((t - s) * (2 * (float)Math.PI) / p));
+            return (float)Math.Pow(2, -10 * (t -= 1)) * (float)Math.Sin((t - s) * (2 * (float)Math.PI) / p) * 0.5f + 1;
         }
 
         public static float BounceOut(float t)
