@@ -264,7 +264,7 @@ namespace WorldCreator3.ThirdParty
             {
                 SKImage thumb = thumbnails[(int)textureType];
                 thumb?.Dispose();
-                SKColorType ct = SKColorType.Bgra8888;
+                SKColorType ct = ro.Format == SubstanceFormat.R8G8B8A8Srgb ? SKColorType.Rgba8888 : SKColorType.Bgra8888;
                 byte[] localBuffer;
                 if (ro.Format == SubstanceFormat.A32Sfloat) // format is 1 float (32 bits / channel), a full 4 byte float per texel - this is most likely displacement so it is fine to draw it with white/greyscale color in UI
                 {
@@ -303,7 +303,7 @@ namespace WorldCreator3.ThirdParty
                 else
                 {
                     // Other formats are copied as they are, so their texels must already be 4
-                    // bytes each to fill the Bgra8888 image.
+                    // bytes each to fill the image.
                     localBuffer = ro.Data;
                 }
 

@@ -137,7 +137,7 @@ public class UserTexture
             }
 
         thumbnail = SKImage.Create(new
-            SKImageInfo(imageForThumbnail.Width, imageForThumbnail.Height, SKColorType.Bgra8888, SKAlphaType.Premul));
+            SKImageInfo(imageForThumbnail.Width, imageForThumbnail.Height, SKColorType.Rgba8888, SKAlphaType.Premul));
 
         var ptr = (nint)thumbnail.PeekPixels().GetPixels();
 
