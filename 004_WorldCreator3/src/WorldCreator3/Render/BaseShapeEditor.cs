@@ -729,7 +729,7 @@ public class BaseShapeEditor : IDisposable
         //Resample height map
         cl.Begin();
 
-        int tempSubdivision = lastSubdivision + 1;
+        int tempSubdivision = newSubdivision;
         {
             uint umax = (uint) 1 << tempSubdivision;
             // LevelStep holds one entry per level, scaled by 0.01, so an entry of 50 gives a
@@ -1181,7 +1181,7 @@ public class BaseShapeEditor : IDisposable
                         // The target point comes from a horizontal plane built from the height hit
                         // at drag start, so it stays defined when the cursor leaves the terrain.
                         // Without an intersection it stays at zero.
-                        if (ray.Intersects(new Plane(Vector3.UnitY, dragMouseHeight), out var distance))
+                        if (ray.Intersects(new Plane(Vector3.UnitY, -dragMouseHeight), out var distance))
                         {
                             var pos = ray.GetPosition(distance);
                             newPosition = new Vector2(pos.X, pos.Z) * (1 << baseShape.Subdivision);
@@ -1215,14 +1215,18 @@ public class BaseShapeEditor : IDisposable
                             Selection(WorldCreator.Input.IsButtonPressed(MouseButton.Left), true);
                     }
                 }
-                else if (WorldCreator.Input.IsButtonReleased(MouseButton.Left)) dragging = false;
+                else if (WorldCreator.Input.IsButtonReleased(MouseButton.Left))
+                {
+                    dragging = false;
+                    RecordAction(true);
+                }
                 else
                 {
                     WorldCreator.SceneView.Camera.IgnoreNextCameraRotate();
                     WorldCreator.SceneView.Camera.IgnoreNextScrollZoom();
 
                     newPosition = new Vector2();
-                    if (ray.Intersects(new Plane(Vector3.UnitY, dragMouseHeight), out var distance))
+                    if (ray.Intersects(new Plane(Vector3.UnitY, -dragMouseHeight), out var distance))
                     {
                         var pos = ray.GetPosition(distance);
                         newPosition = new Vector2(pos.X, pos.Z) * (1 << baseShape.Subdivision);
@@ -1879,8 +1883,8 @@ public class BaseShapeEditor : IDisposable
         computeResourceSet?.Dispose();
         highlightResourceSet?.Dispose();
         lastTexture?.Dispose();
-        currentReference?.Dispose();
-        lastDepth?.Dispose();
+        currentReference = null;
+        lastDepth = null;
         baseShapeComputePipeline?.Dispose();
         baseShapeComputeShader?.Dispose();
         baseShapeBuffer?.Dispose();

@@ -124,7 +124,7 @@ namespace WorldCreator3.Settings
             data.ConstantBuffer.Update(data.CommandList);
 
             //Must do the standard memory barrier here
-            data.CommandList.Barrier(Vulkan.VkAccessFlags.ShaderRead, Vulkan.VkAccessFlags.ShaderWrite, Vulkan.VkPipelineStageFlags.ComputeShader,
+            data.CommandList.Barrier(Vulkan.VkAccessFlags.ShaderWrite, Vulkan.VkAccessFlags.ShaderRead, Vulkan.VkPipelineStageFlags.ComputeShader,
                 Vulkan.VkPipelineStageFlags.ComputeShader);
             
             //Generate our distribution steps
@@ -136,7 +136,7 @@ namespace WorldCreator3.Settings
             heatmapDistributionPipeline.Generate(data.CommandList, data, WorldCreator.Generator.HeatmapDistributionResources, null, settings.RootDistribution.GetActiveProperties());
             
             //Transfer it at the end
-            data.CommandList.Barrier(Vulkan.VkAccessFlags.ShaderWrite, Vulkan.VkAccessFlags.TransferWrite, Vulkan.VkPipelineStageFlags.ComputeShader,
+            data.CommandList.Barrier(Vulkan.VkAccessFlags.ShaderWrite, Vulkan.VkAccessFlags.TransferRead | Vulkan.VkAccessFlags.TransferWrite, Vulkan.VkPipelineStageFlags.ComputeShader,
                 Vulkan.VkPipelineStageFlags.Transfer);
             
             // The result is copied out of the shared final texture. The barriers on either side of
