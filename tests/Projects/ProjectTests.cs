@@ -259,6 +259,13 @@ public class ProjectTests : IDisposable
         Ui.Tap(dialog.Enumerate(false).OfType<TextButton>().Single(b => b.Text == Texts.Action_Save));
         Assert.Contains(dialog, WC.UIManager.Canvases[0].GetRoot(UILayer.Dialog));
         Assert.Equal("", WC.ProjectPath);
+
+        // Shift+Backspace removes the last typed character, and the next one goes in after the rest.
+        Ui.Tap(name);
+        Ui.Type("abc");
+        Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.Backspace, SDL_Keymod.LeftShift);
+        Ui.Type("x");
+        Assert.Equal("abx", name.Text);
     }
 
     [Fact]

@@ -235,6 +235,19 @@ public class UIEditorTests : IDisposable
             var assets = new UIAssetLoader();
             assets.LoadAssets(WC.DataPath);
             Assert.True(UISkin.Compare(skin.ShapeFile.Shapes, assets.GetShapeFile("Copy").Shapes));
+
+            // The Style tab's Save As: Cancel writes nothing (no "ui/.uiskin"); a new name and OK
+            // write the skin beside the one open.
+            Control saveSkin = editor.EditorWindow.SkinEditor.Enumerate(false).First(c => c.Text == "Save As");
+            Ui.Click(saveSkin);
+            Ui.Click(editor.GetRoot(UILayer.Dialog)[0][2][0]);
+            Assert.Empty(editor.GetRoot(UILayer.Dialog));
+            Assert.False(File.Exists(WC.DataPath + "ui/.uiskin"));
+            Ui.Click(saveSkin);
+            dialog = editor.GetRoot(UILayer.Dialog)[0];
+            ((TextInput2)dialog[1]).Text = "Copy";
+            Ui.Click(dialog[2][1]);
+            Assert.True(File.Exists(WC.DataPath + "ui/Copy.uiskin"));
         }
         finally
         {

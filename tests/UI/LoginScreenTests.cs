@@ -113,7 +113,12 @@ public class LoginScreenTests : IDisposable
         canvas.Update();
         Type(textbox, "ab");
         Assert.IsType<TextState>(textbox.State);
-        Assert.Equal("ab", textbox.FindControl(c => c.Name == ((TextState)textbox.State).TextControlName, true, false).Text);
+        Control text = textbox.FindControl(c => c.Name == ((TextState)textbox.State).TextControlName, true, false);
+        Assert.Equal("ab", text.Text);
+        // Shift+Backspace removes the "b" and leaves no selection, so a typed "x" goes after the "a".
+        canvas.SendInputEvent(InputEvent.KeyInput(SDL_Keycode.Backspace, SDL_Keymod.LeftShift, InputState.Down));
+        canvas.SendInputEvent(InputEvent.CharacterInput("x", SDL_Keymod.None));
+        Assert.Equal("ax", text.Text);
 
         LoginScreen screen = Show();
         TextInput2 email = screen.Enumerate(false).OfType<TextInput2>().First();
