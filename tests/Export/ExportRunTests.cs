@@ -142,6 +142,27 @@ public class ExportRunTests : IDisposable
     }
 
     [Fact]
+    public void AFileThatCannotBeWrittenIsReportedByExportSelectedAndBySave()
+    {
+        // A folder stands where the height map's file would go: the file can't be opened.
+        IExportPipeline height = preset.ExportPipelines.OfType<HeightmapExportPipeline>().Single();
+        string path = Path.Combine(dir, height.GetFileName(0));
+        Directory.CreateDirectory(path);
+        using FileStream log = new(WorldCreator3.Util.Logger.FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        log.Position = log.Length;
+        using StreamReader reader = new(log);
+        string report = string.Format(WorldCreator3.Properties.Strings.Error_OpenFileWriting, path);
+
+        export.ExportElement(height);
+        Finish();
+        Assert.Contains(report, reader.ReadToEnd());
+
+        export.ExportSingle(height, path);
+        Finish();
+        Assert.Contains(report, reader.ReadToEnd());
+    }
+
+    [Fact]
     public void ExportSelectedWritesTheHeightsAsAnObjGrid()
     {
         // Each cell's height is its index over 256; the GPU computes nothing for the mesh.
