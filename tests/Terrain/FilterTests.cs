@@ -142,4 +142,34 @@ public class FilterTests(Tests.Session.SessionFixture session)
         Assert.True(WorldCreator3.UI.Actions.ActionManager.Get.Undo());
         Assert.Equal([a, b, c], filters.Select(f => f.Settings.Filter.GetType()));
     }
+
+    [Fact]
+    public void TheAddPopupsSearchSelectedWholeIsClearedWhenThePopupOpensAgainAndTakesTheNextKey()
+    {
+        using var _ = Ui.BehindLogin();
+        Control list = FilterList();
+        var add = (Control)list.Tag;
+        void Open()
+        {
+            BiomeTests.Raise(add, nameof(Control.OnClick), add, InputEvent.MouseUp(add.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
+            WC.Update();
+        }
+        void Type(string text)
+        {
+            foreach (char c in text)
+                WC.UIManager.SendInputEvent(InputEvent.CharacterInput(c.ToString(), SDL_Keymod.None));
+            WC.Update();
+        }
+        Open();
+        var search = WC.UIManager.Canvases[0].GetRoot(UILayer.Overlay).FindControl<FilterPopupList>().FindControl<TextInput.TextBox>();
+        Type("ero");
+        Assert.Equal("ero", search.Text);
+        // A double click selects the whole search, with the caret at its end.
+        Ui.Raise(search, nameof(Control.OnDoubleClick));
+
+        Open();
+        Assert.Equal("", search.Text);
+        Type("g");
+        Assert.Equal("g", search.Text);
+    }
 }
