@@ -45,4 +45,21 @@ public class GenerateTests(Tests.Session.SessionFixture session)
         Assert.Equal((512u, 512u), (WC.Generator.FinalHeightMap.Width, WC.Generator.FinalHeightMap.Height));
         Assert.Empty(ErrorsSince(session, logged));
     }
+
+    [Fact]
+    public void SeamlessTilingKeepsAnUntiledCopyFromItsFirstGenerate()
+    {
+        WC.NewProject(true);
+        Control seamlessX = WC.UIManager.Canvases[0].GetRoot(UILayer.Default)
+            .FindControl(c => c.DataObjectFunc is UIPropertyInfo p && p.ControlAttribute?.MemberName == nameof(TerrainBase.SeamlessX));
+
+        // Seamless X's control raises BaseShapeChanged, which regenerates the terrain.
+        seamlessX.DataObjectFunc.SetData(true, true);
+        int frames = 0;
+        do WC.Update();
+        while (WC.IsGenerating && ++frames < 100);
+
+        Assert.False(WC.IsGenerating);
+        Assert.NotSame(WC.Generator.FinalHeightMap, WC.Generator.FinalHeightMapNoTiling);
+    }
 }

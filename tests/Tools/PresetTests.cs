@@ -1,4 +1,5 @@
 using System.Reflection;
+using Veldrid.Sdl2;
 using PresetEditing;
 using PresetBrowsing;
 using StartScreen;
@@ -192,6 +193,41 @@ public class PresetTests(Tests.Session.SessionFixture session)
         WC.Update();
         Assert.Equal(7f, TerraceSize.GetValue(filter));
         Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public void UndoingAnAppliedFilterPresetRestoresThatFilterAfterAnotherFiltersListWasOpened()
+    {
+        using var _ = Ui.BehindLogin();
+        (IFilter first, PresetSelectorBar bar) = SelectTerraceFilter();
+        PresetDirectory presets = WC.User.PresetManager.GetFilterPresets(Terrace)!;
+        string folder = Path.Combine(presets.Info.FullName, "Undone");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "Wide.text"), "{\"TerraceSize\":80.0}");
+        presets.UpdateFolders(presets.Info);
+        TerraceSize.SetValue(first, 7f);
+        ProjectPresetList list = Open(bar, false);
+        ShowFolder(list, "Undone");
+        Control wide = Entry(list, "Wide", false);
+        Ui.Raise(wide, nameof(Control.OnMouseEnter));
+        Ui.Raise(wide, nameof(Control.OnMouseDown));
+        Assert.Equal(80f, TerraceSize.GetValue(first));
+
+        // A second filter's preset list, opened and closed without a choice. The first Ctrl+Z
+        // undoes the second filter's selection, the next the preset; Ctrl+Y redoes the preset.
+        (IFilter second, bar) = SelectTerraceFilter();
+        TerraceSize.SetValue(second, 15f);
+        Open(bar, false);
+        Ui.Canvas.ShowPopup(null);
+        WC.Update();
+        Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_z, SDL_Keymod.LeftControl);
+        Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_z, SDL_Keymod.LeftControl);
+        Assert.Equal((7f, 15f), (Size(first), Size(second)));
+        Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_y, SDL_Keymod.LeftControl);
+        Assert.Equal((80f, 15f), (Size(first), Size(second)));
+        Directory.Delete(folder, true);
+
+        static float Size(IFilter filter) => (float)TerraceSize.GetValue(filter)!;
     }
 
     [Fact]

@@ -55,6 +55,14 @@ public class WidgetTests
         // The write was recorded: undo puts the old value back.
         ActionManager.Get.Undo();
         Assert.False(sample.Enabled);
+
+        // After the undo and the UI refresh that follows it, a new press is recorded from the
+        // restored value, so its undo puts that value back.
+        panel.UpdateControlsUI();
+        panel.InputEvent(InputEvent.MousePress(toggle.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None), true);
+        Assert.True(sample.Enabled);
+        ActionManager.Get.Undo();
+        Assert.False(sample.Enabled);
     }
 
     [Fact]
