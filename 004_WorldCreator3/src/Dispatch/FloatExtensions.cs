@@ -43,7 +43,7 @@ internal static class FloatExtensions
 	/// <summary>
 	/// a kept within b..c, as Clamp (the float slider's bounds).
 	/// </summary>
-	public static float fiewTr1YWh(float a, float b, float c) => a.Clamp(b, c);
+	public static float ClampToBounds(float a, float b, float c) => a.Clamp(b, c);
 
 	/// <summary>
 	/// MathF.Sign throws ArithmeticException for NaN.

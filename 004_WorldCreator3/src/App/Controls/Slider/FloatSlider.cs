@@ -110,8 +110,8 @@ namespace App.Controls.Slider
         private void HandleMouseDelta(System.Numerics.Vector2 delta)
         {
             // For example, with value 2, delta.X 3 and step 0.05 the sum is 2.15. That sum is
-            // passed with Min and Max to fiewTr1YWh.
-            this.value = Dispatch.FloatExtensions.fiewTr1YWh(this.value + delta.X * this.step, this.Min, this.Max);
+            // passed with Min and Max to ClampToBounds.
+            this.value = Dispatch.FloatExtensions.ClampToBounds(this.value + delta.X * this.step, this.Min, this.Max);
             this.UpdateData(false);
             // UpdateUI rereads the bound data. When that data is a float, it replaces the value
             // just computed.

@@ -21,19 +21,19 @@ internal class TextInputButton : Control
         VerticalLayoutMode = LayoutMode.Shrink;
         button = AddGet(new Control { Text = text, StyleName = "small-button-text", HorizontalLayoutMode = LayoutMode.Fill, VerticalLayoutMode = LayoutMode.Content });
         input = AddGet(new TextBox { HorizontalLayoutMode = LayoutMode.Fill, Enabled = false });
-        button.OnClick += (c, e) => IBfXtc9aOm(true);
+        button.OnClick += (c, e) => SetEditing(true);
         input.AddEnterPressed(Confirm);
     }
 
     /// <summary>
     /// Sets the action that receives an accepted name.
     /// </summary>
-    public void XLvXJZdxGa(Action<string> action) => this.action = action;
+    public void SetAction(Action<string> action) => this.action = action;
 
     /// <summary>
     /// Shows the empty, focused text box (true) or the button (false).
     /// </summary>
-    public void IBfXtc9aOm(bool editing)
+    public void SetEditing(bool editing)
     {
         button.Enabled = !editing;
         input.Enabled = editing;
@@ -45,7 +45,7 @@ internal class TextInputButton : Control
     private void Confirm(string name)
     {
         if (validate != null && !validate(name)) return;
-        IBfXtc9aOm(false);
+        SetEditing(false);
         action?.Invoke(name);
     }
 }

@@ -64,8 +64,8 @@ namespace WorldCreator3.UI.Controls.State
             {
                 // Any name is rejected until SetValues has set a directory.
                 addControl = new TextInputButton(Strings.Button_AddFolder, (v) => presetDirectory?.CanAddFolder(v) ?? false);
-                addControl.XLvXJZdxGa(AddButtonClicked);
-                addControl.OnThisOrChildFocusLost += _ => addControl.IBfXtc9aOm(false);
+                addControl.SetAction(AddButtonClicked);
+                addControl.OnThisOrChildFocusLost += _ => addControl.SetEditing(false);
             }
             else
             {
@@ -130,7 +130,7 @@ namespace WorldCreator3.UI.Controls.State
         private Control CreateSaveButton(PresetDirectory directory)
         {
             var button = new TextInputButton(Strings.Button_SavePreset, (v) => directory?.CanAddFile(v) ?? false);
-            button.XLvXJZdxGa(s =>
+            button.SetAction(s =>
             {
                 try
                 {
@@ -148,7 +148,7 @@ namespace WorldCreator3.UI.Controls.State
                     Logger.Log("Could not save preset", e, LogType.Error);
                 }
             });
-            button.OnThisOrChildFocusLost += _ => button.IBfXtc9aOm(false);
+            button.OnThisOrChildFocusLost += _ => button.SetEditing(false);
             return button;
         }
 
@@ -276,7 +276,7 @@ namespace WorldCreator3.UI.Controls.State
             try
             {
                 presetDirectory.Info.CreateSubdirectory(name);
-                addControl.IBfXtc9aOm(false);
+                addControl.SetEditing(false);
                 presetDirectory.UpdateFolders(presetDirectory.Info);
                 SetValues(presetDirectory);
             }
