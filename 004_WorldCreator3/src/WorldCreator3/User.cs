@@ -11,7 +11,7 @@ using WorldCreator3.Settings.Attributes;
 using WorldCreator3.Settings.ChildControls;
 using WorldCreator3.Settings.Presets;
 using WorldCreator3.UI;
-using TextBoxControlAttribute = zIE380sy1mu80wONs0r.TextBoxControlAttribute;
+using TextBoxControlAttribute = Controls.SettingRows.TextBoxControlAttribute;
 
 namespace WorldCreator3;
 

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using SkiaSharp;
 using System.Numerics;
-using RjIEhMA5Nrg8Ul3YAqW;
+using Controls.Previews;
 using Veldrid;
 using WorldCreator3.Core.Types;
 using WorldCreator3.Generating.Texturing;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using zIE380sy1mu80wONs0r;
+using Controls.SettingRows;
 namespace WorldCreator3.Settings;
 
 public class SubstanceMaterialPattern

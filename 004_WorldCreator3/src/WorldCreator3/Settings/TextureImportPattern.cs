@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using zIE380sy1mu80wONs0r;
+using Controls.SettingRows;
 namespace WorldCreator3.Settings;
 
 public class TextureImportPattern

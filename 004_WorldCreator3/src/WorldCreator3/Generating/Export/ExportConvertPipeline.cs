@@ -2,7 +2,7 @@ using SettingsControls;
 using Dispatch;
 using Tuning;
 using Settings.Indexing;
-using zIE380sy1mu80wONs0r;
+using Controls.SettingRows;
 using System.ComponentModel;
 using Vulkan;
 using Vulkan.Initializers;

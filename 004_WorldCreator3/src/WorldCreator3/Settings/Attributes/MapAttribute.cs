@@ -1,4 +1,4 @@
-namespace RjIEhMA5Nrg8Ul3YAqW
+namespace Controls.Previews
 {
     /// <summary>
     /// The map row of the Minimap panel: the root biome's map preview, which covers the whole

@@ -78,7 +78,7 @@ namespace Controls.Buttons
     }
 }
 
-namespace RjIEhMA5Nrg8Ul3YAqW
+namespace Controls.Previews
 {
     internal class WeightPreviewControl()
     : WorldCreator3.Settings.Attributes.ControlAttribute(null, PropertyChangedType.Nothing, -1)

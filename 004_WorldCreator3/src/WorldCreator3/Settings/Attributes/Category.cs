@@ -1,4 +1,4 @@
-namespace zIE380sy1mu80wONs0r;
+namespace Controls.SettingRows;
 
 using System.Runtime.CompilerServices;
 using Controls.Base;
