@@ -7,8 +7,6 @@ namespace WorldCreator3.Properties {
 
         private static global::System.Globalization.CultureInfo resourceCulture;
 
-        private static global::System.Globalization.CultureInfo b3msg0Ac37 => resourceCulture;
-
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
         internal Strings() {
         }

@@ -6,7 +6,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-1142183339 ^ 1142225574), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-1142183339 ^ 1142225574), resourceCulture);
             }
         }
 
@@ -14,7 +14,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1034271107 ^ 1034229413), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1034271107 ^ 1034229413), resourceCulture);
             }
         }
 
@@ -22,7 +22,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-1039086112 ^ 1039113549), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-1039086112 ^ 1039113549), resourceCulture);
             }
         }
 
@@ -30,7 +30,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(920631619 ^ 920589883), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(920631619 ^ 920589883), resourceCulture);
             }
         }
 
@@ -38,7 +38,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1447801153 - 519220264 ^ -1967059661), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1447801153 - 519220264 ^ -1967059661), resourceCulture);
             }
         }
 
@@ -46,7 +46,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(692467334 ^ 692492612), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(692467334 ^ 692492612), resourceCulture);
             }
         }
 
@@ -54,7 +54,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(291012805 ^ 290991913), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(291012805 ^ 290991913), resourceCulture);
             }
         }
 
@@ -62,7 +62,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-956671670 ^ 956634787), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-956671670 ^ 956634787), resourceCulture);
             }
         }
 
@@ -70,7 +70,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1971105903 - 934513950 ^ 1036620547), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1971105903 - 934513950 ^ 1036620547), resourceCulture);
             }
         }
 
@@ -78,7 +78,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-626251238 ^ 626222489), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-626251238 ^ 626222489), resourceCulture);
             }
         }
 
@@ -86,7 +86,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1068750328 ^ 1068721486), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1068750328 ^ 1068721486), resourceCulture);
             }
         }
 
@@ -94,7 +94,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1403434750 ^ -1403389460), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1403434750 ^ -1403389460), resourceCulture);
             }
         }
 
@@ -102,7 +102,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(836930872 ^ 836910114), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(836930872 ^ 836910114), resourceCulture);
             }
         }
 
@@ -110,7 +110,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1228866837 ^ -1228911709), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1228866837 ^ -1228911709), resourceCulture);
             }
         }
 
@@ -118,7 +118,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-834672029 ^ -834708709), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-834672029 ^ -834708709), resourceCulture);
             }
         }
 
@@ -126,7 +126,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-483190327 - 866789812 ^ -1350024773), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-483190327 - 866789812 ^ -1350024773), resourceCulture);
             }
         }
 
@@ -134,7 +134,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~45994004 ^ -45965763), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~45994004 ^ -45965763), resourceCulture);
             }
         }
 
@@ -142,7 +142,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(353905161 << 2 ^ 1415584288), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(353905161 << 2 ^ 1415584288), resourceCulture);
             }
         }
 
@@ -150,7 +150,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-268987548 + 1002891098 ^ 733923470), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-268987548 + 1002891098 ^ 733923470), resourceCulture);
             }
         }
 
@@ -158,7 +158,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString("Phrase_CleanMe", b3msg0Ac37);
+                return ResourceManager.GetString("Phrase_CleanMe", resourceCulture);
             }
         }
 
@@ -166,7 +166,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString("Phrase_CloseThisDialog", b3msg0Ac37);
+                return ResourceManager.GetString("Phrase_CloseThisDialog", resourceCulture);
             }
         }
 
@@ -174,7 +174,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString("Phrase_LeftClick_ToChoose", b3msg0Ac37);
+                return ResourceManager.GetString("Phrase_LeftClick_ToChoose", resourceCulture);
             }
         }
 
@@ -182,7 +182,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-596020320 ^ -596000264), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-596020320 ^ -596000264), resourceCulture);
             }
         }
 
@@ -190,7 +190,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1629838263 - -937959197 ^ -691899928), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1629838263 - -937959197 ^ -691899928), resourceCulture);
             }
         }
 
@@ -198,7 +198,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-240901326 ^ -240873080), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-240901326 ^ -240873080), resourceCulture);
             }
         }
 
@@ -206,7 +206,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-933159898 ^ -933122356), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-933159898 ^ -933122356), resourceCulture);
             }
         }
 
@@ -214,7 +214,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-249357651 - 1818279555 ^ -2067599572), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-249357651 - 1818279555 ^ -2067599572), resourceCulture);
             }
         }
 
@@ -222,7 +222,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(871583463 + 1109265106 ^ 1980885649), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(871583463 + 1109265106 ^ 1980885649), resourceCulture);
             }
         }
 
@@ -230,7 +230,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(363294973 ^ 363316133), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(363294973 ^ 363316133), resourceCulture);
             }
         }
 
@@ -238,7 +238,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(920631619 ^ 920586957), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(920631619 ^ 920586957), resourceCulture);
             }
         }
 
@@ -246,7 +246,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1640132639 ^ 1640154031), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1640132639 ^ 1640154031), resourceCulture);
             }
         }
 
@@ -254,7 +254,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1091186771 ^ -1091208075), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1091186771 ^ -1091208075), resourceCulture);
             }
         }
 
@@ -262,7 +262,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-20830088 - 1491236291 ^ -1512111795), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-20830088 - 1491236291 ^ -1512111795), resourceCulture);
             }
         }
 
@@ -270,7 +270,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-387853101 << 3 ^ 1192104636), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-387853101 << 3 ^ 1192104636), resourceCulture);
             }
         }
 
@@ -278,7 +278,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-989613597 ^ -989657669), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-989613597 ^ -989657669), resourceCulture);
             }
         }
 
@@ -286,7 +286,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-506624799 ^ -506646427), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-506624799 ^ -506646427), resourceCulture);
             }
         }
 
@@ -294,7 +294,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(62899846 ^ 62878270), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(62899846 ^ 62878270), resourceCulture);
             }
         }
 
@@ -302,7 +302,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(805433504 << 4 ^ 2080482), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(805433504 << 4 ^ 2080482), resourceCulture);
             }
         }
 
@@ -310,7 +310,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-460580772 ^ -460542634), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-460580772 ^ -460542634), resourceCulture);
             }
         }
 
@@ -318,7 +318,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-626251238 ^ 626221273), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-626251238 ^ 626221273), resourceCulture);
             }
         }
 
@@ -326,7 +326,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1756066706 ^ 1756088008), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1756066706 ^ 1756088008), resourceCulture);
             }
         }
 
@@ -334,7 +334,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-2135080751 ^ -2135034539), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-2135080751 ^ -2135034539), resourceCulture);
             }
         }
 
@@ -342,7 +342,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(964368101 ^ 964404047), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(964368101 ^ 964404047), resourceCulture);
             }
         }
 
@@ -350,7 +350,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-506624799 ^ -506646219), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-506624799 ^ -506646219), resourceCulture);
             }
         }
 
@@ -358,7 +358,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~1515830501 ^ -1515784944), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~1515830501 ^ -1515784944), resourceCulture);
             }
         }
 
@@ -366,7 +366,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1629838263 - -937959197 ^ -691899048), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1629838263 - -937959197 ^ -691899048), resourceCulture);
             }
         }
 
@@ -374,7 +374,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(2034076151 ^ 2034057103), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(2034076151 ^ 2034057103), resourceCulture);
             }
         }
 
@@ -382,7 +382,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1258713638 ^ 1258734742), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1258713638 ^ 1258734742), resourceCulture);
             }
         }
 
@@ -390,7 +390,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1562310250 ^ -1562263694), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1562310250 ^ -1562263694), resourceCulture);
             }
         }
 
@@ -398,7 +398,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(969317105 ^ 969289203), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(969317105 ^ 969289203), resourceCulture);
             }
         }
 
@@ -406,7 +406,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1479641767 ^ 1479622037), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1479641767 ^ 1479622037), resourceCulture);
             }
         }
 
@@ -414,7 +414,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-545438425 ^ -545394053), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-545438425 ^ -545394053), resourceCulture);
             }
         }
 
@@ -422,7 +422,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1756066706 ^ 1756087318), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1756066706 ^ 1756087318), resourceCulture);
             }
         }
 
@@ -430,7 +430,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1637078967 ^ 1637048347), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1637078967 ^ 1637048347), resourceCulture);
             }
         }
 
@@ -438,7 +438,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(805433504 << 4 ^ 2080212), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(805433504 << 4 ^ 2080212), resourceCulture);
             }
         }
 
@@ -446,7 +446,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(964368101 ^ 964403473), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(964368101 ^ 964403473), resourceCulture);
             }
         }
 
@@ -454,7 +454,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(805433504 << 4 ^ 2077216), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(805433504 << 4 ^ 2077216), resourceCulture);
             }
         }
 
@@ -462,7 +462,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-933159898 ^ -933125012), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-933159898 ^ -933125012), resourceCulture);
             }
         }
 
@@ -470,7 +470,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(340186202 ^ 340159528), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(340186202 ^ 340159528), resourceCulture);
             }
         }
 
@@ -478,7 +478,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1612704209 - 618271683 ^ 994406044), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1612704209 - 618271683 ^ 994406044), resourceCulture);
             }
         }
 
@@ -486,7 +486,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-2101724385 ^ -2101705817), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-2101724385 ^ -2101705817), resourceCulture);
             }
         }
 
@@ -494,7 +494,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(unchecked(-1383489441 - 1552337414) ^ 1359113915), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(unchecked(-1383489441 - 1552337414) ^ 1359113915), resourceCulture);
             }
         }
 
@@ -502,7 +502,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-665261343 ^ -665299979), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-665261343 ^ -665299979), resourceCulture);
             }
         }
 
@@ -510,7 +510,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-~-1682236345 ^ -1682201228), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-~-1682236345 ^ -1682201228), resourceCulture);
             }
         }
 
@@ -518,7 +518,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(412488381 ^ 412527565), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(412488381 ^ 412527565), resourceCulture);
             }
         }
 
@@ -526,7 +526,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(2134229059 >> 1 ^ 1067080123), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(2134229059 >> 1 ^ 1067080123), resourceCulture);
             }
         }
 
@@ -534,7 +534,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-2091515158 ^ -2091467988), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-2091515158 ^ -2091467988), resourceCulture);
             }
         }
 
@@ -542,7 +542,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1304992816 << 6 ^ 1915205094), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1304992816 << 6 ^ 1915205094), resourceCulture);
             }
         }
 
@@ -550,7 +550,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(733760940 ^ 733804472), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(733760940 ^ 733804472), resourceCulture);
             }
         }
 
@@ -558,7 +558,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(340186202 ^ 340160100), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(340186202 ^ 340160100), resourceCulture);
             }
         }
 
@@ -566,7 +566,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1481370562 ^ -1481331120), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1481370562 ^ -1481331120), resourceCulture);
             }
         }
 
@@ -574,7 +574,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1725941536 - 1173984771 ^ 551979905), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1725941536 - 1173984771 ^ 551979905), resourceCulture);
             }
         }
 
@@ -582,7 +582,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-1039086112 ^ 1039108313), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(~-1039086112 ^ 1039108313), resourceCulture);
             }
         }
 
@@ -590,7 +590,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(2048674437 ^ 2048716919), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(2048674437 ^ 2048716919), resourceCulture);
             }
         }
 
@@ -598,7 +598,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1215519668 - -918450834 ^ -297030150), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1215519668 - -918450834 ^ -297030150), resourceCulture);
             }
         }
 
@@ -606,7 +606,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(unchecked(-1383489441 - 1552337414) ^ 1359113485), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(unchecked(-1383489441 - 1552337414) ^ 1359113485), resourceCulture);
             }
         }
 
@@ -614,7 +614,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1710428029 ^ -1710470145), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1710428029 ^ -1710470145), resourceCulture);
             }
         }
 
@@ -622,7 +622,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-2101724385 ^ -2101706623), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-2101724385 ^ -2101706623), resourceCulture);
             }
         }
 
@@ -630,7 +630,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1725941536 - 1173984771 ^ 551979733), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1725941536 - 1173984771 ^ 551979733), resourceCulture);
             }
         }
 
@@ -638,7 +638,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(353905161 << 2 ^ 1415582666), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(353905161 << 2 ^ 1415582666), resourceCulture);
             }
         }
 
@@ -646,7 +646,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(2134229059 >> 1 ^ 1067080717), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(2134229059 >> 1 ^ 1067080717), resourceCulture);
             }
         }
 
@@ -654,7 +654,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(unchecked(-1053124272 + -1100315573) ^ 2141561285), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(unchecked(-1053124272 + -1100315573) ^ 2141561285), resourceCulture);
             }
         }
 
@@ -662,7 +662,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1929182359 ^ 1929134099), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1929182359 ^ 1929134099), resourceCulture);
             }
         }
 
@@ -670,7 +670,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-249357651 - 1818279555 ^ -2067603322), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-249357651 - 1818279555 ^ -2067603322), resourceCulture);
             }
         }
 
@@ -678,7 +678,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-837591205 + 1527287180 ^ 689655821), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-837591205 + 1527287180 ^ 689655821), resourceCulture);
             }
         }
 
@@ -686,7 +686,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(463806674 - 1740422763 ^ -1276584075), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(463806674 - 1740422763 ^ -1276584075), resourceCulture);
             }
         }
 
@@ -694,7 +694,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-506624799 ^ -506644057), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-506624799 ^ -506644057), resourceCulture);
             }
         }
 
@@ -702,7 +702,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(621617341 ^ 621649211), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(621617341 ^ 621649211), resourceCulture);
             }
         }
 
@@ -710,7 +710,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(836930872 ^ 836907146), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(836930872 ^ 836907146), resourceCulture);
             }
         }
 
@@ -718,7 +718,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1929182359 ^ 1929134411), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1929182359 ^ 1929134411), resourceCulture);
             }
         }
 
@@ -726,7 +726,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(unchecked(-1053124272 + -1100315573) ^ 2141561751), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(unchecked(-1053124272 + -1100315573) ^ 2141561751), resourceCulture);
             }
         }
 
@@ -734,7 +734,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1258713638 ^ 1258736668), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1258713638 ^ 1258736668), resourceCulture);
             }
         }
 
@@ -742,7 +742,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-268987548 + 1002891098 ^ 733922510), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-268987548 + 1002891098 ^ 733922510), resourceCulture);
             }
         }
 
@@ -750,7 +750,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-910877603 ^ 1698405872 ^ -1399963855), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-910877603 ^ 1698405872 ^ -1399963855), resourceCulture);
             }
         }
 
@@ -758,7 +758,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-492361808 ^ -492332700), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-492361808 ^ -492332700), resourceCulture);
             }
         }
 
@@ -766,7 +766,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(542809861 ^ 542777351), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(542809861 ^ 542777351), resourceCulture);
             }
         }
 
@@ -774,7 +774,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1229817100 << 3 ^ -1248630640), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-1229817100 << 3 ^ -1248630640), resourceCulture);
             }
         }
 
@@ -782,7 +782,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(353905161 << 2 ^ 1415583610), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(353905161 << 2 ^ 1415583610), resourceCulture);
             }
         }
 
@@ -790,7 +790,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-665261343 ^ -665299615), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-665261343 ^ -665299615), resourceCulture);
             }
         }
 
@@ -798,7 +798,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1756066706 ^ 1756089400), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1756066706 ^ 1756089400), resourceCulture);
             }
         }
 
@@ -806,7 +806,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-2036318166 ^ -2036269068), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-2036318166 ^ -2036269068), resourceCulture);
             }
         }
 
@@ -814,7 +814,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-795109396 ^ 2040995865 ^ -1455654917), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-795109396 ^ 2040995865 ^ -1455654917), resourceCulture);
             }
         }
 
@@ -822,7 +822,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-2036318166 ^ -2036301728), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-2036318166 ^ -2036301728), resourceCulture);
             }
         }
 
@@ -830,7 +830,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-565756401 ^ -565707123), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-565756401 ^ -565707123), resourceCulture);
             }
         }
 
@@ -838,7 +838,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1640132639 ^ 1640149177), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1640132639 ^ 1640149177), resourceCulture);
             }
         }
 
@@ -846,7 +846,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1005576293 ^ 1005527203), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1005576293 ^ 1005527203), resourceCulture);
             }
         }
 
@@ -854,7 +854,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-991085118 << 6 ^ 995078262), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-991085118 << 6 ^ 995078262), resourceCulture);
             }
         }
 
@@ -862,7 +862,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(291012805 ^ 290996711), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(291012805 ^ 290996711), resourceCulture);
             }
         }
 
@@ -870,7 +870,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(2134468170 ^ 2134484754), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(2134468170 ^ 2134484754), resourceCulture);
             }
         }
 
@@ -878,7 +878,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-240901326 ^ -240852302), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-240901326 ^ -240852302), resourceCulture);
             }
         }
 
@@ -886,7 +886,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1479641767 ^ 1479625493), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1479641767 ^ 1479625493), resourceCulture);
             }
         }
 
@@ -894,7 +894,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-933159898 ^ -933110276), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(-933159898 ^ -933110276), resourceCulture);
             }
         }
 
@@ -902,7 +902,7 @@ namespace WorldCreator3.Properties
         {
             get
             {
-                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1893496533 ^ 1893512405), b3msg0Ac37);
+                return ResourceManager.GetString(Strings2.StringLookup.Decode2(1893496533 ^ 1893512405), resourceCulture);
             }
         }
     }

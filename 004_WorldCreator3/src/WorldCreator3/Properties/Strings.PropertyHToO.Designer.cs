@@ -9,7 +9,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_HeightRange {
             get {
-                return ResourceManager.GetString("Property_HeightRange", b3msg0Ac37);
+                return ResourceManager.GetString("Property_HeightRange", resourceCulture);
             }
         }
         
@@ -18,7 +18,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_HeightScale {
             get {
-                return ResourceManager.GetString("Property_HeightScale", b3msg0Ac37);
+                return ResourceManager.GetString("Property_HeightScale", resourceCulture);
             }
         }
         
@@ -27,7 +27,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Highlight {
             get {
-                return ResourceManager.GetString("Property_Highlight", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Highlight", resourceCulture);
             }
         }
         
@@ -36,7 +36,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Home {
             get {
-                return ResourceManager.GetString("Property_Home", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Home", resourceCulture);
             }
         }
         
@@ -45,7 +45,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_HorizontalAngle {
             get {
-                return ResourceManager.GetString("Property_HorizontalAngle", b3msg0Ac37);
+                return ResourceManager.GetString("Property_HorizontalAngle", resourceCulture);
             }
         }
         
@@ -54,7 +54,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_HydraulicDesign {
             get {
-                return ResourceManager.GetString("Property_HydraulicDesign", b3msg0Ac37);
+                return ResourceManager.GetString("Property_HydraulicDesign", resourceCulture);
             }
         }
         
@@ -63,7 +63,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_HydraulicErosion {
             get {
-                return ResourceManager.GetString("Property_HydraulicErosion", b3msg0Ac37);
+                return ResourceManager.GetString("Property_HydraulicErosion", resourceCulture);
             }
         }
         
@@ -72,7 +72,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_IncludeAlphaChannel {
             get {
-                return ResourceManager.GetString("Property_IncludeAlphaChannel", b3msg0Ac37);
+                return ResourceManager.GetString("Property_IncludeAlphaChannel", resourceCulture);
             }
         }
         
@@ -81,7 +81,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_IncludeColors {
             get {
-                return ResourceManager.GetString("Property_IncludeColors", b3msg0Ac37);
+                return ResourceManager.GetString("Property_IncludeColors", resourceCulture);
             }
         }
         
@@ -90,7 +90,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_IncludeNormals {
             get {
-                return ResourceManager.GetString("Property_IncludeNormals", b3msg0Ac37);
+                return ResourceManager.GetString("Property_IncludeNormals", resourceCulture);
             }
         }
         
@@ -99,7 +99,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_IncludeTangents {
             get {
-                return ResourceManager.GetString("Property_IncludeTangents", b3msg0Ac37);
+                return ResourceManager.GetString("Property_IncludeTangents", resourceCulture);
             }
         }
         
@@ -108,7 +108,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_IncludeTexcoords {
             get {
-                return ResourceManager.GetString("Property_IncludeTexcoords", b3msg0Ac37);
+                return ResourceManager.GetString("Property_IncludeTexcoords", resourceCulture);
             }
         }
         
@@ -117,7 +117,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_IncludeTextureData {
             get {
-                return ResourceManager.GetString("Property_IncludeTextureData", b3msg0Ac37);
+                return ResourceManager.GetString("Property_IncludeTextureData", resourceCulture);
             }
         }
         
@@ -126,7 +126,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Inertia {
             get {
-                return ResourceManager.GetString("Property_Inertia", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Inertia", resourceCulture);
             }
         }
         
@@ -135,7 +135,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_InheritFilters {
             get {
-                return ResourceManager.GetString("Property_InheritFilters", b3msg0Ac37);
+                return ResourceManager.GetString("Property_InheritFilters", resourceCulture);
             }
         }
         
@@ -144,7 +144,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_InitialWater {
             get {
-                return ResourceManager.GetString("Property_InitialWater", b3msg0Ac37);
+                return ResourceManager.GetString("Property_InitialWater", resourceCulture);
             }
         }
         
@@ -153,7 +153,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_InnerFalloff {
             get {
-                return ResourceManager.GetString("Property_InnerFalloff", b3msg0Ac37);
+                return ResourceManager.GetString("Property_InnerFalloff", resourceCulture);
             }
         }
         
@@ -162,7 +162,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_InnerOuterScale {
             get {
-                return ResourceManager.GetString("Property_InnerOuterScale", b3msg0Ac37);
+                return ResourceManager.GetString("Property_InnerOuterScale", resourceCulture);
             }
         }
         
@@ -171,7 +171,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_InnerSize {
             get {
-                return ResourceManager.GetString("Property_InnerSize", b3msg0Ac37);
+                return ResourceManager.GetString("Property_InnerSize", resourceCulture);
             }
         }
         
@@ -180,7 +180,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_InsideNoise {
             get {
-                return ResourceManager.GetString("Property_InsideNoise", b3msg0Ac37);
+                return ResourceManager.GetString("Property_InsideNoise", resourceCulture);
             }
         }
         
@@ -189,7 +189,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Intensity {
             get {
-                return ResourceManager.GetString("Property_Intensity", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Intensity", resourceCulture);
             }
         }
         
@@ -198,7 +198,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Interleaved {
             get {
-                return ResourceManager.GetString("Property_Interleaved", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Interleaved", resourceCulture);
             }
         }
         
@@ -207,7 +207,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Invert {
             get {
-                return ResourceManager.GetString("Property_Invert", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Invert", resourceCulture);
             }
         }
         
@@ -216,7 +216,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Irregularity {
             get {
-                return ResourceManager.GetString("Property_Irregularity", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Irregularity", resourceCulture);
             }
         }
         
@@ -225,7 +225,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Is16Bit {
             get {
-                return ResourceManager.GetString("Property_Is16Bit", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Is16Bit", resourceCulture);
             }
         }
         
@@ -234,7 +234,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_IsGloss {
             get {
-                return ResourceManager.GetString("Property_IsGloss", b3msg0Ac37);
+                return ResourceManager.GetString("Property_IsGloss", resourceCulture);
             }
         }
         
@@ -243,7 +243,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_IslandDistribution {
             get {
-                return ResourceManager.GetString("Property_IslandDistribution", b3msg0Ac37);
+                return ResourceManager.GetString("Property_IslandDistribution", resourceCulture);
             }
         }
         
@@ -252,7 +252,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_IslandSize {
             get {
-                return ResourceManager.GetString("Property_IslandSize", b3msg0Ac37);
+                return ResourceManager.GetString("Property_IslandSize", resourceCulture);
             }
         }
         
@@ -261,7 +261,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_IslandSteepness {
             get {
-                return ResourceManager.GetString("Property_IslandSteepness", b3msg0Ac37);
+                return ResourceManager.GetString("Property_IslandSteepness", resourceCulture);
             }
         }
         
@@ -270,7 +270,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Iterations {
             get {
-                return ResourceManager.GetString("Property_Iterations", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Iterations", resourceCulture);
             }
         }
         
@@ -279,7 +279,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Label {
             get {
-                return ResourceManager.GetString("Property_Label", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Label", resourceCulture);
             }
         }
         
@@ -288,7 +288,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LabelActive {
             get {
-                return ResourceManager.GetString("Property_LabelActive", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LabelActive", resourceCulture);
             }
         }
         
@@ -297,7 +297,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Lacunarity {
             get {
-                return ResourceManager.GetString("Property_Lacunarity", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Lacunarity", resourceCulture);
             }
         }
         
@@ -306,7 +306,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Language {
             get {
-                return ResourceManager.GetString("Property_Language", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Language", resourceCulture);
             }
         }
         
@@ -315,7 +315,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LargeDistortion {
             get {
-                return ResourceManager.GetString("Property_LargeDistortion", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LargeDistortion", resourceCulture);
             }
         }
         
@@ -324,7 +324,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LargeNoiseScale {
             get {
-                return ResourceManager.GetString("Property_LargeNoiseScale", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LargeNoiseScale", resourceCulture);
             }
         }
         
@@ -333,7 +333,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LargeStrength {
             get {
-                return ResourceManager.GetString("Property_LargeStrength", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LargeStrength", resourceCulture);
             }
         }
         
@@ -342,7 +342,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LastBaseShapeImportFolder {
             get {
-                return ResourceManager.GetString("Property_LastBaseShapeImportFolder", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LastBaseShapeImportFolder", resourceCulture);
             }
         }
         
@@ -351,7 +351,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LayerRotation {
             get {
-                return ResourceManager.GetString("Property_LayerRotation", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LayerRotation", resourceCulture);
             }
         }
         
@@ -360,7 +360,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Layers {
             get {
-                return ResourceManager.GetString("Property_Layers", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Layers", resourceCulture);
             }
         }
         
@@ -369,7 +369,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LayerScaleFactor {
             get {
-                return ResourceManager.GetString("Property_LayerScaleFactor", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LayerScaleFactor", resourceCulture);
             }
         }
         
@@ -378,7 +378,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LayerScaleRange {
             get {
-                return ResourceManager.GetString("Property_LayerScaleRange", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LayerScaleRange", resourceCulture);
             }
         }
         
@@ -387,7 +387,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LayersHeight {
             get {
-                return ResourceManager.GetString("Property_LayersHeight", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LayersHeight", resourceCulture);
             }
         }
         
@@ -396,7 +396,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LayersRange {
             get {
-                return ResourceManager.GetString("Property_LayersRange", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LayersRange", resourceCulture);
             }
         }
         
@@ -405,7 +405,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LayerStrength {
             get {
-                return ResourceManager.GetString("Property_LayerStrength", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LayerStrength", resourceCulture);
             }
         }
         
@@ -414,7 +414,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Length {
             get {
-                return ResourceManager.GetString("Property_Length", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Length", resourceCulture);
             }
         }
         
@@ -423,7 +423,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LengthModifier {
             get {
-                return ResourceManager.GetString("Property_LengthModifier", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LengthModifier", resourceCulture);
             }
         }
         
@@ -432,7 +432,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LensRadius {
             get {
-                return ResourceManager.GetString("Property_LensRadius", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LensRadius", resourceCulture);
             }
         }
         
@@ -441,7 +441,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LevelErosionMultiplier {
             get {
-                return ResourceManager.GetString("Property_LevelErosionMultiplier", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LevelErosionMultiplier", resourceCulture);
             }
         }
         
@@ -450,7 +450,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LevelStep {
             get {
-                return ResourceManager.GetString("Property_LevelStep", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LevelStep", resourceCulture);
             }
         }
         
@@ -459,7 +459,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Lighting {
             get {
-                return ResourceManager.GetString("Property_Lighting", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Lighting", resourceCulture);
             }
         }
         
@@ -468,7 +468,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LimitFps {
             get {
-                return ResourceManager.GetString("Property_LimitFps", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LimitFps", resourceCulture);
             }
         }
         
@@ -477,7 +477,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Load {
             get {
-                return ResourceManager.GetString("Property_Load", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Load", resourceCulture);
             }
         }
         
@@ -486,7 +486,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Location {
             get {
-                return ResourceManager.GetString("Property_Location", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Location", resourceCulture);
             }
         }
         
@@ -495,7 +495,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Login {
             get {
-                return ResourceManager.GetString("Property_Login", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Login", resourceCulture);
             }
         }
         
@@ -504,7 +504,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_LowerCut {
             get {
-                return ResourceManager.GetString("Property_LowerCut", b3msg0Ac37);
+                return ResourceManager.GetString("Property_LowerCut", resourceCulture);
             }
         }
         
@@ -513,7 +513,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MainBackground {
             get {
-                return ResourceManager.GetString("Property_MainBackground", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MainBackground", resourceCulture);
             }
         }
         
@@ -522,7 +522,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MainBackgroundTransparent {
             get {
-                return ResourceManager.GetString("Property_MainBackgroundTransparent", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MainBackgroundTransparent", resourceCulture);
             }
         }
         
@@ -531,7 +531,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Map {
             get {
-                return ResourceManager.GetString("Property_Map", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Map", resourceCulture);
             }
         }
         
@@ -540,7 +540,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MapScale {
             get {
-                return ResourceManager.GetString("Property_MapScale", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MapScale", resourceCulture);
             }
         }
         
@@ -549,7 +549,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MapTilerServiceToken {
             get {
-                return ResourceManager.GetString("Property_MapTilerServiceToken", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MapTilerServiceToken", resourceCulture);
             }
         }
         
@@ -558,7 +558,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Material {
             get {
-                return ResourceManager.GetString("Property_Material", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Material", resourceCulture);
             }
         }
         
@@ -567,7 +567,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MaxAngle {
             get {
-                return ResourceManager.GetString("Property_MaxAngle", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MaxAngle", resourceCulture);
             }
         }
         
@@ -576,7 +576,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MaxCount {
             get {
-                return ResourceManager.GetString("Property_MaxCount", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MaxCount", resourceCulture);
             }
         }
         
@@ -585,7 +585,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MaxDisplacementBounces {
             get {
-                return ResourceManager.GetString("Property_MaxDisplacementBounces", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MaxDisplacementBounces", resourceCulture);
             }
         }
         
@@ -594,7 +594,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MaxDisplacementDistance {
             get {
-                return ResourceManager.GetString("Property_MaxDisplacementDistance", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MaxDisplacementDistance", resourceCulture);
             }
         }
         
@@ -603,7 +603,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MaxErosionDepth {
             get {
-                return ResourceManager.GetString("Property_MaxErosionDepth", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MaxErosionDepth", resourceCulture);
             }
         }
         
@@ -612,7 +612,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MaxHeight {
             get {
-                return ResourceManager.GetString("Property_MaxHeight", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MaxHeight", resourceCulture);
             }
         }
         
@@ -621,7 +621,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MaxLength {
             get {
-                return ResourceManager.GetString("Property_MaxLength", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MaxLength", resourceCulture);
             }
         }
         
@@ -630,7 +630,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MaxLightBounces {
             get {
-                return ResourceManager.GetString("Property_MaxLightBounces", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MaxLightBounces", resourceCulture);
             }
         }
         
@@ -639,7 +639,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MaxThermalDepth {
             get {
-                return ResourceManager.GetString("Property_MaxThermalDepth", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MaxThermalDepth", resourceCulture);
             }
         }
         
@@ -648,7 +648,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Metalness {
             get {
-                return ResourceManager.GetString("Property_Metalness", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Metalness", resourceCulture);
             }
         }
         
@@ -657,7 +657,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MicroDistortion {
             get {
-                return ResourceManager.GetString("Property_MicroDistortion", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MicroDistortion", resourceCulture);
             }
         }
         
@@ -666,7 +666,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MinAngle {
             get {
-                return ResourceManager.GetString("Property_MinAngle", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MinAngle", resourceCulture);
             }
         }
         
@@ -675,7 +675,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MinCount {
             get {
-                return ResourceManager.GetString("Property_MinCount", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MinCount", resourceCulture);
             }
         }
         
@@ -684,7 +684,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MinHeight {
             get {
-                return ResourceManager.GetString("Property_MinHeight", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MinHeight", resourceCulture);
             }
         }
         
@@ -693,7 +693,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MipBias {
             get {
-                return ResourceManager.GetString("Property_MipBias", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MipBias", resourceCulture);
             }
         }
         
@@ -702,7 +702,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Mirror {
             get {
-                return ResourceManager.GetString("Property_Mirror", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Mirror", resourceCulture);
             }
         }
         
@@ -711,7 +711,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Mode {
             get {
-                return ResourceManager.GetString("Property_Mode", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Mode", resourceCulture);
             }
         }
         
@@ -720,7 +720,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Mountain {
             get {
-                return ResourceManager.GetString("Property_Mountain", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Mountain", resourceCulture);
             }
         }
         
@@ -729,7 +729,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MountainFalloff {
             get {
-                return ResourceManager.GetString("Property_MountainFalloff", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MountainFalloff", resourceCulture);
             }
         }
         
@@ -738,7 +738,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MountainHeight {
             get {
-                return ResourceManager.GetString("Property_MountainHeight", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MountainHeight", resourceCulture);
             }
         }
         
@@ -747,7 +747,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MountainRadius {
             get {
-                return ResourceManager.GetString("Property_MountainRadius", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MountainRadius", resourceCulture);
             }
         }
         
@@ -756,7 +756,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_MountainSteepness {
             get {
-                return ResourceManager.GetString("Property_MountainSteepness", b3msg0Ac37);
+                return ResourceManager.GetString("Property_MountainSteepness", resourceCulture);
             }
         }
         
@@ -765,7 +765,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_NamingConvention {
             get {
-                return ResourceManager.GetString("Property_NamingConvention", b3msg0Ac37);
+                return ResourceManager.GetString("Property_NamingConvention", resourceCulture);
             }
         }
         
@@ -774,7 +774,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_New {
             get {
-                return ResourceManager.GetString("Property_New", b3msg0Ac37);
+                return ResourceManager.GetString("Property_New", resourceCulture);
             }
         }
         
@@ -783,7 +783,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Noise {
             get {
-                return ResourceManager.GetString("Property_Noise", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Noise", resourceCulture);
             }
         }
         
@@ -792,7 +792,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_NoiseHeight {
             get {
-                return ResourceManager.GetString("Property_NoiseHeight", b3msg0Ac37);
+                return ResourceManager.GetString("Property_NoiseHeight", resourceCulture);
             }
         }
         
@@ -801,7 +801,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_NoiseScale {
             get {
-                return ResourceManager.GetString("Property_NoiseScale", b3msg0Ac37);
+                return ResourceManager.GetString("Property_NoiseScale", resourceCulture);
             }
         }
         
@@ -810,7 +810,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_NoiseStrength {
             get {
-                return ResourceManager.GetString("Property_NoiseStrength", b3msg0Ac37);
+                return ResourceManager.GetString("Property_NoiseStrength", resourceCulture);
             }
         }
         
@@ -819,7 +819,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_NoiseType {
             get {
-                return ResourceManager.GetString("Property_NoiseType", b3msg0Ac37);
+                return ResourceManager.GetString("Property_NoiseType", resourceCulture);
             }
         }
         
@@ -828,7 +828,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Normal {
             get {
-                return ResourceManager.GetString("Property_Normal", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Normal", resourceCulture);
             }
         }
         
@@ -837,7 +837,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Normalize {
             get {
-                return ResourceManager.GetString("Property_Normalize", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Normalize", resourceCulture);
             }
         }
         
@@ -846,7 +846,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_NormalStrength {
             get {
-                return ResourceManager.GetString("Property_NormalStrength", b3msg0Ac37);
+                return ResourceManager.GetString("Property_NormalStrength", resourceCulture);
             }
         }
         
@@ -855,7 +855,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_NormalTexture {
             get {
-                return ResourceManager.GetString("Property_NormalTexture", b3msg0Ac37);
+                return ResourceManager.GetString("Property_NormalTexture", resourceCulture);
             }
         }
         
@@ -864,7 +864,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Ocean {
             get {
-                return ResourceManager.GetString("Property_Ocean", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Ocean", resourceCulture);
             }
         }
         
@@ -873,7 +873,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_OceanDepth {
             get {
-                return ResourceManager.GetString("Property_OceanDepth", b3msg0Ac37);
+                return ResourceManager.GetString("Property_OceanDepth", resourceCulture);
             }
         }
         
@@ -882,7 +882,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_OceanNoise {
             get {
-                return ResourceManager.GetString("Property_OceanNoise", b3msg0Ac37);
+                return ResourceManager.GetString("Property_OceanNoise", resourceCulture);
             }
         }
         
@@ -891,7 +891,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Octaves {
             get {
-                return ResourceManager.GetString("Property_Octaves", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Octaves", resourceCulture);
             }
         }
         
@@ -900,7 +900,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Off {
             get {
-                return ResourceManager.GetString("Property_Off", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Off", resourceCulture);
             }
         }
         
@@ -909,7 +909,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_OffsetX {
             get {
-                return ResourceManager.GetString("Property_OffsetX", b3msg0Ac37);
+                return ResourceManager.GetString("Property_OffsetX", resourceCulture);
             }
         }
         
@@ -918,7 +918,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_OffsetY {
             get {
-                return ResourceManager.GetString("Property_OffsetY", b3msg0Ac37);
+                return ResourceManager.GetString("Property_OffsetY", resourceCulture);
             }
         }
         
@@ -927,7 +927,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_OffsetZ {
             get {
-                return ResourceManager.GetString("Property_OffsetZ", b3msg0Ac37);
+                return ResourceManager.GetString("Property_OffsetZ", resourceCulture);
             }
         }
         
@@ -936,7 +936,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_ON {
             get {
-                return ResourceManager.GetString("Property_ON", b3msg0Ac37);
+                return ResourceManager.GetString("Property_ON", resourceCulture);
             }
         }
         
@@ -945,7 +945,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_OpenExportFolder {
             get {
-                return ResourceManager.GetString("Property_OpenExportFolder", b3msg0Ac37);
+                return ResourceManager.GetString("Property_OpenExportFolder", resourceCulture);
             }
         }
         
@@ -954,7 +954,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_OpenScreenshotFolder {
             get {
-                return ResourceManager.GetString("Property_OpenScreenshotFolder", b3msg0Ac37);
+                return ResourceManager.GetString("Property_OpenScreenshotFolder", resourceCulture);
             }
         }
         
@@ -963,7 +963,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Operation {
             get {
-                return ResourceManager.GetString("Property_Operation", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Operation", resourceCulture);
             }
         }
         
@@ -972,7 +972,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_OperationAdd {
             get {
-                return ResourceManager.GetString("Property_OperationAdd", b3msg0Ac37);
+                return ResourceManager.GetString("Property_OperationAdd", resourceCulture);
             }
         }
         
@@ -981,7 +981,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_OperationCompare {
             get {
-                return ResourceManager.GetString("Property_OperationCompare", b3msg0Ac37);
+                return ResourceManager.GetString("Property_OperationCompare", resourceCulture);
             }
         }
         
@@ -990,7 +990,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_OperationMode {
             get {
-                return ResourceManager.GetString("Property_OperationMode", b3msg0Ac37);
+                return ResourceManager.GetString("Property_OperationMode", resourceCulture);
             }
         }
         
@@ -999,7 +999,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Orientation {
             get {
-                return ResourceManager.GetString("Property_Orientation", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Orientation", resourceCulture);
             }
         }
     }

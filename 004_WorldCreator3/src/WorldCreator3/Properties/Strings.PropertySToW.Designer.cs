@@ -16,7 +16,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SnowHeight {
             get {
-                return ResourceManager.GetString("Property_SnowHeight", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SnowHeight", resourceCulture);
             }
         }
         
@@ -25,7 +25,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SnowMeltingSize {
             get {
-                return ResourceManager.GetString("Property_SnowMeltingSize", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SnowMeltingSize", resourceCulture);
             }
         }
         
@@ -34,7 +34,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SnowMeltingStrength {
             get {
-                return ResourceManager.GetString("Property_SnowMeltingStrength", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SnowMeltingStrength", resourceCulture);
             }
         }
         
@@ -43,7 +43,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Softness {
             get {
-                return ResourceManager.GetString("Property_Softness", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Softness", resourceCulture);
             }
         }
         
@@ -52,7 +52,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SoilColor {
             get {
-                return ResourceManager.GetString("Property_SoilColor", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SoilColor", resourceCulture);
             }
         }
         
@@ -61,7 +61,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SoilHeight {
             get {
-                return ResourceManager.GetString("Property_SoilHeight", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SoilHeight", resourceCulture);
             }
         }
         
@@ -70,7 +70,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Speed {
             get {
-                return ResourceManager.GetString("Property_Speed", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Speed", resourceCulture);
             }
         }
         
@@ -79,7 +79,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SplatProbability {
             get {
-                return ResourceManager.GetString("Property_SplatProbability", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SplatProbability", resourceCulture);
             }
         }
         
@@ -88,7 +88,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_StartLevel {
             get {
-                return ResourceManager.GetString("Property_StartLevel", b3msg0Ac37);
+                return ResourceManager.GetString("Property_StartLevel", resourceCulture);
             }
         }
         
@@ -97,7 +97,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_StartRes {
             get {
-                return ResourceManager.GetString("Property_StartRes", b3msg0Ac37);
+                return ResourceManager.GetString("Property_StartRes", resourceCulture);
             }
         }
         
@@ -106,7 +106,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Steepness {
             get {
-                return ResourceManager.GetString("Property_Steepness", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Steepness", resourceCulture);
             }
         }
         
@@ -115,7 +115,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Steps {
             get {
-                return ResourceManager.GetString("Property_Steps", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Steps", resourceCulture);
             }
         }
         
@@ -124,7 +124,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_StepSize {
             get {
-                return ResourceManager.GetString("Property_StepSize", b3msg0Ac37);
+                return ResourceManager.GetString("Property_StepSize", resourceCulture);
             }
         }
         
@@ -133,7 +133,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_StochasticDistribution {
             get {
-                return ResourceManager.GetString("Property_StochasticDistribution", b3msg0Ac37);
+                return ResourceManager.GetString("Property_StochasticDistribution", resourceCulture);
             }
         }
         
@@ -142,7 +142,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Strength {
             get {
-                return ResourceManager.GetString("Property_Strength", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Strength", resourceCulture);
             }
         }
         
@@ -151,7 +151,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_StrengthMultiplier {
             get {
-                return ResourceManager.GetString("Property_StrengthMultiplier", b3msg0Ac37);
+                return ResourceManager.GetString("Property_StrengthMultiplier", resourceCulture);
             }
         }
         
@@ -160,7 +160,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Style {
             get {
-                return ResourceManager.GetString("Property_Style", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Style", resourceCulture);
             }
         }
         
@@ -169,7 +169,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SubBiomes {
             get {
-                return ResourceManager.GetString("Property_SubBiomes", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SubBiomes", resourceCulture);
             }
         }
         
@@ -178,7 +178,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SubBiomesPercentage {
             get {
-                return ResourceManager.GetString("Property_SubBiomesPercentage", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SubBiomesPercentage", resourceCulture);
             }
         }
         
@@ -187,7 +187,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SubstanceFile {
             get {
-                return ResourceManager.GetString("Property_SubstanceFile", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SubstanceFile", resourceCulture);
             }
         }
         
@@ -196,7 +196,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SubstanceMaterialProperties {
             get {
-                return ResourceManager.GetString("Property_SubstanceMaterialProperties", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SubstanceMaterialProperties", resourceCulture);
             }
         }
         
@@ -205,7 +205,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Sun {
             get {
-                return ResourceManager.GetString("Property_Sun", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Sun", resourceCulture);
             }
         }
         
@@ -214,7 +214,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SunAngleHorizontal {
             get {
-                return ResourceManager.GetString("Property_SunAngleHorizontal", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SunAngleHorizontal", resourceCulture);
             }
         }
         
@@ -223,7 +223,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SunAngleVertical {
             get {
-                return ResourceManager.GetString("Property_SunAngleVertical", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SunAngleVertical", resourceCulture);
             }
         }
         
@@ -232,7 +232,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SunSize {
             get {
-                return ResourceManager.GetString("Property_SunSize", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SunSize", resourceCulture);
             }
         }
         
@@ -241,7 +241,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SunSmoothness {
             get {
-                return ResourceManager.GetString("Property_SunSmoothness", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SunSmoothness", resourceCulture);
             }
         }
         
@@ -250,7 +250,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SunStrength {
             get {
-                return ResourceManager.GetString("Property_SunStrength", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SunStrength", resourceCulture);
             }
         }
         
@@ -259,7 +259,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_SurfaceErosion {
             get {
-                return ResourceManager.GetString("Property_SurfaceErosion", b3msg0Ac37);
+                return ResourceManager.GetString("Property_SurfaceErosion", resourceCulture);
             }
         }
         
@@ -268,7 +268,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Symmetry {
             get {
-                return ResourceManager.GetString("Property_Symmetry", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Symmetry", resourceCulture);
             }
         }
         
@@ -277,7 +277,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Sync {
             get {
-                return ResourceManager.GetString("Property_Sync", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Sync", resourceCulture);
             }
         }
         
@@ -286,7 +286,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TargetColor {
             get {
-                return ResourceManager.GetString("Property_TargetColor", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TargetColor", resourceCulture);
             }
         }
         
@@ -295,7 +295,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TargetFps {
             get {
-                return ResourceManager.GetString("Property_TargetFps", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TargetFps", resourceCulture);
             }
         }
         
@@ -304,7 +304,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Terrace {
             get {
-                return ResourceManager.GetString("Property_Terrace", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Terrace", resourceCulture);
             }
         }
         
@@ -313,7 +313,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TerraceOffset {
             get {
-                return ResourceManager.GetString("Property_TerraceOffset", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TerraceOffset", resourceCulture);
             }
         }
         
@@ -322,7 +322,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Terraces {
             get {
-                return ResourceManager.GetString("Property_Terraces", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Terraces", resourceCulture);
             }
         }
         
@@ -331,7 +331,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TerraceSize {
             get {
-                return ResourceManager.GetString("Property_TerraceSize", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TerraceSize", resourceCulture);
             }
         }
         
@@ -340,7 +340,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TerraceSlant {
             get {
-                return ResourceManager.GetString("Property_TerraceSlant", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TerraceSlant", resourceCulture);
             }
         }
         
@@ -349,7 +349,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Terrain {
             get {
-                return ResourceManager.GetString("Property_Terrain", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Terrain", resourceCulture);
             }
         }
         
@@ -358,7 +358,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TerrainHeight {
             get {
-                return ResourceManager.GetString("Property_TerrainHeight", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TerrainHeight", resourceCulture);
             }
         }
         
@@ -367,7 +367,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TerrainScale {
             get {
-                return ResourceManager.GetString("Property_TerrainScale", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TerrainScale", resourceCulture);
             }
         }
         
@@ -376,7 +376,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TerrainWidth {
             get {
-                return ResourceManager.GetString("Property_TerrainWidth", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TerrainWidth", resourceCulture);
             }
         }
         
@@ -385,7 +385,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Test {
             get {
-                return ResourceManager.GetString("Property_Test", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Test", resourceCulture);
             }
         }
         
@@ -394,7 +394,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Texture {
             get {
-                return ResourceManager.GetString("Property_Texture", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Texture", resourceCulture);
             }
         }
         
@@ -403,7 +403,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TextureDisplacementBlending {
             get {
-                return ResourceManager.GetString("Property_TextureDisplacementBlending", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TextureDisplacementBlending", resourceCulture);
             }
         }
         
@@ -412,7 +412,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TextureImportPatterns {
             get {
-                return ResourceManager.GetString("Property_TextureImportPatterns", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TextureImportPatterns", resourceCulture);
             }
         }
         
@@ -421,7 +421,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Textures {
             get {
-                return ResourceManager.GetString("Property_Textures", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Textures", resourceCulture);
             }
         }
         
@@ -430,7 +430,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Texturing {
             get {
-                return ResourceManager.GetString("Property_Texturing", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Texturing", resourceCulture);
             }
         }
         
@@ -439,7 +439,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TexturingSettings {
             get {
-                return ResourceManager.GetString("Property_TexturingSettings", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TexturingSettings", resourceCulture);
             }
         }
         
@@ -448,7 +448,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_ThermalAddSub {
             get {
-                return ResourceManager.GetString("Property_ThermalAddSub", b3msg0Ac37);
+                return ResourceManager.GetString("Property_ThermalAddSub", resourceCulture);
             }
         }
         
@@ -457,7 +457,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_ThermalDeposit {
             get {
-                return ResourceManager.GetString("Property_ThermalDeposit", b3msg0Ac37);
+                return ResourceManager.GetString("Property_ThermalDeposit", resourceCulture);
             }
         }
         
@@ -466,7 +466,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_ThermalErosion {
             get {
-                return ResourceManager.GetString("Property_ThermalErosion", b3msg0Ac37);
+                return ResourceManager.GetString("Property_ThermalErosion", resourceCulture);
             }
         }
         
@@ -475,7 +475,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_ThermalType {
             get {
-                return ResourceManager.GetString("Property_ThermalType", b3msg0Ac37);
+                return ResourceManager.GetString("Property_ThermalType", resourceCulture);
             }
         }
         
@@ -484,7 +484,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Threshold {
             get {
-                return ResourceManager.GetString("Property_Threshold", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Threshold", resourceCulture);
             }
         }
         
@@ -493,7 +493,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Toolbar {
             get {
-                return ResourceManager.GetString("Property_Toolbar", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Toolbar", resourceCulture);
             }
         }
         
@@ -502,7 +502,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TopFalloff {
             get {
-                return ResourceManager.GetString("Property_TopFalloff", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TopFalloff", resourceCulture);
             }
         }
         
@@ -511,7 +511,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Transparency {
             get {
-                return ResourceManager.GetString("Property_Transparency", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Transparency", resourceCulture);
             }
         }
         
@@ -520,7 +520,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TransparentBackground {
             get {
-                return ResourceManager.GetString("Property_TransparentBackground", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TransparentBackground", resourceCulture);
             }
         }
         
@@ -529,7 +529,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TransparentMenu {
             get {
-                return ResourceManager.GetString("Property_TransparentMenu", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TransparentMenu", resourceCulture);
             }
         }
         
@@ -538,7 +538,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TransportRate {
             get {
-                return ResourceManager.GetString("Property_TransportRate", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TransportRate", resourceCulture);
             }
         }
         
@@ -547,7 +547,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Transpose {
             get {
-                return ResourceManager.GetString("Property_Transpose", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Transpose", resourceCulture);
             }
         }
         
@@ -556,7 +556,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Treshold {
             get {
-                return ResourceManager.GetString("Property_Treshold", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Treshold", resourceCulture);
             }
         }
         
@@ -565,7 +565,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Triangulate {
             get {
-                return ResourceManager.GetString("Property_Triangulate", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Triangulate", resourceCulture);
             }
         }
         
@@ -574,7 +574,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_TriplanarProjection {
             get {
-                return ResourceManager.GetString("Property_TriplanarProjection", b3msg0Ac37);
+                return ResourceManager.GetString("Property_TriplanarProjection", resourceCulture);
             }
         }
         
@@ -583,7 +583,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Type {
             get {
-                return ResourceManager.GetString("Property_Type", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Type", resourceCulture);
             }
         }
         
@@ -592,7 +592,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_UpdateTerrainWhileGenerating {
             get {
-                return ResourceManager.GetString("Property_UpdateTerrainWhileGenerating", b3msg0Ac37);
+                return ResourceManager.GetString("Property_UpdateTerrainWhileGenerating", resourceCulture);
             }
         }
         
@@ -601,7 +601,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_UpperCut {
             get {
-                return ResourceManager.GetString("Property_UpperCut", b3msg0Ac37);
+                return ResourceManager.GetString("Property_UpperCut", resourceCulture);
             }
         }
         
@@ -610,7 +610,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_UseErosionMap {
             get {
-                return ResourceManager.GetString("Property_UseErosionMap", b3msg0Ac37);
+                return ResourceManager.GetString("Property_UseErosionMap", resourceCulture);
             }
         }
         
@@ -619,7 +619,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_UseImportPattern {
             get {
-                return ResourceManager.GetString("Property_UseImportPattern", b3msg0Ac37);
+                return ResourceManager.GetString("Property_UseImportPattern", resourceCulture);
             }
         }
         
@@ -628,7 +628,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_UseMap {
             get {
-                return ResourceManager.GetString("Property_UseMap", b3msg0Ac37);
+                return ResourceManager.GetString("Property_UseMap", resourceCulture);
             }
         }
         
@@ -637,7 +637,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_UseMaptiler {
             get {
-                return ResourceManager.GetString("Property_UseMaptiler", b3msg0Ac37);
+                return ResourceManager.GetString("Property_UseMaptiler", resourceCulture);
             }
         }
         
@@ -646,7 +646,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_UseRainMap {
             get {
-                return ResourceManager.GetString("Property_UseRainMap", b3msg0Ac37);
+                return ResourceManager.GetString("Property_UseRainMap", resourceCulture);
             }
         }
         
@@ -655,7 +655,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_UserInterface {
             get {
-                return ResourceManager.GetString("Property_UserInterface", b3msg0Ac37);
+                return ResourceManager.GetString("Property_UserInterface", resourceCulture);
             }
         }
         
@@ -664,7 +664,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_UseSatelliteImage {
             get {
-                return ResourceManager.GetString("Property_UseSatelliteImage", b3msg0Ac37);
+                return ResourceManager.GetString("Property_UseSatelliteImage", resourceCulture);
             }
         }
         
@@ -673,7 +673,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_UseTerrainDirection {
             get {
-                return ResourceManager.GetString("Property_UseTerrainDirection", b3msg0Ac37);
+                return ResourceManager.GetString("Property_UseTerrainDirection", resourceCulture);
             }
         }
         
@@ -682,7 +682,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_UvScale {
             get {
-                return ResourceManager.GetString("Property_UvScale", b3msg0Ac37);
+                return ResourceManager.GetString("Property_UvScale", resourceCulture);
             }
         }
         
@@ -691,7 +691,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Valley {
             get {
-                return ResourceManager.GetString("Property_Valley", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Valley", resourceCulture);
             }
         }
         
@@ -700,7 +700,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_ValleyExtension {
             get {
-                return ResourceManager.GetString("Property_ValleyExtension", b3msg0Ac37);
+                return ResourceManager.GetString("Property_ValleyExtension", resourceCulture);
             }
         }
         
@@ -709,7 +709,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_ValleyHeight {
             get {
-                return ResourceManager.GetString("Property_ValleyHeight", b3msg0Ac37);
+                return ResourceManager.GetString("Property_ValleyHeight", resourceCulture);
             }
         }
         
@@ -718,7 +718,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_ValleyRange {
             get {
-                return ResourceManager.GetString("Property_ValleyRange", b3msg0Ac37);
+                return ResourceManager.GetString("Property_ValleyRange", resourceCulture);
             }
         }
         
@@ -727,7 +727,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_ValleySteepness {
             get {
-                return ResourceManager.GetString("Property_ValleySteepness", b3msg0Ac37);
+                return ResourceManager.GetString("Property_ValleySteepness", resourceCulture);
             }
         }
         
@@ -736,7 +736,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Value {
             get {
-                return ResourceManager.GetString("Property_Value", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Value", resourceCulture);
             }
         }
         
@@ -745,7 +745,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Value4 {
             get {
-                return ResourceManager.GetString("Property_Value4", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Value4", resourceCulture);
             }
         }
         
@@ -754,7 +754,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_ValueConnectivity {
             get {
-                return ResourceManager.GetString("Property_ValueConnectivity", b3msg0Ac37);
+                return ResourceManager.GetString("Property_ValueConnectivity", resourceCulture);
             }
         }
         
@@ -763,7 +763,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_ValueRange {
             get {
-                return ResourceManager.GetString("Property_ValueRange", b3msg0Ac37);
+                return ResourceManager.GetString("Property_ValueRange", resourceCulture);
             }
         }
         
@@ -772,7 +772,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_VegetationAmount {
             get {
-                return ResourceManager.GetString("Property_VegetationAmount", b3msg0Ac37);
+                return ResourceManager.GetString("Property_VegetationAmount", resourceCulture);
             }
         }
         
@@ -781,7 +781,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_VegetationCavityRemoval {
             get {
-                return ResourceManager.GetString("Property_VegetationCavityRemoval", b3msg0Ac37);
+                return ResourceManager.GetString("Property_VegetationCavityRemoval", resourceCulture);
             }
         }
         
@@ -790,7 +790,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_VegetationHeightRange {
             get {
-                return ResourceManager.GetString("Property_VegetationHeightRange", b3msg0Ac37);
+                return ResourceManager.GetString("Property_VegetationHeightRange", resourceCulture);
             }
         }
         
@@ -799,7 +799,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_VegetationMaxSlope {
             get {
-                return ResourceManager.GetString("Property_VegetationMaxSlope", b3msg0Ac37);
+                return ResourceManager.GetString("Property_VegetationMaxSlope", resourceCulture);
             }
         }
         
@@ -808,7 +808,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_VegetationNoiseRemoval {
             get {
-                return ResourceManager.GetString("Property_VegetationNoiseRemoval", b3msg0Ac37);
+                return ResourceManager.GetString("Property_VegetationNoiseRemoval", resourceCulture);
             }
         }
         
@@ -817,7 +817,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_VegetationSize {
             get {
-                return ResourceManager.GetString("Property_VegetationSize", b3msg0Ac37);
+                return ResourceManager.GetString("Property_VegetationSize", resourceCulture);
             }
         }
         
@@ -826,7 +826,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_VegetationSlope {
             get {
-                return ResourceManager.GetString("Property_VegetationSlope", b3msg0Ac37);
+                return ResourceManager.GetString("Property_VegetationSlope", resourceCulture);
             }
         }
         
@@ -835,7 +835,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_VelocityEliminationThreshold {
             get {
-                return ResourceManager.GetString("Property_VelocityEliminationThreshold", b3msg0Ac37);
+                return ResourceManager.GetString("Property_VelocityEliminationThreshold", resourceCulture);
             }
         }
         
@@ -844,7 +844,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_VelocityThreshold {
             get {
-                return ResourceManager.GetString("Property_VelocityThreshold", b3msg0Ac37);
+                return ResourceManager.GetString("Property_VelocityThreshold", resourceCulture);
             }
         }
         
@@ -853,7 +853,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_VerticalAngle {
             get {
-                return ResourceManager.GetString("Property_VerticalAngle", b3msg0Ac37);
+                return ResourceManager.GetString("Property_VerticalAngle", resourceCulture);
             }
         }
         
@@ -862,7 +862,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Vignette {
             get {
-                return ResourceManager.GetString("Property_Vignette", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Vignette", resourceCulture);
             }
         }
         
@@ -871,13 +871,13 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Viscosity {
             get {
-                return ResourceManager.GetString("Property_Viscosity", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Viscosity", resourceCulture);
             }
         }
         
         internal static string Property_Visuals {
             get {
-                return ResourceManager.GetString("Property_Visuals", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Visuals", resourceCulture);
             }
         }
         
@@ -886,7 +886,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_VoronoiSmoothness {
             get {
-                return ResourceManager.GetString("Property_VoronoiSmoothness", b3msg0Ac37);
+                return ResourceManager.GetString("Property_VoronoiSmoothness", resourceCulture);
             }
         }
         
@@ -895,7 +895,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_WallAngle {
             get {
-                return ResourceManager.GetString("Property_WallAngle", b3msg0Ac37);
+                return ResourceManager.GetString("Property_WallAngle", resourceCulture);
             }
         }
         
@@ -904,7 +904,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Water {
             get {
-                return ResourceManager.GetString("Property_Water", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Water", resourceCulture);
             }
         }
         
@@ -913,7 +913,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_WaterClarity {
             get {
-                return ResourceManager.GetString("Property_WaterClarity", b3msg0Ac37);
+                return ResourceManager.GetString("Property_WaterClarity", resourceCulture);
             }
         }
         
@@ -922,7 +922,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_WaterColor {
             get {
-                return ResourceManager.GetString("Property_WaterColor", b3msg0Ac37);
+                return ResourceManager.GetString("Property_WaterColor", resourceCulture);
             }
         }
         
@@ -931,7 +931,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_WaterEliminationThreshold {
             get {
-                return ResourceManager.GetString("Property_WaterEliminationThreshold", b3msg0Ac37);
+                return ResourceManager.GetString("Property_WaterEliminationThreshold", resourceCulture);
             }
         }
         
@@ -940,7 +940,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_WaterEnabled {
             get {
-                return ResourceManager.GetString("Property_WaterEnabled", b3msg0Ac37);
+                return ResourceManager.GetString("Property_WaterEnabled", resourceCulture);
             }
         }
         
@@ -949,7 +949,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_WaterFactor {
             get {
-                return ResourceManager.GetString("Property_WaterFactor", b3msg0Ac37);
+                return ResourceManager.GetString("Property_WaterFactor", resourceCulture);
             }
         }
         
@@ -958,7 +958,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_WaterFoam {
             get {
-                return ResourceManager.GetString("Property_WaterFoam", b3msg0Ac37);
+                return ResourceManager.GetString("Property_WaterFoam", resourceCulture);
             }
         }
         
@@ -967,7 +967,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_WaterFoamRange {
             get {
-                return ResourceManager.GetString("Property_WaterFoamRange", b3msg0Ac37);
+                return ResourceManager.GetString("Property_WaterFoamRange", resourceCulture);
             }
         }
         
@@ -976,7 +976,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_WaterHeight {
             get {
-                return ResourceManager.GetString("Property_WaterHeight", b3msg0Ac37);
+                return ResourceManager.GetString("Property_WaterHeight", resourceCulture);
             }
         }
         
@@ -985,7 +985,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_WaterOffset {
             get {
-                return ResourceManager.GetString("Property_WaterOffset", b3msg0Ac37);
+                return ResourceManager.GetString("Property_WaterOffset", resourceCulture);
             }
         }
         
@@ -994,7 +994,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_WaterSmoothness {
             get {
-                return ResourceManager.GetString("Property_WaterSmoothness", b3msg0Ac37);
+                return ResourceManager.GetString("Property_WaterSmoothness", resourceCulture);
             }
         }
         
@@ -1003,7 +1003,7 @@ namespace WorldCreator3.Properties {
         /// </summary>
         internal static string Property_Weight {
             get {
-                return ResourceManager.GetString("Property_Weight", b3msg0Ac37);
+                return ResourceManager.GetString("Property_Weight", resourceCulture);
             }
         }
     }
