@@ -36,15 +36,23 @@ public class FilterTests(Tests.Session.SessionFixture session)
     }
 
     /// <summary>
+    /// A click on the list's add button, once the frame has run, shows the add popup.
+    /// </summary>
+    private static FilterPopupList OpenAddPopup(Control list)
+    {
+        var add = (Control)list.Tag;
+        BiomeTests.Raise(add, nameof(Control.OnClick), add, InputEvent.MouseUp(add.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
+        WC.Update();
+        return WC.UIManager.Canvases[0].GetRoot(UILayer.Overlay).FindControl<FilterPopupList>();
+    }
+
+    /// <summary>
     /// The add button opens the popup; the pointer over a category shows its filters, and a press
     /// on one adds it once the frame has run.
     /// </summary>
     internal static Type AddFromCategory(Control list, FilterCategory category, int index = 0)
     {
-        var add = (Control)list.Tag;
-        BiomeTests.Raise(add, nameof(Control.OnClick), add, InputEvent.MouseUp(add.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
-        WC.Update();
-        var popup = WC.UIManager.Canvases[0].GetRoot(UILayer.Overlay).FindControl<FilterPopupList>();
+        FilterPopupList popup = OpenAddPopup(list);
         Control group = popup.FindControl(c => c.Tag is FilterCategory f && f == category);
         group.InputEvent(InputEvent.MouseMoved(group.GlobalBounds.Center, default), true);
         WC.Update();
@@ -148,28 +156,17 @@ public class FilterTests(Tests.Session.SessionFixture session)
     {
         using var _ = Ui.BehindLogin();
         Control list = FilterList();
-        var add = (Control)list.Tag;
-        void Open()
-        {
-            BiomeTests.Raise(add, nameof(Control.OnClick), add, InputEvent.MouseUp(add.GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
-            WC.Update();
-        }
-        void Type(string text)
-        {
-            foreach (char c in text)
-                WC.UIManager.SendInputEvent(InputEvent.CharacterInput(c.ToString(), SDL_Keymod.None));
-            WC.Update();
-        }
-        Open();
-        var search = WC.UIManager.Canvases[0].GetRoot(UILayer.Overlay).FindControl<FilterPopupList>().FindControl<TextInput.TextBox>();
-        Type("ero");
+        var search = OpenAddPopup(list).FindControl<TextInput.TextBox>();
+        Ui.Characters("ero");
+        WC.Update();
         Assert.Equal("ero", search.Text);
         // A double click selects the whole search, with the caret at its end.
         Ui.Raise(search, nameof(Control.OnDoubleClick));
 
-        Open();
+        OpenAddPopup(list);
         Assert.Equal("", search.Text);
-        Type("g");
+        Ui.Characters("g");
+        WC.Update();
         Assert.Equal("g", search.Text);
     }
 }

@@ -173,16 +173,25 @@ public class PresetTests(Tests.Session.SessionFixture session)
         Directory.Delete(Path.Combine(session.VersionsFolder, "Presets", "materials", "Materials"), true);
     }
 
+    /// <summary>
+    /// A folder of the terrace filter's presets that holds "Wide" (terrace size 80), listed at once.
+    /// </summary>
+    private static string WidePresetFolder(string name)
+    {
+        PresetDirectory presets = WC.User.PresetManager.GetFilterPresets(Terrace)!;
+        string folder = Path.Combine(presets.Info.FullName, name);
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "Wide.text"), "{\"TerraceSize\":80.0}");
+        presets.UpdateFolders(presets.Info);
+        return folder;
+    }
+
     [Fact]
     public void ClosingThePresetListWithoutAChoiceRestoresTheFilter()
     {
         using var _ = Ui.BehindLogin();
         (IFilter filter, PresetSelectorBar bar) = SelectTerraceFilter();
-        PresetDirectory presets = WC.User.PresetManager.GetFilterPresets(Terrace)!;
-        string folder = Path.Combine(presets.Info.FullName, "Kept");
-        Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "Wide.text"), "{\"TerraceSize\":80.0}");
-        presets.UpdateFolders(presets.Info);
+        string folder = WidePresetFolder("Kept");
         TerraceSize.SetValue(filter, 7f);
 
         ProjectPresetList list = Open(bar, false);
@@ -200,11 +209,7 @@ public class PresetTests(Tests.Session.SessionFixture session)
     {
         using var _ = Ui.BehindLogin();
         (IFilter first, PresetSelectorBar bar) = SelectTerraceFilter();
-        PresetDirectory presets = WC.User.PresetManager.GetFilterPresets(Terrace)!;
-        string folder = Path.Combine(presets.Info.FullName, "Undone");
-        Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "Wide.text"), "{\"TerraceSize\":80.0}");
-        presets.UpdateFolders(presets.Info);
+        string folder = WidePresetFolder("Undone");
         TerraceSize.SetValue(first, 7f);
         ProjectPresetList list = Open(bar, false);
         ShowFolder(list, "Undone");

@@ -311,8 +311,7 @@ public class UIEditorTests : IDisposable
             // first one opened.
             Ui.Tap(style);
             Ui.Tap(style);
-            foreach (char c in "Butto")
-                WC.UIManager.SendInputEvent(InputEvent.CharacterInput(c.ToString(), SDL_Keymod.None));
+            Ui.Characters("Butto");
             WC.Update();
             WC.Update();
             Ui.Tap(editor.GetRoot(UILayer.Overlay).Enumerate(false).Single(c => c.Name == "NameContainer").First(c => c.Text == "Button"));

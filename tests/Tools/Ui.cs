@@ -68,10 +68,18 @@ internal static class Ui
     /// </summary>
     public static void Type(string text)
     {
-        foreach (char c in text)
-            WC.UIManager.SendInputEvent(InputEvent.CharacterInput(c.ToString(), SDL_Keymod.None));
+        Characters(text);
         WC.UIManager.SendInputEvent(InputEvent.KeyInput(SDL_Keycode.Return, SDL_Keymod.None, InputState.Down));
         WC.Update();
+    }
+
+    /// <summary>
+    /// Sends the text's characters to the focused control, without Enter and without a frame.
+    /// </summary>
+    public static void Characters(string text)
+    {
+        foreach (char c in text)
+            WC.UIManager.SendInputEvent(InputEvent.CharacterInput(c.ToString(), SDL_Keymod.None));
     }
 
     /// <summary>
