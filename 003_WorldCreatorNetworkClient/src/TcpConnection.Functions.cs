@@ -25,8 +25,8 @@ namespace WorldCreator.Network.Client
                 //First we setup the variables needed for polling for data Async and to close the connection at a timeout.
                 var sw = Stopwatch.StartNew();
 
-                //When TcpConnection has been instructed to Disconnect, skip this loop. But only when there are no messages left to send and is still processing.
-                while (IsProcessing || _messagesToBeSend.Count != 0)
+                //When TcpConnection has been instructed to Disconnect, skip this loop. But only when there are no messages left that can be sent (sending needs trust).
+                while (IsProcessing || (IsTrusted && _messagesToBeSend.Count != 0))
                 {
                     //Set dataRead to false by default.
                     var dataRead = false;

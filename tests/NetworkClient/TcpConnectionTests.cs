@@ -69,6 +69,28 @@ public class TcpConnectionTests
     }
 
     [Fact]
+    public void CloseWithAMessageQueuedWhileUntrustedClosesAtOnce()
+    {
+        var (listener, port) = Listen();
+        var connection = new TcpConnection { ThreadSleep = 5 };
+        var timedOut = false;
+        var closed = new ManualResetEventSlim();
+        connection.OnTimeOut += _ => timedOut = true;
+        connection.OnClosed += _ => closed.Set();
+
+        connection.Connect("127.0.0.1", port);
+        using var peer = listener.AcceptTcpClient();
+        connection.IsTrusted = false;
+        connection.Send(new TcpMessage(TcpMessageType.LoginRequest, "a@b.de"));
+        connection.Close();
+
+        Assert.Equal(TcpMessageType.Close, ReadFrame(peer.GetStream()).type);
+        Assert.True(closed.Wait(Wait));
+        Assert.False(timedOut);
+        listener.Stop();
+    }
+
+    [Fact]
     public void NothingListeningRaisesConnectFailed()
     {
         var (listener, port) = Listen();
