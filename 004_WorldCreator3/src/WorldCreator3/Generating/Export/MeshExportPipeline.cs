@@ -85,7 +85,7 @@ internal class MeshExportPipeline : ExportConvertPipeline<MeshExportPipeline.Mes
     public override bool RequestExport()
     {
         if (!BiomeSettings.RequestElevationExport()) return false;
-        return IncludeColors || BiomeSettings.RequestSatelliteExport();
+        return !IncludeColors || BiomeSettings.RequestSatelliteExport();
     }
 
     /// <summary>
