@@ -27,7 +27,7 @@ namespace WorldCreator3.Render
             realtimeRenderPipeline.Description.PrimitiveTopology = PrimitiveTopology.TriangleList;
             realtimeRenderPipeline.Description.ResourceLayouts = new[] { resourceLayout };
 
-            realtimeRenderShader = ManagedShader.FromFile(dataFolder + @"/Shaders/Compute/RealtimeRender.comp", dataFolder + @"/Shaders/FullscreenPass.vert", new[] { realtimeRenderPipeline });
+            realtimeRenderShader = ManagedShader.FromFile(dataFolder + @"/Shaders/FullscreenPass.vert", dataFolder + @"/Shaders/Compute/RealtimeRender.comp", new[] { realtimeRenderPipeline });
             realtimeRenderShader.Rebuild();
         }
 

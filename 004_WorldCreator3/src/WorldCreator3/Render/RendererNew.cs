@@ -87,23 +87,23 @@ public class RendererNew
         repeatSampler = graphics.ResourceFactory.CreateSampler(samplerDescription);
 
         byte[] noise01Bytes = WorldCreator3.Util.ResourceHelper.LoadFileBytes(WorldCreator.DataPath + "byteyard\\noise1.png");
-        // The bytes are uploaded as raw texel data. At 16 bytes per RGBA32 float texel, this needs
+        // The image is decoded to RGBA32 float texels. At 16 bytes per texel, this needs
         // 256 * 64 * 16 = 262144 bytes.
         noise01 = graphics.ResourceFactory.CreateTexture(new TextureDescription(256, 64, 1, 1, 1, PixelFormat.R32_G32_B32_A32_Float, TextureUsage.Sampled, TextureType.Texture2D));
-        graphics.UpdateTexture(noise01, noise01Bytes, 0, 0, 0, 256, 64, 1, 0, 0);
+        graphics.UpdateTexture(noise01, DecodeTexels(noise01Bytes), 0, 0, 0, 256, 64, 1, 0, 0);
 
         byte[] noise02Bytes = WorldCreator3.Util.ResourceHelper.LoadFileBytes(WorldCreator.DataPath + "byteyard\\noise2.png");
         noise02 = graphics.ResourceFactory.CreateTexture(new TextureDescription(64, 16, 1, 1, 1, PixelFormat.R32_G32_B32_A32_Float, TextureUsage.Sampled, TextureType.Texture2D));
-        graphics.UpdateTexture(noise02, noise02Bytes, 0, 0, 0, 64, 16, 1, 0, 0);
+        graphics.UpdateTexture(noise02, DecodeTexels(noise02Bytes), 0, 0, 0, 64, 16, 1, 0, 0);
 
         byte[] blue01Bytes = WorldCreator3.Util.ResourceHelper.LoadFileBytes(WorldCreator.DataPath + "byteyard\\blue_octaves.png");
         // The 3D upload needs 256 * 128 * 32 * 16 = 16777216 bytes.
         blue01 = graphics.ResourceFactory.CreateTexture(new TextureDescription(256, 128, 32, 1, 1, PixelFormat.R32_G32_B32_A32_Float, TextureUsage.Sampled, TextureType.Texture3D));
-        graphics.UpdateTexture(blue01, blue01Bytes, 0, 0, 0, 256, 128, 32, 0, 0);
+        graphics.UpdateTexture(blue01, DecodeTexels(blue01Bytes), 0, 0, 0, 256, 128, 32, 0, 0);
 
         byte[] blue02Bytes = WorldCreator3.Util.ResourceHelper.LoadFileBytes(WorldCreator.DataPath + "byteyard\\blue_cells.png");
         blue02 = graphics.ResourceFactory.CreateTexture(new TextureDescription(256, 128, 32, 1, 1, PixelFormat.R32_G32_B32_A32_Float, TextureUsage.Sampled, TextureType.Texture3D));
-        graphics.UpdateTexture(blue02, blue02Bytes, 0, 0, 0, 256, 128, 32, 0, 0);
+        graphics.UpdateTexture(blue02, DecodeTexels(blue02Bytes), 0, 0, 0, 256, 128, 32, 0, 0);
 
         // The same description is reused, so only the address modes differ from repeatSampler.
         // Both samplers created below are identical.
@@ -178,6 +178,18 @@ public class RendererNew
         screenQuad.Rebuild();
 
         bloomRenderer = new();
+    }
+
+    /// <summary>
+    /// Decodes an image file to RGBA32 float texels, row by row; a 3D texture's slices stand one
+    /// under the other.
+    /// </summary>
+    private static SixLabors.ImageSharp.PixelFormats.RgbaVector[] DecodeTexels(byte[] bytes)
+    {
+        using var image = SixLabors.ImageSharp.Image.Load<SixLabors.ImageSharp.PixelFormats.RgbaVector>(bytes);
+        var texels = new SixLabors.ImageSharp.PixelFormats.RgbaVector[image.Width * image.Height];
+        image.CopyPixelDataTo(texels);
+        return texels;
     }
 
     public void Resize(Framebuffer frameBuffer)

@@ -68,7 +68,7 @@ namespace WorldCreator3.Generating.Filter
 
         public override void Rebuild()
         {
-            base.Rebuild();
+            pipeline.Reload();
         }
 
         public override void CompileAndSave()
