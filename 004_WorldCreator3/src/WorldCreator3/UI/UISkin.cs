@@ -6,6 +6,7 @@ using Comparers;
 using Configuration;
 using UIAssets;
 using WorldCreator3.Core.Types.Collections;
+using WorldCreator3.Util;
 
 namespace WorldCreator3.UI
 {
@@ -254,9 +255,9 @@ namespace WorldCreator3.UI
                 // anything.
                 RefreshLinks();
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // Failed to load. Return without reloading
+                Logger.Log("Failed to load skin file: " + FilePath, e, LogType.Error);
                 return;
             }
         }

@@ -121,12 +121,13 @@ namespace WorldCreator3.UI.Controls.State
 
         public override void UpdateUI()
         {
+            // With no bound data, the cache falls back to default. It is read first, since the
+            // text fields' limits come from it.
+            value = (control?.GetFirstDataFunction(true)?.GetData() as Core.Types.SmoothRangeF?) ?? default;
+
             UpdateSliderUI();
 
             UpdateText();
-
-            // With no bound data, the cache falls back to default.
-            value = (control?.GetFirstDataFunction(true)?.GetData() as Core.Types.SmoothRangeF?) ?? default;
         }
 
         private void UpdateText()
