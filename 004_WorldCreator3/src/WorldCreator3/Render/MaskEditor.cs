@@ -480,9 +480,9 @@ namespace WorldCreator3.Render
             var dif = newSubdivison - lastSubdivision;
             var cl = WorldCreator.Renderer.MainCommandList;
             cl.Begin();
-            // The size sent to the shader is the output size, 1 << (lastSubdivision + dif). For
-            // example, going from 9 to 10 gives 1024.
-            var last = lastSubdivision + dif;
+            // The size sent to the shader is the output size, 1 << newSubdivison. For example,
+            // going from 9 to 10 gives 1024.
+            var last = newSubdivison;
             var res = 1 << last;
             resampleConstantBuffer.Data.Size = new StoreVector2<uint>((uint)res, (uint)res);
             resampleConstantBuffer.Update(cl);
