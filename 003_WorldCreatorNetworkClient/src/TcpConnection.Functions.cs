@@ -38,8 +38,8 @@ namespace WorldCreator.Network.Client
                     Thread.Sleep(ThreadSleep);
 
                     //If any messages are queued to be send - send them.
-                    if (_networkStream.CanWrite && IsTrusted && _messagesToBeSend.Count != 0)
-                        SendMessage(_messagesToBeSend.Dequeue());
+                    if (_networkStream.CanWrite && IsTrusted && _messagesToBeSend.TryDequeue(out var message))
+                        SendMessage(message);
 
                     //When data message is incoming (4bytes in packet length) and stream can be read. (also based on time).
                     if (_networkStream.DataAvailable && _networkStream.CanRead && IsTrusted)

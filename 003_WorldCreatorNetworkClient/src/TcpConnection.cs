@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -78,7 +79,7 @@ namespace WorldCreator.Network.Client
         /// All messages that are to be send back. Responses queue.
 
         /// </summary>
-        private readonly Queue<TcpMessage> _messagesToBeSend;
+        private readonly ConcurrentQueue<TcpMessage> _messagesToBeSend;
 
         /// <summary>
         /// The ip address of the host.
@@ -205,7 +206,7 @@ namespace WorldCreator.Network.Client
         /// </summary>
         public TcpConnection()
         {
-            _messagesToBeSend = new Queue<TcpMessage>();
+            _messagesToBeSend = new ConcurrentQueue<TcpMessage>();
 
             Timeout = 30000; //30sec
             MaxMessageSize = 10240; //10kb   

@@ -1,9 +1,12 @@
 using Settings.Sliders;
+using Tests.Tools;
 using Veldrid;
 using Veldrid.Sdl2;
 using WorldCreator3.Settings;
 using WorldCreator3.Settings.Distributions;
 using WorldCreator3.UI;
+using WorldCreator3.UI.Actions;
+using WorldCreator3.UI.Controls;
 using Xunit;
 using WC = WorldCreator3.WorldCreator;
 
@@ -29,5 +32,13 @@ public class DistributionRuleTests
         track.InputEvent(press, false);
         press.Dragged.UpdateDrag(InputEvent.MouseUp(at, MouseButton.Left, SDL_Keymod.None));
         Assert.InRange(rule.Scale, 0.6f, 0.9f);
+
+        // A press on the tree's root row selects the root rule; undo makes the new rule the
+        // selection again.
+        var tree = editor.FindControl<TreeView<DistributionProperty>>();
+        Ui.Raise(tree, nameof(Control.OnMouseDown), InputEvent.MousePress(tree.Root[0].GlobalBounds.Center, MouseButton.Left, SDL_Keymod.None));
+        Assert.Same(layer.Distribution.RootDistribution, layer.Distribution.RootDistribution.Selected);
+        Assert.True(ActionManager.Get.Undo());
+        Assert.Same(rule, layer.Distribution.RootDistribution.Selected);
     }
 }

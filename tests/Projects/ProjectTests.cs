@@ -137,11 +137,15 @@ public class ProjectTests : IDisposable
         string path = Path.Combine(dir, "Hills.wcpp");
         WC.Properties.TerrainBase.TerrainWidth = 2048;
         RootTextures.AlbedoTexture = new AssetPath(texture);
+        // A file used twice is packed once, and both uses keep their link.
+        string logo = Path.Combine(WC.DataPath, "logo");
+        RootTextures.NormalTexture = new AssetPath(logo);
+        RootTextures.AOTexture = new AssetPath(logo);
         WC.Properties.Save(path, ProjectType.Package, true);
 
         using (ZipArchive zip = ZipFile.OpenRead(path))
         {
-            Assert.Equal(["project.json", "rock.png"], zip.Entries.Select(e => e.FullName).Order());
+            Assert.Equal(["logo", "project.json", "rock.png"], zip.Entries.Select(e => e.FullName).Order());
             using var json = new StreamReader(zip.GetEntry("project.json")!.Open());
             Assert.Contains("\"AlbedoTexture\": \"rock.png\"", json.ReadToEnd());
         }
@@ -152,6 +156,8 @@ public class ProjectTests : IDisposable
         Assert.Equal(ProjectType.Package, WC.Properties.ProjectType);
         // The files are unpacked beside the project, which names them there.
         Assert.Equal(File.ReadAllBytes(texture), File.ReadAllBytes(RootTextures.AlbedoTexture.Path));
+        Assert.Equal(File.ReadAllBytes(logo), File.ReadAllBytes(RootTextures.AOTexture.Path));
+        Assert.Equal(RootTextures.NormalTexture.Path, RootTextures.AOTexture.Path);
         Assert.Equal(path, WC.ProjectPath);
         Assert.Equal(path, WC.User.RecentProjects[^1]);
     }

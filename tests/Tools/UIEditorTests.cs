@@ -114,6 +114,11 @@ public class UIEditorTests : IDisposable
         ListBox.ListBoxItem element = editor.EditorWindow.SkinEditor.Enumerate(false).OfType<ListBox.ListBoxItem>().First();
         Ui.Click(element[2]);
         Assert.Equal(["text"], skin.Styles["Button"].DrawElements);
+        // Undo puts the element back in its place; redo removes it again.
+        Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_z, SDL_Keymod.LeftControl);
+        Assert.Equal(["button", "text"], skin.Styles["Button"].DrawElements);
+        Ui.Key(SDL_EventType.KeyDown, SDL_Keycode.SDLK_y, SDL_Keymod.LeftControl);
+        Assert.Equal(["text"], skin.Styles["Button"].DrawElements);
 
         Ui.Tap(Ui.Canvas.GetRoot().FindControl(c => c.Text == "Save" && c.StyleName == "toolboxButton"));
 

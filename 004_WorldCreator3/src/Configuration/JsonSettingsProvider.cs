@@ -46,14 +46,15 @@ internal static class JsonSettingsProvider
         /// <summary>
         /// Registers an asset under its full path and returns how the path is stored in the
         /// project: absolute, relative to the project file's folder, or as the unique short name.
-        /// Empty or whitespace input gives "", and so does a path whose key is already registered.
+        /// Empty or whitespace input gives "". A path whose key is already registered is stored as
+        /// it was the first time.
         /// </summary>
         public string ImportAssetPath(string path)
         {
             if (string.IsNullOrWhiteSpace(path))
                 return "";
 
-            var key = System.IO.Path.GetFullPath(path, Path);
+            var key = System.IO.Path.GetFullPath(path, System.IO.Path.GetDirectoryName(Path) ?? "");
             if (!AssetPaths.ContainsKey(key))
             {
                 var s = "";
@@ -90,17 +91,15 @@ internal static class JsonSettingsProvider
                     }
 
                 AssetPaths.Add(key, k);
-
-                if (ProjectType == ProjectType.WorkingFileAbsolutePaths)
-                    return System.IO.Path.GetFullPath(path, System.IO.Path.GetDirectoryName(Path) ?? "");
-
-                if (ProjectType == ProjectType.WorkingFileRelativePaths)
-                    return System.IO.Path.GetRelativePath(System.IO.Path.GetDirectoryName(Path) ?? "", path);
-
-                return k;
             }
 
-            return "";
+            if (ProjectType == ProjectType.WorkingFileAbsolutePaths)
+                return System.IO.Path.GetFullPath(path, System.IO.Path.GetDirectoryName(Path) ?? "");
+
+            if (ProjectType == ProjectType.WorkingFileRelativePaths)
+                return System.IO.Path.GetRelativePath(System.IO.Path.GetDirectoryName(Path) ?? "", path);
+
+            return AssetPaths[key];
         }
     }
 
@@ -262,7 +261,8 @@ internal static class JsonSettingsProvider
         /// <summary>
         /// Without the Clear, Populate would append the stored items after the defaults already in
         /// the list, duplicating them on every load. The existing instance is refilled rather than
-        /// replaced, but read-only lists are populated without clearing.
+        /// replaced, but read-only lists are populated without clearing. With no list, a new one of
+        /// the asked type is filled, and a null token gives null.
         /// </summary>
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
@@ -275,7 +275,7 @@ internal static class JsonSettingsProvider
                 return existingValue;
             }
 
-            return serializer.Deserialize(reader);
+            return reader.TokenType == JsonToken.Null ? null : ReadJson(reader, objectType, Activator.CreateInstance(objectType), serializer);
         }
 
         public override bool CanConvert(Type objectType)

@@ -383,7 +383,7 @@ internal sealed class DistributionControl : Control
         {
             ActionManager.Get.Add(Strings2.StringLookup.Decode2(-2091515158 ^ -2091417914),
                 () => ShowSelection(selection.Item2?.Item, selection),
-                () => ShowSelection(selection.Item1?.Item, selection),
+                () => ShowSelection(selection.Item1?.Item, (selection.Item2, selection.Item1, selection.Item3)),
                 null);
         }
         ShowSelection(selection.Item2?.Item, selection);

@@ -234,13 +234,15 @@ namespace WorldCreator3.UI.Controls
 
 		private void Remove(string item)
 		{
+			// Taken once, so undo puts the item back in the slot it held.
+			var index = list.IndexOf(item);
 			ActionManager.Get.Do("Remove Element", () =>
 			{
 				list.Remove(item);
 				OnElementRemoved?.Invoke(item);
 			}, () =>
 			{
-				list.Add(item);
+				list.Insert(index, item);
 				OnElementCreated?.Invoke(item);
 			}, false);
 		}
